@@ -1,0 +1,78 @@
+using LorsaRa.Common.Collections;
+using LorsaRa.UI.WPF;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+
+namespace BuildingDesign
+{
+    public class InstalationPopup : Popup
+    {
+        public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register("Header", typeof(object), typeof(InstalationPopup), new PropertyMetadata(null));
+        public EventHandler InstalationCompleted;
+
+        private Cursor _cursor;
+
+        public InstalationPopup()
+            : base()
+        {
+            PlacementTarget = AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page;
+            Placement = PlacementMode.Center;
+            Child = new ContentPresenter { ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "InstalationPopupTemplate")) as DataTemplate };
+        }
+
+        public object Header
+        {
+            get { return GetValue(HeaderProperty); }
+            set { SetValue(HeaderProperty, value); }
+        }
+
+        public void InstallFiles()
+        {
+            var tempDir = DeploymentManager.Instance.TempDirectory;
+            if (!Directory.Exists(tempDir)) return;
+
+            var files = Directory.EnumerateFiles(tempDir, "*.exe").Except(DeploymentManager.Instance.GetLocalBuildingDesignUpdateFilePath()).ToList();
+
+            Task instalationTask = new Task((object userState) =>
+            {
+                List<string> filesToInstall = userState as List<string>;
+                filesToInstall.Sort();
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    Header = Properties.Resources.InstalationInProgress;
+                }));
+                foreach (var file in filesToInstall)
+                {
+                    using (Process installer = Process.Start(file, "/VerySilent"))
+                    {
+                        installer.WaitForExit();
+                    }
+                }
+            }, files);
+
+            instalationTask.ContinueWith((Task t) =>
+            {
+                DeploymentManager.Instance.ClearTempDirectory();
+                AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = true;
+                Mouse.OverrideCursor = _cursor;
+                IsOpen = false;
+                if (InstalationCompleted != null) InstalationCompleted(this, EventArgs.Empty);
+            }, ApplicationBase.MainThreadTaskScheduler);
+
+            AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = false;
+            _cursor = Mouse.OverrideCursor;
+            Mouse.OverrideCursor = Cursors.Wait;
+            instalationTask.Start(TaskScheduler.Default);
+
+            PopupHelper.OpenAndFocus(this);
+        }
+    }
+}

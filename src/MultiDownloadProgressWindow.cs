@@ -1,0 +1,87 @@
+using AstraSW.UI.WPF;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.ComponentModel;
+using System.Windows;
+using System.Net;
+using BuildingDesign.Properties;
+
+namespace BuildingDesign
+{
+    public class MultiDownloadProgressWindow : DownloadProgressWindow
+    {
+        public MultiDownloadProgressWindow()
+        {
+            ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "UpdateDownloadProgressPopupTemplate")) as DataTemplate;
+        }
+
+        public event AsyncCompletedEventHandler DownloadAllFilesCompleted;
+        public void DownloadFilesAsync(IEnumerable<Uri> remoteUris, IEnumerable<string> localPaths)
+        {
+            if (_remoteUris != null)
+                throw new InvalidOperationException("Download is already in progress");
+
+            _remoteUris = new List<Uri>(remoteUris);
+            _localPaths = new List<string>(localPaths);
+            if (_remoteUris.Count != _localPaths.Count)
+                throw new ArgumentException("Remote uris and local paths must contain the amount of data.");
+            _count = _remoteUris.Count;
+            DownloadNextFile();
+        }
+
+        protected override void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)
+        {
+            bool downloadingNextFile = _remoteUris.Count > 0 && e.Error == null && !e.Cancelled;
+            if (downloadingNextFile)
+                DownloadNextFile();
+            else
+            {
+                base.OnDownloadCompleted(sender, e);
+                if (DownloadAllFilesCompleted != null)
+                    DownloadAllFilesCompleted(this, e);
+                _remoteUris = null;
+                _localPaths = null;
+                _count = 0;
+            }
+        }
+
+        private void DownloadNextFile()
+        {
+            Uri uri = _remoteUris.First();
+            _remoteUris.RemoveAt(0);
+            string localPath = _localPaths.First();
+            _localPaths.RemoveAt(0);
+            if (_headers == null)
+                BackupHeaders();
+            else
+                SetHeaders();
+            WebClient.DownloadFileAsync(uri, localPath, string.Format(BuildingDesign.Properties.Resources.DownloadingFiles, _count - _remoteUris.Count, _count));
+        }
+
+        private WebHeaderCollection _headers;
+        private IList<Uri> _remoteUris;
+        private IList<string> _localPaths;
+        private int _count;
+
+        private void BackupHeaders()
+        {
+            _headers = new WebHeaderCollection();
+            foreach (string key in WebClient.Headers.AllKeys)
+            {
+                string v = WebClient.Headers[key];
+                _headers.Add(key, v);
+            }
+        }
+
+        private void SetHeaders()
+        {
+            WebClient.Headers.Clear();
+            foreach (string key in _headers.AllKeys)
+            {
+                string v = _headers[key];
+                WebClient.Headers.Add(key, v);
+            }
+        }
+    }
+}

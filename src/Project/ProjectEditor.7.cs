@@ -1,0 +1,104 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using LorsaRa.DesignCenter;
+using LorsaRa.DesignCenter.Project;
+using LorsaRa.DesignCenter.Project;
+using LorsaRa.DesignCenter.Commands;
+using LorsaRa.Common;
+using LorsaRa.Common.CAD;
+using LorsaRa.Common.CAD.Connections;
+using LorsaRa.Common.Colors;
+using LorsaRa.Math;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Modelling;
+using LorsaRa.Modelling.Topology;
+using LorsaRa.Modelling.Scene;
+using LorsaRa.Modelling.Scene.Nodes;
+using LorsaRa.UI.WPF;
+using LorsaRa.UI.WPF.Helper;
+using LorsaRa.UI.WPF.Dialogs;
+using LorsaRa.UI.WPF.UserSettings;
+using LorsaRa.UI.WPF.UserSettings.Parameters;
+using LorsaRa.Modelling.WPF.Scene.D3;
+using LorsaRa.Modelling.WPF.Scene;
+using LorsaRa.Common.WPF.Drawing;
+using LorsaRa.Modelling.Sharpdx;
+using LorsaRa.Common.Plotting.Axes;
+using LorsaRa.Common.Plotting.Labeling;
+using LorsaRa.Lighting;
+using LorsaRa.Data.WPF.ObjectAccess;
+using LorsaRa.UI.WPF.ProgressView;
+
+
+namespace BuildingDesign.Project
+{
+    public partial class ProjectEditor : LorsaRa.DesignCenter.Project.ProjectEditor, IWeakEventListener, IHaveUserSettings
+    {
+
+        partial class ProjectSceneEditor : LorsaRa.Modelling.WPF.Scene.D3.SceneEditor
+        {
+            public ProjectSceneEditor(ProjectEditor projectEditor)
+            {
+                IsTabStop = false;
+                _projectEditor = projectEditor;
+                // The system cursor is hidden over the view.
+                Cursor = Cursors.None;
+                Loaded += OnLoaded;
+                Unloaded += OnUnLoaded;
+                // Each view gets its own copy of the default 2D view mode, or the default if it
+                // cannot be cloned.
+                SceneViewMode2D = Helper.DefaultSceneViewMode2D.CloneOrDefault<SceneViewMode<Vector2>>();
+                SceneManager.Root.Children.Add(_projectEditor.CreateAxisNode());
+            }
+
+            #region RenderWindow
+
+            /// <summary>
+            /// Unloading disposes the whole view, so after this the instance is not meant to be
+            /// shown again.
+            /// </summary>
+            protected void OnUnLoaded(object sender, RoutedEventArgs e)
+            {
+                Dispose();
+            }
+
+            protected virtual void OnLoaded(object sender, RoutedEventArgs e)
+            {
+                // Loaded can fire again when the control is re-parented, so a window is only added
+                // when none exists yet.
+                if (this.CurrentRenderWindow == null)
+                {
+                    AddRenderWindow();
+                }
+            }
+
+            protected void AddRenderWindow()
+            {
+                // Only one render window is created per view; later calls return without side
+                // effects.
+                if (CurrentRenderWindow != null)
+                    return;
+                // Observers are subscribed here, after the guard, so repeated Loaded events with a
+                // window already present never subscribe them twice.
+                _projectEditor._observers.ForEach(a => a.Subscribe(this));
+                RenderWindow<Vector3> renderWindow = CreateRenderWindow();
+                AddRenderWindow(renderWindow);
+            }
+
+            protected RenderWindow<Vector3> CreateRenderWindow()
+            {
+                SharpDXControl sharpDXControl = new SharpDXControl();
+                sharpDXControl.BackgroundColor = new ColorSRGB((byte)127, (byte)181, (byte)229);
+                // The viewer padding is 0.05 on X and Y and 10 on Z, leaving a small margin around
+                // the scene sideways and a large one in depth.
+                return new RenderWindow<Vector3>(sharpDXControl, _projectEditor._sceneViewer, _projectEditor._sceneViewer2D) { SceneViewer = { Padding = new Vector3(0.05, 0.05, 10) } };
+            }
+
+            #endregion
+        }
+
+    }
+
+}

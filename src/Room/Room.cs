@@ -1,0 +1,86 @@
+using System;
+using LorsaRa.Data;
+using LorsaRa.Common.XML;
+using LorsaRa.Common;
+using LorsaRa.Math.LinearAlgebra;
+using LorsaRa.Math.LinearAlgebra.Geometry;
+using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+using LorsaRa.Math.LinearAlgebra.Transformations.D3;
+using LorsaRa.Math.Partitions;
+using LorsaRa.Modelling.Geometry.D3;
+using LorsaRa.Modelling.Scene.Nodes.D3;
+using LorsaRa.Lighting;
+using LorsaRa.Lighting.Materials;
+using LorsaRa.Modelling.Scene;
+using LorsaRa.Modelling.Scene.Nodes;
+using LorsaRa.Modelling.Scene.Materials;
+
+namespace BuildingDesign.Room
+{
+    public class Room: ExplodedSolidNode
+    {
+        public Room(ExtrudedGeometryVector geometry, IlluminationMaterial material)
+            : base(geometry, material)
+        {
+            Project.Helper.SetSemantic(this,"Room");
+        }
+        /// <summary>
+        /// Called only by the Activator below, which builds an empty Room during deserialization.
+        /// </summary>
+        private Room()
+        {
+        }
+        /// <summary>
+        /// Null when the base geometry is not an ExtrudedGeometryVector.
+        /// </summary>
+        public ExtrudedGeometryVector Geometry
+        {
+            get
+            {
+                return base.Geometry as ExtrudedGeometryVector;
+            }
+        }
+
+
+        /// <summary>
+        /// Surfaces run ceiling first, floor last and walls in between. With count 6, index 0 is
+        /// the ceiling, 1 to 4 become wall segments 0 to 3, and 5 is the floor.
+        /// </summary>
+        protected override ISceneNode<Vector3> CreateSurfaceNode(IGeometry geometry, IMaterial<Vector3> material, int index,
+            int count)
+        {
+            var node = base.CreateSurfaceNode(geometry, material, index, count);
+            node.Layer = Project.Helper.WallsLayer;
+            if (index == 0)
+            {
+                node.Name = BuildingDesign.Properties.Resources.Ceiling;
+                Project.Helper.SetSemantic(node, "Ceiling");
+
+            }
+            else if (index < count - 1)
+            {
+                node.Name = BuildingDesign.Properties.Resources.WallSegment+" "+(index - 1);
+                Project.Helper.SetSemantic(node, "Wall");
+            }
+            else
+            {
+                node.Name = BuildingDesign.Properties.Resources.Floor;
+                Project.Helper.SetSemantic(node, "Floor");
+
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// Hides the base activator so that a deserialized node comes back as a Room.
+        /// </summary>
+        new public class Activator: ExplodedSolidNode.Activator
+        {
+            public override object CreateObject(IDeserializationData data)
+            {
+                return new Room();
+            }
+        }
+        
+    }
+}

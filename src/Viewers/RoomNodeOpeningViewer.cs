@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Scene.ValidationResults;
+using AstraSW.Modelling.Scene.Viewers;
+using AstraSW.Modelling.Scene.Views;
+using BuildingDesign.Project;
+using BuildingDesign.Views;
+using AstraSW.Common.Collections;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Modifiers.D3;
+using AstraSW.Modelling.Scene;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3.Geometry;
+using BuildingDesign.Opening;
+using BuildingDesign.Opening.Factories;
+
+namespace BuildingDesign.Viewers
+{
+    /// <summary>
+    /// Builds the view for room nodes, showing the room's wall together with its openings.
+    /// </summary>
+    public class RoomNodeOpeningViewer : SceneNodeViewer<Vector3>
+    {
+        public override bool IsCompatible(ISceneNode<Vector3> sceneNode)
+        {
+            // Only nodes whose semantic is exactly "Room" (case-sensitive ordinal comparison) are
+            // handled.
+            return base.IsCompatible(sceneNode)
+                && string.Equals(Project.Helper.Semantic(sceneNode), "Room");
+        }
+
+        protected override ISceneNodeView<Vector3> DoCreateView(ISceneNode<Vector3> node, ISceneViewer<Vector3> sceneViewer)
+        {
+            var openings = Project.Helper
+                .FindSemanticChildren(node, "Opening")
+                .ToList();
+            var wall = Project.Helper.FindSemanticChildren(node, "Wall")
+                .ToList();
+
+            // First throws when the room has no "Wall" child. Only the first wall is used, and the
+            // cast yields null when that child is not an IGeometryNode<Vector3>.
+            return new RoomNodeOpeningView(wall.First() as IGeometryNode<Vector3>, openings, this, sceneViewer);
+        }
+    }
+}
