@@ -1,6 +1,6 @@
 using System.Windows.Markup;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.WPF;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.WPF;
 using BuildingDesign.PropertyProviders;
 
 namespace BuildingDesign

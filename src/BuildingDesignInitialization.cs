@@ -9,48 +9,48 @@ using System.Windows.Navigation;
 using System.IO;
 using System.Threading.Tasks;
 using System.ComponentModel;
-using LorsaRa.UI.WPF;
-using LorsaRa.Common;
-using LorsaRa.Common.Events;
-using LorsaRa.Common.Factories;
-using LorsaRa.Common.IO;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.Qualities;
-using LorsaRa.Common.XML;
-using LorsaRa.Common.WPF;
-using LorsaRa.Data;
-using LorsaRa.DesignCenter;
-using LorsaRa.DesignCenter.Project;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.WPF;
+using AstraSW.UI.WPF;
+using AstraSW.Common;
+using AstraSW.Common.Events;
+using AstraSW.Common.Factories;
+using AstraSW.Common.IO;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Qualities;
+using AstraSW.Common.XML;
+using AstraSW.Common.WPF;
+using AstraSW.Data;
+using AstraSW.DesignCenter;
+using AstraSW.DesignCenter.Project;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.Geometry;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Math.WPF;
 
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Materials;
-using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.Factories;
-using LorsaRa.Modelling.Sharpdx;
-using LorsaRa.Modelling.Sharpdx.Scene;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Materials;
+using AstraSW.Modelling.Scene;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.Factories;
+using AstraSW.Modelling.Sharpdx;
+using AstraSW.Modelling.Sharpdx.Scene;
 
-using static LorsaRa.Physics.Qualities.SI.Base;
-using static LorsaRa.Physics.Qualities.SI.Derived;
-using static LorsaRa.Physics.Qualities.SI.Prefixes;
-using static LorsaRa.Physics.Qualities.Units;
+using static AstraSW.Physics.Qualities.SI.Base;
+using static AstraSW.Physics.Qualities.SI.Derived;
+using static AstraSW.Physics.Qualities.SI.Prefixes;
+using static AstraSW.Physics.Qualities.Units;
 
-using LorsaRa.Products;
-using LorsaRa.Products.Electrical;
+using AstraSW.Products;
+using AstraSW.Products.Electrical;
 
-using LorsaRa.Lighting.Scene.Nodes;
-using LorsaRa.Lighting.Materials;
+using AstraSW.Lighting.Scene.Nodes;
+using AstraSW.Lighting.Materials;
 
-using LorsaRa.UI.WPF.Documents.UIDocuments;
-using LorsaRa.UI.WPF.UserSettings;
-using LorsaRa.UI.WPF.Reports;
-using LorsaRa.UI.WPF.PropertyDefinitions;
+using AstraSW.UI.WPF.Documents.UIDocuments;
+using AstraSW.UI.WPF.UserSettings;
+using AstraSW.UI.WPF.Reports;
+using AstraSW.UI.WPF.PropertyDefinitions;
 
 using SharpDX.Direct3D9;
 
@@ -65,7 +65,7 @@ using BuildingDesign.Plugin;
 using System.Windows.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using LorsaRa.Common.WPF.Converters;
+using AstraSW.Common.WPF.Converters;
 
 namespace BuildingDesign
   {
@@ -86,8 +86,8 @@ namespace BuildingDesign
     /// in opposite directions, so each undoes the other. Keep the two angles negated pairs, or
     /// positions drift on every edit round trip.
     /// </summary>
-    static public readonly MatrixD3 ToCadRotation = MatrixD3.Rotation(Vector3.E1, -LorsaRa.Math.AngleHelper.PIHalf);
-    static public readonly MatrixD3 FromCadRotation = MatrixD3.Rotation(Vector3.E1, LorsaRa.Math.AngleHelper.PIHalf);
+    static public readonly MatrixD3 ToCadRotation = MatrixD3.Rotation(Vector3.E1, -AstraSW.Math.AngleHelper.PIHalf);
+    static public readonly MatrixD3 FromCadRotation = MatrixD3.Rotation(Vector3.E1, AstraSW.Math.AngleHelper.PIHalf);
     static public readonly DelegateConverter CadPositionConverter;
     static public ComponentResourceKey DetailWindowSetButtonStyleKey = new ComponentResourceKey(typeof(BuildingDesignInitialization), "DetailWindowSetButtonStyle");
     static public ComponentResourceKey DetailWindowClearButtonStyleKey = new ComponentResourceKey(typeof(BuildingDesignInitialization), "DetailWindowClearButtonStyle");
@@ -151,10 +151,10 @@ namespace BuildingDesign
       UserSettingsReader.Activators.Add(typeof(ValueUserSettings<IMultiCulture<String>>).ToString(), new ValueUserSettings<IMultiCulture<String>>.Activator());
       UserSettingsReader.Activators.Add(typeof(ValueUserSettings<IList<IContact>>).ToString(), new ValueUserSettings<IList<IContact>>.Activator());
 
-      LorsaRa.Common.Helper.AddXMLActivators(UserSettingsReader);
+      AstraSW.Common.Helper.AddXMLActivators(UserSettingsReader);
 
 
-      LorsaRa.Data.Helper.AddXMLActivators(UserSettingsReader);
+      AstraSW.Data.Helper.AddXMLActivators(UserSettingsReader);
 
       // The default supplier must exist before settings are read further down.
       InitDefaultSupplier();
@@ -183,8 +183,8 @@ namespace BuildingDesign
 
       ));
       
-      LorsaRa.UI.WPF.Helper.AddXMLActivators(UserSettingsReader);
-      LorsaRa.UI.WPF.Helper.AddXMLSerializators(UserSettingsWriter);
+      AstraSW.UI.WPF.Helper.AddXMLActivators(UserSettingsReader);
+      AstraSW.UI.WPF.Helper.AddXMLSerializators(UserSettingsWriter);
       InitTemplates();
       InitReportFactory();
       InitProjectsEditor();
@@ -200,7 +200,7 @@ namespace BuildingDesign
       StaticBaseAndDefaultUriContainer<Effect>.StaticBaseUri = new Uri(ApplicationInfo.Instance.Folder + "\\Shaders\\");
 
       // This is the default distance rounding for geometry tolerances of type Double.
-      LorsaRa.Math.Geometry.Tolerances<Double>.Default.DistanceRounding = 0.025;
+      AstraSW.Math.Geometry.Tolerances<Double>.Default.DistanceRounding = 0.025;
       Project.TreeView.SemanticNames["Object"] = Properties.Resources.GeneralObjects;
 
       Project.TreeView.SemanticNames["EvaluatedPointsGroup"] = Properties.Resources.EvaluatedPointsGroups;
@@ -260,7 +260,7 @@ namespace BuildingDesign
       Page.ProjectsEditor.UIDocuments.Documents.RecentMaxCount = 6;
       Page.ProjectsEditor.IsTabStop = false;
       Page.ProjectsEditor.UIDocuments.RegisterCommandBindings(Commands.All, true, Page.ProjectsEditor.CommandBindings);
-      Page.ProjectsEditor.ProjectTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<Project.ProjectEditor>(Project.ProjectEditor.ProjectProperty, "Data");
+      Page.ProjectsEditor.ProjectTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<Project.ProjectEditor>(Project.ProjectEditor.ProjectProperty, "Data");
       }
 
     private void InitReportFactory()
@@ -300,7 +300,7 @@ namespace BuildingDesign
       {
       ResourceDictionary resources = Application.Current.Resources;
 
-      var propertiesControlEditorTemplate = LorsaRa.UI.WPF.Helper.CreatePropertiesControlEditorTemplate(false, false );
+      var propertiesControlEditorTemplate = AstraSW.UI.WPF.Helper.CreatePropertiesControlEditorTemplate(false, false );
       propertiesControlEditorTemplate.VisualTree.SetValue(PropertiesControl.ValuePropertiesComparerProperty, PropertiesGroupNameComparer.Instance);
 
       ValueControl.AddCheckBoxBoolTemplate(resources);
@@ -313,50 +313,50 @@ namespace BuildingDesign
       AddDoubleEditorTemplate(resources);
       AddIntEditorTemplate(resources);
 
-      DataTemplate listItemTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, new Binding() { Converter = CultureToNameConverter.DisplayNameInstance });
-      DataTemplate dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
+      DataTemplate listItemTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, new Binding() { Converter = CultureToNameConverter.DisplayNameInstance });
+      DataTemplate dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
 
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemTemplateProperty, listItemTemplate);
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemsSourceProperty, CultureSelector.Instance.UsableCultures.ToArray());
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CultureInfo));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CultureInfo));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, "Name.Current");
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, "Name.Current");
       dataTemplate.DataType = typeof(Company);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(Company));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(Company));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.ViewerBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.ViewerBinding);
       dataTemplate.VisualTree.SetValue(PropertyControl.PropertyProperty, Person.GivenNameProperty);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(Person));
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Person));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(Person));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Person));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<DatePicker>(DatePicker.SelectedDateProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(DateTime));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<DatePicker>(DatePicker.SelectedDateProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(DateTime));
 
 
       dataTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "DoubleListEditorView")) as DataTemplate;
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<System.Collections.IList>(dataTemplate, () => { return new ListEditorViewModel<Double>(); }, ValueControl.EditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<System.Collections.IList>(dataTemplate, () => { return new ListEditorViewModel<Double>(); }, ValueControl.EditorBinding);
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(IList<Double>));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(IList<Double>));
 
       dataTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "Vector3ListEditorView")) as DataTemplate;
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<System.Collections.IList>(dataTemplate, () => { return new ListEditorViewModel<Vector3>(); }, ValueControl.EditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<System.Collections.IList>(dataTemplate, () => { return new ListEditorViewModel<Vector3>(); }, ValueControl.EditorBinding);
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(IList<Vector3>));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(IList<Vector3>));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<ListViewer>(ListViewer.ItemsProperty, "");      
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(IList<Group>));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ListViewer>(ListViewer.ItemsProperty, "");      
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(IList<Group>));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(SurfaceModes));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(SurfaceModes));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CSGOperation));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CSGOperation));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(LineTypes));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(LineTypes));
       
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
 
       Dictionary<Enum, Object> valueToItem = new Dictionary<Enum, Object>();
       valueToItem[Room.Cleanness.VeryClean] = Properties.Resources.VeryClean;
@@ -364,105 +364,105 @@ namespace BuildingDesign
       valueToItem[Room.Cleanness.Standard] = Properties.Resources.Average;
       valueToItem[Room.Cleanness.Dirty] = Properties.Resources.Dirty;
       dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Room.Helper.CleannessProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Room.Helper.CleannessProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
-
-      valueToItem = new Dictionary<Enum, Object>();
-      valueToItem[OriginLocation.Center] = LorsaRa.Math.Properties.Resources.Location_Center;
-      valueToItem[OriginLocation.LeftBottom] = LorsaRa.Math.Properties.Resources.Location_LeftBottom;
-      valueToItem[OriginLocation.RightBottom] = LorsaRa.Math.Properties.Resources.Location_RightBottom;
-      valueToItem[OriginLocation.RightTop] = LorsaRa.Math.Properties.Resources.Location_RightTop;
-      valueToItem[OriginLocation.LeftTop] = LorsaRa.Math.Properties.Resources.Location_LeftTop;
-      dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
-
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Rectangle.OriginLocationProperty.Metadata] = dataTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.LShape.OriginLocationProperty.Metadata] = dataTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.SlantCornerShape.OriginLocationProperty.Metadata] = dataTemplate;
-
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(LorsaRa.Math.LinearAlgebra.Geometry.OriginLocation));
-
-
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
-      valueToItem = new Dictionary<Enum, Object>();
-      valueToItem[OriginLocation3D.Center] = LorsaRa.Math.Properties.Resources.Location_Center;
-      valueToItem[OriginLocation3D.LeftBottom] = LorsaRa.Math.Properties.Resources.Location_LeftBottom;
-      dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(LorsaRa.Math.LinearAlgebra.Geometry.OriginLocation3D));
-
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
 
       valueToItem = new Dictionary<Enum, Object>();
-      valueToItem[CornerShape.Corner.LeftBottom] = LorsaRa.Math.Properties.Resources.Location_LeftBottom;
-      valueToItem[CornerShape.Corner.RightBottom] = LorsaRa.Math.Properties.Resources.Location_RightBottom;
-      valueToItem[CornerShape.Corner.RightTop] = LorsaRa.Math.Properties.Resources.Location_RightTop;
-      valueToItem[CornerShape.Corner.LeftTop] = LorsaRa.Math.Properties.Resources.Location_LeftTop;
+      valueToItem[OriginLocation.Center] = AstraSW.Math.Properties.Resources.Location_Center;
+      valueToItem[OriginLocation.LeftBottom] = AstraSW.Math.Properties.Resources.Location_LeftBottom;
+      valueToItem[OriginLocation.RightBottom] = AstraSW.Math.Properties.Resources.Location_RightBottom;
+      valueToItem[OriginLocation.RightTop] = AstraSW.Math.Properties.Resources.Location_RightTop;
+      valueToItem[OriginLocation.LeftTop] = AstraSW.Math.Properties.Resources.Location_LeftTop;
       dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.LShapedRoomFactory.CornerProperty.Metadata] = dataTemplate;
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CornerShape.Corner));
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Rectangle.OriginLocationProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.LShape.OriginLocationProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.SlantCornerShape.OriginLocationProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<GridNodeFactoryPaddingEditor>(FrameworkElement.DataContextProperty, "");      
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = dataTemplate;
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(AstraSW.Math.LinearAlgebra.Geometry.OriginLocation));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<GridNodeFactoryPaddingEditor>(FrameworkElement.DataContextProperty, "");
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      valueToItem = new Dictionary<Enum, Object>();
+      valueToItem[OriginLocation3D.Center] = AstraSW.Math.Properties.Resources.Location_Center;
+      valueToItem[OriginLocation3D.LeftBottom] = AstraSW.Math.Properties.Resources.Location_LeftBottom;
+      dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(AstraSW.Math.LinearAlgebra.Geometry.OriginLocation3D));
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+
+      valueToItem = new Dictionary<Enum, Object>();
+      valueToItem[CornerShape.Corner.LeftBottom] = AstraSW.Math.Properties.Resources.Location_LeftBottom;
+      valueToItem[CornerShape.Corner.RightBottom] = AstraSW.Math.Properties.Resources.Location_RightBottom;
+      valueToItem[CornerShape.Corner.RightTop] = AstraSW.Math.Properties.Resources.Location_RightTop;
+      valueToItem[CornerShape.Corner.LeftTop] = AstraSW.Math.Properties.Resources.Location_LeftTop;
+      dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.LShapedRoomFactory.CornerProperty.Metadata] = dataTemplate;
+
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CornerShape.Corner));
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryPaddingEditor>(FrameworkElement.DataContextProperty, "");      
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = dataTemplate;
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryPaddingEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(GridNodeFactoryPaddingEditor.FrontPaddingProperty, true);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = dataTemplate;
      
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.CADPointsGetTypeProperty, CAD.CADPointsGetTypes.Polygon);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.CADPolygonRoomFactory.PointsProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.CADPolygonRoomFactory.PointsProperty.Metadata] = dataTemplate;
 
 
 
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Area.Wizard.Factories.CADPolygonAreaFactory.PointsProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Area.Wizard.Factories.CADPolygonAreaFactory.PointsProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.CADPointsGetTypeProperty, CAD.CADPointsGetTypes.Polygon);
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.AutoGetPointsProperty, false);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[CAD.CADObjectWizardData.PointsProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[CAD.CADObjectWizardData.PointsProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");      
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");      
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.CADPointsGetTypeProperty, CAD.CADPointsGetTypes.Rectangle);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.CADCuboidRoomFactory.CornersProperty.Metadata] = dataTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Area.Wizard.Factories.CADRectangleAreaFactory.CornersProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Room.Wizard.Factories.CADCuboidRoomFactory.CornersProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Area.Wizard.Factories.CADRectangleAreaFactory.CornersProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.CADPointsGetTypeProperty, CAD.CADPointsGetTypes.Rectangle);
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.AutoGetPointsProperty, false);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[CAD.CADObjectWizardData.CornersProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[CAD.CADObjectWizardData.CornersProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.CheckBox>(ToggleButton.IsCheckedProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[Helper.IsDeployedByStandardProperty.Metadata] = dataTemplate;
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.CheckBox>(ToggleButton.IsCheckedProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Helper.IsDeployedByStandardProperty.Metadata] = dataTemplate;
 
-      DataTemplate pointsTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
+      DataTemplate pointsTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
       Binding pointsBinding = new Binding("AvailableProperties") { Mode = BindingMode.OneWay };
       pointsTemplate.VisualTree.SetBinding(PropertiesControl.ValuePropertiesProperty, pointsBinding);
       pointsTemplate.VisualTree.SetValue(PropertiesControl.ShowGroupsProperty, false);
 
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(pointsTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector2));
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(pointsTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector2));
 
       pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector3));
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector3));
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.DetailAssigningEditorContext, typeof(Vector3));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.DetailAssigningEditorContext, typeof(Vector3));
 
       pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
       // The viewer context reuses the Vector3 editor but with the editor disabled, so values are
       // shown read-only.
       dataTemplate.VisualTree.SetValue(UIElement.IsEnabledProperty, false);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(Vector3));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(Vector3));
 
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size2>(propertiesControlEditorTemplate, () => { return new Size2ViewModel(); }, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size2));
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size2>(propertiesControlEditorTemplate, () => { return new Size2ViewModel(); }, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size2));
 
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size3>(propertiesControlEditorTemplate, () => { return new Size3ViewModel(); }, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size3));
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size3>(propertiesControlEditorTemplate, () => { return new Size3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size3));
 
       pointsTemplate = Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationD3View")) as DataTemplate;
       Binding transformationD3Binding = ValueControl.CreateAssigningEditorBinding(null, null);
@@ -497,67 +497,67 @@ namespace BuildingDesign
 
       // This binding, including its axis-swapping converter, is shared with RotationEditorTemplate
       // below. The two editors therefore present rotations in the same axis order.
-      dataTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ITransformation<Vector3, Double>));
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ITransformation<Vector3, Double>));
 
       pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationTransformationD3View")) as DataTemplate;
 
-      RotationEditorTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
+      RotationEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
 
       dataTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemTemplateProperty, Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "CurveDashStyleTemplate")));
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemsSourceProperty, new CurveDashStyle[] {CurveDashStyles.Dash, CurveDashStyles.DashDot, CurveDashStyles.Dot, CurveDashStyles.Solid });
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CurveDashStyle));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(CurveDashStyle));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<LorsaRa.UI.WPF.Colors.ColorPicker>(LorsaRa.UI.WPF.Colors.ColorPicker.ColorProperty, ValueControl.CreateAssigningEditorBinding(null, LorsaRa.UI.WPF.Colors.ColorConverter.Instance));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<AstraSW.UI.WPF.Colors.ColorPicker>(AstraSW.UI.WPF.Colors.ColorPicker.ColorProperty, ValueControl.CreateAssigningEditorBinding(null, AstraSW.UI.WPF.Colors.ColorConverter.Instance));
 
-      dataTemplate.VisualTree.SetValue(LorsaRa.UI.WPF.Colors.ColorPicker.DropDownModeProperty, true);
-      dataTemplate.VisualTree.SetValue(LorsaRa.UI.WPF.Colors.ColorPicker.ShowAlphaEditorProperty, false);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(LorsaRa.Common.Colors.IColor));
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(LorsaRa.Common.Colors.IColor));
+      dataTemplate.VisualTree.SetValue(AstraSW.UI.WPF.Colors.ColorPicker.DropDownModeProperty, true);
+      dataTemplate.VisualTree.SetValue(AstraSW.UI.WPF.Colors.ColorPicker.ShowAlphaEditorProperty, false);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(AstraSW.Common.Colors.IColor));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(AstraSW.Common.Colors.IColor));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.EditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.EditorBinding);
       dataTemplate.VisualTree.SetValue(PropertyControl.PropertyProperty, StringContact.ValueProperty);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(StringContact));
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(StringContact));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(StringContact));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(StringContact));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertyControl>(PropertyControl.ItemProperty, ValueControl.AssigningEditorBinding);
       dataTemplate.VisualTree.SetValue(PropertyControl.PropertyProperty, ColorBrush.ColorProperty);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ColorBrush));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ColorBrush));
 
-      LorsaRa.UI.WPF.Helper.Add(resources, propertiesControlEditorTemplate, ValueControl.EditorContext, typeof(LorsaRa.Modelling.Scene.Materials.Material<Vector3>), typeof(LorsaRa.Modelling.Geometry.D3.Polygon), typeof(LorsaRa.Modelling.Geometry.D3.Rectangle), typeof(LorsaRa.Modelling.Geometry.D3.LShape), typeof(LorsaRa.Modelling.Geometry.D3.SlantCornerShape), typeof(Subject), typeof(Address));
-      LorsaRa.UI.WPF.Helper.Add(resources, propertiesControlEditorTemplate, ValueControl.AssigningEditorContext, typeof(LorsaRa.Modelling.Scene.Materials.Material<Vector3>), typeof(LorsaRa.Modelling.Geometry.D3.Polygon), typeof(LorsaRa.Modelling.Geometry.D3.Rectangle), typeof(LorsaRa.Modelling.Geometry.D3.LShape), typeof(LorsaRa.Modelling.Geometry.D3.SlantCornerShape), typeof(Subject), typeof(Address));
+      AstraSW.UI.WPF.Helper.Add(resources, propertiesControlEditorTemplate, ValueControl.EditorContext, typeof(AstraSW.Modelling.Scene.Materials.Material<Vector3>), typeof(AstraSW.Modelling.Geometry.D3.Polygon), typeof(AstraSW.Modelling.Geometry.D3.Rectangle), typeof(AstraSW.Modelling.Geometry.D3.LShape), typeof(AstraSW.Modelling.Geometry.D3.SlantCornerShape), typeof(Subject), typeof(Address));
+      AstraSW.UI.WPF.Helper.Add(resources, propertiesControlEditorTemplate, ValueControl.AssigningEditorContext, typeof(AstraSW.Modelling.Scene.Materials.Material<Vector3>), typeof(AstraSW.Modelling.Geometry.D3.Polygon), typeof(AstraSW.Modelling.Geometry.D3.Rectangle), typeof(AstraSW.Modelling.Geometry.D3.LShape), typeof(AstraSW.Modelling.Geometry.D3.SlantCornerShape), typeof(Subject), typeof(Address));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<MethodsSelector>();
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<MethodsSelector>();
       dataTemplate.VisualTree.SetBinding(SelectedItemsSynchronizer.SelectedItemsSynchronizedProperty, ValueControl.ViewerBinding);
       dataTemplate.VisualTree.SetValue(System.Windows.Controls.ListBox.SelectionModeProperty, SelectionMode.Multiple);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(MethodList));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(MethodList));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumViewer>(EnumViewer.ValueProperty, ValueControl.ViewerBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumViewer>(EnumViewer.ValueProperty, ValueControl.ViewerBinding);
       valueToItem = new Dictionary<Enum, Object>();
       valueToItem[BindingType.DiagonalSymetry] = Properties.Resources.BindingType_DiagonalSymetry;
       valueToItem[BindingType.LongitudinalSymetry] = Properties.Resources.BindingType_LongitudinalSymetry;
       valueToItem[BindingType.TraverseSymetry] = Properties.Resources.BindingType_TraverseSymetry;
       dataTemplate.VisualTree.SetValue(EnumViewer.ValueToDisplayValueProperty, valueToItem);
       dataTemplate.DataType = typeof(BindingType);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(BindingType));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.ViewerContext, typeof(BindingType));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<BindingTypesSelector>();
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<BindingTypesSelector>();
       dataTemplate.VisualTree.SetBinding(SelectedItemsSynchronizer.SelectedItemsSynchronizedProperty, ValueControl.ViewerBinding);
       dataTemplate.VisualTree.SetValue(System.Windows.Controls.ListBox.SelectionModeProperty, SelectionMode.Multiple);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(NotifyChangeList<BindingType>));
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.EditorContext, typeof(NotifyChangeList<BindingType>));
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EvaluatedPointValueEditor>(EvaluatedPointValueEditor.EvaluatedPointValueProperty, ValueControl.AssigningEditorBinding);
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(IEvaluatedPointValue));
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EvaluatedPointValueEditor>(EvaluatedPointValueEditor.EvaluatedPointValueProperty, ValueControl.AssigningEditorBinding);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(IEvaluatedPointValue));
 
       dataTemplate = RotationEditorTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeFactory<Vector3>.ItemRotationProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeFactory<Vector3>.ItemRotationProperty.Metadata] = dataTemplate;
       // Only for GridEvaluatedPointsGroup, the transformation is edited through the rotation-only
       // template, which hides both the offset and scale editors.
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata,dataTemplate, typeof(GridEvaluatedPointsGroup), null);
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata,dataTemplate, typeof(GridEvaluatedPointsGroup), null);
 
       ValueControl.AddAssigningEditorTemplate<IMaterial<Vector3>>(resources, null, true, true);
       }
@@ -574,25 +574,25 @@ namespace BuildingDesign
       CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD17x64.CADInterop());
       CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD16.CADInterop());
 
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CuboidRoomFactory() { Description = LorsaRa.Common.Properties.Resources.Group_General });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CuboidRoomFactory() { Description = AstraSW.Common.Properties.Resources.Group_General });
 
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new LShapedRoomFactory() {  Description = LorsaRa.Common.Properties.Resources.Group_General  });
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new SlantCornerRoomFactory() { Description = LorsaRa.Common.Properties.Resources.Group_General });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new LShapedRoomFactory() {  Description = AstraSW.Common.Properties.Resources.Group_General  });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new SlantCornerRoomFactory() { Description = AstraSW.Common.Properties.Resources.Group_General });
 
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new InteractiveCuboidRoomFactory() { Description = Properties.Resources.InteractiveFactories });
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new PolygonRoomFactory() { Description = Properties.Resources.InteractiveFactories });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new InteractiveCuboidRoomFactory() { Description = Properties.Resources.InteractiveFactories });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new PolygonRoomFactory() { Description = Properties.Resources.InteractiveFactories });
 
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CADCuboidRoomFactory() { Description = Properties.Resources.CADFactories });
-      LorsaRa.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CADPolygonRoomFactory() { Description = Properties.Resources.CADFactories });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CADCuboidRoomFactory() { Description = Properties.Resources.CADFactories });
+      AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CADPolygonRoomFactory() { Description = Properties.Resources.CADFactories });
 
-      LorsaRa.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new RectangleAreaFactory() { Description = LorsaRa.Common.Properties.Resources.Group_General });
+      AstraSW.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new RectangleAreaFactory() { Description = AstraSW.Common.Properties.Resources.Group_General });
 
-      LorsaRa.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new InteractiveRectangleAreaFactory() { Description = Properties.Resources.InteractiveFactories });
-      LorsaRa.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new PolygonAreaFactory() { Description = Properties.Resources.InteractiveFactories });
-      LorsaRa.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new CADRectangleAreaFactory() { Description = Properties.Resources.CADFactories });
-      LorsaRa.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new CADPolygonAreaFactory() { Description = Properties.Resources.CADFactories });
+      AstraSW.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new InteractiveRectangleAreaFactory() { Description = Properties.Resources.InteractiveFactories });
+      AstraSW.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new PolygonAreaFactory() { Description = Properties.Resources.InteractiveFactories });
+      AstraSW.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new CADRectangleAreaFactory() { Description = Properties.Resources.CADFactories });
+      AstraSW.Common.Factories.Helper.Register<IGeometryNode<Vector3>>(new CADPolygonAreaFactory() { Description = Properties.Resources.CADFactories });
 
-      LorsaRa.Common.Factories.Helper.Register<IEvaluatedPointsGroup>(new GridEvaluatedPointsGroupFactory());
+      AstraSW.Common.Factories.Helper.Register<IEvaluatedPointsGroup>(new GridEvaluatedPointsGroupFactory());
 
       }
 
@@ -601,7 +601,7 @@ namespace BuildingDesign
       // Reading these static properties forces their declaring types to run their static
       // constructors before anything below relies on them. A null value means a static initializer
       // did not complete, so start-up stops here instead of failing later in a less obvious place.
-      if (Project.Helper.SemanticProperty == null || LorsaRa.Lighting.Scene.Nodes.Helper.IlluminatedMeshProperty == null ||  LorsaRa.Math.LinearAlgebra.Geometry.Channels.CommonChannels<Vector3>.Position == null)
+      if (Project.Helper.SemanticProperty == null || AstraSW.Lighting.Scene.Nodes.Helper.IlluminatedMeshProperty == null ||  AstraSW.Math.LinearAlgebra.Geometry.Channels.CommonChannels<Vector3>.Position == null)
         throw new InvalidOperationException("Static constructor exception");
       }
 
@@ -609,135 +609,135 @@ namespace BuildingDesign
 
     private void InitProperties()
       {
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Company.VATRegistrationNumberProperty.Metadata, false, null, "ProjectPropertiesControl");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Company.CompanyRegistrationNumberProperty.Metadata, false, null, "ProjectPropertiesControl");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Company.VATRegistrationNumberProperty.Metadata, false, null, "ProjectPropertiesControl");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Company.CompanyRegistrationNumberProperty.Metadata, false, null, "ProjectPropertiesControl");
 
 
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(ReportSettingsData.ReportCultureProperty.Metadata, false, null, null);
+      AstraSW.Common.Metadata.IsEnabled.SetValue(ReportSettingsData.ReportCultureProperty.Metadata, false, null, null);
 
-      LorsaRa.Common.WPF.Metadata.ValueConverter.SetValue(Company.AddressProperty.Metadata, Report.Helper.AddressConverter, null, "Report");
+      AstraSW.Common.WPF.Metadata.ValueConverter.SetValue(Company.AddressProperty.Metadata, Report.Helper.AddressConverter, null, "Report");
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(User.UseDeliveryAddressProperty.Metadata, false, null, "Report");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(User.DeliveryAddressProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(User.UseDeliveryAddressProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(User.DeliveryAddressProperty.Metadata, false, null, "Report");
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Project.Project.SupplierProperty.Metadata, false, null, "Report");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Project.Project.CustomerProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Project.Project.SupplierProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Project.Project.CustomerProperty.Metadata, false, null, "Report");
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Company.VATRegistrationNumberProperty.Metadata, false, null, "Report");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Company.CompanyRegistrationNumberProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Company.VATRegistrationNumberProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Company.CompanyRegistrationNumberProperty.Metadata, false, null, "Report");
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(Project.Helper.ActiveMethodsProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(Project.Helper.ActiveMethodsProperty.Metadata, false, null, "Report");
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(SceneItem.NameProperty.Metadata, false, null, "Report");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(SceneItem.DescriptionProperty.Metadata, false, null, "Report");
-
-
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(LorsaRa.Modelling.Geometry.D3.ExtrudedGeometryVector.BaseProperty.Metadata, false, null, "Report");
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[SceneNode<Vector3>.TransformationProperty.Metadata] = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationViewerTemplate")) as DataTemplate;
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationViewerTemplate")) as DataTemplate,typeof(GridEvaluatedPointsGroup), null);
-
-      LorsaRa.Common.Metadata.IsEnabled[Project.Helper.ActiveMethodsProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled.SetValue(SceneItem.NameProperty.Metadata, false, null, "Report");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(SceneItem.DescriptionProperty.Metadata, false, null, "Report");
 
 
-      LorsaRa.Common.WPF.Metadata.ValidationRule[NameDescription.NameProperty.Metadata]= StringValidationRule.NonEmptyStringValidation;
+      AstraSW.Common.Metadata.IsEnabled.SetValue(AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector.BaseProperty.Metadata, false, null, "Report");
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[SceneNode<Vector3>.TransformationProperty.Metadata] = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationViewerTemplate")) as DataTemplate;
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationViewerTemplate")) as DataTemplate,typeof(GridEvaluatedPointsGroup), null);
 
-      LorsaRa.Common.Metadata.NumberFormat[LorsaRa.Products.Helper.InputPowerProperty.Metadata] = null;
-      LorsaRa.Common.Metadata.IsEnabled[Product.ProducerProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.GroupsProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.ContainerProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.ContentProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.MemoProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.SpecificationProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.SupplierProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Item<Product>.IdProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[ItemWithNameDescription<Product>.DescriptionProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Product.AppearancesProperty.Metadata] = false;
-
-      LorsaRa.Common.Metadata.IsEnabled[LorsaRa.Lighting.Scene.Nodes.Helper.IlluminatedMeshProperty.Metadata] = false;
-
-      LorsaRa.Common.Metadata.IsReadOnly[Product.GroupsProperty.Metadata] = true;
-      LorsaRa.Common.Metadata.IsReadOnly[Product.ProducerProperty.Metadata] = true;
-      LorsaRa.Common.Metadata.IsReadOnly[Product.SupplierProperty.Metadata] = true;
-
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(BuildingDesign.Project.Helper.SceneProperty.Metadata, false, null, null);
+      AstraSW.Common.Metadata.IsEnabled[Project.Helper.ActiveMethodsProperty.Metadata] = false;
 
 
+      AstraSW.Common.WPF.Metadata.ValidationRule[NameDescription.NameProperty.Metadata]= StringValidationRule.NonEmptyStringValidation;
 
-      LorsaRa.Common.Metadata.Name.SetValue(LorsaRa.Modelling.Geometry.D3.ExtrudedGeometryVector.BaseProperty.Metadata, new ResourceValue<String>("ExtrudedGeometryVector_BaseProperty_Name"), null, null);
+      AstraSW.Common.Metadata.NumberFormat[AstraSW.Products.Helper.InputPowerProperty.Metadata] = null;
+      AstraSW.Common.Metadata.IsEnabled[Product.ProducerProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.GroupsProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.ContainerProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.ContentProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.MemoProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.SpecificationProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.SupplierProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Item<Product>.IdProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[ItemWithNameDescription<Product>.DescriptionProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Product.AppearancesProperty.Metadata] = false;
 
-      LorsaRa.Common.Metadata.IsReadOnly.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, true, typeof(Luminaire), null);
-      LorsaRa.Common.Metadata.IsReadOnly.SetValue(Product.TypeProperty.Metadata, true, typeof(Luminaire), null);
+      AstraSW.Common.Metadata.IsEnabled[AstraSW.Lighting.Scene.Nodes.Helper.IlluminatedMeshProperty.Metadata] = false;
 
-      LorsaRa.Common.Metadata.IsReadOnly.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, true, typeof(Lamp), null);
-      LorsaRa.Common.Metadata.IsReadOnly.SetValue(Product.TypeProperty.Metadata, true, typeof(Lamp), null);
+      AstraSW.Common.Metadata.IsReadOnly[Product.GroupsProperty.Metadata] = true;
+      AstraSW.Common.Metadata.IsReadOnly[Product.ProducerProperty.Metadata] = true;
+      AstraSW.Common.Metadata.IsReadOnly[Product.SupplierProperty.Metadata] = true;
 
-      LorsaRa.Common.Metadata.IsReadOnly.SetValue(Luminaire.LuminousCharacteristicProperty.Metadata, true, null, null);
-
-      LorsaRa.Common.Metadata.IsEnabled[SceneNode<Vector3>.LayerProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsEnabledProperty.Metadata] = false;
-
-      LorsaRa.Common.Metadata.IsEnabled[Project.Helper.SemanticProperty.Metadata] = false;      
-
-      LorsaRa.Common.Metadata.IsEnabled[LorsaRa.Modelling.Geometry.D3.Line.TypeProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsGeneratedProperty.Metadata] = false;
-
-      ((IMetadataKey<String, Object>)LorsaRa.Common.Metadata.Group)[SceneItem.NameProperty.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)LorsaRa.Common.Metadata.Group)[SceneItem.DescriptionProperty.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)LorsaRa.Common.Metadata.Group)[SceneNode<Vector3>.TransformationProperty.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
-
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.Cuboid>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.Cylinder>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.Rectangle>();  
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.Ellipsoid>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.Ellipse>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.ExtrudedGeometryVector>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.LShape>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.SlantCornerShape>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.PolygonMesh>();
-      DisableGeometryTransformationProperty<LorsaRa.Math.LinearAlgebra.Geometry.D3.PolylineMesh>();
-
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Rectangle>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Ellipse>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Line>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Cuboid>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Ellipsoid>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.ExtrudedGeometryVector>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Triangle>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Polygon>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Polyline>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Cylinder>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.Rectangle>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.PolylineMesh>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.PolygonMesh>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Modelling.Geometry.D3.IGeometry>();
-      DisableGeometryAndMaterialProperties<LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry>();
-
-      LorsaRa.Common.Metadata.IsEnabled[TextNode<Vector3>.MaterialProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[SceneNodeFactory<Vector3>.TemplateProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled.SetValue(BuildingDesign.Project.Helper.SceneProperty.Metadata, false, null, null);
 
 
-      LorsaRa.Common.Metadata.Quality[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = Meter;
-      LorsaRa.Common.Metadata.Quality[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = Meter;
 
-      LorsaRa.Common.Metadata.IsEnabled[IlluminationMaterial.RefractiveIndexProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[IlluminationMaterial.ShininessProperty.Metadata] = false;
+      AstraSW.Common.Metadata.Name.SetValue(AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector.BaseProperty.Metadata, new ResourceValue<String>("ExtrudedGeometryVector_BaseProperty_Name"), null, null);
 
-      LorsaRa.Common.Metadata.IsEnabled[SurfaceMaterial<Vector3>.ModeProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[SurfaceMaterial<Vector3>.WireProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[Brush.OpacityProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsReadOnly.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, true, typeof(Luminaire), null);
+      AstraSW.Common.Metadata.IsReadOnly.SetValue(Product.TypeProperty.Metadata, true, typeof(Luminaire), null);
 
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, false, null, "NewRoomWizard");
-      LorsaRa.Common.Metadata.IsEnabled.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, false, null, "NewAreaWizard");
+      AstraSW.Common.Metadata.IsReadOnly.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, true, typeof(Lamp), null);
+      AstraSW.Common.Metadata.IsReadOnly.SetValue(Product.TypeProperty.Metadata, true, typeof(Lamp), null);
+
+      AstraSW.Common.Metadata.IsReadOnly.SetValue(Luminaire.LuminousCharacteristicProperty.Metadata, true, null, null);
+
+      AstraSW.Common.Metadata.IsEnabled[SceneNode<Vector3>.LayerProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsEnabledProperty.Metadata] = false;
+
+      AstraSW.Common.Metadata.IsEnabled[Project.Helper.SemanticProperty.Metadata] = false;      
+
+      AstraSW.Common.Metadata.IsEnabled[AstraSW.Modelling.Geometry.D3.Line.TypeProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsGeneratedProperty.Metadata] = false;
+
+      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneNode<Vector3>.TransformationProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cuboid>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cylinder>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Rectangle>();  
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Ellipsoid>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Ellipse>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.ExtrudedGeometryVector>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.LShape>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.SlantCornerShape>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.PolygonMesh>();
+      DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.PolylineMesh>();
+
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Rectangle>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Ellipse>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Line>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Cuboid>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Ellipsoid>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Triangle>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Polygon>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Polyline>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Cylinder>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.Rectangle>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.PolylineMesh>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.PolygonMesh>();
+      DisableGeometryAndMaterialProperties<AstraSW.Modelling.Geometry.D3.IGeometry>();
+      DisableGeometryAndMaterialProperties<AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry>();
+
+      AstraSW.Common.Metadata.IsEnabled[TextNode<Vector3>.MaterialProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[SceneNodeFactory<Vector3>.TemplateProperty.Metadata] = false;
 
 
-      LorsaRa.Common.Metadata.UseCustomControl.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, false, null, null);
-      LorsaRa.Common.Metadata.UseCustomControl.SetValue(Product.TypeProperty.Metadata, false, null, null);
+      AstraSW.Common.Metadata.Quality[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = Meter;
+      AstraSW.Common.Metadata.Quality[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = Meter;
+
+      AstraSW.Common.Metadata.IsEnabled[IlluminationMaterial.RefractiveIndexProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[IlluminationMaterial.ShininessProperty.Metadata] = false;
+
+      AstraSW.Common.Metadata.IsEnabled[SurfaceMaterial<Vector3>.ModeProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[SurfaceMaterial<Vector3>.WireProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[Brush.OpacityProperty.Metadata] = false;
+
+      AstraSW.Common.Metadata.IsEnabled.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, false, null, "NewRoomWizard");
+      AstraSW.Common.Metadata.IsEnabled.SetValue(SceneNode<Vector3>.TransformationProperty.Metadata, false, null, "NewAreaWizard");
+
+
+      AstraSW.Common.Metadata.UseCustomControl.SetValue(ItemWithNameDescription<Product>.NameProperty.Metadata, false, null, null);
+      AstraSW.Common.Metadata.UseCustomControl.SetValue(Product.TypeProperty.Metadata, false, null, null);
 
       // A Vector3 reflectance is shown as an opaque scRGB colour, with X1, X2 and X3 as red, green
       // and blue. For example, (0.5, 0.5, 0.5) is shown as mid grey with alpha 1. Any other value
       // passes through unchanged.
-      DataTemplate colorTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<LorsaRa.UI.WPF.Colors.ColorPad>(LorsaRa.UI.WPF.Colors.ColorPad.ColorProperty, new Binding() { Converter = new DelegateConverter((v) => {
+      DataTemplate colorTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<AstraSW.UI.WPF.Colors.ColorPad>(AstraSW.UI.WPF.Colors.ColorPad.ColorProperty, new Binding() { Converter = new DelegateConverter((v) => {
         if(v is Vector3)
           {
           Vector3 vm = (Vector3)v;
@@ -745,7 +745,7 @@ namespace BuildingDesign
           }
       return v; }) });
 
-      LorsaRa.Common.WPF.Metadata.ViewerTemplate[IlluminationMaterial.ReflectanceSpectrumProperty.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.ViewerTemplate[IlluminationMaterial.ReflectanceSpectrumProperty.Metadata] = colorTemplate;
 
       DataTemplate vector3Template = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
@@ -754,75 +754,75 @@ namespace BuildingDesign
       Binding assigningBind = ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;
 
-      colorTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
       colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
       colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
      
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = colorTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = colorTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = colorTemplate;
 
       vector3Template = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
       assigningBind=ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;      
-      colorTemplate = LorsaRa.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
       
       colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
       colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
 
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Line.StartProperty.Metadata] = colorTemplate;
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[LorsaRa.Modelling.Geometry.D3.Line.EndProperty.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Metadata] = colorTemplate;
 
 
-      LorsaRa.Common.Metadata.NumberFormat[Vector3ViewModel.X1IProperty.Metadata] = Helper.NumberStringFormat;
-      LorsaRa.Common.Metadata.NumberFormat[Vector3ViewModel.X2IProperty.Metadata] = Helper.NumberStringFormat;
-      LorsaRa.Common.Metadata.NumberFormat[Vector3ViewModel.X3IProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[Vector3ViewModel.X1IProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[Vector3ViewModel.X2IProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[Vector3ViewModel.X3IProperty.Metadata] = Helper.NumberStringFormat;
 
 
       // The width axis is labelled Length and the second axis is labelled Width (for Size3, depth
       // is labelled Width), so the captions follow the room axes rather than the field names.
-      LorsaRa.Common.Metadata.Name[Size2ViewModel.WidthIProperty.Metadata] = LorsaRa.Common.Properties.Resources.Length;
-      LorsaRa.Common.Metadata.Name[Size2ViewModel.HeightIProperty.Metadata] = LorsaRa.Common.Properties.Resources.Width;
+      AstraSW.Common.Metadata.Name[Size2ViewModel.WidthIProperty.Metadata] = AstraSW.Common.Properties.Resources.Length;
+      AstraSW.Common.Metadata.Name[Size2ViewModel.HeightIProperty.Metadata] = AstraSW.Common.Properties.Resources.Width;
 
-      LorsaRa.Common.Metadata.Name[Size3ViewModel.WidthIProperty.Metadata] = LorsaRa.Common.Properties.Resources.Length;
-      LorsaRa.Common.Metadata.Name[Size3ViewModel.HeightIProperty.Metadata] = LorsaRa.Common.Properties.Resources.Height;
-      LorsaRa.Common.Metadata.Name[Size3ViewModel.DepthIProperty.Metadata] = LorsaRa.Common.Properties.Resources.Width;
+      AstraSW.Common.Metadata.Name[Size3ViewModel.WidthIProperty.Metadata] = AstraSW.Common.Properties.Resources.Length;
+      AstraSW.Common.Metadata.Name[Size3ViewModel.HeightIProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
+      AstraSW.Common.Metadata.Name[Size3ViewModel.DepthIProperty.Metadata] = AstraSW.Common.Properties.Resources.Width;
 
       // Product width and depth are renamed to Length and Width, in line with the size editors
       // above.
-      LorsaRa.Common.Metadata.Name.SetValue(LorsaRa.Products.Helper.WidthProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<String>("Length"), null, null);
-      LorsaRa.Common.Metadata.Name.SetValue(LorsaRa.Products.Helper.DepthProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<String>("Width"), null, null);
+      AstraSW.Common.Metadata.Name.SetValue(AstraSW.Products.Helper.WidthProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<String>("Length"), null, null);
+      AstraSW.Common.Metadata.Name.SetValue(AstraSW.Products.Helper.DepthProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<String>("Width"), null, null);
 
-      LorsaRa.Common.Metadata.Name.SetValue(LorsaRa.Products.Electrical.Helper.LuminousWidthProperty.Metadata, new LorsaRa.Products.Electrical.ResourceValue<String>("LuminousLength"), null, null);
-      LorsaRa.Common.Metadata.Name.SetValue(LorsaRa.Products.Electrical.Helper.LuminousDepthProperty.Metadata, new LorsaRa.Products.Electrical.ResourceValue<String>("LuminousWidth"), null, null);
-
-
-      LorsaRa.Common.Metadata.Quality[LorsaRa.Modelling.Geometry.D3.Cylinder.HeightProperty.Metadata] = Meter;
-
-      LorsaRa.Common.Metadata.Name.SetValue(SurfaceMaterial<Vector2>.FillProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<String>("Color"), null, null);
-      LorsaRa.Common.Metadata.Name.SetValue(SurfaceMaterial<Vector3>.FillProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<String>("Color"), null, null);
-
-      LorsaRa.Common.Metadata.NumberFormat[GridNodeFactory<Vector3>.DepthStepProperty.Metadata] = Helper.NumberStringFormat;
-      LorsaRa.Common.Metadata.NumberFormat[GridNodeFactory<Vector3>.WidthStepProperty.Metadata] = Helper.NumberStringFormat;
-      LorsaRa.Common.Metadata.NumberFormat[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = Helper.NumberStringFormat;
-      LorsaRa.Common.Metadata.NumberFormat[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.Name.SetValue(AstraSW.Products.Electrical.Helper.LuminousWidthProperty.Metadata, new AstraSW.Products.Electrical.ResourceValue<String>("LuminousLength"), null, null);
+      AstraSW.Common.Metadata.Name.SetValue(AstraSW.Products.Electrical.Helper.LuminousDepthProperty.Metadata, new AstraSW.Products.Electrical.ResourceValue<String>("LuminousWidth"), null, null);
 
 
-      LorsaRa.Common.Metadata.Quality[GridNodeFactory<Vector3>.DepthStepProperty.Metadata] = Meter;
-      LorsaRa.Common.Metadata.Quality[GridNodeFactory<Vector3>.WidthStepProperty.Metadata] = Meter;
+      AstraSW.Common.Metadata.Quality[AstraSW.Modelling.Geometry.D3.Cylinder.HeightProperty.Metadata] = Meter;
+
+      AstraSW.Common.Metadata.Name.SetValue(SurfaceMaterial<Vector2>.FillProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<String>("Color"), null, null);
+      AstraSW.Common.Metadata.Name.SetValue(SurfaceMaterial<Vector3>.FillProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<String>("Color"), null, null);
+
+      AstraSW.Common.Metadata.NumberFormat[GridNodeFactory<Vector3>.DepthStepProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[GridNodeFactory<Vector3>.WidthStepProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = Helper.NumberStringFormat;
+      AstraSW.Common.Metadata.NumberFormat[GridNodeOnSurfaceFactory.LeftPaddingProperty.Metadata] = Helper.NumberStringFormat;
+
+
+      AstraSW.Common.Metadata.Quality[GridNodeFactory<Vector3>.DepthStepProperty.Metadata] = Meter;
+      AstraSW.Common.Metadata.Quality[GridNodeFactory<Vector3>.WidthStepProperty.Metadata] = Meter;
 
 
       }
 
-    private static void DisableGeometryTransformationProperty<T>() where T : LorsaRa.Math.LinearAlgebra.Geometry.GeometryWithTransformation<Vector3>
+    private static void DisableGeometryTransformationProperty<T>() where T : AstraSW.Math.LinearAlgebra.Geometry.GeometryWithTransformation<Vector3>
       {
-      LorsaRa.Common.Metadata.IsEnabled[LorsaRa.Modelling.Geometry.GeometryWithTransformation<T, Vector3>.TransformationProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[AstraSW.Modelling.Geometry.GeometryWithTransformation<T, Vector3>.TransformationProperty.Metadata] = false;
       }
 
-    private static void DisableGeometryAndMaterialProperties<T>() where T : LorsaRa.Math.LinearAlgebra.Geometry.IGeometry<Vector3>
+    private static void DisableGeometryAndMaterialProperties<T>() where T : AstraSW.Math.LinearAlgebra.Geometry.IGeometry<Vector3>
       {
-      LorsaRa.Common.Metadata.IsEnabled[GeometryNode<T, Vector3>.GeometryProperty.Metadata] = false;
-      LorsaRa.Common.Metadata.IsEnabled[GeometryNode<T, Vector3>.MaterialProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[GeometryNode<T, Vector3>.GeometryProperty.Metadata] = false;
+      AstraSW.Common.Metadata.IsEnabled[GeometryNode<T, Vector3>.MaterialProperty.Metadata] = false;
       }
 
     #endregion
@@ -832,11 +832,11 @@ namespace BuildingDesign
 
     private void InitMenuGroups()
       {
-      MenuGroup.RegisterMenuGroup("File", LorsaRa.UI.WPF.Properties.Resources.File);
-      MenuGroup.RegisterMenuGroup("Edit", LorsaRa.UI.WPF.Properties.Resources.Edit);
+      MenuGroup.RegisterMenuGroup("File", AstraSW.UI.WPF.Properties.Resources.File);
+      MenuGroup.RegisterMenuGroup("Edit", AstraSW.UI.WPF.Properties.Resources.Edit);
       MenuGroup.RegisterMenuGroup("Building", Properties.Resources.Building);
       MenuGroup.RegisterMenuGroup("Display", Properties.Resources.Display);
-      MenuGroup.RegisterMenuGroup("Camera", LorsaRa.Modelling.Properties.Resources.Camera);
+      MenuGroup.RegisterMenuGroup("Camera", AstraSW.Modelling.Properties.Resources.Camera);
       MenuGroup.RegisterMenuGroup("WorkPlanes", Properties.Resources.WorkPlanes);
       MenuGroup.RegisterMenuGroup("Manipulation", Properties.Resources.Manipulation);
       MenuGroup.RegisterMenuGroup("GeneralObjects", Properties.Resources.GeneralObjects);
@@ -857,23 +857,23 @@ namespace BuildingDesign
       var wattKilo = Watt.Multiply(kilo);
 
 
-      QualifiedValueEditor.SetContextToQualities(Page, new Dictionary<LorsaRa.Common.Contexts.IContext<Guid>, IEnumerable<IQuality>>()
+      QualifiedValueEditor.SetContextToQualities(Page, new Dictionary<AstraSW.Common.Contexts.IContext<Guid>, IEnumerable<IQuality>>()
         {
-        {LorsaRa.Physics.Qualities.Quantities.PlaneAngle,angleDegree},
-        {LorsaRa.Physics.Qualities.Quantities.Length,meterMilli},
-        {LorsaRa.Physics.Qualities.Quantities.Mass,gramKilo},
-        {LorsaRa.Physics.Qualities.Quantities.ElectricCurrent,ampereKiloMilli},
-        {LorsaRa.Physics.Qualities.Quantities.Voltage,voltKilo},
-        {LorsaRa.Physics.Qualities.Quantities.Power,wattKilo}
+        {AstraSW.Physics.Qualities.Quantities.PlaneAngle,angleDegree},
+        {AstraSW.Physics.Qualities.Quantities.Length,meterMilli},
+        {AstraSW.Physics.Qualities.Quantities.Mass,gramKilo},
+        {AstraSW.Physics.Qualities.Quantities.ElectricCurrent,ampereKiloMilli},
+        {AstraSW.Physics.Qualities.Quantities.Voltage,voltKilo},
+        {AstraSW.Physics.Qualities.Quantities.Power,wattKilo}
         });
 
-      QualifiedValueEditor.SetContextToDisplayQuality(Page, new Dictionary<LorsaRa.Common.Contexts.IContext<Guid>, IQuality>()
+      QualifiedValueEditor.SetContextToDisplayQuality(Page, new Dictionary<AstraSW.Common.Contexts.IContext<Guid>, IQuality>()
         {
-        {LorsaRa.Physics.Qualities.Quantities.PlaneAngle,ArcDegree},
-        {LorsaRa.Physics.Qualities.Quantities.Mass,Kilogram},
-        {LorsaRa.Physics.Qualities.Quantities.Frequency,Hertz},
-        {LorsaRa.Physics.Qualities.Quantities.Power,Watt},
-        {LorsaRa.Physics.Qualities.Quantities.Length,Meter.Multiply(Milli)}
+        {AstraSW.Physics.Qualities.Quantities.PlaneAngle,ArcDegree},
+        {AstraSW.Physics.Qualities.Quantities.Mass,Kilogram},
+        {AstraSW.Physics.Qualities.Quantities.Frequency,Hertz},
+        {AstraSW.Physics.Qualities.Quantities.Power,Watt},
+        {AstraSW.Physics.Qualities.Quantities.Length,Meter.Multiply(Milli)}
         });
 
       }
@@ -886,18 +886,18 @@ namespace BuildingDesign
       // at MinValue+1 and MinValue+2.
       IDictionary<String, Int32> groupOrderMap = PropertiesGroupNameComparer.Instance.GroupOrderMap;
 
-      groupOrderMap[LorsaRa.Common.Properties.Resources.Group_General] = Int32.MinValue; 	
-      groupOrderMap[LorsaRa.Common.Properties.Resources.Group_Technical] = -1;
-      groupOrderMap[LorsaRa.Common.Properties.Resources.Group_Dimensions] = 4;
+      groupOrderMap[AstraSW.Common.Properties.Resources.Group_General] = Int32.MinValue; 	
+      groupOrderMap[AstraSW.Common.Properties.Resources.Group_Technical] = -1;
+      groupOrderMap[AstraSW.Common.Properties.Resources.Group_Dimensions] = 4;
       groupOrderMap[Properties.Resources.Group_Maintenance] = 5;
       groupOrderMap[Properties.Resources.Group_Design] = Int32.MaxValue;
       
-      groupOrderMap[LorsaRa.Math.Properties.Resources.Geometry] = Int32.MinValue + 1;
-      groupOrderMap[LorsaRa.Modelling.Properties.Resources.Material] = Int32.MinValue + 2;
+      groupOrderMap[AstraSW.Math.Properties.Resources.Geometry] = Int32.MinValue + 1;
+      groupOrderMap[AstraSW.Modelling.Properties.Resources.Material] = Int32.MinValue + 2;
 
       groupOrderMap[Properties.Resources.Group_Design] = 4;
-      groupOrderMap[LorsaRa.Modelling.Properties.Resources.Group_GridNodeFactoryCountProperties] = 5;
-      groupOrderMap[LorsaRa.Modelling.Properties.Resources.Group_GridNodeFactoryStepProperties] = 6;
+      groupOrderMap[AstraSW.Modelling.Properties.Resources.Group_GridNodeFactoryCountProperties] = 5;
+      groupOrderMap[AstraSW.Modelling.Properties.Resources.Group_GridNodeFactoryStepProperties] = 6;
       groupOrderMap[Properties.Resources.Group_GridNodeFactoryPadding] = 7;
       groupOrderMap[Properties.Resources.Group_Maintenance] = Int32.MaxValue;
 
@@ -912,18 +912,18 @@ namespace BuildingDesign
       propertyMap[Project.Helper.ActiveMethodsProperty.Name] = Int32.MaxValue;
       propertyMap[ItemWithNameDescription<Product>.NameProperty.Name] = Int32.MinValue;
       propertyMap[ItemWithNameDescription<Product>.DescriptionProperty.Name] = Int32.MinValue+1;
-      propertyMap[LorsaRa.Products.Helper.WidthProperty.Name] = 0;
-      propertyMap[LorsaRa.Products.Helper.DepthProperty.Name] = 1;
-      propertyMap[LorsaRa.Products.Helper.HeightProperty.Name] = 2;
-      propertyMap[LorsaRa.Products.Helper.HangingHeightProperty.Name] = Int32.MaxValue;
+      propertyMap[AstraSW.Products.Helper.WidthProperty.Name] = 0;
+      propertyMap[AstraSW.Products.Helper.DepthProperty.Name] = 1;
+      propertyMap[AstraSW.Products.Helper.HeightProperty.Name] = 2;
+      propertyMap[AstraSW.Products.Helper.HangingHeightProperty.Name] = Int32.MaxValue;
 
       propertyMap[GridNodeOnSurfaceFactory.ChildrenCountProperty.Name] = 5;
 
-      propertyMap[LorsaRa.Modelling.Geometry.D3.Line.StartProperty.Name] = 0;
-      propertyMap[LorsaRa.Modelling.Geometry.D3.Line.EndProperty.Name] = 1;
-      propertyMap[LorsaRa.Modelling.Geometry.D3.Triangle.Point1Property.Name] = 0;
-      propertyMap[LorsaRa.Modelling.Geometry.D3.Triangle.Point2Property.Name] = 1;
-      propertyMap[LorsaRa.Modelling.Geometry.D3.Triangle.Point3Property.Name] = 2;
+      propertyMap[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Name] = 0;
+      propertyMap[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Name] = 1;
+      propertyMap[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Name] = 0;
+      propertyMap[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Name] = 1;
+      propertyMap[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Name] = 2;
 
 
 
@@ -1100,72 +1100,72 @@ namespace BuildingDesign
       {
       _reportSettingsTemplate = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "ReportSettingsTemplate"));
 
-      DataTemplate printerListItemTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, new Binding("Name") { Mode = BindingMode.OneTime });
+      DataTemplate printerListItemTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<TextBlock>(TextBlock.TextProperty, new Binding("Name") { Mode = BindingMode.OneTime });
 
-      DataTemplate dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
+      DataTemplate dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
 
       dataTemplate.VisualTree.SetValue(System.Windows.Controls.Control.PaddingProperty, new Thickness(5, 2, 5, 2));
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemsSourceProperty, ReportSettingsData.AvailablePrinters);
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemTemplateProperty, printerListItemTemplate);
 
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PrinterProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PrinterProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PageSizeSelector>(PageSizeSelector.SelectedSizeProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PageSizeSelector>(PageSizeSelector.SelectedSizeProperty, ValueControl.AssigningEditorBinding);
 
-      LorsaRa.UI.WPF.Reports.PageSize[] pageSizes = new LorsaRa.UI.WPF.Reports.PageSize[]
+      AstraSW.UI.WPF.Reports.PageSize[] pageSizes = new AstraSW.UI.WPF.Reports.PageSize[]
         {
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA5),
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA4),
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA3),
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA2),
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA1),
-        new LorsaRa.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA0),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA5),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA4),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA3),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA2),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA1),
+        new AstraSW.UI.WPF.Reports.PageSize(System.Printing.PageMediaSizeName.ISOA0),
         };
       // The page sizes offered are A5 to A0, filtered by the converter against the currently
       // selected printer. The list therefore changes when the report's printer changes.
       dataTemplate.VisualTree.SetBinding(PageSizeSelector.AvailableSizesProperty, new Binding() { Source = Page.ProjectsEditor, Path = new PropertyPath("ReportPrint.Report.ReportSettings.Printer"), Mode = BindingMode.OneWay, Converter = ReportSettingsData.ReportPageSizeFilterConverter.Instance, ConverterParameter = pageSizes });
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageSizeProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageSizeProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<PageMarginEditor>(PageMarginEditor.SelectedPageMarginProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PageMarginEditor>(PageMarginEditor.SelectedPageMarginProperty, ValueControl.AssigningEditorBinding);
 
       dataTemplate.VisualTree.SetValue(PageMarginEditor.PageMarginOptionsProperty, new Tuple<Thickness, String>[]
         {
         new Tuple<Thickness, String>(new Thickness(), Properties.Resources.PageMargin_NoMargin),
-        new Tuple<Thickness, String>(LorsaRa.UI.WPF.Properties.Settings.Default.Report_PageMargin, LorsaRa.Common.Properties.Resources.Default),
-        new Tuple<Thickness, String>(LorsaRa.UI.WPF.Properties.Settings.Default.Report_PageMargin.Multiple(1.25), Properties.Resources.PageMargin_BigMargin),
+        new Tuple<Thickness, String>(AstraSW.UI.WPF.Properties.Settings.Default.Report_PageMargin, AstraSW.Common.Properties.Resources.Default),
+        new Tuple<Thickness, String>(AstraSW.UI.WPF.Properties.Settings.Default.Report_PageMargin.Multiple(1.25), Properties.Resources.PageMargin_BigMargin),
         });
 
 
       dataTemplate.VisualTree.SetValue(ItemsControl.ItemTemplateProperty, printerListItemTemplate);
       dataTemplate.VisualTree.SetValue(System.Windows.Controls.Control.PaddingProperty, new Thickness(5, 2, 5, 2));
 
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageMarginProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageMarginProperty.Metadata] = dataTemplate;
 
-      dataTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, ValueControl.AssigningEditorBinding);
 
       Dictionary<Enum, Object> valueToItem = new Dictionary<Enum, Object>();
-      valueToItem[System.Printing.PageOrientation.Landscape] = LorsaRa.UI.WPF.Properties.Resources.Orientation_Landscape;
-      valueToItem[System.Printing.PageOrientation.Portrait] = LorsaRa.UI.WPF.Properties.Resources.Orientation_Portrait;
+      valueToItem[System.Printing.PageOrientation.Landscape] = AstraSW.UI.WPF.Properties.Resources.Orientation_Landscape;
+      valueToItem[System.Printing.PageOrientation.Portrait] = AstraSW.UI.WPF.Properties.Resources.Orientation_Portrait;
 
       dataTemplate.VisualTree.SetValue(EnumEditor.ValueToItemProperty, valueToItem);
       // The predicate limits the orientation choice to Landscape and Portrait.
       dataTemplate.VisualTree.SetValue(EnumEditor.ItemPredicateProperty, new Predicate<Enum>((e) => { return e.Equals(System.Printing.PageOrientation.Landscape) || e.Equals(System.Printing.PageOrientation.Portrait); }));
 
-      LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageOrientationProperty.Metadata] = dataTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.PageOrientationProperty.Metadata] = dataTemplate;
 
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Product.ProducerProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "CompanyReportTemplate"));
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Company.ContactPersonProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "PersonReportTemplate"));
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Product.ProducerProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "CompanyReportTemplate"));
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Company.ContactPersonProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "PersonReportTemplate"));
       DataTemplate boolTemplate = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "BoolReportTemplate"));
 
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Luminaire.HasElectronicBallastProperty.Metadata] = boolTemplate;
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Room.Helper.IsMaintenanceCalculatedProperty.Metadata] = boolTemplate;
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Helper.IsDeployedByStandardProperty.Metadata] = boolTemplate;
-      LorsaRa.UI.WPF.Reports.Metadata.ReportTemplate[Room.Helper.CleannessProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "CleannessReportTemplate"));
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Luminaire.HasElectronicBallastProperty.Metadata] = boolTemplate;
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Room.Helper.IsMaintenanceCalculatedProperty.Metadata] = boolTemplate;
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Helper.IsDeployedByStandardProperty.Metadata] = boolTemplate;
+      AstraSW.UI.WPF.Reports.Metadata.ReportTemplate[Room.Helper.CleannessProperty.Metadata] = (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "CleannessReportTemplate"));
 
 
       // In reports, an observed value is shown by its name. Values that are not an
       // IEvaluatedPointValue are shown as null.
-      LorsaRa.Common.WPF.Metadata.ValueConverter.SetValue(GridEvaluatedPointsGroup.ObservedValueProperty.Metadata, new DelegateConverter((v) => { return v is IEvaluatedPointValue ? (v as IEvaluatedPointValue).Name : null; }), null, "Report");
+      AstraSW.Common.WPF.Metadata.ValueConverter.SetValue(GridEvaluatedPointsGroup.ObservedValueProperty.Metadata, new DelegateConverter((v) => { return v is IEvaluatedPointValue ? (v as IEvaluatedPointValue).Name : null; }), null, "Report");
       }
 
     /// <summary>
@@ -1176,7 +1176,7 @@ namespace BuildingDesign
     private void OnWelcomePageLoaded(object sender, RoutedEventArgs e)
       {
       Page.WelcomePage.Loaded -= OnWelcomePageLoaded;
-      LorsaRa.UI.WPF.Helper.FocusChild(Page.WelcomePage, "_createNewProjectButton");
+      AstraSW.UI.WPF.Helper.FocusChild(Page.WelcomePage, "_createNewProjectButton");
 
       // The command line is processed only when at least one plugin is enabled.
       if (PluginHost.Instance.HasEnabledPlugins)
@@ -1213,7 +1213,7 @@ namespace BuildingDesign
 
       DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
 
     static public void AddIntEditorTemplate(ResourceDictionary resources)
@@ -1241,7 +1241,7 @@ namespace BuildingDesign
 
       DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
 
-      LorsaRa.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
+      AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
 
     private void OnLogin(object sender, ExecutedRoutedEventArgs e)
@@ -1265,25 +1265,25 @@ namespace BuildingDesign
 
       IUserSettings[] defaultSupplierSettings = new IUserSettings[]
         {
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings<IMultiCulture<String>>(DeploymentManager.Instance.User.Name, "Name", null, null),
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(((Subject)DeploymentManager.Instance.User).Contacts, "Contacts",null, null),
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.UseDeliveryAddress, "UseDeliveryAddress",null, null),
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.DeliveryAddress, "DeliveryAddress",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IMultiCulture<String>>(DeploymentManager.Instance.User.Name, "Name", null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(((Subject)DeploymentManager.Instance.User).Contacts, "Contacts",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.UseDeliveryAddress, "UseDeliveryAddress",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.DeliveryAddress, "DeliveryAddress",null, null),
         };
 
       UserSettings["DefaultSupplier"] = defaultSupplierSettings;
 
       IUserSettings[] userLoginSettings = new IUserSettings[]
         {
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.UserName, "UserName",null, null),
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings(ProtectPassword(DeploymentManager.Instance.UserPassword), "UserPassword",null, null)
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.UserName, "UserName",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(ProtectPassword(DeploymentManager.Instance.UserPassword), "UserPassword",null, null)
         };
 
       UserSettings["UserLogin"] = userLoginSettings;
 
       IUserSettings[] knownPlugins = new IUserSettings[]
         {
-        LorsaRa.UI.WPF.UserSettings.Helper.ToValueUserSettings(PluginHost.Instance.LoadedPlugins.Concat(PluginHost.Instance.PluginsAvailableForDownload).Select((p) => { return p.Id; }).ToArray(),"KnownPlugins",null,null)
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(PluginHost.Instance.LoadedPlugins.Concat(PluginHost.Instance.PluginsAvailableForDownload).Select((p) => { return p.Id; }).ToArray(),"KnownPlugins",null,null)
         };
 
       UserSettings["KnownPlugins"] = knownPlugins;
@@ -1334,7 +1334,7 @@ namespace BuildingDesign
         InitReportTemplates();
         viewer.ReportCancelProgressPopup.ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "ReportCancelProgressPopupContentTemplate")) as DataTemplate;
 
-        LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.OutputColorProperty.Metadata] = ValueControl.CreateOutputColorTemplate();
+        AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[ReportSettingsData.OutputColorProperty.Metadata] = ValueControl.CreateOutputColorTemplate();
         }
       // The current document's data must be a Project. The code below dereferences it without a
       // null check.
@@ -1354,7 +1354,7 @@ namespace BuildingDesign
 
       // The viewer copies the unit and display-quality settings of the current project editor, so
       // reports use the same units as the editor.
-      LorsaRa.DesignCenter.Project.ProjectEditor pe = Page.ProjectsEditor.GetCurrentProjectEditor();
+      AstraSW.DesignCenter.Project.ProjectEditor pe = Page.ProjectsEditor.GetCurrentProjectEditor();
       var cd = QualifiedValueEditor.GetContextToDisplayQuality(pe);
       var cq = QualifiedValueEditor.GetContextToQualities(pe);
 
@@ -1393,7 +1393,7 @@ namespace BuildingDesign
 
       if (!File.Exists(manualPath))
         {
-        MessageBox.Show(LorsaRa.Common.Properties.Resources.Documents_OpenFailed);
+        MessageBox.Show(AstraSW.Common.Properties.Resources.Documents_OpenFailed);
         return;
         }
 
@@ -1412,7 +1412,7 @@ namespace BuildingDesign
       page.Unloaded -= OnPrintPreviewPageUnloaded;
 
       Report.ReportViewerEx reportViewerEx = page.Content as Report.ReportViewerEx;
-      LorsaRa.UI.WPF.Reports.Report report = reportViewerEx.ReportViewer.Report;
+      AstraSW.UI.WPF.Reports.Report report = reportViewerEx.ReportViewer.Report;
 
       reportViewerEx.ReportViewer.Report = null;
 

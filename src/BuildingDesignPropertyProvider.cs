@@ -1,19 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Modelling.Scene.Nodes.Factories;
-using LorsaRa.Common.Metadata;
-using LorsaRa.Common;
-using LorsaRa.Common.Events;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Modelling.Scene.Nodes.Factories;
+using AstraSW.Common.Metadata;
+using AstraSW.Common;
+using AstraSW.Common.Events;
 
 namespace BuildingDesign
 {
 	/// <summary>
 	/// The <see cref="AvailablePropertiesProvider"/> for this application.
 	/// </summary>
-	public class BuildingDesignPropertyProvider : LorsaRa.Common.WPF.WeakEventAvailablePropertiesProvider
+	public class BuildingDesignPropertyProvider : AstraSW.Common.WPF.WeakEventAvailablePropertiesProvider
 	{
         /// <summary>
 		/// The singleton instance.
@@ -26,17 +26,17 @@ namespace BuildingDesign
 		/// </summary>
 		public override void RegisterWeakEvent(INotifyPropertyChanged item)
 		{
-            if (item is LorsaRa.Common.Collections.DynamicProperties)
+            if (item is AstraSW.Common.Collections.DynamicProperties)
             {
-                PropertyChangedEventManager.AddListener(item as LorsaRa.Common.Collections.DynamicProperties, this, "AvailableProperties");
+                PropertyChangedEventManager.AddListener(item as AstraSW.Common.Collections.DynamicProperties, this, "AvailableProperties");
             }
 		}
 
 		public override void UnRegisterWeakEvent(INotifyPropertyChanged item)
 		{
-            if (item is LorsaRa.Common.Collections.DynamicProperties)
+            if (item is AstraSW.Common.Collections.DynamicProperties)
             {
-                PropertyChangedEventManager.RemoveListener(item as LorsaRa.Common.Collections.DynamicProperties, this, "AvailableProperties");
+                PropertyChangedEventManager.RemoveListener(item as AstraSW.Common.Collections.DynamicProperties, this, "AvailableProperties");
             }
 		}
 
@@ -44,12 +44,12 @@ namespace BuildingDesign
 		{
 			IEnumerable<IProperty> result = base.DoPropertiesOf(item);
 
-			ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> node = item as ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3>;
+			ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> node = item as ISceneNode<AstraSW.Math.LinearAlgebra.Vector3>;
 
 			if (node != null)
 			{
 				Boolean isGenerated = node.IsGenerated();
-				ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> parent = node.Parent;
+				ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> parent = node.Parent;
 				Boolean parentIsGenerated = false;
 				if (parent != null)
 				{
@@ -60,14 +60,14 @@ namespace BuildingDesign
 				{
 					// A generated node, or a child of a generated node, gets no Transformation
 					// property, so it cannot be moved on its own.
-					if (property == SceneNode<LorsaRa.Math.LinearAlgebra.Vector3>.TransformationProperty && (isGenerated || parentIsGenerated))
+					if (property == SceneNode<AstraSW.Math.LinearAlgebra.Vector3>.TransformationProperty && (isGenerated || parentIsGenerated))
 					{
 						continue;
 					}
 
 					// Under a factory node every property is shown read-only. A forced-metadata
 					// clone is changed, so the shared property's metadata stays the same.
-					if(node.Parent is SceneNodeFactory<LorsaRa.Math.LinearAlgebra.Vector3>)
+					if(node.Parent is SceneNodeFactory<AstraSW.Math.LinearAlgebra.Vector3>)
 					{
 						IProperty clone = property.CloneWithForcedMetadata();
 						clone.Metadata.IsReadOnly(true);
@@ -90,7 +90,7 @@ namespace BuildingDesign
 
 		protected override bool FireNeedDoPropertiesOf(object sender, EventArgs e)
 		{
-			return sender is LorsaRa.Common.Collections.DynamicProperties && e.PropertyName() == "AvailableProperties";
+			return sender is AstraSW.Common.Collections.DynamicProperties && e.PropertyName() == "AvailableProperties";
 		}
     }
 }

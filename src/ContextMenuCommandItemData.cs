@@ -1,6 +1,5 @@
 using System;
-using LorsaRa.UI.WPF;
-using BuildingDesign.Project.TreeView;
+using AstraSW.UI.WPF;
 using Item = BuildingDesign.Project.TreeView.Item;
 
 namespace BuildingDesign

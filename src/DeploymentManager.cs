@@ -2,26 +2,26 @@ using System;
 using System.Security;
 using System.Security.Cryptography;
 using System.Windows;
-using LorsaRa.Common;
-using LorsaRa.Common.Data.DBTableAttributes;
-using LorsaRa.Common.Events;
-using LorsaRa.Common.Exceptions;
-using LorsaRa.Common.XML;
-using LorsaRa.Data;
-using LorsaRa.Data.Query;
-using LorsaRa.Common.Encryption;
-using LorsaRa.DesignCenter;
-using LorsaRa.Physics;
-using LorsaRa.UI.WPF;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.Prices;
+using AstraSW.Common;
+using AstraSW.Common.Data.DBTableAttributes;
+using AstraSW.Common.Events;
+using AstraSW.Common.Exceptions;
+using AstraSW.Common.XML;
+using AstraSW.Data;
+using AstraSW.Data.Query;
+using AstraSW.Common.Encryption;
+using AstraSW.DesignCenter;
+using AstraSW.Physics;
+using AstraSW.UI.WPF;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Prices;
 using BuildingDesign.Plugin;
-using LorsaRa.UI.WPF.UserSettings;
+using AstraSW.UI.WPF.UserSettings;
 using System.IO;
 using System.Net;
 using System.Diagnostics;
 using System.Windows.Input;
-using LorsaRa.Products;
+using AstraSW.Products;
 using System.ComponentModel;
 using System.Xml;
 using System.Management;
@@ -108,7 +108,7 @@ namespace BuildingDesign
             get { return _userSettingsDirectory; }
         }
 
-        public LorsaRa.Common.Prices.ICurrency Currency
+        public AstraSW.Common.Prices.ICurrency Currency
         {
             get { return _pluginPriceList?.Currency; }
         }
@@ -543,7 +543,7 @@ namespace BuildingDesign
                 return value;
             }
 
-            var data = LorsaRa.Common.Encryption.Helper.Encrypt(value, Aes, Encoding.UTF8);
+            var data = AstraSW.Common.Encryption.Helper.Encrypt(value, Aes, Encoding.UTF8);
             return Convert.ToBase64String(data);
         }
 
@@ -554,7 +554,7 @@ namespace BuildingDesign
                 return value;
             }
             var valueBytes = Convert.FromBase64String(value);
-            return LorsaRa.Common.Encryption.Helper.Decrypt(valueBytes, Aes, Encoding.UTF8);
+            return AstraSW.Common.Encryption.Helper.Decrypt(valueBytes, Aes, Encoding.UTF8);
         }
         #endregion Public Task Methods
 
@@ -623,7 +623,7 @@ namespace BuildingDesign
             }
 
             var control = new UpdateControl();
-            var window = LorsaRa.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(control, Properties.Resources.UpdateHeader, null, null, null, true, 0, 0, ResizeMode.NoResize, WindowStyle.SingleBorderWindow, SizeToContent.WidthAndHeight, WindowStartupLocation.CenterScreen);
+            var window = AstraSW.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(control, Properties.Resources.UpdateHeader, null, null, null, true, 0, 0, ResizeMode.NoResize, WindowStyle.SingleBorderWindow, SizeToContent.WidthAndHeight, WindowStartupLocation.CenterScreen);
             window.SnapsToDevicePixels = true;
             window.ShowDialog();
         }
@@ -695,7 +695,7 @@ namespace BuildingDesign
                 {
                     xmlSource.FileName = localFilePath.Replace(".db", ".xml");
                     xmlSource.Reader.AddXMLBasicTypeDeserializators();
-                    LorsaRa.Common.Helper.AddXMLActivators(xmlSource.Reader);
+                    AstraSW.Common.Helper.AddXMLActivators(xmlSource.Reader);
                     xmlSource.Reader.AddListActivator<IMultiCulture<string>>();
                     xmlSource.Reader.AddArrayActivator<MultiCulture<string>>();
                     Helper.AddXMLActivators(xmlSource.Reader);
@@ -774,7 +774,7 @@ namespace BuildingDesign
                 IEnumerable<IUserSettings> userSettings;
                 if (AppInitialization<MainPage, BuildingDesignInitialization>.Instance.UserSettings.TryGetValue("KnownPlugins", out userSettings))
                 {
-                    var knownSettings = LorsaRa.UI.WPF.UserSettings.Helper.GetSettings<ValueUserSettings<string[]>>(userSettings, "KnownPlugins");
+                    var knownSettings = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<ValueUserSettings<string[]>>(userSettings, "KnownPlugins");
                     if (knownSettings != null)
                     {
                         availablePlugins = knownSettings.Value;

@@ -3,14 +3,14 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
-using LorsaRa.Common.Collections;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.WPF.Scene;
-using LorsaRa.Modelling.WPF.Scene.D3;
-using LorsaRa.UI.WPF;
+using AstraSW.Common.Collections;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.WPF.Scene;
+using AstraSW.Modelling.WPF.Scene.D3;
+using AstraSW.UI.WPF;
 using BuildingDesign.Project;
 
 namespace BuildingDesign
@@ -28,7 +28,7 @@ namespace BuildingDesign
 		{
 			return new []
 			{
-				new RoutedUICommandEx(LorsaRa.Modelling.WPF.Properties.Resources.DirectionPointRotator, null, nameof(DirectionPointRotator), GetType())
+				new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.DirectionPointRotator, null, nameof(DirectionPointRotator), GetType())
 			};
 		}
 
@@ -44,7 +44,7 @@ namespace BuildingDesign
 			Vector3 dir2 = direction.Normalized;
 			Vector3 sourceDirection = Vector3.E2.Negated;
 			// r1 turns the reference direction -E2 onto the cursor direction around the origin.
-			var r1 = LorsaRa.Math.LinearAlgebra.MatrixD3.Rotation(sourceDirection, dir2, Vector3.Zero);
+			var r1 = AstraSW.Math.LinearAlgebra.MatrixD3.Rotation(sourceDirection, dir2, Vector3.Zero);
 			
 			// Find axis of rotation as right vector of rotated direction
 			Vector3 dir2rotated = dir2;
@@ -57,7 +57,7 @@ namespace BuildingDesign
 			
 			sourceRightAxis = r1.TransformVector(Vector3.E1);
 			
-			var rightRotation = LorsaRa.Math.LinearAlgebra.MatrixD3.Rotation(sourceRightAxis, rightAxis, Vector3.Zero);
+			var rightRotation = AstraSW.Math.LinearAlgebra.MatrixD3.Rotation(sourceRightAxis, rightAxis, Vector3.Zero);
 			r1.Append(rightRotation);
 			
 			if (_lineNode != null)
@@ -159,7 +159,7 @@ namespace BuildingDesign
 			}
 
 			// Set selected node at first position of new geometry
-			Vector3 centerOfRotation = LorsaRa.Math.LinearAlgebra.Vector3.Zero;
+			Vector3 centerOfRotation = AstraSW.Math.LinearAlgebra.Vector3.Zero;
 			if (node.GlobalTransformation != null)
 			{
 				node.GlobalTransformation.TransformPoint(ref centerOfRotation);

@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using LorsaRa.Common.Documents;
-using LorsaRa.Common.WPF;
-using LorsaRa.UI.WPF.Documents;
-using LorsaRa.UI.WPF.Reports;
-using LorsaRa.UI.WPF.Wizard;
+using AstraSW.Common.Documents;
+using AstraSW.Common.WPF;
+using AstraSW.UI.WPF.Documents;
+using AstraSW.UI.WPF.Reports;
+using AstraSW.UI.WPF.Wizard;
 using BuildingDesign.Project;
 using BuildingDesign.Properties;
 using System.IO;
-using LorsaRa.Common.IO;
+using AstraSW.Common.IO;
 using BuildingDesign.Plugin;
 
 namespace BuildingDesign
@@ -55,9 +55,9 @@ namespace BuildingDesign
 
         #region IUIDocumentFactory
 
-        public LorsaRa.UI.WPF.Reports.Report CreateReport(IUIDocument document)
+        public AstraSW.UI.WPF.Reports.Report CreateReport(IUIDocument document)
         {
-            LorsaRa.UI.WPF.Reports.Report result = new LorsaRa.UI.WPF.Reports.Report(() => ReportTemplate.Load(new LorsaRa.Common.ApplicationUriContainer(new Uri("Report/ProjectTemplate.xaml", UriKind.Relative)).Value)); 
+            AstraSW.UI.WPF.Reports.Report result = new AstraSW.UI.WPF.Reports.Report(() => ReportTemplate.Load(new AstraSW.Common.ApplicationUriContainer(new Uri("Report/ProjectTemplate.xaml", UriKind.Relative)).Value)); 
 
             result.ReportSettings = ((document.Data as BuildingDesign.Project.Project).ReportSettings);
 
@@ -66,7 +66,7 @@ namespace BuildingDesign
 
         #endregion
 
-		protected override LorsaRa.Common.Documents.IDocument DoOpen(Stream stream, ref Boolean readOnly)
+		protected override AstraSW.Common.Documents.IDocument DoOpen(Stream stream, ref Boolean readOnly)
 		{
             // Manipulators are stopped before open, save and create, because an active one can
             // keep the current document from closing.
@@ -97,7 +97,7 @@ namespace BuildingDesign
             }
         }
 
-        protected override void DoSave(LorsaRa.Common.Documents.IDocument document, string filePath)
+        protected override void DoSave(AstraSW.Common.Documents.IDocument document, string filePath)
         {
             StopManipulators();
             base.DoSave(document, filePath);
@@ -113,12 +113,12 @@ namespace BuildingDesign
 
         private void InitWriter()
         {
-            LorsaRa.Common.Helper.AddXMLSerializators(Writer);
-            LorsaRa.Common.Helper.AddXMLBasicTypeSerializators(Writer);
-            LorsaRa.Common.WPF.Helper.AddXMLSerializators(Writer);
-            LorsaRa.Math.Helper.AddXMLSerializators(Writer);
-            LorsaRa.Modelling.Helper.AddXMLSerializators(Writer);
-            LorsaRa.Products.Electrical.Helper.AddXMLSerializators(Writer);
+            AstraSW.Common.Helper.AddXMLSerializators(Writer);
+            AstraSW.Common.Helper.AddXMLBasicTypeSerializators(Writer);
+            AstraSW.Common.WPF.Helper.AddXMLSerializators(Writer);
+            AstraSW.Math.Helper.AddXMLSerializators(Writer);
+            AstraSW.Modelling.Helper.AddXMLSerializators(Writer);
+            AstraSW.Products.Electrical.Helper.AddXMLSerializators(Writer);
             Helper.AddXMLSerializators(Writer);
         }
 
@@ -127,16 +127,16 @@ namespace BuildingDesign
             // Basic type deserializators are registered first. The Project and UIDocument
             // activators are set last, so they override any earlier ones registered under the same
             // type name.
-            LorsaRa.Common.Helper.AddXMLBasicTypeDeserializators(Reader);
-            LorsaRa.Common.Helper.AddXMLActivators(Reader);
-            LorsaRa.Common.WPF.Helper.AddXMLActivators(Reader);
-            LorsaRa.Data.Helper.AddXMLActivators(Reader);
-            LorsaRa.Math.Helper.AddXMLActivators(Reader);
-            LorsaRa.Modelling.Helper.AddXMLActivators(Reader);
-            LorsaRa.Modelling.WPF.Helper.AddXMLActivators(Reader);
-			LorsaRa.Products.Helper.AddXMLActivators(Reader);
-			LorsaRa.Products.Electrical.Helper.AddXMLActivators(Reader);
-            LorsaRa.Lighting.Helper.AddXMLActivators(Reader);
+            AstraSW.Common.Helper.AddXMLBasicTypeDeserializators(Reader);
+            AstraSW.Common.Helper.AddXMLActivators(Reader);
+            AstraSW.Common.WPF.Helper.AddXMLActivators(Reader);
+            AstraSW.Data.Helper.AddXMLActivators(Reader);
+            AstraSW.Math.Helper.AddXMLActivators(Reader);
+            AstraSW.Modelling.Helper.AddXMLActivators(Reader);
+            AstraSW.Modelling.WPF.Helper.AddXMLActivators(Reader);
+			AstraSW.Products.Helper.AddXMLActivators(Reader);
+			AstraSW.Products.Electrical.Helper.AddXMLActivators(Reader);
+            AstraSW.Lighting.Helper.AddXMLActivators(Reader);
             Helper.AddXMLActivators(Reader);
             Reader.Activators[typeof(UIDocument<Project.Project>).ToString()] = new UIDocument<Project.Project>.Activator();
             Reader.Activators[typeof(Project.Project).ToString()] = new Project.Project.Activator();
@@ -154,7 +154,7 @@ namespace BuildingDesign
         {
             // The editor is reached through the application's main page, so this needs the
             // application to be initialized.
-            var docEditor = LorsaRa.UI.WPF.AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor;
+            var docEditor = AstraSW.UI.WPF.AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor;
             // Kill all manipulators
             if (docEditor.GetCurrentProjectEditor() as ProjectEditor != null)
             {

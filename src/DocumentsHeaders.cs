@@ -1,5 +1,5 @@
 using System.Windows.Controls.Primitives;
-using LorsaRa.UI.WPF.Documents;
+using AstraSW.UI.WPF.Documents;
 using System.Windows.Controls;
 using System.Windows;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LorsaRa.UI.WPF.Documents;
+using AstraSW.UI.WPF.Documents;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
@@ -17,7 +17,7 @@ namespace BuildingDesign
             base.OnApplyTemplate();
             // The header panel is taken out of the template's Grid after the template is applied.
             // This assumes its parent is a Grid.
-            TabPanel docsTabsHeaders = LorsaRa.UI.WPF.Helper.FindChild(this, "HeaderPanel") as TabPanel;
+            TabPanel docsTabsHeaders = AstraSW.UI.WPF.Helper.FindChild(this, "HeaderPanel") as TabPanel;
             // A hack for the (not so) strict WPF. (Need to be referenced)
             if (docsTabsHeaders != null)
             {

@@ -1,16 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
-using LorsaRa.Common;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Modelling;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.D3;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.XML;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Modelling;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3;
 
 namespace BuildingDesign
 {
@@ -21,10 +21,10 @@ namespace BuildingDesign
 	public class ExplodedSolidNode : SceneNode<Vector3>
 	{
 		// Properties
-		public static readonly LorsaRa.Common.PropertyDefinitions.IProperty GeometryProperty =
-			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ExplodedSolidNode>(nameof(Geometry), false, true, new LorsaRa.Math.ResourceValue<string>("Geometry"));
-		public static readonly LorsaRa.Common.PropertyDefinitions.IProperty MaterialProperty =
-			LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<ExplodedSolidNode>(nameof(Material), false, true, new LorsaRa.Modelling.ResourceValue<string>("Material"));
+		public static readonly AstraSW.Common.PropertyDefinitions.IProperty GeometryProperty =
+			AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<ExplodedSolidNode>(nameof(Geometry), false, true, new AstraSW.Math.ResourceValue<string>("Geometry"));
+		public static readonly AstraSW.Common.PropertyDefinitions.IProperty MaterialProperty =
+			AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<ExplodedSolidNode>(nameof(Material), false, true, new AstraSW.Modelling.ResourceValue<string>("Material"));
 
 		// Fields
 		private IGeometry _geometry;
@@ -100,10 +100,10 @@ namespace BuildingDesign
 				}
 				foreach (var p in (Geometry as IHaveAvailableProperties).AvailableProperties)
 				{
-					var sp = LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(GeometryProperty, p);
+					var sp = AstraSW.Common.PropertyDefinitions.Helper.SubProperty(GeometryProperty, p);
 					// Each geometry sub-property is placed in the Geometry group of the property
 					// editor.
-					Metadata.Group[sp.Metadata] = LorsaRa.Math.Properties.Resources.Geometry;
+					Metadata.Group[sp.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
 					yield return sp;
 				}
 			}
@@ -118,7 +118,7 @@ namespace BuildingDesign
 
 		protected override IBoundingRegion<Vector3> GetBoundingRegionOfThisNode()
 		{
-			return ((LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry)Geometry).BoundingRegion;
+			return ((AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry)Geometry).BoundingRegion;
 		}
 
 		protected override IBoundingSphere<Vector3> GetBoundingSphereOfThisNode()
@@ -131,9 +131,9 @@ namespace BuildingDesign
 			return (Geometry as IHaveBoundingRegion<Vector3>).BoundingBox;
 		}
 
-		protected virtual ISceneNode<Vector3> CreateSurfaceNode(LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry geometry, IMaterial<Vector3> material, int index, int count)
+		protected virtual ISceneNode<Vector3> CreateSurfaceNode(AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry geometry, IMaterial<Vector3> material, int index, int count)
 		{
-			var node = new GeometryNode<LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry>(geometry, material);
+			var node = new GeometryNode<AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry>(geometry, material);
 			node.SetIsGenerated(true);
 			// The index records the surface's position in the solid's border, which is what the
 			// material carry-over below matches on.
@@ -164,7 +164,7 @@ namespace BuildingDesign
 				var count = solid.Border.Count();
 				foreach (var s in solid.Border)
 				{
-					var geometry = (LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry)s;
+					var geometry = (AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry)s;
 
 					IMaterial<Vector3> material;
 					if (index < previousExplodedNodes.Length)
@@ -188,7 +188,7 @@ namespace BuildingDesign
 				var count = solid.Border.Count();
 				foreach (var s in solid.Border)
 				{
-					var geometry = (LorsaRa.Math.LinearAlgebra.Geometry.D3.IGeometry)s;
+					var geometry = (AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry)s;
 					// Each surface gets its own copy of the node material so editing one surface
 					// does not change the others.
 					Children.Insert(index, CreateSurfaceNode(geometry, Material.CloneOrDefault(), index, count));

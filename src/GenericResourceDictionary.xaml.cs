@@ -7,21 +7,18 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using LorsaRa.Math;
-using LorsaRa.UI.WPF;
-using LorsaRa.Modal;
-using LorsaRa.Modelling;
-using LorsaRa.Modelling.WPF.Scene;
-using LorsaRa.Data;
-using LorsaRa.Physics;
-using BuildingDesign.Data;
+using AstraSW.Math;
+using AstraSW.UI.WPF;
+using AstraSW.Modal;
+using AstraSW.Modelling;
+using AstraSW.Modelling.WPF.Scene;
+using AstraSW.Data;
+using AstraSW.Physics;
 using BuildingDesign.CAD;
-using BuildingDesign.Control;
 using BuildingDesign.Project;
-using BuildingDesign.Project.AddPage;
 using BuildingDesign.Project.ViewMode;
 using BuildingDesign.Plugin.PurchaseWizard;
-using BuildingDesign.Plugin.PurchaseWizard.PurchaseWizardData;
+using static BuildingDesign.Plugin.PurchaseWizard.PurchaseWizardData;
 
 namespace BuildingDesign
 {

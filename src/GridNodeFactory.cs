@@ -1,28 +1,28 @@
 using System;
-using LorsaRa.Common;
-using LorsaRa.Common.XML;
-using LorsaRa.Common.Metadata;
-using LorsaRa.Common.Units;
-using LorsaRa.Math;
-using LorsaRa.Physics.Qualities.SI.Base;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Nodes.Factories.D3;
+using AstraSW.Common;
+using AstraSW.Common.XML;
+using AstraSW.Common.Metadata;
+using AstraSW.Common.Units;
+using AstraSW.Math;
+using AstraSW.Physics.Qualities.SI.Base;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Scene.Nodes.Factories.D3;
 using BuildingDesign.Properties;
-using Grid = LorsaRa.Modelling.Scene.Nodes.D3.Grid;
-using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Scene.Nodes;
+using Grid = AstraSW.Modelling.Scene.Nodes.D3.Grid;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Scene.Nodes;
 using BuildingDesign.Project;
-using LorsaRa.Common.IO;
-using LorsaRa.Modelling.Scene.Helper;
-using LorsaRa.Common.Collections;
-using Helper = LorsaRa.Modelling.Scene.Nodes.Helper;
+using AstraSW.Common.IO;
+using AstraSW.Modelling.Scene.Helper;
+using AstraSW.Common.Collections;
+using Helper = AstraSW.Modelling.Scene.Nodes.Helper;
 
 namespace BuildingDesign
 {
 	/// <summary>
 	/// Creates <see cref="Grid" /> node with the Y axis position inverted.
 	/// </summary>
-	public class GridNodeFactory : LorsaRa.Modelling.Scene.Nodes.Factories.D3.GridNodeFactory
+	public class GridNodeFactory : AstraSW.Modelling.Scene.Nodes.Factories.D3.GridNodeFactory
 	{
 		/// <summary>
 		/// Creates the transformation for the grid.
@@ -40,7 +40,7 @@ namespace BuildingDesign
 		/// <summary>
 		/// A factory class for creating factory instances.
 		/// </summary>
-		public class Activator : LorsaRa.Modelling.Scene.Nodes.Factories.D3.GridNodeFactory.Activator
+		public class Activator : AstraSW.Modelling.Scene.Nodes.Factories.D3.GridNodeFactory.Activator
 		{
 			/// <summary>
 			/// Creates an instance of <see cref="GridNodeFactory" /> class and initializes it using <paramref name="data" />.

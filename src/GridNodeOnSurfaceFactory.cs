@@ -2,20 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using LorsaRa.Common;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.Factories;
-using LorsaRa.Physics.Qualities.SI;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.XML;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.Factories;
+using AstraSW.Physics.Qualities.SI;
 using BuildingDesign.Properties;
-using ModelResources = LorsaRa.Modelling.Properties.Resources;
-using PropertyHelper = LorsaRa.Common.PropertyDefinitions.Helper;
-using GeometryHelper = LorsaRa.Math.LinearAlgebra.Geometry.Helper;
+using ModelResources = AstraSW.Modelling.Properties.Resources;
+using PropertyHelper = AstraSW.Common.PropertyDefinitions.Helper;
+using GeometryHelper = AstraSW.Math.LinearAlgebra.Geometry.Helper;
 
 namespace BuildingDesign
 {
@@ -59,12 +59,12 @@ namespace BuildingDesign
 
             var surfaceNodeProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("SurfaceNode", true);
             SurfaceNodeProperty = surfaceNodeProperty;
-            Metadata.Name.SetValue(SurfaceNodeProperty.Metadata, new LorsaRa.Modelling.ResourceValue<string>("Surface"));
+            Metadata.Name.SetValue(SurfaceNodeProperty.Metadata, new AstraSW.Modelling.ResourceValue<string>("Surface"));
             Metadata.Group[SurfaceNodeProperty.Metadata] = ModelResources.Group_GridNodeFactoryProperties;
 
             var heightProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("Height", true);
             HeightProperty = heightProperty;
-            Metadata.Name.SetValue(HeightProperty.Metadata, new LorsaRa.Common.Collections.ResourceValue<string>("Height"));
+            Metadata.Name.SetValue(HeightProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<string>("Height"));
             Metadata.Group[HeightProperty.Metadata] = Resources.Group_GridNodeFactoryPadding;
             Metadata.Quality[HeightProperty.Metadata] = Base.Meter;
             

@@ -1,12 +1,12 @@
-using LorsaRa.Common;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Modelling.Geometry;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Products.Electrical.Drawings;
-using LorsaRa.Products.Electrical.Factories;
+using AstraSW.Common;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.XML;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Products.Electrical.Drawings;
+using AstraSW.Products.Electrical.Factories;
 using BuildingDesign.Room;
 using System;
 using System.Linq;
@@ -19,7 +19,7 @@ namespace BuildingDesign
         static GridNodeOnSurfaceInRoomFactory()
         {
             
-            var __propertyBuilder = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
+            var __propertyBuilder = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
             RoomProperty = __propertyBuilder;
             Metadata.Name[__propertyBuilder.Metadata] = Properties.Resources.Room;
         }
@@ -92,7 +92,7 @@ namespace BuildingDesign
             if (SurfaceNode == null)
                 return;
 
-            var r = LorsaRa.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
+            var r = AstraSW.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
             if (r != null)
                 return;
 

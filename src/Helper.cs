@@ -4,48 +4,46 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
-using BradazaSW.Analysis.Physics;
+using AstraSW.Analysis.Physics;
 using BuildingDesign.EvaluatedPoints;
-using BradazaSW.Common;
-using BradazaSW.Common.Collections;
-using BradazaSW.Common.Sequences;
-using BradazaSW.Common.XML;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Sequences;
+using AstraSW.Common.XML;
 using BuildingDesign.Plugin;
-using BuildingDesign.Project.Methods;
 using BuildingDesign.Project.ViewMode;
 using BuildingDesign.Room;
-using BradazaSW.Common.Qualities;
-using BradazaSW.DesignCenter;
-using BradazaSW.Exceptions;
-using BradazaSW.Math.Geometry;
-using BradazaSW.Math.LinearAlgebra;
-using BradazaSW.Math.LinearAlgebra.Geometry;
-using BradazaSW.Math.WPF;
-using BradazaSW.Modelling;
-using BradazaSW.Modelling.Geometry;
-using BradazaSW.Modelling.Geometry.D2;
-using BradazaSW.Modelling.Geometry.D3;
-using BradazaSW.Modelling.Scene.Cameras.D3;
-using BradazaSW.Modelling.Scene.Nodes;
-using BradazaSW.Modelling.Scene.Nodes.Factories;
-using BradazaSW.Data;
-using BradazaSW.Lighting;
-using BradazaSW.Math;
-using BradazaSW.UI.WPF;
+using AstraSW.Common.Qualities;
+using AstraSW.DesignCenter;
+using AstraSW.Exceptions;
+using AstraSW.Math.Geometry;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.WPF;
+using AstraSW.Modelling;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.Geometry.D2;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Cameras.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.Factories;
+using AstraSW.Data;
+using AstraSW.Lighting;
+using AstraSW.Math;
+using AstraSW.UI.WPF;
 using BuildingDesign.Project;
-using BradazaSW.Modelling.Scene.Materials;
-using BradazaSW.Lighting.Materials;
-using BradazaSW.Modelling.Scene.Nodes.D3;
-using BradazaSW.Modelling.Scene;
-using BuildingDesign.GeometryViewer2DControl;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Lighting.Materials;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Scene;
 using SharpDX.Direct3D9;
-using BradazaSW.Modelling.Rendering;
-using BradazaSW.Modelling.Geometry.D3.SweepEmulation;
-using BradazaSW.Modelling.Geometry.D2.BoundingGrids;
-using BradazaSW.Common.Colors;
+using AstraSW.Modelling.Rendering;
+using AstraSW.Modelling.Geometry.D3.SweepEmulation;
+using AstraSW.Modelling.Geometry.D2.BoundingGrids;
+using AstraSW.Common.Colors;
 using BuildingDesign.Report;
 using System.Windows.Threading;
-using BradazaSW.Modelling.Scene.Designs.D2;
+using AstraSW.Modelling.Scene.Designs.D2;
 using System.Windows.Media.Media3D;
 using System.Windows.Xps;
 using System.Windows.Media.Imaging;
@@ -181,7 +179,7 @@ namespace BuildingDesign
 			Metadata.IsReadOnlyValue[dp.Metadata] = false;
 			Metadata.IsReadOnlyValueAccess[dp.Metadata] = false;
 			Metadata.Name.SetValue(dp.Metadata, new ResourceValue<string>("IsDeployedByStandard"));
-			Metadata.Group[dp.Metadata] = BradazaSW.Modelling.Properties.Resources.Group_GridNodeFactoryProperties;
+			Metadata.Group[dp.Metadata] = AstraSW.Modelling.Properties.Resources.Group_GridNodeFactoryProperties;
 
 			// Uniformity is shown as a read-only value, and it is written only through
 			// SetUniformity.
@@ -231,7 +229,7 @@ namespace BuildingDesign
 			reader.Activators[typeof(ReportSettings).ToString()] = new ReportSettings.Activator();
 			reader.Activators[typeof(Item).ToString()] = new Item.Activator();
 			// Item lists need their own activator in addition to the one for Item itself.
-			BradazaSW.Common.XML.Helper.AddNotifyChangeListActivator<Item>(reader);
+			AstraSW.Common.XML.Helper.AddNotifyChangeListActivator<Item>(reader);
 			reader.Activators[typeof(User).ToString()] = new User.Activator();
 			reader.Activators[typeof(ViewMode3D).ToString()] = new ViewMode3D.Activator();
 			reader.Activators[typeof(EvaluatedPointValueMaterial).ToString()] = new EvaluatedPointValueMaterial.Activator();
@@ -240,17 +238,17 @@ namespace BuildingDesign
 			reader.Activators[typeof(Project.Project).ToString()] = new Project.Project.Activator();
 			reader.Activators[typeof(GridEvaluatedPointsGroup).ToString()] = new GridEvaluatedPointsGroup.Activator();
 			reader.Activators[typeof(EvaluatedPoint).ToString()] = new EvaluatedPoint.Activator();
-			BradazaSW.Common.XML.Helper.AddArrayActivator<ISceneNode<Vector3>>(reader);
-			BradazaSW.Common.XML.Helper.AddNotifyChangeListActivator<IPlugin>(reader);
-			BradazaSW.Common.XML.Helper.AddListActivator<string>(reader);
+			AstraSW.Common.XML.Helper.AddArrayActivator<ISceneNode<Vector3>>(reader);
+			AstraSW.Common.XML.Helper.AddNotifyChangeListActivator<IPlugin>(reader);
+			AstraSW.Common.XML.Helper.AddListActivator<string>(reader);
 			reader.Activators[typeof(UserSceneView).ToString()] = new UserSceneView.Activator();
-			BradazaSW.Common.XML.Helper.AddNotifyChangeListActivator<UserSceneView>(reader);
-			BradazaSW.Common.XML.Helper.AddEnumParser<Cleanness>(reader);
+			AstraSW.Common.XML.Helper.AddNotifyChangeListActivator<UserSceneView>(reader);
+			AstraSW.Common.XML.Helper.AddEnumParser<Cleanness>(reader);
 			reader.Activators[typeof(MethodList).ToString()] = new MethodList.Activator();
 			reader.Activators[typeof(Method).ToString()] = new Method.Activator();
 			reader.Activators[typeof(PluginList).ToString()] = new PluginList.Activator();
 			reader.Activators[typeof(ViewModeItem<Vector3>).ToString()] = new ViewModeItem<Vector3>.Activator();
-			BradazaSW.Common.XML.Helper.AddNotifyChangeListActivator<ViewModeItem<Vector3>>(reader);
+			AstraSW.Common.XML.Helper.AddNotifyChangeListActivator<ViewModeItem<Vector3>>(reader);
 			reader.Activators[typeof(AvailablePlugin).ToString()] = new AvailablePlugin.Activator();
 			reader.Activators[typeof(PluginVersion).ToString()] = new PluginVersion.Activator();
 
@@ -267,27 +265,27 @@ namespace BuildingDesign
 				// The SolidColorBrush parser rebuilds the color from its R, G, B and A attributes.
 				return new SolidColorBrush(new MediaColor { R = byte.Parse(r, localReader.Culture), G = byte.Parse(g, localReader.Culture), B = byte.Parse(b, localReader.Culture), A = byte.Parse(a, localReader.Culture) });
 			});
-			BradazaSW.Common.XML.Helper.AddArrayActivator<MultiCulture<string>>(reader);
-			BradazaSW.Common.XML.Helper.AddArrayActivator<IMultiCulture<string>>(reader);
+			AstraSW.Common.XML.Helper.AddArrayActivator<MultiCulture<string>>(reader);
+			AstraSW.Common.XML.Helper.AddArrayActivator<IMultiCulture<string>>(reader);
 			// Vector3 lists are stored as packed bytes of Vector3.ByteLenght each; the
 			// serializators below must use the same layout.
-			BradazaSW.Common.XML.Helper.AddBinaryListActivator<Vector3>(reader, (buffer, index) => Vector3.FromBytes(buffer, index), Vector3.ByteLenght);
-			BradazaSW.Common.XML.Helper.AddBinnaryChannelListActivator<Vector3, string>(reader, (buffer, index) => Vector3.FromBytes(buffer, index), Vector3.ByteLenght);
-			BradazaSW.Common.XML.Helper.AddBinaryIntListActivator(reader);
+			AstraSW.Common.XML.Helper.AddBinaryListActivator<Vector3>(reader, (buffer, index) => Vector3.FromBytes(buffer, index), Vector3.ByteLenght);
+			AstraSW.Common.XML.Helper.AddBinnaryChannelListActivator<Vector3, string>(reader, (buffer, index) => Vector3.FromBytes(buffer, index), Vector3.ByteLenght);
+			AstraSW.Common.XML.Helper.AddBinaryIntListActivator(reader);
 
 			reader.Activators[typeof(GridNodeFactory).ToString()] = new GridNodeFactory.Activator();
 		}
 
 		public static void AddXMLSerializators(IWriter writer)
 		{
-			BradazaSW.Common.XML.Helper.AddEnumXmlWriter<Cleanness>(writer);
+			AstraSW.Common.XML.Helper.AddEnumXmlWriter<Cleanness>(writer);
 			writer.Serializators[typeof(MethodList)] = new MethodList.Serializator();
 			writer.Serializators[typeof(PluginList)] = new PluginList.Serializator();
-			BradazaSW.Common.XML.Helper.AddBinaryIntListSerializator(writer);
+			AstraSW.Common.XML.Helper.AddBinaryIntListSerializator(writer);
 			// This must mirror the binary activators registered on the reader, otherwise saved
 			// lists cannot be read back.
-			BradazaSW.Common.XML.Helper.AddBinaryListSerializator<Vector3>(writer, (v, buffer) => v.GetBytes().CopyTo(buffer, 0), Vector3.ByteLenght);
-			BradazaSW.Common.XML.Helper.AddBinnaryChannelListSerializator<Vector3, string>(writer, (v, buffer) => v.GetBytes().CopyTo(buffer, 0), Vector3.ByteLenght);
+			AstraSW.Common.XML.Helper.AddBinaryListSerializator<Vector3>(writer, (v, buffer) => v.GetBytes().CopyTo(buffer, 0), Vector3.ByteLenght);
+			AstraSW.Common.XML.Helper.AddBinnaryChannelListSerializator<Vector3, string>(writer, (v, buffer) => v.GetBytes().CopyTo(buffer, 0), Vector3.ByteLenght);
 		}
 
 		/// <summary>
@@ -319,8 +317,8 @@ namespace BuildingDesign
 				window.Top = (pos.Y + 5) / ((AppInitialization)AppInitialization<MainPage, BuildingDesignInitialization>.Instance).DpiRatio;
 			}
 
-			var currentWindow = BradazaSW.UI.WPF.Helper.GetCurrentWindow();
-			var bounds = BradazaSW.UI.WPF.Helper.GetScreenBounds(currentWindow);
+			var currentWindow = AstraSW.UI.WPF.Helper.GetCurrentWindow();
+			var bounds = AstraSW.UI.WPF.Helper.GetScreenBounds(currentWindow);
 			// The size is capped at 90% of the current screen, because the window sizes to its
 			// content and cannot be resized by the user.
 			window.MaxHeight = bounds.Height * 0.9;
@@ -365,7 +363,7 @@ namespace BuildingDesign
 			// A small 5 cm cube marks the point's position.
 			var shape = new Cuboid(0.05, 0.05, 0.05);
 
-			return BradazaSW.Modelling.Scene.Nodes.Helper.Node3D(shape);
+			return AstraSW.Modelling.Scene.Nodes.Helper.Node3D(shape);
 		}
 
 		/// <summary>
@@ -388,7 +386,7 @@ namespace BuildingDesign
 					shape.Flip(); // define normal;
 				}
 
-				node = BradazaSW.Modelling.Scene.Nodes.Helper.Node3D(shape, Project.Helper.DefaultMaterial.Clone());
+				node = AstraSW.Modelling.Scene.Nodes.Helper.Node3D(shape, Project.Helper.DefaultMaterial.Clone());
 				// The cuboid is built from absolute sizes, so it is shifted back by each mirrored
 				// extent. For example, length.X1 = -2 moves the box by -2 on X1 so that it still
 				// spans from the point to point + length.
@@ -418,7 +416,7 @@ namespace BuildingDesign
 				}
 
 				var shape2 = new ExtrudedGeometryVector(shape, height);
-				node = BradazaSW.Modelling.Scene.Nodes.Helper.Node3D(shape2, Project.Helper.DefaultMaterial.Clone());
+				node = AstraSW.Modelling.Scene.Nodes.Helper.Node3D(shape2, Project.Helper.DefaultMaterial.Clone());
 				// The extruded geometry already holds its final coordinates, so no node
 				// transformation is kept before the copies are translated.
 				node.Transformation = null;

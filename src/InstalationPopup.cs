@@ -1,5 +1,5 @@
-using LorsaRa.Common.Collections;
-using LorsaRa.UI.WPF;
+using AstraSW.Common.Collections;
+using AstraSW.UI.WPF;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +23,7 @@ namespace BuildingDesign
         public InstalationPopup()
             : base()
         {
-            PlacementTarget = AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page;
+            PlacementTarget = AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page;
             Placement = PlacementMode.Center;
             Child = new ContentPresenter { ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "InstalationPopupTemplate")) as DataTemplate };
         }
@@ -61,13 +61,13 @@ namespace BuildingDesign
             instalationTask.ContinueWith((Task t) =>
             {
                 DeploymentManager.Instance.ClearTempDirectory();
-                AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = true;
+                AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = true;
                 Mouse.OverrideCursor = _cursor;
                 IsOpen = false;
                 if (InstalationCompleted != null) InstalationCompleted(this, EventArgs.Empty);
             }, ApplicationBase.MainThreadTaskScheduler);
 
-            AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = false;
+            AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = false;
             _cursor = Mouse.OverrideCursor;
             Mouse.OverrideCursor = Cursors.Wait;
             instalationTask.Start(TaskScheduler.Default);

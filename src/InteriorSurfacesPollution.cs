@@ -1,6 +1,6 @@
 using System;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Math.LinearAlgebra;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Math.LinearAlgebra;
 using BuildingDesign.Room;
 using BuildingDesign.Project;
 

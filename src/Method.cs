@@ -1,7 +1,7 @@
 using System;
-using LorsaRa.Common;
-using LorsaRa.Common.XML;
-using LorsaRa.Common.PropertyDefinitions;
+using AstraSW.Common;
+using AstraSW.Common.XML;
+using AstraSW.Common.PropertyDefinitions;
 using BuildingDesign.Plugin;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,9 +21,9 @@ namespace BuildingDesign
 
         static Method()
         {
-            IProperty property = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<Method>("Id");
+            IProperty property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<Method>("Id");
             IdProperty = property;
-            LorsaRa.Common.Metadata.Name[property.Metadata] = "Id";
+            AstraSW.Common.Metadata.Name[property.Metadata] = "Id";
         }
 
         public Method(IPlugin plugin)
@@ -47,7 +47,7 @@ namespace BuildingDesign
 
         public override IEnumerable<IProperty> AvailableProperties
         {
-            get { return LorsaRa.Common.Collections.Helper.Concat(base.AvailableProperties, IdProperty); }
+            get { return AstraSW.Common.Collections.Helper.Concat(base.AvailableProperties, IdProperty); }
         }
 
         /// <summary>

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Math;
-using LorsaRa.Math.LinearAlgebra;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Math;
+using AstraSW.Math.LinearAlgebra;
 using BuildingDesign.Project;
-using LorsaRa.Modelling.Geometry;
-using LorsaRa.Modelling.WPF.Scene;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.WPF.Scene;
 
 namespace BuildingDesign
 {
@@ -42,15 +42,15 @@ namespace BuildingDesign
 				// Each inner property is wrapped as a sub-property of the owning member so edits
 				// route back through SnapperSettings or WorkingPlaneGeometry rather than to a
 				// detached object.
-				var snapperSettingsProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettingsEditor>(nameof(SnapperSettings));
-				var workingPlaneProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettingsEditor>(nameof(WorkingPlaneGeometry));
+				var snapperSettingsProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettingsEditor>(nameof(SnapperSettings));
+				var workingPlaneProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettingsEditor>(nameof(WorkingPlaneGeometry));
 				foreach (var property in SnapperSettings.AvailableProperties)
 				{
-					yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(snapperSettingsProperty, property);
+					yield return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(snapperSettingsProperty, property);
 				}
 				foreach (var property in WorkingPlaneGeometry.AvailableProperties)
 				{
-					yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(workingPlaneProperty, property);
+					yield return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(workingPlaneProperty, property);
 				}
 			}
 		}

@@ -1,74 +1,74 @@
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
 
 namespace BuildingDesign.CAD
 {
     /// <summary>
     /// This class represents wizard data, which wreates a cuboid model based on information from CAD (any supported CAD application).
     /// </summary>
-    public class CADObjectWizardData : LorsaRa.UI.WPF.Wizard.OnePageWizardDataBase, LorsaRa.Common.PropertyDefinitions.IHaveAvailableProperties
+    public class CADObjectWizardData : AstraSW.UI.WPF.Wizard.OnePageWizardDataBase, AstraSW.Common.PropertyDefinitions.IHaveAvailableProperties
     {
         #region public static Properties
 
         /// <summary>
         /// Gets property definition for <see cref="Height" /> property.
         /// </summary>
-        public static readonly LorsaRa.Common.PropertyDefinitions.IProperty HeightProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
+        public static readonly AstraSW.Common.PropertyDefinitions.IProperty HeightProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
             "Height",
             true,
             false).AgregateMetadata(
-                (LorsaRa.Common.Metadata.Name.Set)LorsaRa.Common.Properties.Resources.Height,
-                (LorsaRa.Common.Metadata.Group.Set)LorsaRa.Math.Properties.Resources.Geometry,
-                (LorsaRa.Common.Metadata.Quality.Set)LorsaRa.Physics.Qualities.SI.Base.Meter);
+                (AstraSW.Common.Metadata.Name.Set)AstraSW.Common.Properties.Resources.Height,
+                (AstraSW.Common.Metadata.Group.Set)AstraSW.Math.Properties.Resources.Geometry,
+                (AstraSW.Common.Metadata.Quality.Set)AstraSW.Physics.Qualities.SI.Base.Meter);
 
         /// <summary>
         /// Gets property definition for <see cref="Points" /> property.
         /// </summary>
-        public static readonly LorsaRa.Common.PropertyDefinitions.IProperty PointsProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
+        public static readonly AstraSW.Common.PropertyDefinitions.IProperty PointsProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
             "Points",
             true,
             false).AgregateMetadata(
-                (LorsaRa.Common.Metadata.Name.Set)BuildingDesign.CAD.Properties.Resources.GetPointsFromCAD,
-                (LorsaRa.Common.Metadata.Group.Set)BuildingDesign.CAD.Properties.Resources.CADGroup);
+                (AstraSW.Common.Metadata.Name.Set)BuildingDesign.CAD.Properties.Resources.GetPointsFromCAD,
+                (AstraSW.Common.Metadata.Group.Set)BuildingDesign.CAD.Properties.Resources.CADGroup);
 
         /// <summary>
         /// Gets property definition for <see cref="Corners" /> property.
         /// </summary>
-        public static readonly LorsaRa.Common.PropertyDefinitions.IProperty CornersProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
+        public static readonly AstraSW.Common.PropertyDefinitions.IProperty CornersProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADObjectWizardData>(
             "Corners",
             true,
             false).AgregateMetadata(
-                (LorsaRa.Common.Metadata.Name.Set)BuildingDesign.CAD.Properties.Resources.GetCornersFromCAD,
-                (LorsaRa.Common.Metadata.Group.Set)BuildingDesign.CAD.Properties.Resources.CADGroup);
+                (AstraSW.Common.Metadata.Name.Set)BuildingDesign.CAD.Properties.Resources.GetCornersFromCAD,
+                (AstraSW.Common.Metadata.Group.Set)BuildingDesign.CAD.Properties.Resources.CADGroup);
         #endregion
         #region public Properties
 
         #region Parent
 
         /// <summary>
-        /// Gets <see cref="LorsaRa.Modelling.Scene.Nodes.ISceneNode{LorsaRa.Math.LinearAlgebra.Vector3}">ISceneNode</see> as a parent of the object being inserted.
+        /// Gets <see cref="AstraSW.Modelling.Scene.Nodes.ISceneNode{AstraSW.Math.LinearAlgebra.Vector3}">ISceneNode</see> as a parent of the object being inserted.
         /// </summary>
         /// <value>
-        /// A <see cref="LorsaRa.Modelling.Scene.Nodes.ISceneNode{LorsaRa.Math.LinearAlgebra.Vector3}">ISceneNode</see>, which will be parent for the object being inserted.
+        /// A <see cref="AstraSW.Modelling.Scene.Nodes.ISceneNode{AstraSW.Math.LinearAlgebra.Vector3}">ISceneNode</see>, which will be parent for the object being inserted.
         /// </value>
-        public LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> Parent
+        public AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> Parent
         {
             get
             {
                 return _parent;
             }
         }
-        private LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> _parent;
+        private AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> _parent;
         #endregion
         #region Object
 
         /// <summary>
-        /// Gets the <see cref="LorsaRa.Modelling.Scene.Nodes.ISceneNode{LorsaRa.Math.LinearAlgebra.Vector3}">ISceneNode</see> that represents newly created object.
+        /// Gets the <see cref="AstraSW.Modelling.Scene.Nodes.ISceneNode{AstraSW.Math.LinearAlgebra.Vector3}">ISceneNode</see> that represents newly created object.
         /// </summary>
         /// <value>
-        /// A <see cref="LorsaRa.Modelling.Scene.Nodes.ISceneNode{LorsaRa.Math.LinearAlgebra.Vector3}">ISceneNode</see> that represents newly created object.
+        /// A <see cref="AstraSW.Modelling.Scene.Nodes.ISceneNode{AstraSW.Math.LinearAlgebra.Vector3}">ISceneNode</see> that represents newly created object.
         /// </value>
-        public LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> Object
+        public AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> Object
         {
             get
             {
@@ -81,7 +81,7 @@ namespace BuildingDesign.CAD
                 SetValue("Object", _object != value, value, _object, () => _object = value);
             }
         }
-        private LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> _object;
+        private AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> _object;
         #endregion
         #region Height
 
@@ -109,12 +109,12 @@ namespace BuildingDesign.CAD
         #region Points
 
         /// <summary>
-        /// Gets or sets the base layout <see cref="LorsaRa.Math.LinearAlgebra.Geometry.D3.Polygon" /> for the <see cref="Object" />.
+        /// Gets or sets the base layout <see cref="AstraSW.Math.LinearAlgebra.Geometry.D3.Polygon" /> for the <see cref="Object" />.
         /// </summary>
         /// <value>
-        /// An <see cref="LorsaRa.Math.LinearAlgebra.Geometry.D3.Polygon" />, which represent the base layout polygon. Default value is <see langword="null" />.
+        /// An <see cref="AstraSW.Math.LinearAlgebra.Geometry.D3.Polygon" />, which represent the base layout polygon. Default value is <see langword="null" />.
         /// </value>
-        public LorsaRa.Common.Collections.INotifyChangeList<LorsaRa.Math.LinearAlgebra.Vector3> Points
+        public AstraSW.Common.Collections.INotifyChangeList<AstraSW.Math.LinearAlgebra.Vector3> Points
         {
             get
             {
@@ -127,17 +127,17 @@ namespace BuildingDesign.CAD
                 SetValue("Points", _points != value, value, _points, () => _points = value);
             }
         }
-        private LorsaRa.Common.Collections.INotifyChangeList<LorsaRa.Math.LinearAlgebra.Vector3> _points;
+        private AstraSW.Common.Collections.INotifyChangeList<AstraSW.Math.LinearAlgebra.Vector3> _points;
         #endregion
         #region Corners
 
         /// <summary>
-        /// Gets or sets two <see cref="LorsaRa.Math.LinearAlgebra.Vector3">Points</see> that represent opposite corners of the object to be inserted.
+        /// Gets or sets two <see cref="AstraSW.Math.LinearAlgebra.Vector3">Points</see> that represent opposite corners of the object to be inserted.
         /// </summary>
         /// <value>
-        /// An <see cref="System.Collections.Generic.IList{T}">IList</see> of <see cref="LorsaRa.Math.LinearAlgebra.Vector3">Points</see> that represent opposite corners of the object to be inserted.
+        /// An <see cref="System.Collections.Generic.IList{T}">IList</see> of <see cref="AstraSW.Math.LinearAlgebra.Vector3">Points</see> that represent opposite corners of the object to be inserted.
         /// </value>
-        public System.Collections.Generic.IList<LorsaRa.Math.LinearAlgebra.Vector3> Corners
+        public System.Collections.Generic.IList<AstraSW.Math.LinearAlgebra.Vector3> Corners
         {
             get
             {
@@ -155,7 +155,7 @@ namespace BuildingDesign.CAD
                 OnCornersChanged();
             }
         }
-        private System.Collections.Generic.IList<LorsaRa.Math.LinearAlgebra.Vector3> _corners;
+        private System.Collections.Generic.IList<AstraSW.Math.LinearAlgebra.Vector3> _corners;
         #endregion
 
         #region AvailableProperties
@@ -166,7 +166,7 @@ namespace BuildingDesign.CAD
         /// <value>
         /// An <see cref="System.Collections.Generic.IEnumerable{T}">IEnumerable</see> of all available properties.
         /// </value>
-        public System.Collections.Generic.IEnumerable<LorsaRa.Common.PropertyDefinitions.IProperty> AvailableProperties
+        public System.Collections.Generic.IEnumerable<AstraSW.Common.PropertyDefinitions.IProperty> AvailableProperties
 		{
 			get
 			{
@@ -223,13 +223,13 @@ namespace BuildingDesign.CAD
         /// <summary>
         /// Initializes a new instance of the <see cref="CADObjectWizardData" /> class.
         /// </summary>
-        /// <param name="parent">The <see cref="LorsaRa.Modelling.Scene.Nodes.ISceneNode{LorsaRa.Math.LinearAlgebra.Vector3}">ISceneNode</see> that will be parent of the <see cref="Object" />.</param>
+        /// <param name="parent">The <see cref="AstraSW.Modelling.Scene.Nodes.ISceneNode{AstraSW.Math.LinearAlgebra.Vector3}">ISceneNode</see> that will be parent of the <see cref="Object" />.</param>
         /// <exception cref="System.ArgumentNullException">
         /// <paramref name="parent" /> is <see langword="null" />.
         /// </exception>
-        public CADObjectWizardData(LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> parent)
+        public CADObjectWizardData(AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> parent)
         {
-            LorsaRa.Common.ValidationHelper.ValidateNonNullArgument(parent, "parent");
+            AstraSW.Common.ValidationHelper.ValidateNonNullArgument(parent, "parent");
             _parent = parent;
             // The default height of 1 meter means the first outline is extruded without the user
             // entering anything.
@@ -249,7 +249,7 @@ namespace BuildingDesign.CAD
         #region DoOnPropertyChanged
 
         /// <summary>
-        /// Raises the <see cref="LorsaRa.Common.DynamicObject.PropertyChanged" />, <see cref="LorsaRa.Common.DynamicObject.PropertyChangedEx" /> events and <see cref="LorsaRa.Common.DynamicObject.OnPropertyChanged" />.
+        /// Raises the <see cref="AstraSW.Common.DynamicObject.PropertyChanged" />, <see cref="AstraSW.Common.DynamicObject.PropertyChangedEx" /> events and <see cref="AstraSW.Common.DynamicObject.OnPropertyChanged" />.
         /// </summary>
         /// <param name="propertyName">Name of the property.</param>
         /// <param name="newValue">The new value.</param>
@@ -284,9 +284,9 @@ namespace BuildingDesign.CAD
                     MatrixD3 trans = MatrixD3.Translation(center);
                     // A clone is shifted so the list held in Points keeps the coordinates that
                     // were picked.
-                    LorsaRa.Common.Collections.INotifyChangeList<Vector3> points = LorsaRa.Common.Collections.Helper.Clone(_points) as LorsaRa.Common.Collections.INotifyChangeList<Vector3>;
+                    AstraSW.Common.Collections.INotifyChangeList<Vector3> points = AstraSW.Common.Collections.Helper.Clone(_points) as AstraSW.Common.Collections.INotifyChangeList<Vector3>;
                     points.TransformPoints(trans.Inverse);
-                    LorsaRa.Modelling.Geometry.D3.Polygon polygon = new LorsaRa.Modelling.Geometry.D3.Polygon(points);
+                    AstraSW.Modelling.Geometry.D3.Polygon polygon = new AstraSW.Modelling.Geometry.D3.Polygon(points);
                     Plane plane = polygon.Plane;
                     Vector3 normal = plane.Normal;
                     // Collinear or repeated points give no defined normal, so no object is built.
@@ -300,8 +300,8 @@ namespace BuildingDesign.CAD
                     {
                         polygon.Flip();
                     }
-                    LorsaRa.Modelling.Geometry.D3.IGeometry geometry = Height != 0 ? new LorsaRa.Modelling.Geometry.D3.ExtrudedGeometryVector(polygon, Height, false) : polygon;
-                    LorsaRa.Modelling.Scene.Nodes.D3.GeometryNode<LorsaRa.Modelling.Geometry.D3.IGeometry> node = LorsaRa.Modelling.Scene.Nodes.Helper.Node3D(geometry, LorsaRa.Common.Helper.CloneOrDefault(BuildingDesign.Project.Helper.DefaultMaterial));
+                    AstraSW.Modelling.Geometry.D3.IGeometry geometry = Height != 0 ? new AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector(polygon, Height, false) : polygon;
+                    AstraSW.Modelling.Scene.Nodes.D3.GeometryNode<AstraSW.Modelling.Geometry.D3.IGeometry> node = AstraSW.Modelling.Scene.Nodes.Helper.Node3D(geometry, AstraSW.Common.Helper.CloneOrDefault(BuildingDesign.Project.Helper.DefaultMaterial));
                     node.Name = BuildingDesign.CAD.Properties.Resources.CADObject;
                     BuildingDesign.Project.Helper.SetSemantic(node, "Object");
                     if (Parent.HasTransformation)
@@ -322,7 +322,7 @@ namespace BuildingDesign.CAD
                 }
                 case "Height":
                 {
-                    if (!LorsaRa.Common.Collections.Helper.IsNullOrEmpty(_points))
+                    if (!AstraSW.Common.Collections.Helper.IsNullOrEmpty(_points))
                     {
                         // Old and new values are both the current list, so the Points branch
                         // rebuilds with the new height. Because oldValue is not null, the previous
@@ -338,11 +338,11 @@ namespace BuildingDesign.CAD
             System.Collections.Generic.IList<Vector3> corners = Corners;
             // Exactly two opposite corners are required; any other count leaves the current object
             // as it is.
-            if (LorsaRa.Common.Collections.Helper.IsNullOrEmpty(corners) || corners.Count != 2)
+            if (AstraSW.Common.Collections.Helper.IsNullOrEmpty(corners) || corners.Count != 2)
             {
                 return;
             }
-            LorsaRa.Common.Collections.NotifyChangeList<Vector3> polyLine = new LorsaRa.Common.Collections.NotifyChangeList<Vector3>();
+            AstraSW.Common.Collections.NotifyChangeList<Vector3> polyLine = new AstraSW.Common.Collections.NotifyChangeList<Vector3>();
             polyLine.Add(corners[0]);
             // The four points make a rectangle in the plane of constant X2 taken from the first
             // corner. For example, corners (0,0,0) and (4,5,3) give (0,0,0), (4,0,0), (4,5,3),

@@ -1,5 +1,5 @@
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.UI.WPF;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.UI.WPF;
 
 namespace BuildingDesign.CAD
 {
@@ -13,7 +13,7 @@ namespace BuildingDesign.CAD
         /// <summary>
         /// Indentifies <see cref="GetCADPointsCommand" />.
         /// </summary>
-        public static readonly LorsaRa.UI.WPF.RoutedUICommandEx GetCADPointsCommand = new LorsaRa.UI.WPF.RoutedUICommandEx(BuildingDesign.CAD.Properties.Resources.GetPointsFromCAD, null, "GetCADPoints", typeof(CADPointsEditor));
+        public static readonly AstraSW.UI.WPF.RoutedUICommandEx GetCADPointsCommand = new AstraSW.UI.WPF.RoutedUICommandEx(BuildingDesign.CAD.Properties.Resources.GetPointsFromCAD, null, "GetCADPoints", typeof(CADPointsEditor));
 
         /// <summary>
         /// Identifies the CADEndCommand dependency property.
@@ -105,7 +105,7 @@ namespace BuildingDesign.CAD
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            _valueControl = this.FindChild<LorsaRa.UI.WPF.ValueControl>();
+            _valueControl = this.FindChild<AstraSW.UI.WPF.ValueControl>();
         }
         #endregion
 
@@ -178,7 +178,7 @@ namespace BuildingDesign.CAD
             {
                 // A polyline is wrapped in a change-notifying list; the two-point types are copied
                 // to an array.
-                _valueControl.Value = new LorsaRa.Common.Collections.NotifyChangeList<Vector3>(points, false);
+                _valueControl.Value = new AstraSW.Common.Collections.NotifyChangeList<Vector3>(points, false);
             }
             else
             {
@@ -193,7 +193,7 @@ namespace BuildingDesign.CAD
         /// <summary>
         /// References the value control we have found when applying template.
         /// </summary>
-        private LorsaRa.UI.WPF.ValueControl _valueControl;
+        private AstraSW.UI.WPF.ValueControl _valueControl;
         #endregion
     }
 }

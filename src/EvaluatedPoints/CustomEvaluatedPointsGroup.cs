@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using LorsaRa.Common;
-using LorsaRa.Common.XML;
-using LorsaRa.Common.Factories;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Nodes;
+using AstraSW.Common;
+using AstraSW.Common.XML;
+using AstraSW.Common.Factories;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Scene.Nodes;
 using BuildingDesign.Project;
 using BuildingDesign.Properties;
 using System.Linq;

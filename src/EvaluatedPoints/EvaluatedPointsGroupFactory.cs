@@ -1,4 +1,4 @@
-using LorsaRa.Common.Factories;
+using AstraSW.Common.Factories;
 using BuildingDesign.Properties;
 
 namespace BuildingDesign.EvaluatedPoints

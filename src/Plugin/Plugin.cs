@@ -9,7 +9,6 @@ using AstraSW.Common.Events;
 using System.IO;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Common.Reporting;
-using BuildingDesign.Commands;
 using BuildingDesign.Views;
 using AstraSW.Common.MVP.Presenters;
 using BuildingDesign.Project;

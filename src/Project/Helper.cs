@@ -5,28 +5,28 @@ namespace BuildingDesign.Project
     using System.Collections.Specialized;
     using System.ComponentModel;
     using System.Linq;
-    using LorsaRa.Common;
-    using LorsaRa.Common.Collections;
-    using LorsaRa.Common.Colors;
-    using LorsaRa.Lighting.Materials;
-    using LorsaRa.Math.LinearAlgebra;
-    using LorsaRa.Math.LinearAlgebra.Geometry;
-    using LorsaRa.Math.LinearAlgebra.Geometry.Channels;
-    using LorsaRa.Math.LinearAlgebra.Geometry.D3.Channels;
-    using LorsaRa.Modelling.Materials;
-    using LorsaRa.Modelling.Scene;
-    using LorsaRa.Modelling.Scene.Materials;
-    using LorsaRa.Modelling.Scene.Materials.D3;
-    using LorsaRa.Modelling.Scene.Nodes;
-    using LorsaRa.Modelling.Scene.Nodes.D3;
-    using LorsaRa.Modelling.Scene.Viewers;
-    using LorsaRa.Modelling.Sharpdx.Scene.Viewers;
-    using LorsaRa.Modelling.WPF.Scene.D3;
+    using AstraSW.Common;
+    using AstraSW.Common.Collections;
+    using AstraSW.Common.Colors;
+    using AstraSW.Lighting.Materials;
+    using AstraSW.Math.LinearAlgebra;
+    using AstraSW.Math.LinearAlgebra.Geometry;
+    using AstraSW.Math.LinearAlgebra.Geometry.Channels;
+    using AstraSW.Math.LinearAlgebra.Geometry.D3.Channels;
+    using AstraSW.Modelling.Materials;
+    using AstraSW.Modelling.Scene;
+    using AstraSW.Modelling.Scene.Materials;
+    using AstraSW.Modelling.Scene.Materials.D3;
+    using AstraSW.Modelling.Scene.Nodes;
+    using AstraSW.Modelling.Scene.Nodes.D3;
+    using AstraSW.Modelling.Scene.Viewers;
+    using AstraSW.Modelling.Sharpdx.Scene.Viewers;
+    using AstraSW.Modelling.WPF.Scene.D3;
     using BuildingDesign.Plugin;
     using BuildingDesign.Project.ViewMode;
-    using D2Geometry = LorsaRa.Math.LinearAlgebra.Geometry.D2;
-    using D2Materials = LorsaRa.Modelling.Scene.Materials.D2;
-    using D3Geometry = LorsaRa.Math.LinearAlgebra.Geometry.D3;
+    using D2Geometry = AstraSW.Math.LinearAlgebra.Geometry.D2;
+    using D2Materials = AstraSW.Modelling.Scene.Materials.D2;
+    using D3Geometry = AstraSW.Math.LinearAlgebra.Geometry.D3;
 
     /// <summary>
     /// Helper class for the BuildingDesign.Project.
@@ -169,7 +169,7 @@ namespace BuildingDesign.Project
 
         /// <summary>
         /// The identifier of the <see cref="SnapperSettings(Project)"/>
-        /// and <see cref="SetSnapperSettings(Project,LorsaRa.Modelling.WPF.Scene.D3.SnapperSettings)"/>
+        /// and <see cref="SetSnapperSettings(Project,AstraSW.Modelling.WPF.Scene.D3.SnapperSettings)"/>
         /// methods.
         /// </summary>
         public static readonly DynamicProperty SnapperSettingsProperty = DynamicProperty.Register<SnapperSettings>(
@@ -183,7 +183,7 @@ namespace BuildingDesign.Project
 
         /// <summary>
         /// The identifier of the <see cref="WorkingPlane(Project)"/>
-        /// and <see cref="SetWorkingPlane(Project,LorsaRa.Modelling.Scene.Nodes.WorkingPlane{Vector3})"/>
+        /// and <see cref="SetWorkingPlane(Project,AstraSW.Modelling.Scene.Nodes.WorkingPlane{Vector3})"/>
         /// methods.
         /// </summary>
         public static readonly DynamicProperty WorkingPlaneProperty = DynamicProperty.Register<WorkingPlane<Vector3>>(
@@ -428,7 +428,7 @@ namespace BuildingDesign.Project
         /// <summary>
         /// The scene view mode of the default 2D project view.
         /// </summary>
-        public static readonly SceneViewMode<Vector2> DefaultSceneViewMode2D = ((ICloneable)LorsaRa.Modelling.Scene.Helper.DefaultSceneViewMode2D).Clone() as SceneViewMode<Vector2>;
+        public static readonly SceneViewMode<Vector2> DefaultSceneViewMode2D = ((ICloneable)AstraSW.Modelling.Scene.Helper.DefaultSceneViewMode2D).Clone() as SceneViewMode<Vector2>;
 
         /// <summary>
         /// The dimensions material.
@@ -469,7 +469,7 @@ namespace BuildingDesign.Project
             // This metadata is set only once, when the type is first used. The property is shown
             // in the General group and can be read but not edited.
             Metadata.Name[ActiveMethodsProperty.Metadata] = Properties.Resources.ActiveMethods;
-            ((IMetadataKey<string, object>)Metadata.Group)[ActiveMethodsProperty.Metadata] = LorsaRa.Common.Properties.Resources.Group_General;
+            ((IMetadataKey<string, object>)Metadata.Group)[ActiveMethodsProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
             Metadata.IsReadOnlyValueAccess[ActiveMethodsProperty.Metadata] = true;
             ActiveMethodsProperty.PropertyChanged += OnActiveMethodsChanged;
             // These properties are flagged as not enabled in their metadata. Their values are

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorsaRa.Common;
+using AstraSW.Common;
 
 namespace BuildingDesign.Project
 {

@@ -1,24 +1,24 @@
 using System;
 using System.Linq;
-using LorsaRa.Common;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.XML;
-using LorsaRa.Data;
-using LorsaRa.DesignCenter.Project;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3.BVH;
-using LorsaRa.Math.LinearAlgebra.Transformation.D3;
-using LorsaRa.Modelling.Geometry.D3.WorkingPlane;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.WPF.Scene.D3;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.XML;
+using AstraSW.Data;
+using AstraSW.DesignCenter.Project;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Math.LinearAlgebra.Geometry.D3.BVH;
+using AstraSW.Math.LinearAlgebra.Transformation.D3;
+using AstraSW.Modelling.Geometry.D3.WorkingPlane;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.WPF.Scene.D3;
 using BuildingDesign.Plugin;
 using BuildingDesign.Project.ViewMode;
 
 namespace BuildingDesign.Project
 {
-    public class Project : LorsaRa.DesignCenter.Project.Project, IDeserializable
+    public class Project : AstraSW.DesignCenter.Project.Project, IDeserializable
     {
         #region Private Fields
 
@@ -44,7 +44,7 @@ namespace BuildingDesign.Project
             project.Date = DateTime.Now;
             // Cloned so edits to the project's supplier do not change the deployment's current
             // user.
-            project.Supplier = LorsaRa.Common.Helper.CloneOrDefault(DeploymentManager.Instance.User, (User)null);
+            project.Supplier = AstraSW.Common.Helper.CloneOrDefault(DeploymentManager.Instance.User, (User)null);
             (project.Supplier as Company).ContactPerson = new Person();
             project.Customer = new Company()
             {
@@ -58,7 +58,7 @@ namespace BuildingDesign.Project
             var name = new MultiCulture<string>();
             // The default name is set only for the culture active at creation time; other cultures
             // stay empty.
-            name[CultureSelector.Instance.Culture] = LorsaRa.DesignCenter.Properties.Resources.NewProject;
+            name[CultureSelector.Instance.Culture] = AstraSW.DesignCenter.Properties.Resources.NewProject;
             project.Name = name;
             project.Description = new MultiCulture<string>();
             Helper.SetScene(project, new SceneNode<Vector3>());
@@ -72,8 +72,8 @@ namespace BuildingDesign.Project
             project.ReportSettings = new Report.ReportSettings()
                 {
                     Header = Properties.Resources.Report_DefaultHeader,
-                    PageSize = LorsaRa.UI.WPF.Properties.Settings.Default.Report_PageSize,
-                    PageMargin = LorsaRa.UI.WPF.Properties.Settings.Default.Report_PageMargin,
+                    PageSize = AstraSW.UI.WPF.Properties.Settings.Default.Report_PageSize,
+                    PageMargin = AstraSW.UI.WPF.Properties.Settings.Default.Report_PageMargin,
                     PageOrientation = System.Printing.PageOrientation.Portrait,
                 };
 
@@ -91,7 +91,7 @@ namespace BuildingDesign.Project
             Helper.SetCamera(project, camera);
             Helper.SetSnapperSettings(project, new SnapperSettings());
             // Points snap every 0.05 units and angles every 15 degrees, converted to radians.
-            Helper.SetWorkingPlane(project, new LorsaRa.Modelling.Scene.Nodes.D3.WorkingPlane(new LorsaRa.Modelling.Geometry.D3.WorkingPlane.Plane() { SnapPointsStep = 0.05, AngleSnappingStep = LorsaRa.Math.AngleHelper.DegreeToRadian(15.0) }));
+            Helper.SetWorkingPlane(project, new AstraSW.Modelling.Scene.Nodes.D3.WorkingPlane(new AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane() { SnapPointsStep = 0.05, AngleSnappingStep = AstraSW.Math.AngleHelper.DegreeToRadian(15.0) }));
             Helper.SetUserSceneViews(project, new NotifyChangeList<UserSceneView>(false));
             return project;
         }
@@ -125,7 +125,7 @@ namespace BuildingDesign.Project
 
         #region Public Classes
 
-        public class Activator : LorsaRa.DesignCenter.Project.Project.Activator
+        public class Activator : AstraSW.DesignCenter.Project.Project.Activator
         {
             public override object CreateObject(IDeserializationData data)
             {

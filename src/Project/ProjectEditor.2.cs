@@ -1,11 +1,11 @@
-using LorsaRa.UI.WPF;
-using LorsaRa.Common.Collections;
+using AstraSW.UI.WPF;
+using AstraSW.Common.Collections;
 using System.Linq;
 using System.Windows;
 
 namespace BuildingDesign.Project
 {
-  public partial class ProjectEditor : LorsaRa.DesignCenter.Project.ProjectEditor, System.Windows.IWeakEventListener, LorsaRa.UI.WPF.UserSettings.IHaveUserSettings
+  public partial class ProjectEditor : AstraSW.DesignCenter.Project.ProjectEditor, System.Windows.IWeakEventListener, AstraSW.UI.WPF.UserSettings.IHaveUserSettings
   {
     #region Overrides
 
@@ -15,18 +15,18 @@ namespace BuildingDesign.Project
       
       // Parts are found by their template names. The scene editor is hosted inside the "_grid"
       // element.
-      var grid = LorsaRa.UI.WPF.Helper.FindChild(this, "_grid") as System.Windows.Controls.Grid;
+      var grid = AstraSW.UI.WPF.Helper.FindChild(this, "_grid") as System.Windows.Controls.Grid;
       grid.Children.Add(_sceneEditor);
 
-      _projectGrid = LorsaRa.UI.WPF.Helper.FindChild(this, "_projectGrid") as System.Windows.Controls.Grid;
-      _projectTreeGrid = LorsaRa.UI.WPF.Helper.FindChild(this, "_projectTreeGrid") as System.Windows.Controls.Grid;
-      _toolBarTray = LorsaRa.UI.WPF.Helper.FindChild(this, "_toolBarTray") as System.Windows.Controls.ToolBarTray;
-      _statusBar = LorsaRa.UI.WPF.Helper.FindChild(this, "_statusBar") as System.Windows.Controls.Primitives.StatusBar;
+      _projectGrid = AstraSW.UI.WPF.Helper.FindChild(this, "_projectGrid") as System.Windows.Controls.Grid;
+      _projectTreeGrid = AstraSW.UI.WPF.Helper.FindChild(this, "_projectTreeGrid") as System.Windows.Controls.Grid;
+      _toolBarTray = AstraSW.UI.WPF.Helper.FindChild(this, "_toolBarTray") as System.Windows.Controls.ToolBarTray;
+      _statusBar = AstraSW.UI.WPF.Helper.FindChild(this, "_statusBar") as System.Windows.Controls.Primitives.StatusBar;
       var cursorPosition = new System.Windows.Controls.Primitives.StatusBarItem();
-      var cursorPositionValue = new LorsaRa.UI.WPF.ValueControl { IsReadOnly = true };
+      var cursorPositionValue = new AstraSW.UI.WPF.ValueControl { IsReadOnly = true };
       // The binding is two-way so a value typed into the status bar flows back to
       // CursorPositionInWorld through the converter.
-      cursorPositionValue.SetBinding(LorsaRa.UI.WPF.ValueControl.ValueProperty, new System.Windows.Data.Binding("CursorPositionInWorld")
+      cursorPositionValue.SetBinding(AstraSW.UI.WPF.ValueControl.ValueProperty, new System.Windows.Data.Binding("CursorPositionInWorld")
       {
         Mode = System.Windows.Data.BindingMode.TwoWay,
         Source = _sceneEditor,
@@ -34,12 +34,12 @@ namespace BuildingDesign.Project
       });
       cursorPosition.Content = cursorPositionValue;
       _statusBar.Items.Add(cursorPosition);
-      _messageBlock = LorsaRa.UI.WPF.Helper.FindChild(this, "_messageBlock") as System.Windows.Controls.TextBlock;
-      _messageBorder = LorsaRa.UI.WPF.Helper.FindChild(this, "_messageBorder") as System.Windows.Controls.Border;
-      _treeView = LorsaRa.UI.WPF.Helper.FindChild(this, "_treeView") as TreeView;
+      _messageBlock = AstraSW.UI.WPF.Helper.FindChild(this, "_messageBlock") as System.Windows.Controls.TextBlock;
+      _messageBorder = AstraSW.UI.WPF.Helper.FindChild(this, "_messageBorder") as System.Windows.Controls.Border;
+      _treeView = AstraSW.UI.WPF.Helper.FindChild(this, "_treeView") as TreeView;
       _treeView.ContextMenuOpening += OnTreeViewContextMenuOpening;
       _treeView.ContextMenu = new System.Windows.Controls.ContextMenu();
-      var splitter = LorsaRa.UI.WPF.Helper.FindChild(this, "_verticalSplitter") as System.Windows.Controls.GridSplitter;
+      var splitter = AstraSW.UI.WPF.Helper.FindChild(this, "_verticalSplitter") as System.Windows.Controls.GridSplitter;
       splitter.MouseDoubleClick += OnVerticalSplitterMouseDoubleClick;
 
       // The toolbar tray and main menu are set up before the scene editor.
@@ -65,14 +65,14 @@ namespace BuildingDesign.Project
         _messageBorder.Visibility = System.Windows.Visibility.Visible;
     }
 
-    public void AddPointGroup(LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> parentNode, LorsaRa.Modelling.Scene.Nodes.IGeometryNode<LorsaRa.Math.LinearAlgebra.Vector3> surfaceNode)
+    public void AddPointGroup(AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> parentNode, AstraSW.Modelling.Scene.Nodes.IGeometryNode<AstraSW.Math.LinearAlgebra.Vector3> surfaceNode)
     {
       StopManipulators();
 
       System.Windows.Window window = BuildingDesign.Helper.CreateWindow(this,
         BuildingDesign.Properties.Resources.NewEvaluatedPointsGroup, string.Empty, true, false);
 
-      var wizard = new LorsaRa.UI.WPF.Wizard.Wizard();
+      var wizard = new AstraSW.UI.WPF.Wizard.Wizard();
       wizard.WizardControlTemplate = System.Windows.Application.Current.FindResource(BuildingDesign.Helper.DefaultWizardControlsTemplateKey) as System.Windows.Controls.ControlTemplate;
       // The third argument is 0.75 when no surface node is given and 0 otherwise.
       var wizardData = new EvaluatedPoints.Wizard.Data(parentNode, surfaceNode, surfaceNode == null ? 0.75 : 0);
@@ -121,7 +121,7 @@ namespace BuildingDesign.Project
           wizardData.RoomParent.Children.Remove(wizardData.Room);
         OnWizardFinished(wizard, false);
         // Selection falls back to the current room, then the level, then the building.
-        SelectedItem = _currentRoom ?? _currentLevel ?? _currentBuilding as LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3>;
+        SelectedItem = _currentRoom ?? _currentLevel ?? _currentBuilding as AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3>;
       }
       else
       {
@@ -182,7 +182,7 @@ namespace BuildingDesign.Project
       get { return "ProjectEditor"; }
     }
 
-    public System.Collections.Generic.IEnumerable<LorsaRa.UI.WPF.UserSettings.IUserSettings>
+    public System.Collections.Generic.IEnumerable<AstraSW.UI.WPF.UserSettings.IUserSettings>
     UserSettings
     {
       get
@@ -201,12 +201,12 @@ namespace BuildingDesign.Project
 
     public void LoadUserSettings()
     {
-      System.Collections.Generic.IEnumerable<LorsaRa.UI.WPF.UserSettings.IUserSettings> settings;
+      System.Collections.Generic.IEnumerable<AstraSW.UI.WPF.UserSettings.IUserSettings> settings;
       // Without stored settings for this Id, the toolbars get a built-in default layout: each
       // entry is a toolbar name with two position values. The grids keep their template layout.
       if (!AppInitialization.Instance.UserSettings.TryGetValue(Id, out settings))
       {
-        var tbts = new LorsaRa.UI.WPF.UserSettings.ToolBarTraySettings
+        var tbts = new AstraSW.UI.WPF.UserSettings.ToolBarTraySettings
         (
           "ToolBarTraySettings",
           new System.Tuple<string, int, int>[]
@@ -225,9 +225,9 @@ namespace BuildingDesign.Project
 
       // Entries that are missing from the stored set come back null and are skipped, leaving that
       // part as defined in the template.
-      var pgs = LorsaRa.UI.WPF.UserSettings.Helper.GetSettings<LorsaRa.UI.WPF.UserSettings.GridSettings>(settings, "ProjectGridSettings");
-      var ptgs = LorsaRa.UI.WPF.UserSettings.Helper.GetSettings<LorsaRa.UI.WPF.UserSettings.GridSettings>(settings, "ProjectTreeGridSettings");
-      var tbts = LorsaRa.UI.WPF.UserSettings.Helper.GetSettings<LorsaRa.UI.WPF.UserSettings.ToolBarTraySettings>(settings, "ToolBarTraySettings");
+      var pgs = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectGridSettings");
+      var ptgs = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectTreeGridSettings");
+      var tbts = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.ToolBarTraySettings>(settings, "ToolBarTraySettings");
 
       if (pgs != null)
         pgs.SetupGrid(_projectGrid);
@@ -243,7 +243,7 @@ namespace BuildingDesign.Project
     /// </summary>
     public void StoreUserSettings()
     {
-      LorsaRa.UI.WPF.UserSettings.Helper.StoreSettings(this);
+      AstraSW.UI.WPF.UserSettings.Helper.StoreSettings(this);
     }
 
     #endregion IHaveUserSettings implementation
@@ -254,27 +254,27 @@ namespace BuildingDesign.Project
 
     #region UserSettings
 
-    private LorsaRa.UI.WPF.UserSettings.GridSettings ProjectTreeGridSettings
+    private AstraSW.UI.WPF.UserSettings.GridSettings ProjectTreeGridSettings
     {
       get
       {
-        return LorsaRa.UI.WPF.UserSettings.GridSettings.Create(_projectTreeGrid, "ProjectTreeGridSettings");
+        return AstraSW.UI.WPF.UserSettings.GridSettings.Create(_projectTreeGrid, "ProjectTreeGridSettings");
       }
     }
 
-    private LorsaRa.UI.WPF.UserSettings.GridSettings ProjectGridSettings
+    private AstraSW.UI.WPF.UserSettings.GridSettings ProjectGridSettings
     {
       get
       {
-        return LorsaRa.UI.WPF.UserSettings.GridSettings.Create(_projectGrid, "ProjectGridSettings");
+        return AstraSW.UI.WPF.UserSettings.GridSettings.Create(_projectGrid, "ProjectGridSettings");
       }
     }
 
-    private LorsaRa.UI.WPF.UserSettings.ToolBarTraySettings ToolBarTraySettings
+    private AstraSW.UI.WPF.UserSettings.ToolBarTraySettings ToolBarTraySettings
     {
       get
       {
-        return LorsaRa.UI.WPF.UserSettings.ToolBarTraySettings.Create(_toolBarTray, "ToolBarTraySettings");
+        return AstraSW.UI.WPF.UserSettings.ToolBarTraySettings.Create(_toolBarTray, "ToolBarTraySettings");
       }
     }
     #endregion UserSettings
@@ -319,8 +319,8 @@ namespace BuildingDesign.Project
 
     #region Camera calculations
 
-    public void ZoomCamera(LorsaRa.Math.LinearAlgebra.Geometry.IBoundingBox<LorsaRa.Math.LinearAlgebra.Vector3> boundingBox,
-                           LorsaRa.Modelling.WPF.Scene.RenderWindow<LorsaRa.Math.LinearAlgebra.Vector3> renderWindow = null)
+    public void ZoomCamera(AstraSW.Math.LinearAlgebra.Geometry.IBoundingBox<AstraSW.Math.LinearAlgebra.Vector3> boundingBox,
+                           AstraSW.Modelling.WPF.Scene.RenderWindow<AstraSW.Math.LinearAlgebra.Vector3> renderWindow = null)
     {
       // The default render window is resolved before the bounding box checks.
       if (renderWindow == null)
@@ -334,7 +334,7 @@ namespace BuildingDesign.Project
 
       // Fits the box along all three axes, using the host's aspect ratio.
       renderWindow.SceneViewer.Zoom(boundingBox,
-        LorsaRa.Common.SizeModes3D.Size0 | LorsaRa.Common.SizeModes3D.Size1 | LorsaRa.Common.SizeModes3D.Size2,
+        AstraSW.Common.SizeModes3D.Size0 | AstraSW.Common.SizeModes3D.Size1 | AstraSW.Common.SizeModes3D.Size2,
         renderWindow.SceneViewerHost.AspectRatio);
       // The trackball is reset after zooming so later rotation works from the new view.
       ResetTrackball(renderWindow.SceneViewer);
@@ -377,7 +377,7 @@ namespace BuildingDesign.Project
       var project = e.OldValue as Project;
       if (project != null)
       {
-        var plugins = project.Value<LorsaRa.Common.Collections.INotifyChangeList<BuildingDesign.Plugin.IPlugin>>(Helper.ActivePluginsProperty);
+        var plugins = project.Value<AstraSW.Common.Collections.INotifyChangeList<BuildingDesign.Plugin.IPlugin>>(Helper.ActivePluginsProperty);
         System.Collections.Specialized.CollectionChangedEventManager.RemoveListener(plugins, this);
         // Sends a synthetic Remove for every active plugin of the old project, so whatever they
         // contributed is torn down. The listener is detached first so later changes to that list
@@ -393,7 +393,7 @@ namespace BuildingDesign.Project
       project = e.NewValue as Project;
       if (project != null)
       {
-        var plugins = project.Value<LorsaRa.Common.Collections.INotifyChangeList<BuildingDesign.Plugin.IPlugin>>(Helper.ActivePluginsProperty);
+        var plugins = project.Value<AstraSW.Common.Collections.INotifyChangeList<BuildingDesign.Plugin.IPlugin>>(Helper.ActivePluginsProperty);
         System.Collections.Specialized.CollectionChangedEventManager.AddListener(plugins, this);
         // Mirrors the removal above: every active plugin of the new project is reported as added,
         // starting at index 0.
@@ -471,14 +471,14 @@ namespace BuildingDesign.Project
     private void AddFileCommandBindings()
     {
       var bindings = new System.Windows.Input.CommandBindingCollection();
-      var filter = LorsaRa.UI.WPF.Documents.UIDocuments.Commands.Open |
-        LorsaRa.UI.WPF.Documents.UIDocuments.Commands.Close |
-        LorsaRa.UI.WPF.Documents.UIDocuments.Commands.Save |
-        LorsaRa.UI.WPF.Documents.UIDocuments.Commands.SaveAs |
-        LorsaRa.UI.WPF.Documents.UIDocuments.Commands.New;
-      AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.UIDocuments.RegisterCommandBindings(
+      var filter = AstraSW.UI.WPF.Documents.UIDocuments.Commands.Open |
+        AstraSW.UI.WPF.Documents.UIDocuments.Commands.Close |
+        AstraSW.UI.WPF.Documents.UIDocuments.Commands.Save |
+        AstraSW.UI.WPF.Documents.UIDocuments.Commands.SaveAs |
+        AstraSW.UI.WPF.Documents.UIDocuments.Commands.New;
+      AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.UIDocuments.RegisterCommandBindings(
                                                             filter, true, bindings);
-      AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.ReportPrint.RegisterCommandBindings(true, bindings);
+      AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.ReportPrint.RegisterCommandBindings(true, bindings);
       var bindingArr = bindings.Select(b => b as System.Windows.Input.CommandBinding).ToArray();
       // Swaps the fifth and sixth registered bindings so they appear in that order in the File
       // toolbar and menu. At least six bindings must have been registered above, or this index
@@ -489,17 +489,17 @@ namespace BuildingDesign.Project
       // button is then dropped from that toolbar only.
       var tbFile = _toolbars.FirstOrDefault(t => "File".Equals(t.Name));
       var closeButton = tbFile.Items.OfType<System.Windows.Controls.Button>().FirstOrDefault(
-        b => b.Command == LorsaRa.UI.WPF.Documents.UIDocuments.CloseCommand);
+        b => b.Command == AstraSW.UI.WPF.Documents.UIDocuments.CloseCommand);
       if (closeButton != null)
         tbFile.Items.Remove(closeButton);
       var mFile = _menuItems.FirstOrDefault(m => "File".Equals(m.Tag));
       if (mFile != null)
       {
         var recentMenu = new System.Windows.Controls.MenuItem();
-        recentMenu.Style = LorsaRa.UI.WPF.RoutedUICommandEx.MenuItemStyle;
-        recentMenu.Icon = new System.Windows.Controls.Image() { Source = LorsaRa.UI.WPF.IconProvider.Instance.GetIcon("Open"), Width = 16, Height = 16 };
-        recentMenu.Header = LorsaRa.UI.WPF.Properties.Resources.UIDocumentsRecentMenuItem_Header;
-        recentMenu.ItemsSource = AppInitialization<LorsaRa.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.UIDocuments.Recent;
+        recentMenu.Style = AstraSW.UI.WPF.RoutedUICommandEx.MenuItemStyle;
+        recentMenu.Icon = new System.Windows.Controls.Image() { Source = AstraSW.UI.WPF.IconProvider.Instance.GetIcon("Open"), Width = 16, Height = 16 };
+        recentMenu.Header = AstraSW.UI.WPF.Properties.Resources.UIDocumentsRecentMenuItem_Header;
+        recentMenu.ItemsSource = AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor.UIDocuments.Recent;
         recentMenu.ItemContainerStyle = System.Windows.Application.Current.FindResource(BuildingDesign.Helper.RecentProjectsMenuItemContainerStyleKey) as System.Windows.Style;
 
         // The Recent submenu goes at position 2 of the File menu. The separator is inserted after
@@ -512,9 +512,9 @@ namespace BuildingDesign.Project
     private void AddEditCommandBindings()
     {
       AddCommandBindings("Edit",
-        new System.Windows.Input.CommandBinding(LorsaRa.UI.WPF.CommandHelper.ClipboardCopyCommand, OnClipboardCopy, OnCanClipboardCopy),
-        new System.Windows.Input.CommandBinding(LorsaRa.UI.WPF.CommandHelper.ClipboardPasteCommand, OnClipboardPaste, OnCanClipboardPaste),
-        new System.Windows.Input.CommandBinding(LorsaRa.UI.WPF.CommandHelper.RemoveCommand, OnRemove, OnCanRemove)
+        new System.Windows.Input.CommandBinding(AstraSW.UI.WPF.CommandHelper.ClipboardCopyCommand, OnClipboardCopy, OnCanClipboardCopy),
+        new System.Windows.Input.CommandBinding(AstraSW.UI.WPF.CommandHelper.ClipboardPasteCommand, OnClipboardPaste, OnCanClipboardPaste),
+        new System.Windows.Input.CommandBinding(AstraSW.UI.WPF.CommandHelper.RemoveCommand, OnRemove, OnCanRemove)
       );
     }
 
@@ -538,12 +538,12 @@ namespace BuildingDesign.Project
         new System.Windows.Input.CommandBinding(AutoZoomCameraCommand, OnAutoZoomCamera),
         new System.Windows.Input.CommandBinding(ZoomSelectedNodesCommand, OnZoomSelectedNodesCamera, OnCanZoomSelectedNodesCamera),
         new System.Windows.Input.CommandBinding(),
-        new System.Windows.Input.CommandBinding(SetCameraViewFrontCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Front)),
-        new System.Windows.Input.CommandBinding(SetCameraViewBackCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Back)),
-        new System.Windows.Input.CommandBinding(SetCameraViewLeftCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Left)),
-        new System.Windows.Input.CommandBinding(SetCameraViewRightCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Right)),
-        new System.Windows.Input.CommandBinding(SetCameraViewTopCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Top)),
-        new System.Windows.Input.CommandBinding(SetCameraViewBottomCommand, (o, e) => SetCameraView(LorsaRa.Modelling.Scene.CameraView.Bottom))
+        new System.Windows.Input.CommandBinding(SetCameraViewFrontCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Front)),
+        new System.Windows.Input.CommandBinding(SetCameraViewBackCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Back)),
+        new System.Windows.Input.CommandBinding(SetCameraViewLeftCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Left)),
+        new System.Windows.Input.CommandBinding(SetCameraViewRightCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Right)),
+        new System.Windows.Input.CommandBinding(SetCameraViewTopCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Top)),
+        new System.Windows.Input.CommandBinding(SetCameraViewBottomCommand, (o, e) => SetCameraView(AstraSW.Modelling.Scene.CameraView.Bottom))
       );
     }
 

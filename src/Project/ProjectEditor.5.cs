@@ -63,15 +63,8 @@ using AstraSW.Lighting.WPF.Controls.Scene.D3;
 using AstraSW.Lighting.WPF.Controls.Results;
 
 using BuildingDesign.CAD;
-using BuildingDesign.Project.ModelReplacement;
-using BuildingDesign.Project.Import;
 using BuildingDesign.Room;
-using BuildingDesign.Grids;
-using BuildingDesign.Products;
-using BuildingDesign.Products.Library;
 using BuildingDesign.Report;
-using BuildingDesign.Product;
-using Reports = BuildingDesign.Project.Import.Reports;
 
 namespace BuildingDesign.Project
 {

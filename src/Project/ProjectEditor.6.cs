@@ -36,7 +36,6 @@ using AstraSW.UI.WPF.WindowHelpers;
 
 using BuildingDesign.Room;
 using BuildingDesign.Room.Wizard.Factories;
-using BuildingDesign.PropertiesControl;
 using BuildingDesign.Area;
 using BuildingDesign.Area.Wizard;
 using BuildingDesign.Area.Wizard.Factories;

@@ -2,42 +2,42 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LorsaRa.DesignCenter;
-using LorsaRa.DesignCenter.Project;
-using LorsaRa.DesignCenter.Project;
-using LorsaRa.DesignCenter.Commands;
-using LorsaRa.Common;
-using LorsaRa.Common.CAD;
-using LorsaRa.Common.CAD.Connections;
-using LorsaRa.Common.Colors;
-using LorsaRa.Math;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling;
-using LorsaRa.Modelling.Topology;
-using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.UI.WPF;
-using LorsaRa.UI.WPF.Helper;
-using LorsaRa.UI.WPF.Dialogs;
-using LorsaRa.UI.WPF.UserSettings;
-using LorsaRa.UI.WPF.UserSettings.Parameters;
-using LorsaRa.Modelling.WPF.Scene.D3;
-using LorsaRa.Modelling.WPF.Scene;
-using LorsaRa.Common.WPF.Drawing;
-using LorsaRa.Modelling.Sharpdx;
-using LorsaRa.Common.Plotting.Axes;
-using LorsaRa.Common.Plotting.Labeling;
-using LorsaRa.Lighting;
-using LorsaRa.Data.WPF.ObjectAccess;
-using LorsaRa.UI.WPF.ProgressView;
+using AstraSW.DesignCenter;
+using AstraSW.DesignCenter.Project;
+using AstraSW.DesignCenter.Project;
+using AstraSW.DesignCenter.Commands;
+using AstraSW.Common;
+using AstraSW.Common.CAD;
+using AstraSW.Common.CAD.Connections;
+using AstraSW.Common.Colors;
+using AstraSW.Math;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling;
+using AstraSW.Modelling.Topology;
+using AstraSW.Modelling.Scene;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.UI.WPF;
+using AstraSW.UI.WPF.Helper;
+using AstraSW.UI.WPF.Dialogs;
+using AstraSW.UI.WPF.UserSettings;
+using AstraSW.UI.WPF.UserSettings.Parameters;
+using AstraSW.Modelling.WPF.Scene.D3;
+using AstraSW.Modelling.WPF.Scene;
+using AstraSW.Common.WPF.Drawing;
+using AstraSW.Modelling.Sharpdx;
+using AstraSW.Common.Plotting.Axes;
+using AstraSW.Common.Plotting.Labeling;
+using AstraSW.Lighting;
+using AstraSW.Data.WPF.ObjectAccess;
+using AstraSW.UI.WPF.ProgressView;
 
 
 namespace BuildingDesign.Project
 {
-    public partial class ProjectEditor : LorsaRa.DesignCenter.Project.ProjectEditor, IWeakEventListener, IHaveUserSettings
+    public partial class ProjectEditor : AstraSW.DesignCenter.Project.ProjectEditor, IWeakEventListener, IHaveUserSettings
     {
 
-        partial class ProjectSceneEditor : LorsaRa.Modelling.WPF.Scene.D3.SceneEditor
+        partial class ProjectSceneEditor : AstraSW.Modelling.WPF.Scene.D3.SceneEditor
         {
             public ProjectSceneEditor(ProjectEditor projectEditor)
             {

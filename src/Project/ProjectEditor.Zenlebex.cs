@@ -62,11 +62,6 @@ using AstraSW.UI.WPF.UserSettings;
 using AstraSW.UI.WPF.Wizard;
 using AstraSW.UI.WPF.Wizard.FormParams;
 using AstraSW.UI.WPF.Wizard.ResultPages;
-using BuildingDesign.CustomVariables;
-using BuildingDesign.CustomVariables.Geometry;
-using BuildingDesign.CustomVariables.WPF;
-using BuildingDesign.CustomVariables.Wizard.CustomVariables;
-using DataSetsIO = BuildingDesign.Project.ProjectDataSets.IO;
 using BuildingDesignHelper = BuildingDesign.Helper;
 
 namespace BuildingDesign.Project

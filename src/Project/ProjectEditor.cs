@@ -8,55 +8,50 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using BuildingDesign.Building_;
-using BuildingDesign.Light;
-using BuildingDesign.Building_.XrefReference;
 using BuildingDesign.Room;
-using BuildingDesign.ViewModeLayers;
-using LorsaRa.Common;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.Events;
-using LorsaRa.Common.Exceptions;
-using LorsaRa.Data.WPF.Adorners;
-using LorsaRa.Install;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Converting;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.Point;
-using LorsaRa.Math.WPF;
-using LorsaRa.Modelling.Geometry;
-using LorsaRa.Modelling.Scene.CoordinatesSystem;
-using LorsaRa.Modelling.Messages;
-using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Renderers;
-using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Serialization;
-using LorsaRa.Modelling.Sharpdx.Colors;
-using LorsaRa.Modelling.Sharpdx.Renderers;
-using LorsaRa.Modelling.Sharpdx.Renderers.D2;
-using LorsaRa.Modelling.Sharpdx.Renderers.D3;
-using LorsaRa.Modelling.Sharpdx.Scene.D2.Viewers;
-using LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers;
-using LorsaRa.Modelling.Sharpdx.Shading;
-using LorsaRa.Modelling.WPF.Renderers.D3;
-using LorsaRa.Modelling.WPF.Scene;
-using LorsaRa.Modelling.WPF.Scene.D3;
-using LorsaRa.Modelling.WPF.Scene.D3.GridItems;
-using LorsaRa.Modelling.WPF.Scene.Factories;
-using LorsaRa.UI.WPF;
-using LorsaRa.UI.WPF.Wizard;
-using LorsaRa.Modelling.Rooms;
-using LorsaRa.UI.WPF.UserSettings;
-using LorsaRa.Modelling.Sharpdx.Geometry.Nodes.D3.Renderers.Unclassified;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using BuildingDesign.Light.Sensors;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Events;
+using AstraSW.Common.Exceptions;
+using AstraSW.Data.WPF.Adorners;
+using AstraSW.Install;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Converting;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.LinearAlgebra.Geometry.Point;
+using AstraSW.Math.WPF;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.Scene.CoordinatesSystem;
+using AstraSW.Modelling.Messages;
+using AstraSW.Modelling.Scene;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Renderers;
+using AstraSW.Modelling.Scene.Viewers;
+using AstraSW.Modelling.Serialization;
+using AstraSW.Modelling.Sharpdx.Colors;
+using AstraSW.Modelling.Sharpdx.Renderers;
+using AstraSW.Modelling.Sharpdx.Renderers.D2;
+using AstraSW.Modelling.Sharpdx.Renderers.D3;
+using AstraSW.Modelling.Sharpdx.Scene.D2.Viewers;
+using AstraSW.Modelling.Sharpdx.Scene.D3.Viewers;
+using AstraSW.Modelling.Sharpdx.Shading;
+using AstraSW.Modelling.WPF.Renderers.D3;
+using AstraSW.Modelling.WPF.Scene;
+using AstraSW.Modelling.WPF.Scene.D3;
+using AstraSW.Modelling.WPF.Scene.D3.GridItems;
+using AstraSW.Modelling.WPF.Scene.Factories;
+using AstraSW.UI.WPF;
+using AstraSW.UI.WPF.Wizard;
+using AstraSW.Modelling.Rooms;
+using AstraSW.UI.WPF.UserSettings;
+using AstraSW.Modelling.Sharpdx.Geometry.Nodes.D3.Renderers.Unclassified;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
 
 #endregion
 
 namespace BuildingDesign.Project
 {
-    public partial class ProjectEditor : LorsaRa.DesignCenter.Project.ProjectEditor, IWeakEventListener, IHaveUserSettings
+    public partial class ProjectEditor : AstraSW.DesignCenter.Project.ProjectEditor, IWeakEventListener, IHaveUserSettings
     {
         #region Routed Commands
 
@@ -189,37 +184,37 @@ namespace BuildingDesign.Project
         /// SetCameraViewFrontCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewFrontCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Front, null, "SetCameraViewFront", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Front, null, "SetCameraViewFront", typeof(ProjectEditor));
 
         /// <summary>
         /// SetCameraViewBackCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewBackCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Back, null, "SetCameraViewBack", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Back, null, "SetCameraViewBack", typeof(ProjectEditor));
 
         /// <summary>
         /// SetCameraViewLeftCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewLeftCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Left, null, "SetCameraViewLeft", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Left, null, "SetCameraViewLeft", typeof(ProjectEditor));
 
         /// <summary>
         /// SetCameraViewRightCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewRightCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Right, null, "SetCameraViewRight", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Right, null, "SetCameraViewRight", typeof(ProjectEditor));
 
         /// <summary>
         /// SetCameraViewTopCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewTopCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Top, null, "SetCameraViewTop", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Top, null, "SetCameraViewTop", typeof(ProjectEditor));
 
         /// <summary>
         /// SetCameraViewBottomCommand
         /// </summary>
         public static RoutedUICommandEx SetCameraViewBottomCommand =
-            new RoutedUICommandEx(LorsaRa.Modelling.Properties.Resources.CameraView_Bottom, null, "SetCameraViewBottom", typeof(ProjectEditor));
+            new RoutedUICommandEx(AstraSW.Modelling.Properties.Resources.CameraView_Bottom, null, "SetCameraViewBottom", typeof(ProjectEditor));
         #endregion
 
         #region Events
@@ -295,11 +290,11 @@ namespace BuildingDesign.Project
 
             _sceneEditor = new ProjectSceneEditor(this);
             _sceneEditor.SceneManager.SelectedNodes.CollectionChanged += OnSelectedNodesChanged;
-            _sceneViewer2D = new LorsaRa.Modelling.Sharpdx.Scene.D2.Viewers.SceneViewer(_sceneEditor.SceneViewMode2D);
+            _sceneViewer2D = new AstraSW.Modelling.Sharpdx.Scene.D2.Viewers.SceneViewer(_sceneEditor.SceneViewMode2D);
 
             // The 2D viewer gets its own 2D camera node here. The 3D viewer field is not created
             // in this constructor.
-            _sceneViewer2D.Camera = new LorsaRa.Modelling.Scene.Nodes.D2.CameraNode(0.5);
+            _sceneViewer2D.Camera = new AstraSW.Modelling.Scene.Nodes.D2.CameraNode(0.5);
 
             _selectedItems = new ObservableCollectionEx<object>();
             // SelectedItems keeps this one instance for the editor's lifetime. Its handler is
@@ -597,9 +592,9 @@ namespace BuildingDesign.Project
         /// The 3D viewer is not created in the constructor, so this field is null until it is
         /// assigned elsewhere. The 2D viewer is created in the constructor.
         /// </summary>
-        private LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers.SceneViewer _sceneViewer;
+        private AstraSW.Modelling.Sharpdx.Scene.D3.Viewers.SceneViewer _sceneViewer;
 
-        private LorsaRa.Modelling.Sharpdx.Scene.D2.Viewers.SceneViewer _sceneViewer2D;
+        private AstraSW.Modelling.Sharpdx.Scene.D2.Viewers.SceneViewer _sceneViewer2D;
 
         #endregion
     }

@@ -4,7 +4,6 @@ using AstraSW.Modelling;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Common.Events;
 using AstraSW.Modelling.Scene.Geometries;
-using BuildingDesign.CAD.Parameters;
 using System.ComponentModel;
 using AstraSW.Math.LinearAlgebra;
 using BuildingDesign.CAD;

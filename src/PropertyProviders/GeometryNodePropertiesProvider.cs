@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorsaRa.Common;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Math;
-using LorsaRa.Modelling;
-using LorsaRa.Modelling.Geometry;
-using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Modelling.Properties;
-using LorsaRa.Math.LinearAlgebra;
-using Helper = LorsaRa.Common.PropertyDefinitions.Helper;
+using AstraSW.Common;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Math;
+using AstraSW.Modelling;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Properties;
+using AstraSW.Math.LinearAlgebra;
+using Helper = AstraSW.Common.PropertyDefinitions.Helper;
 
 
 namespace BuildingDesign.PropertyProviders
@@ -45,14 +45,14 @@ namespace BuildingDesign.PropertyProviders
             var geometryProperties = geometryNode.Geometry as IHaveAvailableProperties;
             // Shape properties are offered only for nodes that are not generated. Material
             // properties below are offered either way.
-            if (geometryProperties != null && !LorsaRa.Modelling.Scene.Nodes.Helper.IsGenerated<Vector3>(geometryNode)) {
+            if (geometryProperties != null && !AstraSW.Modelling.Scene.Nodes.Helper.IsGenerated<Vector3>(geometryNode)) {
                 // The query is lazy, so each group assignment happens only as the caller
                 // enumerates the result.
                 var geometryPropertyList = from p in geometryProperties.AvailableProperties
                                            select SubProperty(p);
 
                 foreach (var p in geometryPropertyList) {
-                    Metadata.Group[p.Metadata] = LorsaRa.Math.Properties.Resources.Geometry;
+                    Metadata.Group[p.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
                     yield return p;
                 }
             }
@@ -62,7 +62,7 @@ namespace BuildingDesign.PropertyProviders
                                            select MaterialSubProperty(p);
                 
                 foreach (var p in materialPropertyList) {
-                    Metadata.Group[p.Metadata] = LorsaRa.Modelling.Properties.Resources.Material;
+                    Metadata.Group[p.Metadata] = AstraSW.Modelling.Properties.Resources.Material;
                     yield return p;
                 }
             }

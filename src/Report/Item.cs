@@ -11,7 +11,6 @@ using AstraSW.Common.Undo;
 using AstraSW.Modelling.Properties;
 using AstraSW.Math.Properties;
 using AstraSW.Common.Tasks;
-using BuildingDesign.ComponentModel;
 using AstraSW.UI.WPF.Reports;
 using AstraSW.Modelling.Scene.Nodes.Factories.D3;
 using AstraSW.Modelling.Scene.Nodes.D3;

@@ -5,8 +5,6 @@ using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Common.Undo;
 using AstraSW.Common.XML;
 using AstraSW.UI.WPF.Reports;
-using BuildingDesign.ComponentModel;
-using BuildingDesign.Scene;
 using AstraSW.Common;
 using AstraSW.Common.Tasks;
 using BuildingDesign.Properties;

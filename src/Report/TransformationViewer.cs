@@ -3,12 +3,12 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Documents;
 
-using LorsaRa.Common;
-using LorsaRa.Common.Qualities;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.WPF;
-using LorsaRa.Physics.Qualities;
-using LorsaRa.UI.WPF.Reports;
+using AstraSW.Common;
+using AstraSW.Common.Qualities;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.WPF;
+using AstraSW.Physics.Qualities;
+using AstraSW.UI.WPF.Reports;
 
 namespace BuildingDesign.Report
 {

@@ -6,7 +6,6 @@ using AstraSW.Modelling.Scene;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Physics.Qualities;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Exporters;
 
 namespace BuildingDesign.Room
 {

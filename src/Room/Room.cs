@@ -1,19 +1,19 @@
 using System;
-using LorsaRa.Data;
-using LorsaRa.Common.XML;
-using LorsaRa.Common;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-using LorsaRa.Math.LinearAlgebra.Transformations.D3;
-using LorsaRa.Math.Partitions;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes.D3;
-using LorsaRa.Lighting;
-using LorsaRa.Lighting.Materials;
-using LorsaRa.Modelling.Scene;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Materials;
+using AstraSW.Data;
+using AstraSW.Common.XML;
+using AstraSW.Common;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Math.LinearAlgebra.Transformations.D3;
+using AstraSW.Math.Partitions;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Lighting;
+using AstraSW.Lighting.Materials;
+using AstraSW.Modelling.Scene;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Materials;
 
 namespace BuildingDesign.Room
 {

@@ -3,7 +3,6 @@ namespace BuildingDesign.Viewers
 	using System;
 	using System.Collections.Generic;
 	using BuildingDesign.EvaluatedPoints;
-	using BuildingDesign.Materials;
 
 	using AstraSW.Common;
 	using AstraSW.Common.Collections;

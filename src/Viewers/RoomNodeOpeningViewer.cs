@@ -13,7 +13,6 @@ using AstraSW.Modelling.Scene;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.D3.Geometry;
 using BuildingDesign.Opening;
-using BuildingDesign.Opening.Factories;
 
 namespace BuildingDesign.Viewers
 {

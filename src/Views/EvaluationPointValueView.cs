@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Properties;
-using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Sharpdx.Scene.D3.Materials;
-using LorsaRa.Modelling.Sharpdx.Scene.Views;
-using LorsaRa.Modelling.Sharpdx.Views.Texts;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Scene.Properties;
+using AstraSW.Modelling.Scene.Viewers;
+using AstraSW.Modelling.Sharpdx.Scene.D3.Materials;
+using AstraSW.Modelling.Sharpdx.Scene.Views;
+using AstraSW.Modelling.Sharpdx.Views.Texts;
 using BuildingDesign.EvaluatedPoints;
 
 namespace BuildingDesign.Views

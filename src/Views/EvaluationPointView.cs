@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Scene.Views;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Modelling.Scene.Viewers;
+using AstraSW.Modelling.Scene.Views;
 using BuildingDesign.EvaluatedPoints;
 
 namespace BuildingDesign.Views

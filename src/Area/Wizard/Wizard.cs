@@ -1,7 +1,6 @@
 using AstraSW.Common.Events;
 using AstraSW.UI.WPF.UserSettings;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 using System;
 using System.Windows;
 using System.Windows.Controls;

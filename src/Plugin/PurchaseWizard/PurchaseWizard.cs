@@ -5,18 +5,18 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using LorsaRa.UI.WPF;
-using LorsaRa.UI.WPF.Wizard;
+using AstraSW.UI.WPF;
+using AstraSW.UI.WPF.Wizard;
 using BuildingDesign.Properties;
-using LorsaRa.Common;
-using LorsaRa.DesignCenter;
-using LorsaRa.Data.WPF;
-using LorsaRa.Common.WPF;
-using LorsaRa.Common.Contexts;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.WPF.Metadata;
-using LorsaRa.Common.Metadata;
-using LorsaRa.Data;
+using AstraSW.Common;
+using AstraSW.DesignCenter;
+using AstraSW.Data.WPF;
+using AstraSW.Common.WPF;
+using AstraSW.Common.Contexts;
+using AstraSW.Common.Collections;
+using AstraSW.Common.WPF.Metadata;
+using AstraSW.Common.Metadata;
+using AstraSW.Data;
 
 namespace BuildingDesign.Plugin.PurchaseWizard
 {
@@ -89,16 +89,16 @@ namespace BuildingDesign.Plugin.PurchaseWizard
 		{
 			static PurchasePageData()
 			{
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, EmailValidationRule.Instance, typeof(Email), "InvoicePropertiesControl");
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, StringValidationRule.NonEmptyStringValidation, typeof(CompanyRegistrationNumber), "InvoicePropertiesControl");
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, null, typeof(VATRegistrationNumber), "InvoicePropertiesControl");
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, null, typeof(WebSite), "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, EmailValidationRule.Instance, typeof(Email), "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, StringValidationRule.NonEmptyStringValidation, typeof(CompanyRegistrationNumber), "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, null, typeof(VATRegistrationNumber), "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(StringContact.ValueProperty.Metadata, null, typeof(WebSite), "InvoicePropertiesControl");
 
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(Address.CityProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(Address.StreetProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(Address.ZipCodeProperty.Metadata, StringValidationRule.NonEmptyStringValidation, null, "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(Address.CityProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(Address.StreetProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(Address.ZipCodeProperty.Metadata, StringValidationRule.NonEmptyStringValidation, null, "InvoicePropertiesControl");
 
-				LorsaRa.Common.WPF.Metadata.ValidationRule.SetValue(Company.NameProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
+				AstraSW.Common.WPF.Metadata.ValidationRule.SetValue(Company.NameProperty.Metadata, MultiCultureStringValidationRule.NonEmptyValueValidation, null, "InvoicePropertiesControl");
 
 				IsEnabled.SetValue(Company.ContactPersonProperty.Metadata, false, null, "InvoicePropertiesControl");
 				IsEnabled.SetValue(Company.WebSiteProperty.Metadata, false, null, "InvoicePropertiesControl");
@@ -114,7 +114,7 @@ namespace BuildingDesign.Plugin.PurchaseWizard
 			{
 				get
 				{
-					LorsaRa.Common.Prices.IPrice price = DeploymentManager.Instance.GetPrice(ParentData.Plugin.Id);
+					AstraSW.Common.Prices.IPrice price = DeploymentManager.Instance.GetPrice(ParentData.Plugin.Id);
 
 					if (price == null)
 						return BuildingDesign.Properties.Resources.PriceOnRequest;
@@ -250,7 +250,7 @@ namespace BuildingDesign.Plugin.PurchaseWizard
 		#endregion
 	}
 
-	public class Wizard : LorsaRa.UI.WPF.Wizard.Wizard
+	public class Wizard : AstraSW.UI.WPF.Wizard.Wizard
 	{
 		public static readonly RoutedUICommandEx PurchaseCommand = new RoutedUICommandEx(BuildingDesign.Properties.Resources.Purchase, null, "Purchase", typeof(Wizard));
 

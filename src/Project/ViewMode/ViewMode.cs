@@ -14,8 +14,6 @@ using AstraSW.Modelling.Scene.Transformations;
 using AstraSW.Modelling.Scene.Viewers;
 using System;
 using AstraSW.Lighting.Scene.Viewers;
-using Method = BuildingDesign.Project.Method;
-using BuildingDesign.CAD.Parameters;
 using BuildingDesign.CAD;
 
 namespace BuildingDesign.Project.ViewMode

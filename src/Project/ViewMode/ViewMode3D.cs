@@ -1,30 +1,30 @@
 using System;
 
-using LorsaRa.Common;
-using LorsaRa.Common.XML;
-using LorsaRa.Common.Events;
-using LorsaRa.Common.Collections;
+using AstraSW.Common;
+using AstraSW.Common.XML;
+using AstraSW.Common.Events;
+using AstraSW.Common.Collections;
 
-using LorsaRa.Math;
-using LorsaRa.Math.LinearAlgebra;
+using AstraSW.Math;
+using AstraSW.Math.LinearAlgebra;
 
-using LorsaRa.Physics;
+using AstraSW.Physics;
 
-using LorsaRa.Data;
-using LorsaRa.Data.XML;
+using AstraSW.Data;
+using AstraSW.Data.XML;
 
-using LorsaRa.Modelling.Geometry;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Modelling.Scene.Views;
-using LorsaRa.Modelling.Scene.Viewers;
-using LorsaRa.Modelling.Scene.Materials;
-using LorsaRa.Modelling.Sharpdx.Views;
-using LorsaRa.Modelling.Sharpdx.Scene.D3.Viewers;
-using LorsaRa.Modelling.Sharpdx.Scene.Views;
+using AstraSW.Modelling.Geometry;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Views;
+using AstraSW.Modelling.Scene.Viewers;
+using AstraSW.Modelling.Scene.Materials;
+using AstraSW.Modelling.Sharpdx.Views;
+using AstraSW.Modelling.Sharpdx.Scene.D3.Viewers;
+using AstraSW.Modelling.Sharpdx.Scene.Views;
 
 using BuildingDesign.Project;
-using LorsaRa.Lighting.Sharpdx.Scene.Viewers;
+using AstraSW.Lighting.Sharpdx.Scene.Viewers;
 using BuildingDesign.Viewers;
 
 namespace BuildingDesign.Project.ViewMode
@@ -64,7 +64,7 @@ namespace BuildingDesign.Project.ViewMode
 		}
 		#endregion
 
-		private static readonly VertexDeclaration _filledGeometryVertexDeclaration = new VertexDeclaration(LorsaRa.Modelling.Sharpdx.Helper.PositionsElement, LorsaRa.Modelling.Sharpdx.Helper.NormalsElement);
+		private static readonly VertexDeclaration _filledGeometryVertexDeclaration = new VertexDeclaration(AstraSW.Modelling.Sharpdx.Helper.PositionsElement, AstraSW.Modelling.Sharpdx.Helper.NormalsElement);
 
 		#region Constructors
 		/// <summary>
@@ -95,7 +95,7 @@ namespace BuildingDesign.Project.ViewMode
 			_wireGeometryViewer = new WireGeometryViewer();
 			_simpleWireGeometryViewer = new SimpleWireGeometryViewer();
 			_pointGeometryViewer = new EvaluationPointGeometryViewer();
-			_textGeometryViewer = new LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3>();
+			_textGeometryViewer = new AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3>();
 			_belowIsolinesGeometryViewer = new EvaluationPointIsolinesViewer(EvaluationPointIsolinesViewer.DisplayedValues.Below);
 			_desiredIsolinesGeometryViewer = new EvaluationPointIsolinesViewer(EvaluationPointIsolinesViewer.DisplayedValues.Good);
 			_aboveIsolinesGeometryViewer = new EvaluationPointIsolinesViewer(EvaluationPointIsolinesViewer.DisplayedValues.Above);
@@ -106,15 +106,15 @@ namespace BuildingDesign.Project.ViewMode
 			_intensityBrushViewer = new IlluminatedMeshViewer(2, false);
 			_illuminationBrushViewer = new IlluminatedMeshViewer(0, true);
 			_colorSimpleStrokeBrushViewer = new ColorSimpleStrokeViewer();
-			_textureBrushViewer = new LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3>();
-			_textSpriteBrushViewer = new LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3>();
+			_textureBrushViewer = new AstraSW.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3>();
+			_textSpriteBrushViewer = new AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3>();
 			_pointSpriteBrushViewer = new PointSpriteViewer();
 
-			_groupNodeViewer = new LorsaRa.Modelling.Scene.Viewers.GroupNodeViewer<Vector3>();
-			_sceneNodeViewer = new LorsaRa.Modelling.Scene.Viewers.SceneNodeViewer<Vector3>();
-			_illuminatedNodeViewer = new LorsaRa.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer();
-			_geometryNodeViewer = new LorsaRa.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3>();
-			_textNodeViewer = new LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3>();
+			_groupNodeViewer = new AstraSW.Modelling.Scene.Viewers.GroupNodeViewer<Vector3>();
+			_sceneNodeViewer = new AstraSW.Modelling.Scene.Viewers.SceneNodeViewer<Vector3>();
+			_illuminatedNodeViewer = new AstraSW.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer();
+			_geometryNodeViewer = new AstraSW.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3>();
+			_textNodeViewer = new AstraSW.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3>();
 			_evaluatedValueViewer = new EvaluationPointValueViewer();
 			_evaluatedPointViewer = new EvaluationPointViewer();
 			_nodePropertyViewer = new EvaluationPointNameViewer();
@@ -175,7 +175,7 @@ namespace BuildingDesign.Project.ViewMode
 			get { return _pointGeometryViewer; }
 		}
 
-		public LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3> TextGeometryViewer
+		public AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3> TextGeometryViewer
 		{
 			get { return _textGeometryViewer; }
 		}
@@ -225,12 +225,12 @@ namespace BuildingDesign.Project.ViewMode
 			get { return _colorSimpleStrokeBrushViewer; }
 		}
 
-		public LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3> TextureBrushViewer
+		public AstraSW.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3> TextureBrushViewer
 		{
 			get { return _textureBrushViewer; }
 		}
 
-		public LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3> TextSpriteBrushViewer
+		public AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3> TextSpriteBrushViewer
 		{
 			get { return _textSpriteBrushViewer; }
 		}
@@ -240,27 +240,27 @@ namespace BuildingDesign.Project.ViewMode
 			get { return _pointSpriteBrushViewer; }
 		}
 
-		public LorsaRa.Modelling.Scene.Viewers.GroupNodeViewer<Vector3> GroupNodeViewer
+		public AstraSW.Modelling.Scene.Viewers.GroupNodeViewer<Vector3> GroupNodeViewer
 		{
 			get { return _groupNodeViewer; }
 		}
 
-		public LorsaRa.Modelling.Scene.Viewers.SceneNodeViewer<Vector3> SceneNodeViewer
+		public AstraSW.Modelling.Scene.Viewers.SceneNodeViewer<Vector3> SceneNodeViewer
 		{
 			get { return _sceneNodeViewer; }
 		}
 
-		public LorsaRa.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer IlluminatedNodeViewer
+		public AstraSW.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer IlluminatedNodeViewer
 		{
 			get { return _illuminatedNodeViewer; }
 		}
 
-		public LorsaRa.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3> GeometryNodeViewer
+		public AstraSW.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3> GeometryNodeViewer
 		{
 			get { return _geometryNodeViewer; }
 		}
 
-		public LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3> TextNodeViewer
+		public AstraSW.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3> TextNodeViewer
 		{
 			get { return _textNodeViewer; }
 		}
@@ -362,7 +362,7 @@ namespace BuildingDesign.Project.ViewMode
 					var sceneNodeView = obj as GeometryNodeView<Vector3>;
 					var geometry = sceneNodeView.Geometry;
 
-					return !(geometry is LorsaRa.Modelling.Geometry.D3.WorkingPlane.Plane);
+					return !(geometry is AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane);
 				});
 
 			SimpleWireGeometryViewer.IsSuitable = SimpleWireGeometryViewer.IsSuitable.AppendAnd((obj) =>
@@ -370,7 +370,7 @@ namespace BuildingDesign.Project.ViewMode
 					var sceneNodeView = obj as GeometryNodeView<Vector3>;
 					var geometry = sceneNodeView.Geometry;
 
-					return !(geometry is LorsaRa.Modelling.Geometry.D3.WorkingPlane.Plane);
+					return !(geometry is AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane);
 				});
 
 			FilledGeometryViewer.IsSuitable = FilledGeometryViewer.IsSuitable.AppendAnd((obj) =>
@@ -378,7 +378,7 @@ namespace BuildingDesign.Project.ViewMode
 					var sceneNodeView = obj as GeometryNodeView<Vector3>;
 					var geometry = sceneNodeView.Geometry;
 
-					return !(geometry is LorsaRa.Modelling.Geometry.D3.WorkingPlane.Plane);
+					return !(geometry is AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane);
 				});
 		}
 		
@@ -395,8 +395,8 @@ namespace BuildingDesign.Project.ViewMode
 			// Wire objects are split by thickness: thick wires, per IsThickWire with 1, go to
 			// WireGeometryViewer and the rest go to SimpleWireGeometryViewer. The two filters are
 			// exact complements, so each wire is drawn by exactly one of them.
-			WireGeometryViewer.IsSuitable = (obj) => LorsaRa.Modelling.Sharpdx.Helper.IsThickWire(obj, 1);
-			SimpleWireGeometryViewer.IsSuitable = (obj) => !LorsaRa.Modelling.Sharpdx.Helper.IsThickWire(obj, 1);
+			WireGeometryViewer.IsSuitable = (obj) => AstraSW.Modelling.Sharpdx.Helper.IsThickWire(obj, 1);
+			SimpleWireGeometryViewer.IsSuitable = (obj) => !AstraSW.Modelling.Sharpdx.Helper.IsThickWire(obj, 1);
 			PointGeometryViewer.IsSuitable = null;
 			TextGeometryViewer.IsSuitable = null;
 			BelowIsolinesGeometryViewer.IsSuitable = null;
@@ -564,7 +564,7 @@ namespace BuildingDesign.Project.ViewMode
 		private WireGeometryViewer _wireGeometryViewer;
 		private SimpleWireGeometryViewer _simpleWireGeometryViewer;
 		private EvaluationPointGeometryViewer _pointGeometryViewer;
-		private LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3> _textGeometryViewer;
+		private AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteViewer<Vector3> _textGeometryViewer;
         private EvaluationPointIsolinesViewer _belowIsolinesGeometryViewer;
         private EvaluationPointIsolinesViewer _desiredIsolinesGeometryViewer;
         private EvaluationPointIsolinesViewer _aboveIsolinesGeometryViewer;
@@ -575,15 +575,15 @@ namespace BuildingDesign.Project.ViewMode
 		private IlluminatedMeshViewer _illuminationBrushViewer;
 		private ColorStrokeViewer _colorStrokeBrushViewer;
 		private ColorSimpleStrokeViewer _colorSimpleStrokeBrushViewer;
-		private LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3> _textureBrushViewer;
-		private LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3> _textSpriteBrushViewer;
+		private AstraSW.Modelling.Sharpdx.Scene.Viewers.TextureBrushViewer<Vector3> _textureBrushViewer;
+		private AstraSW.Modelling.Sharpdx.Scene.Viewers.TextSpriteBrushViewer<Vector3> _textSpriteBrushViewer;
 		private PointSpriteViewer _pointSpriteBrushViewer;
 
-		private LorsaRa.Modelling.Scene.Viewers.GroupNodeViewer<Vector3> _groupNodeViewer;
-		private LorsaRa.Modelling.Scene.Viewers.SceneNodeViewer<Vector3> _sceneNodeViewer;
-		private LorsaRa.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer _illuminatedNodeViewer;
-		private LorsaRa.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3> _geometryNodeViewer;
-		private LorsaRa.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3> _textNodeViewer;
+		private AstraSW.Modelling.Scene.Viewers.GroupNodeViewer<Vector3> _groupNodeViewer;
+		private AstraSW.Modelling.Scene.Viewers.SceneNodeViewer<Vector3> _sceneNodeViewer;
+		private AstraSW.Lighting.Sharpdx.Scene.Viewers.IlluminatedNodeViewer _illuminatedNodeViewer;
+		private AstraSW.Modelling.Sharpdx.Scene.Viewers.GeometryNodeViewer<Vector3> _geometryNodeViewer;
+		private AstraSW.Modelling.Sharpdx.Scene.Viewers.TextNodeViewer<Vector3> _textNodeViewer;
 		private EvaluationPointValueViewer _evaluatedValueViewer;
 		private EvaluationPointViewer _evaluatedPointViewer;
 		private EvaluationPointNameViewer _nodePropertyViewer;

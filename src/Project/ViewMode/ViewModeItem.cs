@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorsaRa.Common;
-using LorsaRa.Common.Events;
-using LorsaRa.Common.XML;
-using LorsaRa.Math.LinearAlgebra;
+using AstraSW.Common;
+using AstraSW.Common.Events;
+using AstraSW.Common.XML;
+using AstraSW.Math.LinearAlgebra;
 
 namespace BuildingDesign.Project.ViewMode
 {

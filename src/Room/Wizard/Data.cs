@@ -6,31 +6,31 @@ namespace BuildingDesign.Room.Wizard
 	using System.ComponentModel;
 	using System.Linq;
 
-	using LorsaRa.Common;
-	using LorsaRa.Common.Collections;
-	using LorsaRa.Common.Factories;
-	using LorsaRa.Common.PropertyDefinitions;
-	using LorsaRa.Common.UI.Navigation;
-	using LorsaRa.Lighting;
-	using LorsaRa.Lighting.Materials;
-	using LorsaRa.Math.LinearAlgebra;
-	using LorsaRa.Modelling.Scene;
-	using LorsaRa.Modelling.Scene.Nodes;
-	using LorsaRa.UI.WPF;
-	using LorsaRa.UI.WPF.Wizard;
+	using AstraSW.Common;
+	using AstraSW.Common.Collections;
+	using AstraSW.Common.Factories;
+	using AstraSW.Common.PropertyDefinitions;
+	using AstraSW.Common.UI.Navigation;
+	using AstraSW.Lighting;
+	using AstraSW.Lighting.Materials;
+	using AstraSW.Math.LinearAlgebra;
+	using AstraSW.Modelling.Scene;
+	using AstraSW.Modelling.Scene.Nodes;
+	using AstraSW.UI.WPF;
+	using AstraSW.UI.WPF.Wizard;
 
 	using BuildingDesign.Project;
 
-	using LorsaRa.Modelling.Geometry;
+	using AstraSW.Modelling.Geometry;
 	using System.Windows.Data;
-	using LorsaRa.Modelling.Scene.Materials;
-	using LorsaRa.Math.LinearAlgebra.Geometry.D3;
-	using LorsaRa.Modelling.Scene.Views;
-	using LorsaRa.Modelling.Scene.Views.WPF;
-	using LorsaRa.Modelling.Scene.Views.WPF.Views3D;
-	using LorsaRa.Common.Events;
+	using AstraSW.Modelling.Scene.Materials;
+	using AstraSW.Math.LinearAlgebra.Geometry.D3;
+	using AstraSW.Modelling.Scene.Views;
+	using AstraSW.Modelling.Scene.Views.WPF;
+	using AstraSW.Modelling.Scene.Views.WPF.Views3D;
+	using AstraSW.Common.Events;
 	using BuildingDesign.Room.Wizard.Factories;
-	using LorsaRa.DesignCenter;
+	using AstraSW.DesignCenter;
 	using BuildingDesign.Plugin;
 	using BuildingDesign.Properties;
 
@@ -42,7 +42,7 @@ namespace BuildingDesign.Room.Wizard
 		/// <summary>
 		/// Room Output
 		/// </summary>
-		public static readonly IProperty RoomProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<Data>(p => p.Room, Metadata: new MetadataCollection(true) { { Metadata.Name, Resources.Room } });
+		public static readonly IProperty RoomProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<Data>(p => p.Room, Metadata: new MetadataCollection(true) { { Metadata.Name, Resources.Room } });
 
 		private ISceneNode<Vector3> _roomParent;
 		private Room _room;
@@ -159,7 +159,7 @@ namespace BuildingDesign.Room.Wizard
 					// Each face gets its own clone, so later edits to one face's material do not
 					// reach the others. A material that is not an IMaterial<Vector3> reaches
 					// CloneOrDefault as null.
-					face.Material = (mat as LorsaRa.Modelling.Scene.Materials.IMaterial<Vector3>).CloneOrDefault();
+					face.Material = (mat as AstraSW.Modelling.Scene.Materials.IMaterial<Vector3>).CloneOrDefault();
 				}
 
 				return room;
@@ -537,10 +537,10 @@ namespace BuildingDesign.Room.Wizard
 		public class RoomGeometryPageData : WizardDataBase.SubDataBase<Data>
 		{
 			private static readonly IProperty RoomFactoryProperty =
-				LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<RoomGeometryPageData>(p => p.RoomFactory);
+				AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RoomGeometryPageData>(p => p.RoomFactory);
 
 			private static readonly IProperty RoomProperty =
-				LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<RoomGeometryPageData>(p => p.ParentData),
+				AstraSW.Common.PropertyDefinitions.Helper.SubProperty(AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RoomGeometryPageData>(p => p.ParentData),
 								   Data.RoomProperty);
 
 			/// <summary>
@@ -577,11 +577,11 @@ namespace BuildingDesign.Room.Wizard
 					// group, each routed through this page.
 					if (this.RoomFactory != null)
 						foreach (IProperty property in this.RoomFactory.RoomGeometryProperties)
-							yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(RoomFactoryProperty, property);
+							yield return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(RoomFactoryProperty, property);
 
 					if (this.ParentData.Room != null)
-						foreach (IProperty property in this.ParentData.Room.AvailableProperties.Where(p => Equals(Metadata.Group[p.Metadata], LorsaRa.Common.Properties.Resources.Group_General)))
-							yield return LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(RoomProperty, property);
+						foreach (IProperty property in this.ParentData.Room.AvailableProperties.Where(p => Equals(Metadata.Group[p.Metadata], AstraSW.Common.Properties.Resources.Group_General)))
+							yield return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(RoomProperty, property);
 				}
 			}
 
@@ -609,15 +609,15 @@ namespace BuildingDesign.Room.Wizard
 			/// Properties
 			/// </summary>
 			public static readonly IProperty
-				FloorMaterialProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.FloorMaterial,
+				FloorMaterialProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.FloorMaterial,
 																Metadata: new MetadataCollection(true) { { Metadata.Group, Resources.Floor },
-																										{ Metadata.Name, LorsaRa.Modelling.Properties.Resources.Material } }),
-				CeilingMaterialProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.CeilingMaterial,
+																										{ Metadata.Name, AstraSW.Modelling.Properties.Resources.Material } }),
+				CeilingMaterialProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.CeilingMaterial,
 																Metadata: new MetadataCollection(true) { { Metadata.Group, Resources.Ceiling },
-																										{ Metadata.Name, LorsaRa.Modelling.Properties.Resources.Material } }),
-				WallsMaterialProperty = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.WallsMaterial,
+																										{ Metadata.Name, AstraSW.Modelling.Properties.Resources.Material } }),
+				WallsMaterialProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf((DynamicPropertiesPageData p) => p.WallsMaterial,
 																Metadata: new MetadataCollection(true) { { Metadata.Group, Resources.Walls },
-																										{ Metadata.Name, LorsaRa.Modelling.Properties.Resources.Material } });
+																										{ Metadata.Name, AstraSW.Modelling.Properties.Resources.Material } });
 
 			private IlluminationMaterial _floorMaterial, _ceilingMaterial, _wallsMaterial;
 
@@ -711,7 +711,7 @@ namespace BuildingDesign.Room.Wizard
 				{
 					// Each wall gets a separate clone of the shared walls material, so the walls
 					// never share one instance.
-					walls[i].Material = this.WallsMaterial.Clone() as LorsaRa.Modelling.Scene.Materials.IMaterial<Vector3>;
+					walls[i].Material = this.WallsMaterial.Clone() as AstraSW.Modelling.Scene.Materials.IMaterial<Vector3>;
 				}
 			}
 
@@ -729,7 +729,7 @@ namespace BuildingDesign.Room.Wizard
 						foreach (string group in this.ParentData.RequiredRoomAditionalPropertyGroups)
 						{
 							var properties = this.ParentData.Room.AvailableProperties.Where(p => group.Equals(Metadata.Group[p.Metadata]));
-							var subProperties = properties.Select(p => LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(ParentDataProperty, LorsaRa.Common.PropertyDefinitions.Helper.SubProperty(RoomProperty, p)));
+							var subProperties = properties.Select(p => AstraSW.Common.PropertyDefinitions.Helper.SubProperty(ParentDataProperty, AstraSW.Common.PropertyDefinitions.Helper.SubProperty(RoomProperty, p)));
 							foreach (var property in subProperties)
 								yield return property;
 						}
@@ -762,7 +762,7 @@ namespace BuildingDesign.Room.Wizard
 
 					// Room hand-over is possible only with the library's event args that carry the
 					// old and new values. Plain args only clear the cached materials.
-					var newOldValue = e as LorsaRa.Common.Events.PropertyChangedEventArgs;
+					var newOldValue = e as AstraSW.Common.Events.PropertyChangedEventArgs;
 					if (newOldValue != null)
 					{
 						var newValue = newOldValue.NewValue as Room;

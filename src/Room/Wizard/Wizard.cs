@@ -7,7 +7,7 @@ using AstraSW.UI.WPF;
 using AstraSW.UI.WPF.UserSettings;
 using AstraSW.UI.WPF.Wizard;
 using BuildingDesign.Project;
-using BuildingDesign.Room.Wizard.Data;
+using static BuildingDesign.Room.Wizard.Data;
 using Application = System.Windows.Application;
 
 #endregion

@@ -12,10 +12,7 @@ using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.Modelling.WPF.Scene;
 using AstraSW.Modelling.WPF.Scene.D3;
-using BuildingDesign.CAD.SceneNodeFactories;
-using BuildingDesign.CAD.Selectors;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 using AstraSW.Modelling.WPF.Scene.Factories;
 
 namespace BuildingDesign.Area.Wizard.Factories

@@ -6,7 +6,6 @@ using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Geometry.D3;
 using BuildingDesign.CAD.Properties;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 using BRectangle = AstraSW.Math.LinearAlgebra.Geometry.D3.Rectangle;
 
 namespace BuildingDesign.Area.Wizard.Factories

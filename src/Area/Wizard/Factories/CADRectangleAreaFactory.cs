@@ -8,7 +8,6 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Geometry.D3;
 using BRectangle = AstraSW.Math.LinearAlgebra.Geometry.D3.Rectangle;
 using BuildingDesign.CAD.Properties;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 
 namespace BuildingDesign.Area.Wizard.Factories
 {

@@ -8,7 +8,6 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.WPF.Scene;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 using AstraSW.Modelling.WPF.Scene.Factories;
 using AstraSW.Modelling.WPF.Scene.D3.Factories;
 using AstraSW.UI.WPF;

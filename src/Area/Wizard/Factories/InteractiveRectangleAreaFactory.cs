@@ -2,7 +2,6 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.WPF.Scene.D3;
 using AstraSW.Modelling.WPF.Scene.D3.Factories;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 using BRectangle = AstraSW.Modelling.Geometry.D3.Rectangle;
 using AstraSW.Modelling.WPF.Scene.Factories;
 using AstraSW.Modelling.Geometry.D3;

@@ -9,7 +9,6 @@ using AstraSW.Modelling.WPF.Scene.D3.Factories;
 using AstraSW.Modelling.WPF.Scene.Factories;
 using AstraSW.UI.WPF;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 
 namespace BuildingDesign.Area.Wizard.Factories
 {

@@ -6,7 +6,6 @@ using AstraSW.Math;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Modelling.Geometry.D3;
-using BuildingDesign.Project.Elements.BuildingElements.Areas;
 
 namespace BuildingDesign.Area.Wizard.Factories
 {

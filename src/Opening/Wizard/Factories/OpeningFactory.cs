@@ -1,16 +1,16 @@
 using System.Collections.Generic;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Math.LinearAlgebra.Geometry;
-using LorsaRa.UI.WPF;
-using LorsaRa.UI.WPF.PropertyDefinitions;
-using LorsaRa.Common.Factories;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.UI.WPF;
+using AstraSW.UI.WPF.PropertyDefinitions;
+using AstraSW.Common.Factories;
 using System.Linq;
-using LorsaRa.Common.PropertyDefinitions;
+using AstraSW.Common.PropertyDefinitions;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows;
-using LorsaRa.Common;
+using AstraSW.Common;
 
 namespace BuildingDesign.Opening.Wizard.Factories
 {
@@ -29,19 +29,19 @@ namespace BuildingDesign.Opening.Wizard.Factories
 
         static OpeningFactory()
         {
-            IProperty property = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("Offset");
+            IProperty property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("Offset");
             OffsetProperty = property;
-            LorsaRa.Common.Metadata.Name[property.Metadata] = Properties.Resources.Offset;
+            AstraSW.Common.Metadata.Name[property.Metadata] = Properties.Resources.Offset;
 
-            property = LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("WallSegmentIndex");
+            property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("WallSegmentIndex");
             WallSegmentProperty = property;
-            LorsaRa.Common.Metadata.Name[property.Metadata] = Properties.Resources.WallSegment;
+            AstraSW.Common.Metadata.Name[property.Metadata] = Properties.Resources.WallSegment;
 
             // The segment editor is a combo box whose items are bound to AvailableWallSegments, so
             // the user can only choose indices of existing segments.
-            DataTemplate segmentTemplate = LorsaRa.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
+            DataTemplate segmentTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
             segmentTemplate.VisualTree.SetBinding(ItemsControl.ItemsSourceProperty, PropertyControl.CreateOtherItemPropertyBinding("OpeningFactory.AvailableWallSegments", null));
-            LorsaRa.Common.WPF.Metadata.AssigningEditorTemplate[property.Metadata] = segmentTemplate;
+            AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[property.Metadata] = segmentTemplate;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace BuildingDesign.Opening.Wizard.Factories
             Opening result = new Opening();
 
             var nodes = CreateOpeningNodes();
-            LorsaRa.Common.Collections.Helper.Add(result.Children, nodes);
+            AstraSW.Common.Collections.Helper.Add(result.Children, nodes);
 
             // Throws when Wall has not been set to a bordered geometry, because WallSegments is
             // then null, or when the index is out of range.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using BuildingDesign.Project;
-using BuildingDesign.Project.Exporters;
 using AstraSW.Common;
 using AstraSW.Common.Collections;
 using AstraSW.Common.MultiNamed;

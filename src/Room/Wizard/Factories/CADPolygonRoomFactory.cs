@@ -5,14 +5,14 @@ using System.Linq;
 
 
 
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.Exceptions;
-using LorsaRa.Common.PropertyDefinitions;
-using LorsaRa.Lighting.Materials;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Physics.Material;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Exceptions;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Lighting.Materials;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Physics.Material;
 
 using CADProperties = BuildingDesign.CAD.Properties;
 using Properties = BuildingDesign.Properties;
@@ -51,10 +51,10 @@ namespace BuildingDesign.Room.Wizard.Factories
         static CADPolygonRoomFactory()
         {
             var pointsProperty = PointsProperty =
-                LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<CADPolygonRoomFactory>("Points");
+                AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADPolygonRoomFactory>("Points");
 
-            LorsaRa.Common.Metadata.Name[pointsProperty.Metadata] = CADProperties.Resources.GetPointsFromCAD;
-            ((LorsaRa.Common.IMetadataKey<string, object>)LorsaRa.Common.Metadata.Group)[pointsProperty.Metadata] = CADProperties.Resources.CADGroup;
+            AstraSW.Common.Metadata.Name[pointsProperty.Metadata] = CADProperties.Resources.GetPointsFromCAD;
+            ((AstraSW.Common.IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[pointsProperty.Metadata] = CADProperties.Resources.CADGroup;
         }
         #endregion
 
@@ -86,7 +86,7 @@ namespace BuildingDesign.Room.Wizard.Factories
             set { SetValue("Points", value != _points, value, _points, () => { _points = value; }); }
         }
 
-        public override IEnumerable<LorsaRa.Common.PropertyDefinitions.IProperty> RoomGeometryProperties
+        public override IEnumerable<AstraSW.Common.PropertyDefinitions.IProperty> RoomGeometryProperties
         {
             get
             {
@@ -128,12 +128,12 @@ namespace BuildingDesign.Room.Wizard.Factories
                     Vector3 b;
 
 
-                    LorsaRa.Math.LinearAlgebra.Helper.MinMaxCoordinates(_points, out a, out b);
+                    AstraSW.Math.LinearAlgebra.Helper.MinMaxCoordinates(_points, out a, out b);
 
                     // Uses the picked point nearest the min X1 and X2 with the max X3 as the new
                     // origin; for example, points (2,0,5) and (6,0,1) give the target (2,0,5) and
                     // offset (2,0,5).
-                    _offset = LorsaRa.Math.LinearAlgebra.Helper.ClosestTo(_points, new Vector3(a.X1, a.X2, b.X3));
+                    _offset = AstraSW.Math.LinearAlgebra.Helper.ClosestTo(_points, new Vector3(a.X1, a.X2, b.X3));
 
                     // Edits the list in place, so a list passed in by the caller is shifted too;
                     // setting the same list again would shift it a second time.

@@ -5,15 +5,15 @@ using System.Collections.Generic;
 
 
 
-using LorsaRa.Common;
-using LorsaRa.Common.Collections;
-using LorsaRa.Common.Exceptions;
-using LorsaRa.Common.Factories;
-using LorsaRa.Lighting.Materials;
-using LorsaRa.Math.LinearAlgebra;
-using LorsaRa.Modelling.Geometry.D3;
-using LorsaRa.Modelling.Scene.Nodes;
-using LorsaRa.Physics.Material;
+using AstraSW.Common;
+using AstraSW.Common.Collections;
+using AstraSW.Common.Exceptions;
+using AstraSW.Common.Factories;
+using AstraSW.Lighting.Materials;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Geometry.D3;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Physics.Material;
 
 namespace BuildingDesign.Room.Wizard.Factories
 {
@@ -27,7 +27,7 @@ namespace BuildingDesign.Room.Wizard.Factories
         /// <summary>
         /// Represents the RoomHeightProperty.
         /// </summary>
-        public static readonly LorsaRa.Common.PropertyDefinitions.IProperty RoomHeightProperty;
+        public static readonly AstraSW.Common.PropertyDefinitions.IProperty RoomHeightProperty;
         #endregion
 
         #region FIELDS
@@ -47,11 +47,11 @@ namespace BuildingDesign.Room.Wizard.Factories
         static RoomFactory()
         {
             var roomHeightProperty = RoomHeightProperty =
-                LorsaRa.Common.PropertyDefinitions.Helper.PropertyOf<RoomFactory>("RoomHeight");
+                AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RoomFactory>("RoomHeight");
 
-            LorsaRa.Common.Metadata.Name[roomHeightProperty.Metadata] = LorsaRa.Common.Properties.Resources.Height;
-            ((LorsaRa.Common.IMetadataKey<string, object>)LorsaRa.Common.Metadata.Group)[roomHeightProperty.Metadata] = LorsaRa.Math.Properties.Resources.Geometry;
-            LorsaRa.Common.Metadata.Quality[roomHeightProperty.Metadata] = LorsaRa.Physics.Qualities.SI.Base.Meter;
+            AstraSW.Common.Metadata.Name[roomHeightProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
+            ((AstraSW.Common.IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[roomHeightProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            AstraSW.Common.Metadata.Quality[roomHeightProperty.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
         }
 
         #endregion
@@ -72,7 +72,7 @@ namespace BuildingDesign.Room.Wizard.Factories
         /// Properties that describe room geometry; derived factories append their own to this
         /// sequence.
         /// </summary>
-        public virtual System.Collections.Generic.IEnumerable<LorsaRa.Common.PropertyDefinitions.IProperty> RoomGeometryProperties
+        public virtual System.Collections.Generic.IEnumerable<AstraSW.Common.PropertyDefinitions.IProperty> RoomGeometryProperties
         {
             get
             {
@@ -92,7 +92,7 @@ namespace BuildingDesign.Room.Wizard.Factories
             set
             {
                 // Rejects zero and negative heights before any change is raised.
-                LorsaRa.Common.ValidationHelper.ValidateArgument<double>(value, 0, LorsaRa.Common.ComparisonOperators.MateriallySuperior, "RoomHeight");
+                AstraSW.Common.ValidationHelper.ValidateArgument<double>(value, 0, AstraSW.Common.ComparisonOperators.MateriallySuperior, "RoomHeight");
 
                 // The change is raised only when the value actually differs.
                 SetValue("RoomHeight", value != _roomHeight, value, _roomHeight, () => { _roomHeight = value; });
@@ -107,7 +107,7 @@ namespace BuildingDesign.Room.Wizard.Factories
         /// Creates the instance of the type that this Factory is representing. 
         /// </summary>
         /// <returns>An instance of the produced Value-Type within this Factory(It can be null).</returns>
-        public override LorsaRa.Modelling.Scene.Nodes.ISceneNode<LorsaRa.Math.LinearAlgebra.Vector3> CreateObject()
+        public override AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3> CreateObject()
         {
             ITransformation<Vector3, double> roomTransformation;
 
