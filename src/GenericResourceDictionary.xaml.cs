@@ -30,7 +30,7 @@ namespace BuildingDesign
         {
             // The header presenter is the first named ContentPresenter below the expander,
             // skipping the expander itself; stretching it lets header content fill the full width.
-            var header = Helper.FindChild(sender as DependencyObject, child => child is ContentPresenter && (child as ContentPresenter).Name != null, alsoCheckSelf: false) as ContentPresenter;
+            var header = AstraSW.UI.WPF.Helper.FindChild(sender as DependencyObject, child => child is ContentPresenter && (child as ContentPresenter).Name != null, alsoCheckSelf: false) as ContentPresenter;
             if (header != null)
                 header.HorizontalAlignment = HorizontalAlignment.Stretch;
         }

@@ -132,7 +132,7 @@ namespace BuildingDesign
 		/// <summary>
 		/// Identifies how the node has been positioned
 		/// </summary>
-		public static bool DirectionRotatorPoint(this ISceneNode<Vector3> node) => node.DP.Value<bool>(DirectionRotatorPointProperty);
+		public static Vector3 DirectionRotatorPoint(this ISceneNode<Vector3> node) => node.DP.Value<Vector3>(DirectionRotatorPointProperty);
 
 		/// <summary>
 		/// Identifies how the node has been positioned

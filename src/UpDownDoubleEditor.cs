@@ -50,14 +50,14 @@ namespace BuildingDesign
 
             // The template must contain a TextBoxWithDefaultValue; without it the next line
             // throws.
-            _textBox = Helper.FindChild<TextBoxWithDefaultValue>(this, false);
+            _textBox = AstraSW.UI.WPF.Helper.FindChild<TextBoxWithDefaultValue>(this, false);
             _textBox.PreviewKeyDown += OnTextBoxKeyDown;
 
             double step = Step;
 
             // Inside a QualifiedDoubleEditor the step comes from the quantity kind and replaces
             // the Step property, even with 0 for unknown kinds.
-            var qde = Helper.FindParent<QualifiedDoubleEditor>(_textBox, false);
+            var qde = AstraSW.UI.WPF.Helper.FindParent<QualifiedDoubleEditor>(_textBox, false);
             if (qde != null)
             {
                 var quality = qde.PlainValueQuality as IQuality<double>;
@@ -73,9 +73,9 @@ namespace BuildingDesign
             // them; arrow keys then add 0.
             if (step == 0)
             {
-                var repeatButton = Helper.FindChild(this, "_upButton") as RepeatButton;
+                var repeatButton = AstraSW.UI.WPF.Helper.FindChild(this, "_upButton") as RepeatButton;
                 repeatButton.Visibility = Visibility.Collapsed;
-                repeatButton = Helper.FindChild(this, "_downButton") as RepeatButton;
+                repeatButton = AstraSW.UI.WPF.Helper.FindChild(this, "_downButton") as RepeatButton;
                 repeatButton.Visibility = Visibility.Collapsed;
                 _textBox.Padding = new Thickness();
             }

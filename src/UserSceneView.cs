@@ -36,7 +36,7 @@ namespace BuildingDesign
 		{
             // Print is exposed as an editable property so it appears in the property editor
             // alongside the base properties.
-            PrintProperty  = Helper.PropertyOf<UserSceneView>(nameof(Print), true);
+            PrintProperty  = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<UserSceneView>(nameof(Print), true);
             Metadata.Name[PrintProperty.Metadata] = Resources.ReportPrint_PrintCommand;
             Metadata.IsReadOnly[PrintProperty.Metadata] = false;
             Metadata.IsReadOnlyValue[PrintProperty.Metadata] = true;

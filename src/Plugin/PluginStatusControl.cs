@@ -176,7 +176,7 @@ namespace BuildingDesign.Plugin
 				new Binding("CertificationKey") { Mode = BindingMode.TwoWay, Source = plugin });
 
 			string title = string.Format("{0} , {1}", plugin.Name, Properties.Resources.InsertRegistrationKey);
-			_registrationKeyWindow = Helper.CreateWindow<AutoCenterWindow>(
+			_registrationKeyWindow = AstraSW.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(
 				tb, title, IconProvider.Instance.GetIcon(InsertRegistrationKeyCommand.Name, 16));
 			// ShowDialog blocks until the window closes, and the field is set only during that
 			// time, so ReceiveWeakEvent can close it while open and ignores it afterwards.
@@ -196,7 +196,7 @@ namespace BuildingDesign.Plugin
 
 			string title = Properties.Resources.PurchasePluginHeader + " " + DeploymentManager.FormatPlugin(plugin.Name, plugin.Version);
 
-			var window = Helper.CreateWindow<AutoCenterWindow>(
+			var window = AstraSW.UI.WPF.Helper.CreateWindow<AutoCenterWindow>(
 				wizard, title, IconProvider.Instance.GetIcon(plugin.Name, 16));
 			window.ShowDialog();
 		}
@@ -316,8 +316,8 @@ namespace BuildingDesign.Plugin
 			sp.Children.Add(sp1);
 			
 			// The register button appears only while user data is invalid or the server data state
-			// is below Ok.
-			if ( !DeploymentManager.Instance.UserDataValid || DeploymentManager.Instance.ServerDataState < ServerDataState.Ok )
+			// is below Valid.
+			if ( !DeploymentManager.Instance.UserDataValid || DeploymentManager.Instance.ServerDataState < ServerDataState.Valid )
 			{
 				sp.Children.Add(SetupButton(InsertRegistrationKeyCommand));				
 			}
@@ -381,7 +381,7 @@ namespace BuildingDesign.Plugin
 			
 			sp.Children.Add(sp1);
 
-			if ( !DeploymentManager.Instance.UserDataValid || DeploymentManager.Instance.ServerDataState < ServerDataState.Ok )
+			if ( !DeploymentManager.Instance.UserDataValid || DeploymentManager.Instance.ServerDataState < ServerDataState.Valid )
 			{
 				sp.Children.Add(SetupButton(InsertRegistrationKeyCommand));
 			}

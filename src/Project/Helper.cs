@@ -428,6 +428,19 @@ namespace BuildingDesign.Project
         /// <summary>
         /// The scene view mode of the default 2D project view.
         /// </summary>
+        /// <summary>
+        /// A new list of the view mode items a new project starts with.
+        /// </summary>
+        public static NotifyChangeList<ViewModeItem<Vector3>> DefaultViewModelItems
+        {
+            get
+            {
+                var items = new NotifyChangeList<ViewModeItem<Vector3>>();
+                ViewMode3D.AddDefaultViewModeItems(items);
+                return items;
+            }
+        }
+
         public static readonly SceneViewMode<Vector2> DefaultSceneViewMode2D = ((ICloneable)AstraSW.Modelling.Scene.Helper.DefaultSceneViewMode2D).Clone() as SceneViewMode<Vector2>;
 
         /// <summary>

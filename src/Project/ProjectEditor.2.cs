@@ -206,7 +206,7 @@ namespace BuildingDesign.Project
       // entry is a toolbar name with two position values. The grids keep their template layout.
       if (!AppInitialization.Instance.UserSettings.TryGetValue(Id, out settings))
       {
-        var tbts = new AstraSW.UI.WPF.UserSettings.ToolBarTraySettings
+        var tbtsDefault = new AstraSW.UI.WPF.UserSettings.ToolBarTraySettings
         (
           "ToolBarTraySettings",
           new System.Tuple<string, int, int>[]
@@ -219,7 +219,7 @@ namespace BuildingDesign.Project
             System.Tuple.Create("GeneralObjects", 1, 2)
           }
         );
-        tbts.SetupToolBarTray(_toolBarTray);
+        tbtsDefault.SetupToolBarTray(_toolBarTray);
         return;
       }
 

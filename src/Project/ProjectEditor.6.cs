@@ -166,7 +166,7 @@ namespace BuildingDesign.Project
 				parent = SelectedItem as ISceneNode<Vector3>;
 			}
 
-			Window window = Helper.CreateWindow(this, Properties.Resources.NewRoomName, String.Empty, true, false);
+			Window window = BuildingDesign.Helper.CreateWindow(this, Properties.Resources.NewRoomName, String.Empty, true, false);
 			Room.Wizard.Wizard wizard = new Room.Wizard.Wizard(this);
 			Room.Wizard.Data wizardData = new Room.Wizard.Data(parent, roomFactory, startingPageIndex);
 			wizard.Data = wizardData;
@@ -187,7 +187,7 @@ namespace BuildingDesign.Project
 			// Areas always hang directly under the scene root, whatever is selected.
 			ISceneNode<Vector3> parent = Helper.Scene(Project);
 
-			Window window = Helper.CreateWindow(this, Properties.Resources.NewArea, String.Empty, true, false);
+			Window window = BuildingDesign.Helper.CreateWindow(this, Properties.Resources.NewArea, String.Empty, true, false);
 			Area.Wizard.Wizard wizard = new Area.Wizard.Wizard(this);
 			Area.Wizard.Data wizardData = new Area.Wizard.Data(parent, areaFactory, startingPageIndex);
 			wizard.Data = wizardData;

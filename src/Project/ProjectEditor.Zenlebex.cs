@@ -63,6 +63,7 @@ using AstraSW.UI.WPF.Wizard;
 using AstraSW.UI.WPF.Wizard.FormParams;
 using AstraSW.UI.WPF.Wizard.ResultPages;
 using BuildingDesignHelper = BuildingDesign.Helper;
+using BuildingDesign.EvaluatedPoints;
 
 namespace BuildingDesign.Project
 {
@@ -243,9 +244,9 @@ namespace BuildingDesign.Project
         {
             Clipboard = SelectedItem as ISceneNode<Vector3>;
 
-            if (nb != null)
+            if (ClipboardCopy != null)
             {
-                nb(this, EventArgs.Empty);
+                ClipboardCopy(this, EventArgs.Empty);
             }
         }
 

@@ -26,8 +26,8 @@ namespace BuildingDesign.PropertyProviders
 
         public GeometryNodePropertiesProvider()
         {
-            _geometryProperty = Helper.PropertyOf<IGeometryNode>("Geometry");
-            _materialProperty = Helper.PropertyOf<IGeometryNode>("Material");
+            _geometryProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<IGeometryNode>("Geometry");
+            _materialProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<IGeometryNode>("Material");
         }
 
         #endregion 
@@ -72,11 +72,11 @@ namespace BuildingDesign.PropertyProviders
         private SubProperty SubProperty(IProperty p)
         {
             // Wraps p as a sub-property reached through the node's Geometry property.
-            return Helper.SubProperty(_geometryProperty, p);
+            return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(_geometryProperty, p);
         }
         private SubProperty MaterialSubProperty(IProperty p)
         {
-            return Helper.SubProperty(_materialProperty,p);
+            return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(_materialProperty,p);
         }
 
         #endregion

@@ -91,9 +91,9 @@ namespace BuildingDesign.Report
                     quality = SI.Base.Meter;
 
                 TableRow row = new TableRow();
-                row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X1.Convert<double>(SI.Base.Meter, quality).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X2.Convert<double>(SI.Base.Meter, quality).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run((vector.X3.Convert<double>(SI.Base.Meter, quality)).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + quality.Shortcut))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X1.Convert<double>(SI.Base.Meter, quality).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X2.Convert<double>(SI.Base.Meter, quality).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((vector.X3.Convert<double>(SI.Base.Meter, quality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + quality.Shortcut))));
                 g.Rows.Add(row);
             }
 
@@ -107,9 +107,9 @@ namespace BuildingDesign.Report
                 TableRow row = new TableRow();
                 // Cells are filled in the order X1, X3, X2, matching the axis swap applied to the
                 // offset above; keep this order in step with that frame.
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX1.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX3.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX2.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + angleQueality.Shortcut))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX1.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX3.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX2.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + angleQueality.Shortcut))));
                 g.Rows.Add(row);
             }
 

@@ -28,7 +28,7 @@ namespace BuildingDesign.Room
 			Metadata.Name.SetValue(p.Metadata, new ResourceValue<string>("IsMaintenanceCalculated"));
 			Metadata.Group[p.Metadata] = Properties.Resources.Group_Maintenance;
 
-			CleannessProperty = p = DynamicProperty.Register<Cleanness>("Cleanness", typeof(SceneNode<Vector3>), global::BuildingDesign.Room.Cleanness.Normal);
+			CleannessProperty = p = DynamicProperty.Register<Cleanness>("Cleanness", typeof(SceneNode<Vector3>), global::BuildingDesign.Room.Cleanness.Standard);
 			Metadata.Name.SetValue(p.Metadata, new ResourceValue<string>("Cleanness"));
 			Metadata.Group[p.Metadata] = Properties.Resources.Group_Maintenance;
 

@@ -70,10 +70,10 @@ namespace BuildingDesign.Opening.Wizard
             /// </summary>
             static PageOneData()
             {
-                OpeningNameProperty = Helper.PropertyOf<PageOneData>("OpeningName");
+                OpeningNameProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<PageOneData>("OpeningName");
                 AstraSW.Common.Metadata.Name[OpeningNameProperty.Metadata] = Properties.Resources.Opening;
 
-                OpeningFactoryProperty = Helper.PropertyOf<PageOneData>("OpeningFactory");
+                OpeningFactoryProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<PageOneData>("OpeningFactory");
                 AstraSW.Common.Metadata.Name[OpeningFactoryProperty.Metadata] = AstraSW.Modelling.WPF.Properties.Resources.Template;
                 var editorTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ComboBox>(
                     ComboBox.SelectedItemProperty, ValueControl.AssigningEditorBinding);
@@ -152,7 +152,7 @@ namespace BuildingDesign.Opening.Wizard
                     {
                         foreach (var p in OpeningFactory.AvailableProperties)
                         {
-                            yield return Helper.PropertyOf<PageOneData>("OpeningFactory")
+                            yield return AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<PageOneData>("OpeningFactory")
                                 .SubProperty(p);
                         }
                     }
@@ -161,7 +161,7 @@ namespace BuildingDesign.Opening.Wizard
                     {
                         foreach (var p in this.Opening.AvailableProperties)
                         {
-                            yield return Helper.PropertyOf<PageOneData>("Opening")
+                            yield return AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<PageOneData>("Opening")
                                 .SubProperty(p);
                         }
                     }

@@ -74,6 +74,7 @@ namespace BuildingDesign.Project.ViewMode
 		public ViewMode3D(NotifyChangeList<ViewModeItem<Vector3>> viewModeItems) :
 			base(viewModeItems, Helper.DefaultMaterial, null, null)
 		{
+			CreateViewers();
 			MinIllumination = 0;
 			MaxIllumination = 1000;
 
@@ -89,6 +90,11 @@ namespace BuildingDesign.Project.ViewMode
 		/// before the public constructor sets the defaults.
 		/// </summary>
 		protected ViewMode3D()
+		{
+			CreateViewers();
+		}
+
+		private void CreateViewers()
 		{
 			_illuminatedGeometryViewer = new IlluminatedGeometryViewer();
 			_filledGeometryViewer = new FilledGeometryViewer(_filledGeometryVertexDeclaration);

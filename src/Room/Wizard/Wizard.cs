@@ -27,7 +27,7 @@ namespace BuildingDesign.Room.Wizard
             base.MinWidth = 300;
             AstraSW.UI.WPF.UserSettings.Helper.SetControlPath( this, "NewRoomWizard" );
             _editor = editor;
-            WizardControlTemplate = Application.Current.FindResource( Helper.DefaultWizardControlsTemplateKey ) as ControlTemplate;
+            WizardControlTemplate = Application.Current.FindResource( BuildingDesign.Helper.DefaultWizardControlsTemplateKey ) as ControlTemplate;
         }
 
         #endregion
