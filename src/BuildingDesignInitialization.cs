@@ -9,6 +9,7 @@ using System.Windows.Navigation;
 using System.IO;
 using System.Threading.Tasks;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using AstraSW.UI.WPF;
 using AstraSW.Common;
 using AstraSW.Common.Events;
@@ -47,7 +48,7 @@ using AstraSW.Products.Electrical;
 using AstraSW.Lighting.Scene.Nodes;
 using AstraSW.Lighting.Materials;
 
-using AstraSW.UI.WPF.Documents.UIDocuments;
+using static AstraSW.UI.WPF.Documents.UIDocuments;
 using AstraSW.UI.WPF.UserSettings;
 using AstraSW.UI.WPF.Reports;
 using AstraSW.UI.WPF.PropertyDefinitions;

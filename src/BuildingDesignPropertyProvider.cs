@@ -4,7 +4,7 @@ using System.ComponentModel;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Modelling.Scene.Nodes.Factories;
-using AstraSW.Common.Metadata;
+using static AstraSW.Common.Metadata;
 using AstraSW.Common;
 using AstraSW.Common.Events;
 

@@ -1,10 +1,10 @@
 using System;
 using AstraSW.Common;
 using AstraSW.Common.XML;
-using AstraSW.Common.Metadata;
+using static AstraSW.Common.Metadata;
 using AstraSW.Common.Units;
 using AstraSW.Math;
-using AstraSW.Physics.Qualities.SI.Base;
+using static AstraSW.Physics.Qualities.SI.Base;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Scene.Nodes.Factories.D3;
 using BuildingDesign.Properties;
@@ -13,7 +13,7 @@ using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.Modelling.Scene.Nodes;
 using BuildingDesign.Project;
 using AstraSW.Common.IO;
-using AstraSW.Modelling.Scene.Helper;
+using static AstraSW.Modelling.Scene.Helper;
 using AstraSW.Common.Collections;
 using Helper = AstraSW.Modelling.Scene.Nodes.Helper;
 

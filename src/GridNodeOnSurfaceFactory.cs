@@ -11,7 +11,7 @@ using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.Factories;
-using AstraSW.Physics.Qualities.SI;
+using static AstraSW.Physics.Qualities.SI;
 using BuildingDesign.Properties;
 using ModelResources = AstraSW.Modelling.Properties.Resources;
 using PropertyHelper = AstraSW.Common.PropertyDefinitions.Helper;
@@ -490,7 +490,7 @@ namespace BuildingDesign
             }
         }
 
-        protected override void DoOnPropertyChanged(PropertyChangedEventArgs e)
+        protected override void DoOnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs e)
         {
             base.DoOnPropertyChanged(e);
             switch (e.PropertyName)

@@ -47,7 +47,7 @@ namespace BuildingDesign
 			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(LoginDialog), new FrameworkPropertyMetadata(typeof(LoginDialog)));
 
 			UserNameProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LoginDialog>(nameof(UserName), true);
-			Metadata.Name[UserNameProperty.Metadata] = Resources.UserName;
+			Metadata.Name[UserNameProperty.Metadata] = Properties.Resources.UserName;
 			AstraSW.Common.WPF.Metadata.ValidationRule[UserNameProperty.Metadata] = StringValidationRule.NonEmptyStringValidation;
 
 			// One binding and one template serve both password fields, so both get the same
@@ -63,11 +63,11 @@ namespace BuildingDesign
 			passwordDataTemplate.VisualTree.SetValue(PasswordEditor.HashFunctionProperty, new Func<string, string>(DeploymentManager.Instance.EncryptString));
 
 			PasswordProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LoginDialog>(nameof(Password), true);
-			Metadata.Name[PasswordProperty.Metadata] = Resources.Password;
+			Metadata.Name[PasswordProperty.Metadata] = Properties.Resources.Password;
 			AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[PasswordProperty.Metadata] = passwordDataTemplate;
 
 			Password2Property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LoginDialog>(nameof(Password2), true);
-			Metadata.Name[Password2Property.Metadata] = Resources.Password2;
+			Metadata.Name[Password2Property.Metadata] = Properties.Resources.Password2;
 			AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Password2Property.Metadata] = passwordDataTemplate;
 
 			UserProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LoginDialog>(nameof(User), true);
@@ -198,7 +198,7 @@ namespace BuildingDesign
 			// open.
 			if (e.Error != null || e.Cancelled)
 			{
-				MessageBox.Show(Resources.LoginFailed, Resources.Login, MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(Properties.Resources.LoginFailed, Properties.Resources.Login, MessageBoxButton.OK, MessageBoxImage.Error);
 				return;
 			}
 			else
@@ -222,7 +222,7 @@ namespace BuildingDesign
 					// is reported as a failed sign-in.
 					if (!string.Equals(userNameNode.InnerText, UserName, StringComparison.OrdinalIgnoreCase))
 					{
-						MessageBox.Show(Resources.LoginFailed, Resources.Login, MessageBoxButton.OK, MessageBoxImage.Error);
+						MessageBox.Show(Properties.Resources.LoginFailed, Properties.Resources.Login, MessageBoxButton.OK, MessageBoxImage.Error);
 						return;
 					}
 
@@ -365,7 +365,7 @@ namespace BuildingDesign
 						}
 						catch (WebException ex)
 						{
-							var message = Resources.RegistrationFailed;
+							var message = Properties.Resources.RegistrationFailed;
 
 							// Only a 406 reply carries form errors worth listing. Any other
 							// failure shows just the generic message.
@@ -404,19 +404,19 @@ namespace BuildingDesign
 					}
 
 					return null;
-				}, 0, Resources.Registration, (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(LoginDialog), "RegistrationContentTemplate")));
+				}, 0, Properties.Resources.Registration, (DataTemplate)Application.Current.FindResource(new ComponentResourceKey(typeof(LoginDialog), "RegistrationContentTemplate")));
 			}
 
 			// Credentials are saved only when the upload raised no WebException.
 			if (string.IsNullOrEmpty(errorMessage))
 			{
-				MessageBox.Show(Resources.RegistrationSucceded);
+				MessageBox.Show(Properties.Resources.RegistrationSucceded);
 				DeploymentManager.Instance.UserName = UserName;
 				DeploymentManager.Instance.UserPassword = Password;
             }
 			else
 			{
-				MessageBox.Show(errorMessage, Resources.Registration, MessageBoxButton.OK, MessageBoxImage.Error);
+				MessageBox.Show(errorMessage, Properties.Resources.Registration, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             // Checked after both outcomes, so the window also closes after a failed registration

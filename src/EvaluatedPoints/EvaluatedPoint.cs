@@ -32,12 +32,12 @@ namespace BuildingDesign.EvaluatedPoints
 
         protected override IBoundingBox<Vector3> GetBoundingBoxOfThisNode()
         {
-            return BoundingBox.Empty;
+            return AstraSW.Math.LinearAlgebra.Geometry.BoundingBox.Empty;
         }
 
         protected override IBoundingSphere<Vector3> GetBoundingSphereOfThisNode()
         {
-            return BoundingSphere.Empty;
+            return AstraSW.Math.LinearAlgebra.Geometry.BoundingSphere.Empty;
         }
 
         public class Activator : SceneNode<Vector3>.Activator

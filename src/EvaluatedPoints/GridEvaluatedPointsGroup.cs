@@ -172,7 +172,7 @@ namespace BuildingDesign.EvaluatedPoints
             Helper.AutoUpdateValues( this, true );
         }
 
-        protected override void DoOnPropertyChanged( PropertyChangedEventArgs e )
+        protected override void DoOnPropertyChanged( System.ComponentModel.PropertyChangedEventArgs e )
         {
             base.DoOnPropertyChanged( e );
 
@@ -248,7 +248,7 @@ namespace BuildingDesign.EvaluatedPoints
             return clone;
         }
 
-        void OnObservedValuePropertyChanged( object sender, PropertyChangedEventArgs e )
+        void OnObservedValuePropertyChanged( object sender, System.ComponentModel.PropertyChangedEventArgs e )
         {
             OnPropertyChanged( "ObservedValue.Material" );
         }

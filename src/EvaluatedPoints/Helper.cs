@@ -6,7 +6,7 @@ using System.Windows;
 using AstraSW.Common;
 using AstraSW.Common.Collections;
 using AstraSW.Common.Factories;
-using AstraSW.Common.Metadata;
+using static AstraSW.Common.Metadata;
 using AstraSW.Common.Events;
 using AstraSW.Math.Numerics;
 using AstraSW.Physics;

@@ -23,7 +23,6 @@ using AstraSW.DesignCenter;
 using AstraSW.Products;
 using Microsoft.Win32;
 using BuildingDesign.Project;
-using AstraSW.DesignCenter.Project;
 using BuildingDesign.Report;
 using AstraSW.Data.Conversion;
 using System.Diagnostics.CodeAnalysis;

@@ -436,7 +436,7 @@ namespace BuildingDesign.Project
             get
             {
                 var items = new NotifyChangeList<ViewModeItem<Vector3>>();
-                ViewMode3D.AddDefaultViewModeItems(items);
+                ViewMode.ViewMode3D.AddDefaultViewModeItems(items);
                 return items;
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using AstraSW.Common;
 using AstraSW.Common.Collections;
+using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Common.XML;
 using AstraSW.Data;
 using AstraSW.DesignCenter.Project;

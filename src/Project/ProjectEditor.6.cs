@@ -19,6 +19,8 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling;
 using AstraSW.Modelling.Geometry;
 using AstraSW.Modelling.Geometry.D3;
+using Cylinder = AstraSW.Modelling.Geometry.D3.Cylinder;
+using Ellipse = AstraSW.Modelling.Geometry.D3.Ellipse;
 using AstraSW.Modelling.Materials;
 using AstraSW.Modelling.Scene;
 using AstraSW.Modelling.Scene.Materials.D3;

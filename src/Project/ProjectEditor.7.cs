@@ -17,7 +17,7 @@ using AstraSW.Modelling.Topology;
 using AstraSW.Modelling.Scene;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.UI.WPF;
-using AstraSW.UI.WPF.Helper;
+using static AstraSW.UI.WPF.Helper;
 using AstraSW.UI.WPF.Dialogs;
 using AstraSW.UI.WPF.UserSettings;
 using AstraSW.UI.WPF.UserSettings.Parameters;

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using Selector = AstraSW.Modelling.WPF.Scene.D3.Selector;
 using System.Windows.Input;
 using BuildingDesign.Room;
 using AstraSW.Common;
@@ -150,7 +151,7 @@ namespace BuildingDesign.Project
         /// GridNodeItemsRotation
         /// </summary>
         public static readonly RoutedUICommandEx GridNodeItemsRotationCommand =
-            new RoutedUICommandEx(Properties.Resources.GridNodeItemsRotation, null, "GridNodeItemsRotation", typeof(ProjectEditor));
+            new RoutedUICommandEx(Properties.Resources.GridNodeItemsRotation, null, "GridNodeItemsRotation", typeof(GridNodeItemsRotator));
 
         #endregion
 
@@ -254,7 +255,7 @@ namespace BuildingDesign.Project
             }
         }
 
-        public void OnWizardFinished(Wizard wizard, bool result)
+        public void OnWizardFinished(AstraSW.UI.WPF.Wizard.Wizard wizard, bool result)
         {
             if (WizardFinished != null)
             {

@@ -5,6 +5,7 @@ using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Common.Events;
 using AstraSW.Modelling.Scene.Geometries;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using AstraSW.Math.LinearAlgebra;
 using BuildingDesign.CAD;
 

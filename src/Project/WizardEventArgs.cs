@@ -7,16 +7,16 @@ namespace BuildingDesign.Project
     /// </summary>
     public class WizardEventArgs
     {
-        private Wizard _wizard;
+        private AstraSW.UI.WPF.Wizard.Wizard _wizard;
         private bool _result;
 
-        public WizardEventArgs(Wizard wizard, bool result)
+        public WizardEventArgs(AstraSW.UI.WPF.Wizard.Wizard wizard, bool result)
         {
             _wizard = wizard;
             _result = result;
         }
 
-        public Wizard Wizard { get { return _wizard; } }
+        public AstraSW.UI.WPF.Wizard.Wizard Wizard { get { return _wizard; } }
         public bool Result { get { return _result; } }
     }
 }

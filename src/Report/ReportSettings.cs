@@ -6,6 +6,7 @@ using AstraSW.Common.Undo;
 using AstraSW.Common.XML;
 using AstraSW.UI.WPF.Reports;
 using AstraSW.Common;
+using Metadata = AstraSW.Common.Metadata;
 using AstraSW.Common.Tasks;
 using BuildingDesign.Properties;
 

@@ -8,6 +8,8 @@ using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using AstraSW.Math.LinearAlgebra.Transformations.D3;
 using AstraSW.Math.Partitions;
 using AstraSW.Modelling.Geometry.D3;
+using IGeometry = AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry;
+using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
 using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.Lighting;
 using AstraSW.Lighting.Materials;

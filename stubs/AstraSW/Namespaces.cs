@@ -43,7 +43,6 @@ namespace AstraSW.Common.WPF.Controls.PropertyGridControl { internal static clas
 namespace AstraSW.Common.WPF.Converters { internal static class NamespaceMarker { } }
 namespace AstraSW.Common.WPF.Drawing { internal static class NamespaceMarker { } }
 namespace AstraSW.Common.WPF.Glyphs { internal static class NamespaceMarker { } }
-namespace AstraSW.Common.WPF.Metadata { internal static class NamespaceMarker { } }
 namespace AstraSW.Common.XML { internal static class NamespaceMarker { } }
 namespace AstraSW.Data { internal static class NamespaceMarker { } }
 namespace AstraSW.Data.Conversion { internal static class NamespaceMarker { } }
@@ -145,7 +144,6 @@ namespace AstraSW.Modelling.Scene.Designs.D2 { internal static class NamespaceMa
 namespace AstraSW.Modelling.Scene.Factories { internal static class NamespaceMarker { } }
 namespace AstraSW.Modelling.Scene.Factories.InteractiveFactories.Object3D { internal static class NamespaceMarker { } }
 namespace AstraSW.Modelling.Scene.Geometries { internal static class NamespaceMarker { } }
-namespace AstraSW.Modelling.Scene.Helper { internal static class NamespaceMarker { } }
 namespace AstraSW.Modelling.Scene.InfoCalculators { internal static class NamespaceMarker { } }
 namespace AstraSW.Modelling.Scene.InfoCalculators.D2 { internal static class NamespaceMarker { } }
 namespace AstraSW.Modelling.Scene.InfoCalculators.D3 { internal static class NamespaceMarker { } }
@@ -227,7 +225,6 @@ namespace AstraSW.Physics.Acoustics { internal static class NamespaceMarker { } 
 namespace AstraSW.Physics.D3 { internal static class NamespaceMarker { } }
 namespace AstraSW.Physics.Material { internal static class NamespaceMarker { } }
 namespace AstraSW.Physics.Qualities { internal static class NamespaceMarker { } }
-namespace AstraSW.Physics.Qualities.SI.Base { internal static class NamespaceMarker { } }
 namespace AstraSW.Physics.Units { internal static class NamespaceMarker { } }
 namespace AstraSW.Physics.Units.Converters { internal static class NamespaceMarker { } }
 namespace AstraSW.Physics.Units.WPF.Converters { internal static class NamespaceMarker { } }
@@ -247,11 +244,9 @@ namespace AstraSW.Products.Window { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.Colors { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.Scene { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF { internal static class NamespaceMarker { } }
-namespace AstraSW.UI.WPF.Colors { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Converters { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Dialogs { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Documents { internal static class NamespaceMarker { } }
-namespace AstraSW.UI.WPF.Documents.UIDocuments { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.DropHandlers { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Extensions { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.InputViews { internal static class NamespaceMarker { } }
@@ -273,3 +268,4 @@ namespace AstraSW.UI.WPF.Wizard { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Wizard.FormParams { internal static class NamespaceMarker { } }
 namespace AstraSW.UI.WPF.Wizard.ResultPages { internal static class NamespaceMarker { } }
 namespace AstraSW.Variants { internal static class NamespaceMarker { } }
+namespace AstraSW.Common.MultiCulture { internal static class NamespaceMarker { } }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Data;
 using AstraSW.Common;
+using Metadata = AstraSW.Common.Metadata;
 using AstraSW.Common.Collections;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Data;

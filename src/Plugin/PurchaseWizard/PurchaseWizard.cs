@@ -14,8 +14,8 @@ using AstraSW.Data.WPF;
 using AstraSW.Common.WPF;
 using AstraSW.Common.Contexts;
 using AstraSW.Common.Collections;
-using AstraSW.Common.WPF.Metadata;
-using AstraSW.Common.Metadata;
+using static AstraSW.Common.WPF.Metadata;
+using static AstraSW.Common.Metadata;
 using AstraSW.Data;
 
 namespace BuildingDesign.Plugin.PurchaseWizard

@@ -22,7 +22,7 @@ namespace BuildingDesign.Project.Wizard
         /// </summary>
         public override bool CanFinish
         {
-            get { return !String.IsNullOrEmpty(Helper.CurrentOrDefault(_project.Name));
+            get { return !String.IsNullOrEmpty(AstraSW.Common.Collections.Helper.CurrentOrDefault(_project.Name));
             }
         }
         public override object Result

@@ -4,6 +4,7 @@ namespace BuildingDesign.Room.Wizard
 	using System.Collections;
 	using System.Collections.Generic;
 	using System.ComponentModel;
+	using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 	using System.Linq;
 
 	using AstraSW.Common;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using AstraSW.Common.Events;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Math.LinearAlgebra;

@@ -10,9 +10,10 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using AstraSW.Modelling.Geometry.D3;
+using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
 using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.Modelling.Scene.Nodes;
-using AstraSW.Physics.Qualities.SI.Base;
+using static AstraSW.Physics.Qualities.SI.Base;
 using AstraSW.Common.Config.Physics;
 using AstraSW.Modelling.Geometry;
 

@@ -9,7 +9,8 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using AstraSW.Modelling.Geometry.D3;
-using AstraSW.Physics.Qualities.SI.Base;
+using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
+using static AstraSW.Physics.Qualities.SI.Base;
 
 namespace BuildingDesign.Room.Wizard.Factories
 {

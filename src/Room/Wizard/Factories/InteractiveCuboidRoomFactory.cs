@@ -4,6 +4,7 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using AstraSW.Modelling.Geometry.D3;
+using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.Modelling.WPF.Scene.Factories;

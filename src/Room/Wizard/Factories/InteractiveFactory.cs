@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using PropertyChangedEventArgs = System.ComponentModel.PropertyChangedEventArgs;
 using AstraSW.Common.Events;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Scene;

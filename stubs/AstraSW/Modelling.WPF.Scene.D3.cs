@@ -1,0 +1,400 @@
+// Stand-in for the absent vendor framework: the 3D scene editor and its manipulators (rotators, translator, trackball, selector, snapper) with real transformation maths.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using AstraSW.Common.XML;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Modelling.Geometry.D3.WorkingPlane;
+using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.UI.WPF;
+using Resources = AstraSW.Modelling.WPF.Properties.Resources;
+
+namespace AstraSW.Modelling.WPF.Scene.D3
+{
+    public class SceneEditor : SceneEditor<Vector3>
+    {
+    }
+
+    internal static class TransformationHelper
+    {
+        public static ITransformation<V, double> Translation<V>(V offset) where V : struct, IVector<V, double>
+        {
+            object boxed = offset;
+            if (boxed is Vector3)
+                return (ITransformation<V, double>)(object)MatrixD3.Translation((Vector3)boxed);
+            return null;
+        }
+
+        public static ITransformation<V, double> AboutPoint<V>(ITransformation<V, double> transformation, V center) where V : struct, IVector<V, double>
+        {
+            var toCenter = Translation(center);
+            if (transformation == null || toCenter == null)
+                return transformation;
+            return toCenter.Inverse.Append(transformation).Append(toCenter);
+        }
+
+        public static void ApplyInWorld<V>(ISceneNode<V> node, ITransformation<V, double> world) where V : struct, IVector<V, double>
+        {
+            if (world == null)
+                return;
+            var local = node.Transformation;
+            var global = node.GlobalTransformation;
+            ITransformation<V, double> parentGlobal = global == null ? null : (local == null ? global : local.Inverse.Append(global));
+            var step = parentGlobal == null ? world : parentGlobal.Append(world).Append(parentGlobal.Inverse);
+            node.Transformation = local == null ? step : local.Append(step);
+        }
+    }
+
+    public class Rotator<V> : ObserverBase<V> where V : struct, IVector<V, double>
+    {
+        private ITransformation<V, double> _rotationInverse;
+        private V _centerOfRotation;
+        private bool _isRotating;
+
+        public V CenterOfRotation
+        {
+            get { return _centerOfRotation; }
+            set { SetValue("CenterOfRotation", !_centerOfRotation.Equals(value), value, _centerOfRotation, () => _centerOfRotation = value); }
+        }
+
+        public V StartPosition { get; protected set; }
+
+        public bool IsRotating
+        {
+            get { return _isRotating; }
+        }
+
+        protected override RoutedUICommandEx[] CreateCommands()
+        {
+            return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Rotator, null, "Rotator", GetType()) };
+        }
+
+        protected virtual ITransformation<V, double> CreateRotation()
+        {
+            return null;
+        }
+
+        public void ApplyRotation(ITransformation<V, double> rotation, ITransformation<V, double> inverse)
+        {
+            if (Observable == null || rotation == null)
+                return;
+            var step = inverse == null ? rotation : inverse.Append(rotation);
+            var world = TransformationHelper.AboutPoint(step, CenterOfRotation);
+            foreach (var node in Observable.SceneManager.SelectedNodes.ToList())
+                TransformationHelper.ApplyInWorld(node, world);
+        }
+
+        protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
+        {
+            base.DoOnPropertyChanged(propertyName, newValue, oldValue);
+            if (propertyName == "IsEnabled")
+            {
+                _rotationInverse = null;
+                _isRotating = false;
+            }
+        }
+
+        protected override bool DoSubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<V> observable)
+        {
+            observable.MouseDown += OnMouseDown;
+            observable.MouseMove += OnMouseMove;
+            observable.MouseUp += OnMouseUp;
+            return base.DoSubscribe(observable);
+        }
+
+        protected override bool DoUnsubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<V> observable)
+        {
+            observable.MouseDown -= OnMouseDown;
+            observable.MouseMove -= OnMouseMove;
+            observable.MouseUp -= OnMouseUp;
+            return base.DoUnsubscribe(observable);
+        }
+
+        private void OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!IsEnabled || e.ChangedButton != MouseButton.Left)
+                return;
+            StartPosition = Observable.CursorPositionInWorld;
+            _isRotating = true;
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            if (!IsEnabled || !_isRotating)
+                return;
+            var rotation = CreateRotation();
+            if (rotation == null)
+                return;
+            ApplyRotation(rotation, _rotationInverse);
+            _rotationInverse = rotation.Inverse;
+        }
+
+        private void OnMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton != MouseButton.Left)
+                return;
+            _isRotating = false;
+            _rotationInverse = null;
+        }
+    }
+
+    public class Rotator : Rotator<Vector3>
+    {
+        protected override ITransformation<Vector3, double> CreateRotation()
+        {
+            if (Observable == null)
+                return null;
+            var axis = Vector3.E3;
+            var editor = Observable as SceneEditor<Vector3>;
+            if (editor != null && editor.WorkingPlane != null && editor.WorkingPlane.Geometry != null)
+                axis = editor.WorkingPlane.Geometry.Normal;
+            var from = InPlane(StartPosition - CenterOfRotation, axis);
+            var to = InPlane(Observable.CursorPositionInWorld - CenterOfRotation, axis);
+            if (from.IsZero || to.IsZero)
+                return null;
+            return MatrixD3.Rotation(from.Normalized, to.Normalized, Vector3.Zero);
+        }
+
+        private static Vector3 InPlane(Vector3 vector, Vector3 normal)
+        {
+            var n = normal.Normalized;
+            return vector - n * vector.DotProduct(n);
+        }
+    }
+
+    public class Translator : ObserverBase<Vector3>
+    {
+        private bool _isTranslating;
+        private Vector3 _lastPosition;
+
+        protected override RoutedUICommandEx[] CreateCommands()
+        {
+            return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Translator, null, "Translator", GetType()) };
+        }
+
+        public void ApplyTranslation(Vector3 offset)
+        {
+            if (Observable == null)
+                return;
+            ITransformation<Vector3, double> world = MatrixD3.Translation(offset);
+            foreach (var node in Observable.SceneManager.SelectedNodes.ToList())
+                TransformationHelper.ApplyInWorld(node, world);
+        }
+
+        protected override bool DoSubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown += OnMouseDown;
+            observable.MouseMove += OnMouseMove;
+            observable.MouseUp += OnMouseUp;
+            return base.DoSubscribe(observable);
+        }
+
+        protected override bool DoUnsubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown -= OnMouseDown;
+            observable.MouseMove -= OnMouseMove;
+            observable.MouseUp -= OnMouseUp;
+            return base.DoUnsubscribe(observable);
+        }
+
+        private void OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (!IsEnabled || e.ChangedButton != MouseButton.Left)
+                return;
+            _lastPosition = Observable.CursorPositionInWorld;
+            _isTranslating = true;
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            if (!IsEnabled || !_isTranslating)
+                return;
+            var position = Observable.CursorPositionInWorld;
+            var offset = position - _lastPosition;
+            if (offset.IsZero)
+                return;
+            ApplyTranslation(offset);
+            _lastPosition = position;
+        }
+
+        private void OnMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Left)
+                _isTranslating = false;
+        }
+    }
+
+    public enum TrackballModes
+    {
+        Rotate,
+        Pan,
+        Zoom,
+        Roll
+    }
+
+    public class Trackball : ObserverBase<Vector3>
+    {
+        private Point? _lastPoint;
+
+        public Trackball()
+        {
+            AllowedModes = new ObservableCollection<TrackballModes> { TrackballModes.Rotate, TrackballModes.Pan, TrackballModes.Zoom, TrackballModes.Roll };
+            StepSize = AstraSW.Math.AngleHelper.PIHalf / 6;
+            RotationSpeed = 0.01;
+            PanSpeed = 0.01;
+            ZoomSpeed = 0.001;
+        }
+
+        public ObservableCollection<TrackballModes> AllowedModes { get; private set; }
+        public Action<ITransformation<Vector3, double>> ProcessTransform { get; set; }
+        public Vector3 Center { get; set; }
+        public Plane WorkingPlane { get; set; }
+        public bool UseStepSize { get; set; }
+        public double StepSize { get; set; }
+        public double RotationSpeed { get; set; }
+        public double PanSpeed { get; set; }
+        public double ZoomSpeed { get; set; }
+
+        public ITransformation<Vector3, double> Rotation(double horizontalAngle, double verticalAngle, bool roll)
+        {
+            if (UseStepSize && StepSize > 0)
+            {
+                horizontalAngle = System.Math.Round(horizontalAngle / StepSize) * StepSize;
+                verticalAngle = System.Math.Round(verticalAngle / StepSize) * StepSize;
+            }
+            ITransformation<Vector3, double> rotation = roll
+                ? MatrixD3.Rotation(Vector3.E3, horizontalAngle)
+                : MatrixD3.Rotation(Vector3.E2, horizontalAngle);
+            if (!roll)
+                rotation = rotation.Append(MatrixD3.Rotation(Vector3.E1, verticalAngle));
+            return TransformationHelper.AboutPoint(rotation, Center);
+        }
+
+        protected void Process(ITransformation<Vector3, double> transformation)
+        {
+            var process = ProcessTransform;
+            if (process != null && transformation != null)
+                process(transformation);
+        }
+
+        protected override bool DoSubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown += OnMouseDown;
+            observable.MouseMove += OnMouseMove;
+            observable.MouseUp += OnMouseUp;
+            observable.MouseWheel += OnMouseWheel;
+            return base.DoSubscribe(observable);
+        }
+
+        protected override bool DoUnsubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown -= OnMouseDown;
+            observable.MouseMove -= OnMouseMove;
+            observable.MouseUp -= OnMouseUp;
+            observable.MouseWheel -= OnMouseWheel;
+            return base.DoUnsubscribe(observable);
+        }
+
+        private void OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (IsEnabled && (e.ChangedButton == MouseButton.Right || e.ChangedButton == MouseButton.Middle))
+                _lastPoint = e.GetPosition(Observable);
+        }
+
+        private void OnMouseMove(object sender, MouseEventArgs e)
+        {
+            if (!IsEnabled || _lastPoint == null)
+                return;
+            var point = e.GetPosition(Observable);
+            var dx = point.X - _lastPoint.Value.X;
+            var dy = point.Y - _lastPoint.Value.Y;
+            _lastPoint = point;
+            if (e.MiddleButton == MouseButtonState.Pressed && AllowedModes.Contains(TrackballModes.Pan))
+                Process(MatrixD3.Translation(dx * PanSpeed, -dy * PanSpeed, 0));
+            else if (e.RightButton == MouseButtonState.Pressed)
+            {
+                var roll = Keyboard.Modifiers.HasFlag(ModifierKeys.Control) && AllowedModes.Contains(TrackballModes.Roll);
+                if (roll || AllowedModes.Contains(TrackballModes.Rotate))
+                    Process(Rotation(dx * RotationSpeed, dy * RotationSpeed, roll));
+            }
+        }
+
+        private void OnMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton == MouseButton.Right || e.ChangedButton == MouseButton.Middle)
+                _lastPoint = null;
+        }
+
+        private void OnMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            if (IsEnabled && AllowedModes.Contains(TrackballModes.Zoom))
+                Process(MatrixD3.Translation(0, 0, e.Delta * ZoomSpeed));
+        }
+    }
+
+    public class Selector : ObserverBase<Vector3>
+    {
+        public bool HitTestOnlyIncomingNormal { get; set; }
+        public bool EnableBoxSelection { get; set; }
+        public double HitTestTolerance { get; set; }
+
+        protected override RoutedUICommandEx[] CreateCommands()
+        {
+            return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Selector, null, "Selector", GetType()) };
+        }
+    }
+
+    public class Snapper : ObserverBase<Vector3>
+    {
+        private SnapperSettings _settings = new SnapperSettings();
+
+        public Snapper()
+        {
+            SnapParameters = new SnapParameters();
+        }
+
+        public bool HitTestOnlyIncomingNormal { get; set; }
+        public bool IsSnapingEnabled { get; set; }
+        public SnapParameters SnapParameters { get; private set; }
+
+        public SnapperSettings Settings
+        {
+            get { return _settings; }
+            set { SetValue("Settings", !ReferenceEquals(_settings, value), value, _settings, () => _settings = value); }
+        }
+    }
+
+    public class SnapperSettings : SnapperSettings<Vector3>, ISerializable
+    {
+        public void Serialize(ISerializationData data)
+        {
+            data.Add(HitTestSceneNodes, "HitTestSceneNodes", SerializationType.Element);
+            data.Add(SnapToSceneNodes, "SnapToSceneNodes", SerializationType.Element);
+            data.Add(SnapToWorkingPlane, "SnapToWorkingPlane", SerializationType.Element);
+        }
+
+        public class Activator : IObjectActivator
+        {
+            public bool CanFillProperties
+            {
+                get { return true; }
+            }
+
+            public object CreateObject(IDeserializationData data)
+            {
+                return new SnapperSettings();
+            }
+
+            public void FillProperties(IDeserializationData data, object item)
+            {
+                var settings = (SnapperSettings)item;
+                settings.HitTestSceneNodes = data.GetPropertyValue<bool>("HitTestSceneNodes", true);
+                settings.SnapToSceneNodes = data.GetPropertyValue<bool>("SnapToSceneNodes", true);
+                settings.SnapToWorkingPlane = data.GetPropertyValue<bool>("SnapToWorkingPlane", true);
+            }
+        }
+    }
+}
