@@ -693,7 +693,7 @@ namespace BuildingDesign
                 // Read server data
                 using (var xmlSource = new CompressedXmlDataSource(Guid.Empty, true))
                 {
-                    xmlSource.FileName = localFilePath.Replace(".db", ".xml");
+                    xmlSource.FileName = localFilePath;
                     xmlSource.Reader.AddXMLBasicTypeDeserializators();
                     AstraSW.Common.Helper.AddXMLActivators(xmlSource.Reader);
                     xmlSource.Reader.AddListActivator<IMultiCulture<string>>();

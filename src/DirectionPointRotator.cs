@@ -59,7 +59,7 @@ namespace BuildingDesign
 			sourceRightAxis = r1.TransformVector(Vector3.E1);
 			
 			var rightRotation = AstraSW.Math.LinearAlgebra.MatrixD3.Rotation(sourceRightAxis, rightAxis, Vector3.Zero);
-			r1.Append(rightRotation);
+			r1 = r1.Append(rightRotation);
 			
 			if (_lineNode != null)
 			{
