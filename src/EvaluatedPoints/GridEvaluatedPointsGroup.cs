@@ -27,7 +27,7 @@ namespace BuildingDesign.EvaluatedPoints
         static GridEvaluatedPointsGroup()
         {
             ObservedValueProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridEvaluatedPointsGroup>( "ObservedValue", true, false, null );
-            Metadata.Name.SetValue( ObservedValueProperty.Metadata, new ResourceValue<string>( "ObservedValue" ), null, null );
+            Metadata.Name.SetValue( ObservedValueProperty.Metadata, new BuildingDesign.ResourceValue<string>( "ObservedValue" ), null, null );
             Metadata.Group[ObservedValueProperty.Metadata] = Resources.Group_Design;
             // The template is fixed for this type, so its editor is disabled here rather than in
             // the base factory.
