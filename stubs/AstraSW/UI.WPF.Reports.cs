@@ -41,6 +41,11 @@ namespace AstraSW.UI.WPF.Reports
             _name = (int)name;
         }
 
+        internal PageSize(int name)
+        {
+            _name = name;
+        }
+
         public PageMediaSizeName Name { get { return (PageMediaSizeName)_name; } }
 
         public int NameValue { get { return _name; } }
@@ -156,9 +161,16 @@ namespace AstraSW.UI.WPF.Reports
             get { return new[] { PrinterProperty, PageSizeProperty, PageMarginProperty, PageOrientationProperty, OutputColorProperty, ReportCultureProperty }; }
         }
 
+        // The print system is reached only when a printer is set.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static string PrinterFullName(object printer)
+        {
+            return ((PrintQueue)printer).FullName;
+        }
+
         public virtual void Serialize(ISerializationData data)
         {
-            data.Add(_printer != null ? ((PrintQueue)_printer).FullName : PrinterName, "Printer");
+            data.Add(_printer != null ? PrinterFullName(_printer) : PrinterName, "Printer");
             if (_pageSize != null) data.AddValueType(_pageSize.NameValue, "PageSize");
             data.AddValueType(_pageMargin[0], "PageMarginLeft");
             data.AddValueType(_pageMargin[1], "PageMarginTop");
@@ -183,7 +195,7 @@ namespace AstraSW.UI.WPF.Reports
                 var settings = (ReportSettingsData)item;
                 settings.PrinterName = data.GetPropertyValue<string>("Printer", null);
                 int pageSize = data.GetPropertyValue<int>("PageSize", -1);
-                if (pageSize >= 0) settings._pageSize = new PageSize((PageMediaSizeName)pageSize);
+                if (pageSize >= 0) settings._pageSize = new PageSize(pageSize);
                 settings._pageMargin = new[]
                 {
                     data.GetPropertyValue<double>("PageMarginLeft", 0d),
