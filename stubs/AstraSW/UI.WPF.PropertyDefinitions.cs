@@ -164,6 +164,7 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
         public static readonly DependencyProperty ValuePropertiesProperty = DependencyProperty.Register("ValueProperties", typeof(IEnumerable<IProperty>), typeof(PropertiesControl), new PropertyMetadata(null, (d, e) => ((PropertiesControl)d).Sort()));
         public static readonly DependencyProperty ValuePropertiesComparerProperty = DependencyProperty.Register("ValuePropertiesComparer", typeof(IComparer<IProperty>), typeof(PropertiesControl), new PropertyMetadata(null, (d, e) => ((PropertiesControl)d).Sort()));
         public static readonly DependencyProperty ShowGroupsProperty = DependencyProperty.Register("ShowGroups", typeof(bool), typeof(PropertiesControl), new PropertyMetadata(true));
+        public static readonly DependencyProperty PropertiesProviderProperty = DependencyProperty.Register("PropertiesProvider", typeof(PropertyProvider), typeof(PropertiesControl), new PropertyMetadata(null, (d, e) => ((PropertiesControl)d).Sort()));
 
         private static readonly DependencyPropertyKey SortedPropertiesKey = DependencyProperty.RegisterReadOnly("SortedProperties", typeof(IList<IProperty>), typeof(PropertiesControl), new PropertyMetadata(null));
         public static readonly DependencyProperty SortedPropertiesProperty = SortedPropertiesKey.DependencyProperty;
@@ -210,9 +211,23 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
             get { return (IList<IProperty>)GetValue(SortedPropertiesProperty); }
         }
 
+        // Lists the value's properties when no ValueProperties are given.
+        public PropertyProvider PropertiesProvider
+        {
+            get { return (PropertyProvider)GetValue(PropertiesProviderProperty); }
+            set { SetValue(PropertiesProviderProperty, value); }
+        }
+
+        // The edited value is not shown as content, so it stays out of this control's logical tree.
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            if (PropertiesProvider != null)
+                Sort();
+        }
+
         private void Sort()
         {
-            var properties = (ValueProperties ?? Enumerable.Empty<IProperty>()).Where(p => p != null && Metadata.IsEnabled[p.Metadata]).ToList();
+            var properties = (ValueProperties ?? PropertiesProvider?.PropertiesOf(Value) ?? Enumerable.Empty<IProperty>()).Where(p => p != null && Metadata.IsEnabled[p.Metadata]).ToList();
             var comparer = ValuePropertiesComparer;
             if (comparer != null) properties.Sort(comparer);
             SetValue(SortedPropertiesKey, properties);

@@ -243,6 +243,38 @@ namespace AstraSW.UI.WPF.Reports
         }
     }
 
+    // A list with one item per entry of ItemsSource, each loaded from ItemTemplate with the entry as its DataContext.
+    public class ItemsList : List
+    {
+        public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(System.Collections.IEnumerable), typeof(ItemsList), new PropertyMetadata(null, (d, e) => ((ItemsList)d).Regenerate()));
+        public static readonly DependencyProperty ItemTemplateProperty = DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsList), new PropertyMetadata(null, (d, e) => ((ItemsList)d).Regenerate()));
+
+        public System.Collections.IEnumerable ItemsSource
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsSourceProperty); }
+            set { SetValue(ItemsSourceProperty, value); }
+        }
+
+        public DataTemplate ItemTemplate
+        {
+            get { return (DataTemplate)GetValue(ItemTemplateProperty); }
+            set { SetValue(ItemTemplateProperty, value); }
+        }
+
+        private void Regenerate()
+        {
+            ListItems.Clear();
+            if (ItemsSource == null || ItemTemplate == null) return;
+            foreach (var item in ItemsSource)
+            {
+                var listItem = ItemTemplate.LoadContent() as ListItem;
+                if (listItem == null) continue;
+                ListItems.Add(listItem);
+                listItem.DataContext = item;
+            }
+        }
+    }
+
     public class Report : INotifyPropertyChanged
     {
         private readonly Func<ReportTemplate> _templateFactory;
