@@ -114,10 +114,14 @@ namespace BuildingDesign.CAD
             }
         }
 
+        /// <summary>
+        /// The CAD application works with Z up; the program's scene has E2 up, so a picked point is turned into
+        /// the scene's axes.
+        /// </summary>
         private static Vector3 ToVector(object point)
         {
             var coordinates = (double[])point;
-            return new Vector3(coordinates[0], coordinates[1], coordinates[2]);
+            return BuildingDesignInitialization.ToCadRotation.TransformPoint(new Vector3(coordinates[0], coordinates[1], coordinates[2]));
         }
     }
 }

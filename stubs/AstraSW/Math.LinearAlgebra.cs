@@ -447,6 +447,13 @@ namespace AstraSW.Math.LinearAlgebra
             }
         }
 
+        // Smallest coordinates of the points, taken axis by axis (the lower corner of their box).
+        public static Vector3 Min(this IEnumerable<Vector3> points)
+        {
+            points.MinMaxCoordinates(out var min, out var max);
+            return min;
+        }
+
         public static Vector3 ClosestTo(this IEnumerable<Vector3> points, Vector3 target)
         {
             var best = Vector3.NaN;

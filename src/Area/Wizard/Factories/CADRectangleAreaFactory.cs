@@ -121,9 +121,9 @@ namespace BuildingDesign.Area.Wizard.Factories
         protected override IGeometry CreateAreaGeometry(out ITransformation<Vector3, double> roomTransformation)
         {
             IGeometry geometry = base.CreateAreaGeometry(out roomTransformation);
-            // The base transform is replaced by a translation to the minimum corner, which places
-            // the centred rectangle relative to that corner.
-            roomTransformation = MatrixD3.Translation(_offset);
+            // The base transform is replaced by a translation to the minimum corner plus half the
+            // size, which puts the centred rectangle between the two corners.
+            roomTransformation = MatrixD3.Translation(_offset + new Vector3(AreaWidth / 2, 0, AreaDepth / 2));
 
             return geometry;
         }
