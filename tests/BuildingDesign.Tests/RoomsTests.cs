@@ -1,0 +1,164 @@
+using System.Linq;
+using System.Reflection;
+using AstraSW.Common.Collections;
+using AstraSW.Math.LinearAlgebra;
+using AstraSW.Math.LinearAlgebra.Geometry;
+using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using BuildingDesign.Area.Wizard.Factories;
+using BuildingDesign.CAD;
+using BuildingDesign.Room.Wizard.Factories;
+using Xunit;
+using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
+using Polygon = AstraSW.Modelling.Geometry.D3.Polygon;
+
+namespace BuildingDesign.Tests
+{
+    /// <summary>
+    /// RoomFactory.CreateObject wraps the geometry in a Room, whose surface nodes read BuildingDesign.Helper;
+    /// that class holds WPF resource keys, so rooms are checked at the factory's geometry, which the wizard
+    /// turns into the room unchanged.
+    /// </summary>
+    public class RoomsTests
+    {
+        private static ExtrudedGeometryVector RoomGeometry(RoomFactory factory, out IBoundingBox<Vector3> placed)
+        {
+            var args = new object[1];
+            var geometry = (ExtrudedGeometryVector)typeof(RoomFactory)
+                .GetMethod("CreateRoomGeometry", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(factory, args);
+            placed = geometry == null ? null : AstraSW.Math.LinearAlgebra.Geometry.Helper.TransformClone<IBoundingBox<Vector3>, Vector3>(geometry.BoundingBox, (ITransformation<Vector3, double>)args[0]);
+            return geometry;
+        }
+
+        private static void AssertBox(Vector3 position, Vector3 size, IBoundingBox<Vector3> box)
+        {
+            Assert.Equal(position.X1, box.Position.X1, 9);
+            Assert.Equal(position.X2, box.Position.X2, 9);
+            Assert.Equal(position.X3, box.Position.X3, 9);
+            Assert.Equal(size.X1, box.Size.X1, 9);
+            Assert.Equal(size.X2, box.Size.X2, 9);
+            Assert.Equal(size.X3, box.Size.X3, 9);
+        }
+
+        [Theory]
+        [InlineData(typeof(CuboidRoomFactory), 6, 40.0)]
+        [InlineData(typeof(LShapedRoomFactory), 8, 34.0)]
+        [InlineData(typeof(SlantCornerRoomFactory), 7, 37.0)]
+        public void DefaultRoomStandsOnTheFloorWithCeilingFirstAndFloorLast(System.Type type, int faces, double floorArea)
+        {
+            var factory = (RoomFactory)System.Activator.CreateInstance(type);
+            factory.SetDefaultValues();
+
+            var geometry = RoomGeometry(factory, out var box);
+
+            AssertBox(box.Position, new Vector3(8, 2.8, 5), box);
+            // Room names the first surface Ceiling and the last Floor; both face into the room.
+            var border = geometry.Border.Cast<Polygon>().ToList();
+            Assert.Equal(faces, border.Count);
+            Assert.Equal(-1, border.First().Plane.Normal.X2, 9);
+            Assert.Equal(2.8, border.First().Plane.Position.X2, 9);
+            Assert.Equal(1, border.Last().Plane.Normal.X2, 9);
+            Assert.Equal(0, border.Last().Plane.Position.X2, 9);
+            Assert.Equal(floorArea, border.Last().Area, 9);
+        }
+
+        [Theory]
+        [InlineData(2, 0, 1, 10, 3, 6)]
+        [InlineData(10, 3, 6, 2, 0, 1)]
+        [InlineData(2, 0, 6, 10, 0, 1)]
+        public void CADCuboidRoomFillsThePickedCorners(double x1, double y1, double z1, double x2, double y2, double z2)
+        {
+            var factory = new CADCuboidRoomFactory();
+            factory.SetDefaultValues();
+            factory.Corners = new[] { new Vector3(x1, y1, z1), new Vector3(x2, y2, z2) };
+
+            RoomGeometry(factory, out var box);
+
+            Assert.Equal(8, factory.RoomWidth);
+            Assert.Equal(5, factory.RoomDepth);
+            AssertBox(new Vector3(2, 0, 1), new Vector3(8, 2.8, 5), box);
+        }
+
+        [Fact]
+        public void CADPolygonRoomStandsOnThePickedOutlineWhateverItsWinding()
+        {
+            var factory = new CADPolygonRoomFactory();
+            factory.SetDefaultValues();
+            Assert.Null(RoomGeometry(factory, out _));
+
+            // Seen from above these run clockwise, so the outline faces down until the factory turns it.
+            factory.Points = new NotifyChangeList<Vector3> { new Vector3(1, 0, 1), new Vector3(5, 0, 1), new Vector3(5, 0, 4), new Vector3(1, 0, 4) };
+            RoomGeometry(factory, out var box);
+
+            AssertBox(new Vector3(1, 0, 1), new Vector3(4, 2.8, 3), box);
+        }
+
+        [Fact]
+        public void CADCornersOtherThanTwoResetTheSize()
+        {
+            var room = new CADCuboidRoomFactory();
+            room.SetDefaultValues();
+            room.Corners = new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 1) };
+            room.Corners = new[] { new Vector3(0, 0, 0) };
+            Assert.Equal(new[] { 8.0, 5.0 }, new[] { room.RoomWidth, room.RoomDepth });
+
+            var area = new CADRectangleAreaFactory();
+            area.SetDefaultValues();
+            area.Corners = new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 1) };
+            area.Corners = null;
+            Assert.Equal(new[] { 0.0, 0.0 }, new[] { area.AreaWidth, area.AreaDepth });
+        }
+
+        [Fact]
+        public void RectangleAreaIsAFloorCentredOnTheOrigin()
+        {
+            var factory = new RectangleAreaFactory();
+            factory.SetDefaultValues();
+
+            var area = factory.CreateObject();
+
+            Assert.Equal("Area", Project.Helper.Semantic(area));
+            Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
+            AssertBox(new Vector3(-12.5, 0, -7.5), new Vector3(25, 0, 15), area.GlobalBoundingBox);
+        }
+
+        [Fact]
+        public void CADRectangleAreaCoversThePickedCorners()
+        {
+            var factory = new CADRectangleAreaFactory();
+            factory.SetDefaultValues();
+            factory.Corners = new[] { new Vector3(2, 0, 3), new Vector3(7, 0, 1) };
+
+            var area = factory.CreateObject();
+
+            AssertBox(new Vector3(2, 0, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
+        }
+
+        [Fact]
+        public void CADPolygonAreaLiesOnThePickedPointsFacingUp()
+        {
+            var factory = new CADPolygonAreaFactory();
+            factory.SetDefaultValues();
+            Assert.Null(factory.CreateObject());
+
+            factory.Points = new NotifyChangeList<Vector3> { new Vector3(1, 2, 1), new Vector3(6, 2, 1), new Vector3(6, 2, 3), new Vector3(1, 2, 3) };
+            var area = factory.CreateObject();
+
+            Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
+            AssertBox(new Vector3(1, 2, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
+        }
+
+        [Fact]
+        public void NoCADProgramRunningLeavesTheProviderUnattached()
+        {
+            var provider = CADProvider.Instance;
+            foreach (var interop in new ICADInterop[] { new BricsCAD.CADInterop(), new AutoCAD19.CADInterop(), new AutoCAD19x64.CADInterop(), new AutoCAD18.CADInterop(),
+                new AutoCAD18x64.CADInterop(), new AutoCAD17.CADInterop(), new AutoCAD17x64.CADInterop(), new AutoCAD16.CADInterop() })
+            {
+                provider.AvailableInteropts.Add(interop);
+            }
+
+            Assert.False(provider.TryAttach(true));
+            Assert.Null(provider.ActiveInterop);
+        }
+    }
+}
