@@ -1,4 +1,5 @@
 // Stand-in for the absent vendor framework: editor view models for vectors, sizes and transformations (plain INotifyPropertyChanged, no WPF types).
+using System.Collections.Generic;
 using System.ComponentModel;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Math.LinearAlgebra;
@@ -27,8 +28,10 @@ namespace AstraSW.Math.WPF
         protected void OnPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
-    public class Vector2ViewModel : ValueViewModel<Vector2>
+    public class Vector2ViewModel : ValueViewModel<Vector2>, IHaveAvailableProperties
     {
+        public IEnumerable<IProperty> AvailableProperties => new[] { X1IProperty, X2IProperty };
+
         public static readonly IProperty X1IProperty = PropertyHelper.PropertyOf<Vector2ViewModel>(nameof(X1), true, false);
         public static readonly IProperty X2IProperty = PropertyHelper.PropertyOf<Vector2ViewModel>(nameof(X2), true, false);
 
@@ -36,8 +39,10 @@ namespace AstraSW.Math.WPF
         public double X2 { get => Model.X2; set => Model = new Vector2(Model.X1, value); }
     }
 
-    public class Vector3ViewModel : ValueViewModel<Vector3>
+    public class Vector3ViewModel : ValueViewModel<Vector3>, IHaveAvailableProperties
     {
+        public IEnumerable<IProperty> AvailableProperties => new[] { X1IProperty, X2IProperty, X3IProperty };
+
         public static readonly IProperty X1IProperty = PropertyHelper.PropertyOf<Vector3ViewModel>(nameof(X1), true, false);
         public static readonly IProperty X2IProperty = PropertyHelper.PropertyOf<Vector3ViewModel>(nameof(X2), true, false);
         public static readonly IProperty X3IProperty = PropertyHelper.PropertyOf<Vector3ViewModel>(nameof(X3), true, false);
@@ -47,8 +52,10 @@ namespace AstraSW.Math.WPF
         public double X3 { get => Model.X3; set => Model = new Vector3(Model.X1, Model.X2, value); }
     }
 
-    public class Size2ViewModel : ValueViewModel<Size2>
+    public class Size2ViewModel : ValueViewModel<Size2>, IHaveAvailableProperties
     {
+        public IEnumerable<IProperty> AvailableProperties => new[] { WidthIProperty, HeightIProperty };
+
         public static readonly IProperty WidthIProperty = PropertyHelper.PropertyOf<Size2ViewModel>(nameof(Width), true, false);
         public static readonly IProperty HeightIProperty = PropertyHelper.PropertyOf<Size2ViewModel>(nameof(Height), true, false);
 
@@ -56,8 +63,10 @@ namespace AstraSW.Math.WPF
         public double Height { get => Model.Height; set => Model = new Size2(Model.Width, value); }
     }
 
-    public class Size3ViewModel : ValueViewModel<Size3>
+    public class Size3ViewModel : ValueViewModel<Size3>, IHaveAvailableProperties
     {
+        public IEnumerable<IProperty> AvailableProperties => new[] { WidthIProperty, HeightIProperty, DepthIProperty };
+
         public static readonly IProperty WidthIProperty = PropertyHelper.PropertyOf<Size3ViewModel>(nameof(Width), true, false);
         public static readonly IProperty HeightIProperty = PropertyHelper.PropertyOf<Size3ViewModel>(nameof(Height), true, false);
         public static readonly IProperty DepthIProperty = PropertyHelper.PropertyOf<Size3ViewModel>(nameof(Depth), true, false);

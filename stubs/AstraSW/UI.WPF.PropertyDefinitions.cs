@@ -80,6 +80,7 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
     {
         public static readonly DependencyProperty ItemProperty = DependencyProperty.Register("Item", typeof(object), typeof(PropertyControl), new PropertyMetadata(null, (d, e) => ((PropertyControl)d).OnItemChanged(e.OldValue, e.NewValue)));
         public static readonly DependencyProperty PropertyProperty = DependencyProperty.Register("Property", typeof(IProperty), typeof(PropertyControl), new PropertyMetadata(null, (d, e) => ((PropertyControl)d).Refresh()));
+        public static readonly DependencyProperty ValueTemplateProperty = DependencyProperty.Register("ValueTemplate", typeof(DataTemplate), typeof(PropertyControl), new PropertyMetadata(null));
         public static readonly DependencyProperty PropertyValueProperty = DependencyProperty.Register("PropertyValue", typeof(object), typeof(PropertyControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PropertyControl)d).OnPropertyValueChanged(e.NewValue)));
 
         private bool _refreshing;
@@ -88,6 +89,7 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
         {
             var editor = new FrameworkElementFactory(typeof(ValueControl));
             editor.SetBinding(ValueControl.ValueProperty, new Binding("PropertyValue") { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
+            editor.SetBinding(ValueControl.ValueTemplateProperty, new Binding("ValueTemplate") { RelativeSource = RelativeSource.TemplatedParent });
             TemplateProperty.OverrideMetadata(typeof(PropertyControl), new FrameworkPropertyMetadata(new ControlTemplate(typeof(PropertyControl)) { VisualTree = editor }));
         }
 
@@ -141,6 +143,8 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
                 var item = Item;
                 var property = Property;
                 PropertyValue = item == null || property == null ? null : property.GetValue(item);
+                var templateKey = property == null || property.IsReadOnly ? AstraSW.Common.WPF.Metadata.ViewerTemplate : AstraSW.Common.WPF.Metadata.AssigningEditorTemplate;
+                SetValue(ValueTemplateProperty, property == null ? null : templateKey.GetValue(property.Metadata, item == null ? null : item.GetType()));
             }
             finally
             {

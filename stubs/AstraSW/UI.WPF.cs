@@ -1144,6 +1144,7 @@ namespace AstraSW.UI.WPF
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(object), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((ValueControl)d).UpdateContent()));
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(ValueControl), new PropertyMetadata(false, (d, e) => ((ValueControl)d).UpdateContent()));
         public static readonly DependencyProperty ContextProperty = DependencyProperty.Register("Context", typeof(object), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
+        public static readonly DependencyProperty ValueTemplateProperty = DependencyProperty.Register("ValueTemplate", typeof(DataTemplate), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
 
         public static readonly Binding ViewerBinding = new Binding { Mode = BindingMode.OneWay };
         public static readonly Binding EditorBinding = new Binding { Mode = BindingMode.OneWay };
@@ -1267,7 +1268,8 @@ namespace AstraSW.UI.WPF
         {
             var value = Value;
             Content = value;
-            ContentTemplate = value == null ? null : FindTemplate(Context ?? (IsReadOnly ? ViewerContext : AssigningEditorContext), value.GetType());
+            var template = (DataTemplate)GetValue(ValueTemplateProperty);
+            ContentTemplate = template != null ? template : value == null ? null : FindTemplate(Context ?? (IsReadOnly ? ViewerContext : AssigningEditorContext), value.GetType());
         }
 
         private DataTemplate FindTemplate(object context, Type type)
