@@ -179,6 +179,7 @@ namespace AstraSW.UI.WPF.Wizard
         {
             CommandBindings.Add(new CommandBinding(BackCommand, OnBack, (s, e) => { e.CanExecute = Data != null && Data.CanGoBack; }));
             CommandBindings.Add(new CommandBinding(NextCommand, OnNext, (s, e) => { e.CanExecute = Data != null && Data.CanGoNext; }));
+            CommandBindings.Add(new CommandBinding(AstraSW.UI.WPF.CommandHelper.RedoCommand, OnNext, (s, e) => { e.CanExecute = Data != null && Data.CanGoNext; }));
             CommandBindings.Add(new CommandBinding(FinishCommand, OnFinish, (s, e) => { e.CanExecute = Data != null && Data.CanFinish; }));
             CommandBindings.Add(new CommandBinding(CancelCommand, OnCancel));
         }
