@@ -595,6 +595,8 @@ namespace BuildingDesign
 
       AstraSW.Common.Factories.Helper.Register<IEvaluatedPointsGroup>(new GridEvaluatedPointsGroupFactory());
 
+      AstraSW.Common.Factories.Helper.Register<Opening.IOpening>(new Opening.Wizard.Factories.RectangleOpeningFactory());
+
       }
 
     private void CallStaticConstructors()

@@ -235,6 +235,7 @@ namespace BuildingDesign
 			reader.Activators[typeof(EvaluatedPointValueMaterial).ToString()] = new EvaluatedPointValueMaterial.Activator();
 			reader.Activators[typeof(ResourceValue<string>).ToString()] = new ResourceValue<string>.Activator();
 			reader.Activators[typeof(Room.Room).ToString()] = new Room.Room.Activator();
+			reader.Activators[typeof(Opening.Opening).ToString()] = new Opening.Opening.Activator();
 			reader.Activators[typeof(Project.Project).ToString()] = new Project.Project.Activator();
 			reader.Activators[typeof(GridEvaluatedPointsGroup).ToString()] = new GridEvaluatedPointsGroup.Activator();
 			reader.Activators[typeof(EvaluatedPoint).ToString()] = new EvaluatedPoint.Activator();

@@ -18,5 +18,16 @@ namespace BuildingDesign.Opening
 	public class Opening : SceneNode<Vector3>, IOpening
 	{
 		public Opening() { }
+
+		/// <summary>
+		/// Brings a saved opening back as an Opening.
+		/// </summary>
+		new public class Activator : SceneNode<Vector3>.Activator
+		{
+			public override object CreateObject(AstraSW.Common.XML.IDeserializationData data)
+			{
+				return new Opening();
+			}
+		}
 	}
 }

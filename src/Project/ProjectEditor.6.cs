@@ -456,6 +456,12 @@ namespace BuildingDesign.Project
 						i => i.Tag is Project, AddBuldingCommand, buildingGroup));
 
 					_contextMenuCommands.Add(new ContextMenuCommandItemData(
+						i => i.Semantic == "Room" || i.Semantic == "Area", AddEvaluatedPointCommand, buildingGroup));
+
+					_contextMenuCommands.Add(new ContextMenuCommandItemData(
+						i => i.Semantic == "Wall", AddWindowCommand, buildingGroup));
+
+					_contextMenuCommands.Add(new ContextMenuCommandItemData(
 						i => i.CanBeHidden, HideAllButThisCommand, treeGroup));
 
 					_contextMenuCommands.Add(new ContextMenuCommandItemData(

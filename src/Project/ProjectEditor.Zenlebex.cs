@@ -116,6 +116,52 @@ namespace BuildingDesign.Project
             StartAreaFactory(FactoryProvider.Instance.Factories.OfType<Area.Wizard.Factories.AreaFactory>().FirstOrDefault(), 0);
         }
 
+        void OnCanAddWindow(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
+        {
+            // An opening is cut into a wall segment of a room, so such a segment must be selected.
+            ISceneNode<Vector3> wall = SelectedItem as ISceneNode<Vector3>;
+            e.CanExecute = wall != null && wall.Parent is Room.Room && wall.Semantic() == "Wall";
+        }
+
+        void OnAddWindow(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+        {
+            StopManipulators();
+
+            ISceneNode<Vector3> wall = SelectedItem as ISceneNode<Vector3>;
+            Room.Room room = wall.Parent as Room.Room;
+
+            System.Windows.Window window = BuildingDesign.Helper.CreateWindow(this, BuildingDesign.Properties.Resources.NewOpening, String.Empty, true, false);
+            AstraSW.UI.WPF.Wizard.Wizard wizard = new AstraSW.UI.WPF.Wizard.Wizard();
+
+            // The opening factory takes its wall segments from the border of a solid, so the wizard
+            // gets the room's solid as the wall, with the selected segment chosen.
+            Opening.Wizard.Data data = new Opening.Wizard.Data(room.Geometry.Node3D());
+            (data.Current as Opening.Wizard.Data.PageOneData).OpeningFactory.WallSegmentIndex = wall.ExplodedNodeIndex();
+            wizard.Data = data;
+
+            window.ResizeMode = System.Windows.ResizeMode.NoResize;
+            window.Content = wizard;
+            wizard.Tag = window;
+
+            // The opening is built only when the wizard finishes, so a cancel leaves the room as it
+            // was.
+            if (window.ShowDialog().GetValueOrDefault() == false)
+            {
+                OnWizardFinished(wizard, false);
+            }
+            else
+            {
+                ISceneNode<Vector3> opening = data.Result as ISceneNode<Vector3>;
+                room.Children.Add(opening);
+                SelectedItem = opening;
+                OnNodeCreated(opening);
+                OnWizardFinished(wizard, true);
+            }
+
+            wizard.Data = null;
+            wizard = null;
+        }
+
         void OnCanAddCADObject(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
             // A CAD object needs a room or area as its parent; the room is preferred when both
