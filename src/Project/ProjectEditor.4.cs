@@ -201,6 +201,7 @@ namespace BuildingDesign.Project
 
 						SceneEditor.ModellingHelper.PushValue("HitTestSceneNodes", Snapper.Settings.HitTestSceneNodes);
 						SceneEditor.ModellingHelper.PushValue("SnapToSceneNodes", Snapper.Settings.SnapToSceneNodes);
+						SceneEditor.ModellingHelper.PushValue("SnapToWorkingPlane", Snapper.Settings.SnapToWorkingPlane);
 
 						_snapper.Settings.SnapToSceneNodes = false;
 						_snapper.Settings.HitTestSceneNodes = false;
