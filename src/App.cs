@@ -1,5 +1,6 @@
 using System;
 using System.Windows;
+using System.Windows.Navigation;
 using AstraSW.DesignCenter;
 using AstraSW.UI.WPF;
 
@@ -23,7 +24,11 @@ namespace BuildingDesign
             base.OnStartup(e);
             var page = new MainPage();
             AppInitialization<MainPage, BuildingDesignInitialization>.Instance.Init(page);
-            MainWindow = new Window { Title = ApplicationInfo.Instance.Name, Content = page, WindowState = WindowState.Maximized };
+            // The page is shown in a navigation window, where the print preview page replaces it
+            // until Back.
+            var window = new NavigationWindow { Title = ApplicationInfo.Instance.Name, WindowState = WindowState.Maximized };
+            window.Navigate(page);
+            MainWindow = window;
             MainWindow.Show();
         }
 
