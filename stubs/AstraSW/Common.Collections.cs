@@ -580,7 +580,7 @@ namespace AstraSW.Common.Collections
     {
         DynamicProperties DP { get; }
         T Value<T>(DynamicProperty property);
-        void SetValue(DynamicProperty property, object value, bool notify = true);
+        void SetValue(DynamicProperty property, object value, bool registerSubChange = true);
         void ClearValue(DynamicProperty property, bool notify = true);
     }
 
@@ -625,16 +625,21 @@ namespace AstraSW.Common.Collections
             return _values.ContainsKey(property);
         }
 
-        public void SetValue(DynamicProperty property, object value, bool notify = true)
+        // Changes of a value set with registerSubChange reach this object's listeners as
+        // sub-changes named after the property.
+        public void SetValue(DynamicProperty property, object value, bool registerSubChange = true)
         {
             if (property.CoerceValue != null)
                 value = property.CoerceValue(this, value);
             var old = GetValue(property);
             var had = _values.ContainsKey(property);
             _values[property] = value;
+            RegisterSubChange(false, old, property.Name);
+            if (registerSubChange)
+                RegisterSubChange(true, value, property.Name);
             if (!had)
                 OnPropertyChanged("AvailableProperties");
-            if (notify && !Equals(old, value))
+            if (!Equals(old, value))
                 RaiseDynamicChanged(property, value, old);
         }
 
@@ -643,6 +648,7 @@ namespace AstraSW.Common.Collections
             if (!_values.TryGetValue(property, out var old))
                 return;
             _values.Remove(property);
+            RegisterSubChange(false, old, property.Name);
             OnPropertyChanged("AvailableProperties");
             var value = property.DefaultValue;
             if (notify && !Equals(old, value))
@@ -714,7 +720,10 @@ namespace AstraSW.Common.Collections
                 {
                     var property = DynamicProperty.Find(name.Substring(SerializationPrefix.Length));
                     if (property != null)
+                    {
                         target._values[property] = data.GetPropertyValue(name);
+                        target.RegisterSubChange(true, target._values[property], property.Name);
+                    }
                 }
             }
         }

@@ -350,14 +350,21 @@ namespace AstraSW.Modelling.Scene.Nodes
                 if (old != null)
                 {
                     old.PropertyChanged -= OnParentPropertyChanged;
+                    // A child's changes reach its parent's listeners as sub-changes of "Children".
+                    (old as NotifyPropertyChange)?.RegisterSubChange(false, this, "Children");
                 }
                 _parent = value;
                 if (value != null)
                 {
                     value.PropertyChanged += OnParentPropertyChanged;
+                    (value as NotifyPropertyChange)?.RegisterSubChange(true, this, "Children");
                 }
                 OnPropertyChanged(ParentProperty.Name, value, old);
-                OnGlobalTransformationChanged();
+                // Between parents without transformations the global transformation stays as it was.
+                if ((old != null && old.GlobalTransformation != null) || (value != null && value.GlobalTransformation != null))
+                {
+                    OnGlobalTransformationChanged();
+                }
             }
         }
 

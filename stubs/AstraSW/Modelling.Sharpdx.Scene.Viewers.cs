@@ -44,8 +44,13 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             return VisibleNodePredicate == null || VisibleNodePredicate(node);
         }
 
+        // Moves a projection camera so the box fits the view; Point names no size to fit.
         public virtual void Zoom(IBoundingBox<V> boundingBox, SizeModes3D sizeModes, double aspectRatio)
         {
+            var camera = Camera as ProjectionCameraNode;
+            var box = boundingBox as IBoundingBox<Vector3>;
+            if (camera != null && box != null && sizeModes != SizeModes3D.Point)
+                camera.Zoom(box, box.Center, sizeModes, aspectRatio);
         }
 
         public void ForceRedraw()

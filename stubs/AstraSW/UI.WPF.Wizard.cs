@@ -162,6 +162,9 @@ namespace AstraSW.UI.WPF.Wizard
         public static readonly DependencyProperty CurrentPageProperty = DependencyProperty.Register("CurrentPage", typeof(object), typeof(Wizard));
         public static readonly DependencyProperty WizardControlTemplateProperty = DependencyProperty.Register("WizardControlTemplate", typeof(ControlTemplate), typeof(Wizard));
 
+        // Back, Next, Finish and Cancel buttons, until a wizard sets controls of its own.
+        private static readonly ControlTemplate _defaultControlsTemplate;
+
         static Wizard()
         {
             var root = new FrameworkElementFactory(typeof(DockPanel));
@@ -173,10 +176,25 @@ namespace AstraSW.UI.WPF.Wizard
             root.AppendChild(controls);
             root.AppendChild(page);
             TemplateProperty.OverrideMetadata(typeof(Wizard), new FrameworkPropertyMetadata(new ControlTemplate(typeof(Wizard)) { VisualTree = root }));
+
+            var buttons = new FrameworkElementFactory(typeof(StackPanel));
+            buttons.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            buttons.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Right);
+            foreach (var command in new[] { BackCommand, NextCommand, FinishCommand, CancelCommand })
+            {
+                var button = new FrameworkElementFactory(typeof(Button));
+                button.SetValue(Button.CommandProperty, command);
+                button.SetValue(ContentControl.ContentProperty, command.Text);
+                button.SetValue(FrameworkElement.MarginProperty, new Thickness(4));
+                buttons.AppendChild(button);
+            }
+            _defaultControlsTemplate = new ControlTemplate(typeof(Control)) { VisualTree = buttons };
+            _defaultControlsTemplate.Seal();
         }
 
         public Wizard()
         {
+            WizardControlTemplate = _defaultControlsTemplate;
             CommandBindings.Add(new CommandBinding(BackCommand, OnBack, (s, e) => { e.CanExecute = Data != null && Data.CanGoBack; }));
             CommandBindings.Add(new CommandBinding(NextCommand, OnNext, (s, e) => { e.CanExecute = Data != null && Data.CanGoNext; }));
             CommandBindings.Add(new CommandBinding(AstraSW.UI.WPF.CommandHelper.RedoCommand, OnNext, (s, e) => { e.CanExecute = Data != null && Data.CanGoNext; }));
