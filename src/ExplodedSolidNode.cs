@@ -116,6 +116,17 @@ namespace BuildingDesign
 			data.Add(_material, nameof(Material), SerializationType.Reference);
 		}
 
+		/// <summary>
+		/// A copy gets its own solid, so editing one room's geometry leaves the other as it is.
+		/// </summary>
+		protected override object DoClone()
+		{
+			var clone = (ExplodedSolidNode)base.DoClone();
+			clone._geometry = null;
+			clone.Geometry = _geometry.CloneOrDefault();
+			return clone;
+		}
+
 		protected override IBoundingRegion<Vector3> GetBoundingRegionOfThisNode()
 		{
 			return ((AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry)Geometry).BoundingRegion;
