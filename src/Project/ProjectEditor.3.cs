@@ -272,7 +272,7 @@ namespace BuildingDesign.Project
         // appends.
         var index = Math.Min(commandItem.Item2, toolbar.Items.Count);
         // A binding without a command stands for a separator at that position.
-        if (null == commandItem.Item1.Command)
+        if (null == commandItem.Item1?.Command)
         {
           var separator = new Separator();
           toolbar.Items.Insert(index, separator);
@@ -356,7 +356,7 @@ namespace BuildingDesign.Project
       foreach (var commandItem in bindings)
       {
         var index = Math.Min(commandItem.Item2, item.Items.Count);
-        if (null == commandItem.Item1.Command)
+        if (null == commandItem.Item1?.Command)
         {
           var separator = new Separator();
           item.Items.Insert(index, separator);
