@@ -6,6 +6,7 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Modelling.Geometry;
 using AstraSW.Modelling.Scene.Materials;
+using M3 = AstraSW.Math.LinearAlgebra.Geometry.D3;
 
 namespace AstraSW.Modelling.Scene.Nodes.D3
 {
@@ -95,6 +96,13 @@ namespace AstraSW.Modelling.Scene.Nodes.D3
             return radius / System.Math.Sin(half);
         }
 
+        // The field of view spans the view's height, as DistanceToFit takes it.
+        protected override M3.Line ViewRay(double u, double v, double aspectRatio)
+        {
+            var tan = System.Math.Tan(AstraSW.Math.AngleHelper.DegreeToRadian(_fieldOfView) / 2.0);
+            return new M3.Line(Vector3.Zero, new Vector3(u * tan * aspectRatio, v * tan, -1));
+        }
+
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);
@@ -138,8 +146,14 @@ namespace AstraSW.Modelling.Scene.Nodes.D3
 
         protected override double DistanceToFit(double radius, double aspectRatio)
         {
-            Width = aspectRatio > 0 && aspectRatio < 1 ? 2 * radius / aspectRatio : 2 * radius;
+            Width = aspectRatio > 1 ? 2 * radius * aspectRatio : 2 * radius;
             return radius + NearPlaneDistance;
+        }
+
+        // The width spans the view's width; its height is the width over the aspect ratio.
+        protected override M3.Line ViewRay(double u, double v, double aspectRatio)
+        {
+            return new M3.Line(new Vector3(u * _width / 2, v * _width / 2 / aspectRatio, 0), Vector3.E3.Negated);
         }
 
         public override void Serialize(ISerializationData data)

@@ -12,6 +12,7 @@ using AstraSW.Common.XML;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Modelling.Scene.Materials;
+using M3 = AstraSW.Math.LinearAlgebra.Geometry.D3;
 
 namespace AstraSW.Modelling.Scene.Nodes
 {
@@ -794,6 +795,17 @@ namespace AstraSW.Modelling.Scene.Nodes
         }
 
         protected abstract double DistanceToFit(double radius, double aspectRatio);
+
+        // The line in the world from the camera through the point (x, y) of a view width wide and height high, y downwards.
+        public M3.Line Ray(double x, double y, double width, double height)
+        {
+            var ray = ViewRay(2 * x / width - 1, 1 - 2 * y / height, width / height);
+            ray.Transform(GlobalTransformation);
+            return ray;
+        }
+
+        // The line in camera space through the view point (u, v), each running from -1 to 1 across the view, v upwards.
+        protected abstract M3.Line ViewRay(double u, double v, double aspectRatio);
     }
 
     public class TextNode<V> : SceneNode<V> where V : struct, IVector<V, double>

@@ -9,6 +9,7 @@ using AstraSW.Common.XML;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Geometry.D3.WorkingPlane;
 using AstraSW.Modelling.Scene.Nodes;
+using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.UI.WPF;
 using Resources = AstraSW.Modelling.WPF.Properties.Resources;
 
@@ -16,6 +17,25 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 {
     public class SceneEditor : SceneEditor<Vector3>
     {
+        // The cursor in the world is where the ray from the camera through the mouse meets the working plane;
+        // it is set before the tools' handlers read it.
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            var camera = CurrentRenderWindow == null ? null : CurrentRenderWindow.SceneViewer.Camera as ProjectionCameraNode;
+            if (camera != null && WorkingPlane != null && WorkingPlane.Geometry != null && ActualWidth > 0 && ActualHeight > 0)
+            {
+                var mouse = e.GetPosition(this);
+                var ray = camera.Ray(mouse.X, mouse.Y, ActualWidth, ActualHeight);
+                var global = WorkingPlane.GlobalTransformation;
+                var position = global == null ? WorkingPlane.Geometry.Position : global.TransformPoint(WorkingPlane.Geometry.Position);
+                var normal = global == null ? WorkingPlane.Geometry.Normal : global.TransformVector(WorkingPlane.Geometry.Normal);
+                var along = ray.Direction.DotProduct(normal);
+                var t = along == 0 ? -1 : (position - ray.Start).DotProduct(normal) / along;
+                if (t > 0)
+                    CursorPositionInWorld = ray.Point(t);
+            }
+            base.OnMouseMove(e);
+        }
     }
 
     internal static class TransformationHelper

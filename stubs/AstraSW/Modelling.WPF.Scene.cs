@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using AstraSW.Common;
 using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Math.LinearAlgebra;
@@ -202,6 +203,12 @@ namespace AstraSW.Modelling.WPF.Scene
                     if (renderWindow.SceneViewer != null)
                         renderWindow.SceneViewer.Scene = _scene;
             }
+        }
+
+        // A transparent background over the whole view lets the empty view take the mouse.
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
         }
 
         public void AddRenderWindow(RenderWindow<V> renderWindow)
