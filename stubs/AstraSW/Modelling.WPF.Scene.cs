@@ -205,10 +205,30 @@ namespace AstraSW.Modelling.WPF.Scene
             }
         }
 
-        // A transparent background over the whole view lets the empty view take the mouse.
+        // A transparent background over the whole view lets the empty view take the mouse; the view draws
+        // no scene, so the pointer is shown as a cross at the mouse.
         protected override void OnRender(DrawingContext drawingContext)
         {
             drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
+            if (IsMouseOver)
+            {
+                var mouse = System.Windows.Input.Mouse.GetPosition(this);
+                var pen = new Pen(Brushes.Black, 1);
+                drawingContext.DrawLine(pen, new Point(mouse.X - 8, mouse.Y), new Point(mouse.X + 8, mouse.Y));
+                drawingContext.DrawLine(pen, new Point(mouse.X, mouse.Y - 8), new Point(mouse.X, mouse.Y + 8));
+            }
+        }
+
+        protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            InvalidateVisual();
+        }
+
+        protected override void OnMouseLeave(System.Windows.Input.MouseEventArgs e)
+        {
+            base.OnMouseLeave(e);
+            InvalidateVisual();
         }
 
         public void AddRenderWindow(RenderWindow<V> renderWindow)
