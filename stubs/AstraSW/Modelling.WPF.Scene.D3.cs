@@ -12,6 +12,7 @@ using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.D3;
 using AstraSW.UI.WPF;
 using Resources = AstraSW.Modelling.WPF.Properties.Resources;
+using M3 = AstraSW.Math.LinearAlgebra.Geometry.D3;
 
 namespace AstraSW.Modelling.WPF.Scene.D3
 {
@@ -357,6 +358,8 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 
     public class Selector : ObserverBase<Vector3>
     {
+        private Point? _pressedAt;
+
         public bool HitTestOnlyIncomingNormal { get; set; }
         public bool EnableBoxSelection { get; set; }
         public double HitTestTolerance { get; set; }
@@ -364,6 +367,74 @@ namespace AstraSW.Modelling.WPF.Scene.D3
         protected override RoutedUICommandEx[] CreateCommands()
         {
             return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Selector, null, "Selector", GetType()) };
+        }
+
+        protected override bool DoSubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown += OnMouseDown;
+            observable.MouseUp += OnMouseUp;
+            return base.DoSubscribe(observable);
+        }
+
+        protected override bool DoUnsubscribe(AstraSW.Modelling.WPF.Scene.SceneViewer<Vector3> observable)
+        {
+            observable.MouseDown -= OnMouseDown;
+            observable.MouseUp -= OnMouseUp;
+            return base.DoUnsubscribe(observable);
+        }
+
+        // A click that places a point for a node factory selects nothing.
+        private void OnMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            var editor = Observable as SceneEditor<Vector3>;
+            _pressedAt = IsEnabled && e.ChangedButton == MouseButton.Left && (editor == null || !editor.Factories.Any(f => f.IsEnabled))
+                ? e.GetPosition(Observable) : (Point?)null;
+        }
+
+        // A left click without a drag selects the nearest node the ray from the camera through the mouse meets;
+        // with Ctrl it adds or removes that node, and a click on nothing clears the selection.
+        private void OnMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            var pressedAt = _pressedAt;
+            if (e.ChangedButton != MouseButton.Left)
+                return;
+            _pressedAt = null;
+            var viewer = Observable.CurrentRenderWindow == null ? null : Observable.CurrentRenderWindow.SceneViewer;
+            var camera = viewer == null ? null : viewer.Camera as ProjectionCameraNode;
+            var mouse = e.GetPosition(Observable);
+            if (!IsEnabled || pressedAt == null || camera == null || (mouse - pressedAt.Value).Length > SystemParameters.MinimumHorizontalDragDistance)
+                return;
+            var ray = camera.Ray(mouse.X, mouse.Y, Observable.ActualWidth, Observable.ActualHeight);
+            var hit = Hits(Observable.Scene, ray, viewer.IsVisible, HitTestTolerance).OrderBy(h => h.Item1).Select(h => h.Item2).FirstOrDefault();
+            var selected = Observable.SceneManager.SelectedNodes;
+            if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
+            {
+                if (hit != null && !selected.Remove(hit))
+                    selected.Add(hit);
+            }
+            else if (hit == null || selected.Count != 1 || selected[0] != hit)
+            {
+                selected.Clear();
+                if (hit != null)
+                    selected.Add(hit);
+            }
+        }
+
+        // Where the ray meets the geometry nodes in front of its start; a disabled or hidden node, or one on a hidden
+        // layer, is passed over with its children.
+        private static IEnumerable<Tuple<double, ISceneNode<Vector3>>> Hits(ISceneNode<Vector3> node, M3.Line ray, Predicate<ISceneNode<Vector3>> isVisible, double tolerance)
+        {
+            if (node == null || !node.IsEnabled || !node.IsVisible || (node.Layer != null && !node.Layer.IsVisible) || !isVisible(node))
+                return Enumerable.Empty<Tuple<double, ISceneNode<Vector3>>>();
+            var hits = node.Children.SelectMany(c => Hits(c, ray, isVisible, tolerance));
+            var geometryNode = node as IGeometryNode<Vector3>;
+            if (geometryNode == null || geometryNode.Geometry == null)
+                return hits;
+            // An affine map keeps the ray's parameters, so the hits in the node's own space are ordered as in the world.
+            var local = (M3.Line)ray.Clone();
+            local.Transform(node.InverseGlobalTransformation);
+            return M3.Helper.IntersectionPoints(geometryNode.Geometry, local, tolerance).Where(i => i.Parameter > 0)
+                .Select(i => Tuple.Create(i.Parameter, node)).Concat(hits);
         }
     }
 
