@@ -50,6 +50,20 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
         {
             return a + (b - a) * 0.5;
         }
+
+        // The picked points lie on the working plane, the floor with normal X2, and the cursor stays on it:
+        // a height is how far the height point lies from the point picked before it.
+        protected static double Height(Vector3 from, Vector3 heightPoint)
+        {
+            return (heightPoint - from).Length;
+        }
+
+        // Flat shapes are built in the X1-X2 plane; this lays them on the floor around center.
+        protected static ITransformation<Vector3, double> OnFloor(Vector3 center)
+        {
+            ITransformation<Vector3, double> flat = MatrixD3.Rotation(Vector3.E1, -AstraSW.Math.AngleHelper.PIHalf);
+            return flat.Append(MatrixD3.Translation(center));
+        }
     }
 
     public class CuboidNodeFactory : GeometryNodeFactory<Cuboid>
@@ -68,10 +82,10 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
             if (points.Count < 3)
                 return null;
             var size = points[1] - points[0];
-            var height = points[2].X3 - points[1].X3;
-            var center = Middle(points[0], points[1]) + Vector3.E3 * (height * 0.5);
+            var height = Height(points[1], points[2]);
+            var center = Middle(points[0], points[1]) + Vector3.E2 * (height * 0.5);
             transformation = MatrixD3.Translation(center);
-            return new Cuboid(System.Math.Abs(size.X1), System.Math.Abs(size.X2), System.Math.Abs(height));
+            return new Cuboid(System.Math.Abs(size.X1), height, System.Math.Abs(size.X3));
         }
     }
 
@@ -91,8 +105,8 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
             if (points.Count < 2)
                 return null;
             var size = points[1] - points[0];
-            transformation = MatrixD3.Translation(Middle(points[0], points[1]));
-            return new Rectangle(new Size2(System.Math.Abs(size.X1), System.Math.Abs(size.X2)), OriginLocation.Center);
+            transformation = OnFloor(Middle(points[0], points[1]));
+            return new Rectangle(new Size2(System.Math.Abs(size.X1), System.Math.Abs(size.X3)), OriginLocation.Center);
         }
     }
 
@@ -163,11 +177,10 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
             if (points.Count < 3)
                 return null;
             var radius = points[1] - points[0];
-            radius.X3 = 0;
-            var height = points[2].X3 - points[1].X3;
-            ITransformation<Vector3, double> upright = MatrixD3.Rotation(Vector3.E1, AstraSW.Math.AngleHelper.PIHalf);
-            transformation = upright.Append(MatrixD3.Translation(points[0] + Vector3.E3 * (height * 0.5)));
-            return new Cylinder(System.Math.Sqrt(radius.DotProduct(radius)), System.Math.Abs(height));
+            radius.X2 = 0;
+            var height = Height(points[1], points[2]);
+            transformation = MatrixD3.Translation(points[0] + Vector3.E2 * (height * 0.5));
+            return new Cylinder(System.Math.Sqrt(radius.DotProduct(radius)), height);
         }
     }
 
