@@ -23,7 +23,7 @@ namespace AstraSW.Modelling.WPF.Properties
         public static string Line { get { return "Line"; } }
         public static string CuboidDescription { get { return "Cuboid from two base corners and a height point"; } }
         public static string PrismDescription { get { return "Prism from a base outline and a height point"; } }
-        public static string EllipsoidDescription { get { return "Ellipsoid from a centre and a corner"; } }
+        public static string EllipsoidDescription { get { return "Ellipsoid from a centre, a corner and a height point"; } }
         public static string CylinderDescription { get { return "Cylinder from a centre, a radius point and a height point"; } }
         public static string RectangleDescription { get { return "Rectangle from two corners"; } }
         public static string TriangleDescription { get { return "Triangle from three points"; } }

@@ -151,14 +151,47 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
 
     public class PrismNodeFactory : GeometryNodeFactory<ExtrudedGeometryVector>
     {
+        protected override ISceneNode<Vector3> CreateGeometryNode(ExtrudedGeometryVector geometry, IMaterial<Vector3> material)
+        {
+            return geometry.Node3D(material);
+        }
+
         public PrismNodeFactory(ICommand applyCommand, ICommand undoCommand)
             : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Prism, AstraSW.Modelling.WPF.Properties.Resources.PrismDescription, 0) { }
+
+        // The last point picked gives the height; the points before it are the base outline.
+        protected override ExtrudedGeometryVector CreateGeometry(IList<Vector3> points, out ITransformation<Vector3, double> transformation)
+        {
+            transformation = null;
+            if (points.Count < 4)
+                return null;
+            var outline = new Polygon(points.Take(points.Count - 1).ToArray());
+            if (outline.Plane.Normal.DotProduct(Vector3.E2) < 0)
+                outline.Flip();
+            return new ExtrudedGeometryVector(outline, Height(points[points.Count - 2], points[points.Count - 1]));
+        }
     }
 
     public class EllipsoidNodeFactory : GeometryNodeFactory<Ellipsoid>
     {
+        protected override ISceneNode<Vector3> CreateGeometryNode(Ellipsoid geometry, IMaterial<Vector3> material)
+        {
+            return geometry.Node3D(material);
+        }
+
         public EllipsoidNodeFactory(ICommand applyCommand, ICommand undoCommand)
-            : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Ellipsoid, AstraSW.Modelling.WPF.Properties.Resources.EllipsoidDescription, 2) { }
+            : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Ellipsoid, AstraSW.Modelling.WPF.Properties.Resources.EllipsoidDescription, 3) { }
+
+        protected override Ellipsoid CreateGeometry(IList<Vector3> points, out ITransformation<Vector3, double> transformation)
+        {
+            transformation = null;
+            if (points.Count < 3)
+                return null;
+            var radii = points[1] - points[0];
+            var height = Height(points[1], points[2]);
+            transformation = MatrixD3.Translation(points[0] + Vector3.E2 * (height * 0.5));
+            return new Ellipsoid(new Vector3(System.Math.Abs(radii.X1), height * 0.5, System.Math.Abs(radii.X3)));
+        }
     }
 
     public class CylinderNodeFactory : GeometryNodeFactory<Cylinder>
@@ -186,19 +219,56 @@ namespace AstraSW.Modelling.WPF.Scene.D3.Factories
 
     public class TriangleNodeFactory : GeometryNodeFactory<Triangle>
     {
+        protected override ISceneNode<Vector3> CreateGeometryNode(Triangle geometry, IMaterial<Vector3> material)
+        {
+            return geometry.Node3D(material);
+        }
+
         public TriangleNodeFactory(ICommand applyCommand, ICommand undoCommand)
             : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Triangle, AstraSW.Modelling.WPF.Properties.Resources.TriangleDescription, 3) { }
+
+        protected override Triangle CreateGeometry(IList<Vector3> points, out ITransformation<Vector3, double> transformation)
+        {
+            transformation = null;
+            return points.Count < 3 ? null : new Triangle(points[0], points[1], points[2]);
+        }
     }
 
     public class PolylineNodeFactory : GeometryNodeFactory<Polyline>
     {
+        protected override ISceneNode<Vector3> CreateGeometryNode(Polyline geometry, IMaterial<Vector3> material)
+        {
+            return geometry.Node3D(material);
+        }
+
         public PolylineNodeFactory(ICommand applyCommand, ICommand undoCommand)
             : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Polyline, AstraSW.Modelling.WPF.Properties.Resources.PolylineDescription, 0) { }
+
+        protected override Polyline CreateGeometry(IList<Vector3> points, out ITransformation<Vector3, double> transformation)
+        {
+            transformation = null;
+            return points.Count < 2 ? null : new Polyline(points.ToArray());
+        }
     }
 
     public class EllipseNodeFactory : GeometryNodeFactory<Ellipse>
     {
+        protected override ISceneNode<Vector3> CreateGeometryNode(Ellipse geometry, IMaterial<Vector3> material)
+        {
+            return geometry.Node3D(material);
+        }
+
         public EllipseNodeFactory(ICommand applyCommand, ICommand undoCommand)
             : base(applyCommand, undoCommand, AstraSW.Modelling.WPF.Properties.Resources.Ellipse, AstraSW.Modelling.WPF.Properties.Resources.EllipseDescription, 2) { }
+
+        protected override Ellipse CreateGeometry(IList<Vector3> points, out ITransformation<Vector3, double> transformation)
+        {
+            transformation = null;
+            if (points.Count < 2)
+                return null;
+            var radii = points[1] - points[0];
+            transformation = OnFloor(points[0]);
+            return new Ellipse(new Size2(System.Math.Abs(radii.X1), System.Math.Abs(radii.X3)));
+        }
     }
 }
