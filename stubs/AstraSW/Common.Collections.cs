@@ -443,6 +443,8 @@ namespace AstraSW.Common.Collections
         }
     }
 
+    // Text names a registered dynamic property by its name, so a binding path can index a value by it.
+    [TypeConverter(typeof(DynamicPropertyNameConverter))]
     public class DynamicProperty
     {
         private static readonly List<DynamicProperty> _registered = new List<DynamicProperty>();
@@ -582,6 +584,21 @@ namespace AstraSW.Common.Collections
         T Value<T>(DynamicProperty property);
         void SetValue(DynamicProperty property, object value, bool registerSubChange = true);
         void ClearValue(DynamicProperty property, bool notify = true);
+    }
+
+    internal sealed class DynamicPropertyNameConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            if (value is string name)
+                return DynamicProperty.Find(name) ?? throw new ArgumentException("No dynamic property is registered as " + name + ".");
+            return base.ConvertFrom(context, culture, value);
+        }
     }
 
     public class DynamicProperties : NotifyPropertyChange, ISerializable, IHaveAvailableProperties, IHaveDynamicProperties

@@ -308,6 +308,8 @@ namespace AstraSW.UI.WPF.Reports
                 {
                     _template = _templateFactory();
                     _template.DataContext = _reportSettings;
+                    // Lets the bindings that build the document's content settle before its report controls are sought.
+                    _template.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.DataBind, new Action(() => { }));
                     ApplySettings(_template);
                     foreach (var control in FindReportControls(_template))
                         control.OnFlowDocumentReady();
@@ -572,15 +574,16 @@ namespace AstraSW.UI.WPF.Reports
         }
     }
 
+    // Each option is offered as an item with the option's text as its Name, so an item template
+    // binding Name shows it; DisplayMemberPath stays unset, as WPF takes no ItemTemplate beside it.
     public class PageMarginEditor : ComboBox
     {
         public static readonly DependencyProperty SelectedPageMarginProperty = DependencyProperty.Register("SelectedPageMargin", typeof(Thickness), typeof(PageMarginEditor), new FrameworkPropertyMetadata(default(Thickness), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
-        public static readonly DependencyProperty PageMarginOptionsProperty = DependencyProperty.Register("PageMarginOptions", typeof(Tuple<Thickness, string>[]), typeof(PageMarginEditor), new PropertyMetadata(null, (d, e) => ((PageMarginEditor)d).ItemsSource = (Tuple<Thickness, string>[])e.NewValue));
+        public static readonly DependencyProperty PageMarginOptionsProperty = DependencyProperty.Register("PageMarginOptions", typeof(Tuple<Thickness, string>[]), typeof(PageMarginEditor), new PropertyMetadata(null, (d, e) => ((PageMarginEditor)d).ItemsSource = ((Tuple<Thickness, string>[])e.NewValue)?.Select(o => new Option(o.Item1, o.Item2)).ToArray()));
 
         public PageMarginEditor()
         {
-            DisplayMemberPath = "Item2";
-            SelectedValuePath = "Item1";
+            SelectedValuePath = "Margin";
             SetBinding(SelectedValueProperty, new Binding("SelectedPageMargin") { Source = this, Mode = BindingMode.TwoWay });
         }
 
@@ -595,16 +598,78 @@ namespace AstraSW.UI.WPF.Reports
             get { return (Tuple<Thickness, string>[])GetValue(PageMarginOptionsProperty); }
             set { SetValue(PageMarginOptionsProperty, value); }
         }
+
+        private sealed class Option
+        {
+            public Option(Thickness margin, string name)
+            {
+                Margin = margin;
+                Name = name;
+            }
+
+            public Thickness Margin { get; }
+
+            public string Name { get; }
+
+            public override string ToString()
+            {
+                return Name;
+            }
+        }
     }
 
+    // One row per property of Item that the "Report" context shows: its name, and its value through
+    // the property's report template or, without one, its "Report" value converter.
     public class PropertiesTable : Table
     {
-        public static readonly DependencyProperty ItemProperty = DependencyProperty.Register("Item", typeof(object), typeof(PropertiesTable));
+        public static readonly DependencyProperty ItemProperty = DependencyProperty.Register("Item", typeof(object), typeof(PropertiesTable), new PropertyMetadata(null, (d, e) => ((PropertiesTable)d).Regenerate()));
+
+        private const string ReportContext = "Report";
 
         public object Item
         {
             get { return GetValue(ItemProperty); }
             set { SetValue(ItemProperty, value); }
+        }
+
+        private void Regenerate()
+        {
+            RowGroups.Clear();
+            Columns.Clear();
+            var item = Item;
+            if (item == null) return;
+            Columns.Add(new TableColumn());
+            Columns.Add(new TableColumn());
+            var group = new TableRowGroup();
+            foreach (var property in ReportProperties(item))
+            {
+                var row = new TableRow();
+                row.Cells.Add(new TableCell(new Paragraph(new Run(PropertyDefinitions.PropertiesNameComparer.DisplayName(property)))));
+                row.Cells.Add(new TableCell(ValueBlock(property, item)));
+                group.Rows.Add(row);
+            }
+            RowGroups.Add(group);
+        }
+
+        internal static IEnumerable<IProperty> ReportProperties(object item)
+        {
+            return new PropertyProvider().PropertiesOf(item).Where(p => p != null && Metadata.IsEnabled.GetValue(p.Metadata, item.GetType(), ReportContext));
+        }
+
+        internal static Block ValueBlock(IProperty property, object item)
+        {
+            var value = property.GetValue(item);
+            var template = Metadata.ReportTemplate.GetValue(property.Metadata, item.GetType(), ReportContext);
+            if (template != null)
+            {
+                var content = AstraSW.UI.WPF.Helper.LoadTemplatedContentWithBindings(template, value, true);
+                if (content is Block block) return block;
+                if (content is UIElement element) return new BlockUIContainer(element);
+            }
+            var converter = AstraSW.Common.WPF.Metadata.ValueConverter.GetValue(property.Metadata, item.GetType(), ReportContext);
+            if (converter != null)
+                value = converter.Convert(value, typeof(object), null, CultureInfo.CurrentCulture);
+            return new Paragraph(new Run(Convert.ToString(value, CultureInfo.CurrentCulture)));
         }
 
         public static IQuality DisplayQuality(IProperty property, IQuality baseQuality, IDictionary<IContext<Guid>, IQuality> contextToDisplayQuality)
@@ -617,14 +682,47 @@ namespace AstraSW.UI.WPF.Reports
         }
     }
 
+    // A header row with a column per property that the "Report" context shows of any item, then one
+    // row per item with its values shown as in PropertiesTable.
     public class ItemsPropertiesTable : Table
     {
-        public static readonly DependencyProperty ItemsProperty = DependencyProperty.Register("Items", typeof(System.Collections.IEnumerable), typeof(ItemsPropertiesTable));
+        public static readonly DependencyProperty ItemsProperty = DependencyProperty.Register("Items", typeof(System.Collections.IEnumerable), typeof(ItemsPropertiesTable), new PropertyMetadata(null, (d, e) => ((ItemsPropertiesTable)d).Regenerate()));
 
         public System.Collections.IEnumerable Items
         {
             get { return (System.Collections.IEnumerable)GetValue(ItemsProperty); }
             set { SetValue(ItemsProperty, value); }
+        }
+
+        private void Regenerate()
+        {
+            RowGroups.Clear();
+            Columns.Clear();
+            var items = Items == null ? new List<object>() : Items.Cast<object>().Where(i => i != null).ToList();
+            var properties = new List<IProperty>();
+            foreach (var item in items)
+            {
+                foreach (var property in PropertiesTable.ReportProperties(item))
+                    if (!properties.Contains(property)) properties.Add(property);
+            }
+            if (properties.Count == 0) return;
+            var header = new TableRow();
+            foreach (var property in properties)
+            {
+                Columns.Add(new TableColumn());
+                header.Cells.Add(new TableCell(new Paragraph(new Run(PropertyDefinitions.PropertiesNameComparer.DisplayName(property)))));
+            }
+            var group = new TableRowGroup();
+            group.Rows.Add(header);
+            foreach (var item in items)
+            {
+                var shown = PropertiesTable.ReportProperties(item).ToList();
+                var row = new TableRow();
+                foreach (var property in properties)
+                    row.Cells.Add(shown.Contains(property) ? new TableCell(PropertiesTable.ValueBlock(property, item)) : new TableCell());
+                group.Rows.Add(row);
+            }
+            RowGroups.Add(group);
         }
     }
 }
