@@ -669,7 +669,8 @@ namespace AstraSW.UI.WPF.Reports
             var converter = AstraSW.Common.WPF.Metadata.ValueConverter.GetValue(property.Metadata, item.GetType(), ReportContext);
             if (converter != null)
                 value = converter.Convert(value, typeof(object), null, CultureInfo.CurrentCulture);
-            return new Paragraph(new Run(Convert.ToString(value, CultureInfo.CurrentCulture)));
+            var text = value as IMultiCulture<string>;
+            return new Paragraph(new Run(text != null ? AstraSW.Common.Collections.Helper.CurrentOrDefault(text) : Convert.ToString(value, CultureInfo.CurrentCulture)));
         }
 
         public static IQuality DisplayQuality(IProperty property, IQuality baseQuality, IDictionary<IContext<Guid>, IQuality> contextToDisplayQuality)
