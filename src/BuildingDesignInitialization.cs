@@ -409,6 +409,20 @@ namespace BuildingDesign
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryPaddingEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(GridNodeFactoryPaddingEditor.FrontPaddingProperty, true);
       AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[GridNodeOnSurfaceFactory.FrontPaddingProperty.Metadata] = dataTemplate;
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryCountEditor>(FrameworkElement.DataContextProperty, "");
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(GridNodeFactory<Vector3>.WidthCountProperty.Metadata, dataTemplate, typeof(GridNodeOnSurfaceFactory));
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryCountEditor>(FrameworkElement.DataContextProperty, "");
+      dataTemplate.VisualTree.SetValue(GridNodeFactoryCountEditor.DepthCountProperty, true);
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(GridNodeFactory<Vector3>.DepthCountProperty.Metadata, dataTemplate, typeof(GridNodeOnSurfaceFactory));
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryStepEditor>(FrameworkElement.DataContextProperty, "");
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(GridNodeFactory<Vector3>.WidthStepProperty.Metadata, dataTemplate, typeof(GridNodeOnSurfaceFactory));
+
+      dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<GridNodeFactoryStepEditor>(FrameworkElement.DataContextProperty, "");
+      dataTemplate.VisualTree.SetValue(GridNodeFactoryStepEditor.DepthStepProperty, true);
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate.SetValue(GridNodeFactory<Vector3>.DepthStepProperty.Metadata, dataTemplate, typeof(GridNodeOnSurfaceFactory));
      
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<CAD.CADPointsEditor>(FrameworkElement.DataContextProperty, "");
       dataTemplate.VisualTree.SetValue(CAD.CADPointsEditor.CADPointsGetTypeProperty, CAD.CADPointsGetTypes.Polygon);
@@ -1400,7 +1414,7 @@ namespace BuildingDesign
         return;
         }
 
-      System.Diagnostics.Process.Start(manualPath);
+      System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(manualPath) { UseShellExecute = true });
 
 
       }

@@ -255,7 +255,7 @@ namespace BuildingDesign
 
         public void RegisterCommandBindings(WelcomePage welcomePage)
         {
-            welcomePage.CommandBindings.Add(new CommandBinding(UpdateCommand, OnUpdate));
+            welcomePage.CommandBindings.Add(new CommandBinding(UpdateCommand, OnUpdate, (s, e) => e.CanExecute = ServerDataState == ServerDataState.UpdatesAvailable));
         }
 
         public bool IsCertificationKeyValid(string certificationKey, string pluginId, Version pluginVersion)
@@ -433,7 +433,7 @@ namespace BuildingDesign
                     {
                         try
                         {
-                            using (Process process = Process.Start(file, "/VerySilent"))
+                            using (Process process = Process.Start(new ProcessStartInfo(file, "/VerySilent") { UseShellExecute = true }))
                             {
                                 process.WaitForExit();
                             }

@@ -21,14 +21,11 @@ namespace BuildingDesign
         public static readonly DependencyProperty DepthCountProperty = 
             DependencyProperty.Register("DepthCount", typeof(bool), typeof(GridNodeFactoryCountEditor), new PropertyMetadata(false));
 
-        /// <summary>
-        /// Owner type is the step editor, so both editors' commands share one owner.
-        /// </summary>
         public static readonly RoutedUICommandEx RecomputeStepCommand =
-            new RoutedUICommandEx(Properties.Resources.RecomputeStep, null, "RecomputeStep", typeof(GridNodeFactoryStepEditor));
+            new RoutedUICommandEx(Properties.Resources.RecomputeStep, null, "RecomputeStep", typeof(GridNodeFactoryCountEditor));
 
         public static readonly RoutedUICommandEx RecomputeStepPaddingCommand =
-            new RoutedUICommandEx(Properties.Resources.RecomputeStepPadding, null, "RecomputeStepPadding", typeof(GridNodeFactoryStepEditor));
+            new RoutedUICommandEx(Properties.Resources.RecomputeStepPadding, null, "RecomputeStepPadding", typeof(GridNodeFactoryCountEditor));
 
         #region Class constructor
         static GridNodeFactoryCountEditor()

@@ -51,7 +51,7 @@ namespace BuildingDesign
                 }));
                 foreach (var file in filesToInstall)
                 {
-                    using (Process installer = Process.Start(file, "/VerySilent"))
+                    using (Process installer = Process.Start(new ProcessStartInfo(file, "/VerySilent") { UseShellExecute = true }))
                     {
                         installer.WaitForExit();
                     }

@@ -219,7 +219,7 @@ namespace BuildingDesign
 
         private void OnApplicationExit(object sender, ExitEventArgs e)
         {
-            Process.Start(_buildingDesignInstalatorPath, "/VerySilent /overrideIfAlreadyInstalled y");//startet die Installation des neues Building Design Updates 
+            Process.Start(new ProcessStartInfo(_buildingDesignInstalatorPath, "/VerySilent /overrideIfAlreadyInstalled y") { UseShellExecute = true });//startet die Installation des neues Building Design Updates 
         }
 
         /// <summary>

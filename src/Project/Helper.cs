@@ -426,9 +426,6 @@ namespace BuildingDesign.Project
         };
 
         /// <summary>
-        /// The scene view mode of the default 2D project view.
-        /// </summary>
-        /// <summary>
         /// A new list of the view mode items a new project starts with.
         /// </summary>
         public static NotifyChangeList<ViewModeItem<Vector3>> DefaultViewModelItems
@@ -441,6 +438,9 @@ namespace BuildingDesign.Project
             }
         }
 
+        /// <summary>
+        /// The scene view mode of the default 2D project view.
+        /// </summary>
         public static readonly SceneViewMode<Vector2> DefaultSceneViewMode2D = ((ICloneable)AstraSW.Modelling.Scene.Helper.DefaultSceneViewMode2D).Clone() as SceneViewMode<Vector2>;
 
         /// <summary>

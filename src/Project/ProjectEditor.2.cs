@@ -528,7 +528,7 @@ namespace BuildingDesign.Project
         // The points group goes into the current room or area, on the selected surface if any.
         new System.Windows.Input.CommandBinding(AddEvaluatedPointCommand,
           (o, e) => AddPointGroup(CurrentRoom ?? CurrentArea, SelectedItem as AstraSW.Modelling.Scene.Nodes.IGeometryNode<AstraSW.Math.LinearAlgebra.Vector3>),
-          (o, e) => e.CanExecute = CurrentRoom != null || CurrentArea != null),
+          (o, e) => e.CanExecute = (CurrentRoom != null || CurrentArea != null) && BuildingDesign.EvaluatedPoints.Helper.AvailablePointsValueFactories.Any()),
         new System.Windows.Input.CommandBinding(AddWindowCommand, OnAddWindow, OnCanAddWindow),
         new System.Windows.Input.CommandBinding(DxfImportCommand, OnDxfImport)
       );

@@ -575,9 +575,11 @@ namespace AstraSW.Common.XML
             return result;
         }
 
+        // The nearest Activator the type declares or inherits; nested types are not inherited by reflection.
         private static IObjectActivator FindNestedActivator(Type type)
         {
-            var nested = type.GetNestedType("Activator", BindingFlags.Public);
+            Type nested = null;
+            for (; type != null && (nested = type.GetNestedType("Activator", BindingFlags.Public)) == null; type = type.BaseType) { }
             if (nested == null) return null;
             if (nested.IsGenericTypeDefinition)
             {

@@ -39,7 +39,7 @@ namespace AstraSW.Common
         new bool IsEnabled { get; set; }
     }
 
-    public interface IId<T>
+    public interface IId<T> : XML.ISerializable
     {
         T Id { get; }
     }

@@ -109,6 +109,27 @@ namespace BuildingDesign.Tests
         }
 
         [Fact]
+        public void CADRePickOfTheSameSizeRebuildsInTheNewPlace()
+        {
+            // The wizard rebuilds the room or area on every change its factory announces.
+            var room = new CADCuboidRoomFactory();
+            room.SetDefaultValues();
+            room.Corners = new[] { new Vector3(0, 0, 0), new Vector3(8, 0, 5) };
+            IBoundingBox<Vector3> roomBox = null;
+            room.PropertyChanged += (s, e) => RoomGeometry(room, out roomBox);
+            room.Corners = new[] { new Vector3(2, 0, 1), new Vector3(10, 0, 6) };
+            AssertBox(new Vector3(2, 0, 1), new Vector3(8, 2.8, 5), roomBox);
+
+            var area = new CADRectangleAreaFactory();
+            area.SetDefaultValues();
+            area.Corners = new[] { new Vector3(0, 0, 0), new Vector3(5, 0, 2) };
+            IBoundingBox<Vector3> areaBox = null;
+            area.PropertyChanged += (s, e) => areaBox = area.CreateObject().GlobalBoundingBox;
+            area.Corners = new[] { new Vector3(2, 0, 1), new Vector3(7, 0, 3) };
+            AssertBox(new Vector3(2, 0, 1), new Vector3(5, 0, 2), areaBox);
+        }
+
+        [Fact]
         public void RectangleAreaIsAFloorCentredOnTheOrigin()
         {
             var factory = new RectangleAreaFactory();

@@ -152,11 +152,10 @@ namespace BuildingDesign.Room.Wizard
 				var room = this.Room;
 				// Exploded nodes are read by position: the first is taken as the ceiling, index 1
 				// seeds the walls material and the last is the floor (see
-				// DynamicPropertiesPageData). The material at index 2 is copied to every wall node
-				// from index 3 onward, so those walls finish with the same material as index 2; the
-				// floor keeps its own.
+				// DynamicPropertiesPageData). The material at index 2 is copied to every node from
+				// index 3 onward, so those faces finish with the same material as index 2.
 				var mat = room.ExplodedNodes.ElementAt(2).Material;
-				foreach (var face in room.ExplodedNodes.Skip(3).SkipLast(1))
+				foreach (var face in room.ExplodedNodes.Skip(3))
 				{
 					// Each face gets its own clone, so later edits to one face's material do not
 					// reach the others. A material that is not an IMaterial<Vector3> reaches

@@ -78,6 +78,7 @@ namespace BuildingDesign.Area.Wizard.Factories
                 {
                     _corners = value;
                     OnCornersChanged();
+                    OnPropertyChanged("Corners");
                 }
             }
         }

@@ -72,6 +72,7 @@ namespace BuildingDesign.Room.Wizard.Factories
 
 				_corners = value;
 				OnCornersChanged();
+				OnPropertyChanged("Corners");
 			}
 		}
 		#endregion

@@ -62,7 +62,7 @@ namespace BuildingDesign.Room.Wizard.Factories
 					factory.PropertyChanged -= OnFactoryPropertyChanged;
 					factory.AddNodeToEditor = projectEditor.SceneEditor.ModellingHelper.PopValue<System.Action<ISceneNode<Vector3>, SceneEditor<Vector3>>>("InteractiveFactory.Factory.AddNodeToEditor");
 
-					projectEditor.StartRoomFactory(this);
+					projectEditor.StartRoomFactory(this, 1);
 				}
 			}
 		}
