@@ -55,7 +55,8 @@ namespace BuildingDesign.Room.Wizard.Factories
 			{
 				var factory = sender as SceneNodeFactory<Vector3>;
 				// Disabling the factory ends drawing: the handler is removed, the original add
-				// action restored, and the room factory restarted.
+				// action restored, and the room wizard restarted on its geometry page, where the room
+				// is built from the drawn node.
 				if (!factory.IsEnabled)
 				{
 					var projectEditor = BuildingDesignInitialization.Instance.Page.ProjectsEditor.GetCurrentProjectEditor() as ProjectEditor;
