@@ -370,6 +370,10 @@ namespace BuildingDesign.Project
 				editor._canRemoveSelectedItem = false;
 				return;
 			}
+			// An item set from code that is not among the selected items becomes the whole selection,
+			// which carries it on to the tree and the scene.
+			if (!editor.SelectedItems.Contains(e.NewValue) && (e.NewValue != null || editor.SelectedItems.Count > 0))
+				editor.SelectedItems.SetFrom(e.NewValue == null ? new object[0] : new[] { e.NewValue });
 			// Removal is allowed only when every selected item can be removed; an empty selection
 			// gives true here.
 			editor._canRemoveSelectedItem = editor.SelectedItems.All(i => editor.CanRemoveItem(i));

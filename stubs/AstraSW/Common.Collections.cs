@@ -366,9 +366,11 @@ namespace AstraSW.Common.Collections
     {
         private IEnumerable _items;
 
+        // A derived collection passes null and sets Items once it is set up itself, as OnItemsChanged may rely on it.
         public TranslatingObservableCollection(IEnumerable items)
         {
-            Items = items;
+            if (items != null)
+                Items = items;
         }
 
         public new IEnumerable Items

@@ -345,7 +345,21 @@ namespace AstraSW.UI.WPF.Documents
         }
     }
 
+    // Each document's tab item shows the document through ContentTemplate itself, so every open document has its own
+    // content (a project editor); a closed document's tab item lets go of it, and it leaves the visual tree.
     public class UIDocumentsTabs : TabControl
     {
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            ((TabItem)element).ContentTemplate = ContentTemplate;
+        }
+
+        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+            ((TabItem)element).ContentTemplate = null;
+            ((TabItem)element).Content = null;
+            base.ClearContainerForItemOverride(element, item);
+        }
     }
 }

@@ -265,7 +265,34 @@ namespace AstraSW.UI.WPF.Wizard
         }
     }
 
+    // A one-page wizard creates nothing unless it finishes: Cancel, Escape or closing its window clears its data, so
+    // the data's result is gone. (A many-page wizard keeps its data after a cancel, for its caller to take back what
+    // the wizard added.)
     public class OnePageWizard : Wizard
     {
+        private bool _finished;
+
+        public OnePageWizard()
+        {
+            Loaded += (s, e) =>
+            {
+                var window = Tag as Window ?? Window.GetWindow(this);
+                if (window == null) return;
+                window.Closed -= OnWindowClosed;
+                window.Closed += OnWindowClosed;
+            };
+        }
+
+        protected override void OnFinish(object sender, ExecutedRoutedEventArgs e)
+        {
+            _finished = true;
+            base.OnFinish(sender, e);
+        }
+
+        private void OnWindowClosed(object sender, EventArgs e)
+        {
+            if (!_finished)
+                (Data as OnePageWizardDataBase)?.Clear();
+        }
     }
 }

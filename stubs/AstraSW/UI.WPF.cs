@@ -1086,6 +1086,10 @@ namespace AstraSW.UI.WPF
 
     public class TreeViewEx : TreeView
     {
+        // Whether an item's data (the first value) is in SelectedItems (the second); the third value, the count, only
+        // makes the binding follow the selection. The items' style shows with it which items are selected.
+        public static readonly IMultiValueConverter IsSelectedConverter = new SelectedItemsContainConverter();
+
         private readonly ObservableCollection<object> _selectedItems = new ObservableCollection<object>();
 
         public ObservableCollection<object> SelectedItems
@@ -1093,12 +1097,21 @@ namespace AstraSW.UI.WPF
             get { return _selectedItems; }
         }
 
-        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
+        // A click on an item selects just that item, Ctrl+click adds or removes it; a click on the expander or a
+        // check box of an item selects nothing. Items leave the selection one by one, so its handlers learn which.
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnSelectedItemChanged(e);
-            var item = e.NewValue;
-            if (item == null)
+            base.OnPreviewMouseLeftButtonDown(e);
+            var element = e.OriginalSource as DependencyObject;
+            while (element != null && !(element is TreeViewItem))
+            {
+                if (element is ButtonBase)
+                    return;
+                element = element is Visual ? VisualTreeHelper.GetParent(element) : LogicalTreeHelper.GetParent(element);
+            }
+            if (element == null)
                 return;
+            var item = ((TreeViewItem)element).DataContext;
             if ((Keyboard.Modifiers & ModifierKeys.Control) != 0)
             {
                 if (!_selectedItems.Remove(item))
@@ -1106,8 +1119,22 @@ namespace AstraSW.UI.WPF
             }
             else if (!(_selectedItems.Count == 1 && Equals(_selectedItems[0], item)))
             {
-                _selectedItems.Clear();
+                foreach (var selected in _selectedItems.ToArray())
+                    _selectedItems.Remove(selected);
                 _selectedItems.Add(item);
+            }
+        }
+
+        private class SelectedItemsContainConverter : IMultiValueConverter
+        {
+            public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+            {
+                return values.Length > 1 && values[1] is IList selectedItems && selectedItems.Contains(values[0]);
+            }
+
+            public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+            {
+                throw new NotSupportedException();
             }
         }
 
