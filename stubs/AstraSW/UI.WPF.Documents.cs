@@ -345,21 +345,58 @@ namespace AstraSW.UI.WPF.Documents
         }
     }
 
-    // Each document's tab item shows the document through ContentTemplate itself, so every open document has its own
-    // content (a project editor); a closed document's tab item lets go of it, and it leaves the visual tree.
+    // With a panel named PART_DocumentsHost in its template, each open document gets its own content made from
+    // ContentTemplate (a project editor), kept in that panel and shown while the document is the selected one; when the
+    // document closes, its content is taken out of the panel, so it leaves the visual tree, and lets go of the document.
     public class UIDocumentsTabs : TabControl
     {
-        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        private readonly Dictionary<object, FrameworkElement> _contents = new Dictionary<object, FrameworkElement>();
+        private Panel _documentsHost;
+
+        public override void OnApplyTemplate()
         {
-            base.PrepareContainerForItemOverride(element, item);
-            ((TabItem)element).ContentTemplate = ContentTemplate;
+            base.OnApplyTemplate();
+            _documentsHost = GetTemplateChild("PART_DocumentsHost") as Panel;
+            UpdateContents();
         }
 
-        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
         {
-            ((TabItem)element).ContentTemplate = null;
-            ((TabItem)element).Content = null;
-            base.ClearContainerForItemOverride(element, item);
+            base.OnItemsChanged(e);
+            UpdateContents();
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            UpdateContents();
+        }
+
+        private void UpdateContents()
+        {
+            if (_documentsHost == null || ContentTemplate == null)
+                return;
+            foreach (var closed in _contents.Where(c => !Items.Contains(c.Key)).ToList())
+            {
+                _contents.Remove(closed.Key);
+                _documentsHost.Children.Remove(closed.Value);
+                closed.Value.DataContext = null;
+            }
+            foreach (var item in Items)
+            {
+                FrameworkElement content;
+                if (!_contents.TryGetValue(item, out content))
+                {
+                    // The content's template is in place before it gets its document, as a project editor sets up
+                    // its scene once it has both.
+                    content = (FrameworkElement)ContentTemplate.LoadContent();
+                    _contents[item] = content;
+                    _documentsHost.Children.Add(content);
+                    content.ApplyTemplate();
+                    content.DataContext = item;
+                }
+                content.Visibility = ReferenceEquals(item, SelectedItem) ? Visibility.Visible : Visibility.Collapsed;
+            }
         }
     }
 }
