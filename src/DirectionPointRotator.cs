@@ -22,7 +22,6 @@ namespace BuildingDesign
 	public class DirectionPointRotator : Rotator
 	{
 		private GeometryNode<Line> _lineNode;
-		private ITransformation<Vector3, double> _rotationInverse;
 		
 		// Overrides of Rotator
 		protected override RoutedUICommandEx[] CreateCommands()

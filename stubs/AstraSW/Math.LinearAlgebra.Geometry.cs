@@ -237,10 +237,10 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
             IsEmpty = true;
         }
 
+        // The box of the given size centred at position.
         public BoundingBox(Vector3 position, Vector3 size)
         {
-            var max = position + size;
-            Position = new Vector3(System.Math.Min(position.X1, max.X1), System.Math.Min(position.X2, max.X2), System.Math.Min(position.X3, max.X3));
+            Position = position;
             Size = new Vector3(System.Math.Abs(size.X1), System.Math.Abs(size.X2), System.Math.Abs(size.X3));
         }
 
@@ -251,22 +251,24 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
             var list = points as ICollection<Vector3> ?? points.ToList();
             if (list.Count == 0) return Empty;
             list.MinMaxCoordinates(out var min, out var max);
-            return new BoundingBox(min, max - min);
+            return new BoundingBox((min + max) / 2, max - min);
         }
 
         public bool IsEmpty { get; private set; }
+        // The centre of the box.
         public Vector3 Position { get; private set; }
         public Vector3 Size { get; private set; }
         public Vector3 HalfSize => Size / 2;
-        public Vector3 Center => Position + HalfSize;
-        public Vector3 Max => Position + Size;
+        public Vector3 Center => Position;
+        public Vector3 Min => Position - HalfSize;
+        public Vector3 Max => Position + HalfSize;
 
         public IEnumerable<Vector3> Corners
         {
             get
             {
                 if (IsEmpty) yield break;
-                var a = Position;
+                var a = Min;
                 var b = Max;
                 yield return new Vector3(a.X1, a.X2, a.X3);
                 yield return new Vector3(b.X1, a.X2, a.X3);
@@ -281,15 +283,15 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
 
         public bool Contains(Vector3 p, double tolerance) =>
             !IsEmpty &&
-            p.X1 >= Position.X1 - tolerance && p.X1 <= Max.X1 + tolerance &&
-            p.X2 >= Position.X2 - tolerance && p.X2 <= Max.X2 + tolerance &&
-            p.X3 >= Position.X3 - tolerance && p.X3 <= Max.X3 + tolerance;
+            p.X1 >= Min.X1 - tolerance && p.X1 <= Max.X1 + tolerance &&
+            p.X2 >= Min.X2 - tolerance && p.X2 <= Max.X2 + tolerance &&
+            p.X3 >= Min.X3 - tolerance && p.X3 <= Max.X3 + tolerance;
 
         public bool Intersects(IBoundingBox<Vector3> other) =>
             !IsEmpty && other != null && !other.IsEmpty &&
-            Position.X1 <= other.Max.X1 && other.Position.X1 <= Max.X1 &&
-            Position.X2 <= other.Max.X2 && other.Position.X2 <= Max.X2 &&
-            Position.X3 <= other.Max.X3 && other.Position.X3 <= Max.X3;
+            Min.X1 <= other.Max.X1 && other.Max.X1 - other.Size.X1 <= Max.X1 &&
+            Min.X2 <= other.Max.X2 && other.Max.X2 - other.Size.X2 <= Max.X2 &&
+            Min.X3 <= other.Max.X3 && other.Max.X3 - other.Size.X3 <= Max.X3;
 
         public IBoundingBox<Vector3> Merge(IBoundingBox<Vector3> other)
         {
@@ -347,7 +349,7 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
         public object Clone() => MemberwiseClone();
 
         public IBoundingRegion<Vector3> BoundingRegion => this;
-        public IBoundingBox<Vector3> BoundingBox => IsEmpty ? new BoundingBox() : new BoundingBox(Position - new Vector3(Radius), new Vector3(2 * Radius));
+        public IBoundingBox<Vector3> BoundingBox => IsEmpty ? new BoundingBox() : new BoundingBox(Position, new Vector3(2 * Radius));
         IBoundingSphere<Vector3> IHaveBoundingRegion<Vector3>.BoundingSphere => this;
 
         public override string ToString() => IsEmpty ? "Empty" : Position + " r " + Radius;

@@ -121,7 +121,7 @@ namespace AstraSW.Modelling.Geometry.D3
     }
 
     // Flat shapes given by an outline in local coordinates; placed by Transformation.
-    public abstract class PlanarShape<T> : GeometryWithTransformation<T, Vector3>, IGeometry, M3.IPlanarGeometry, ISurface<Vector3>, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, IOutline
+    public abstract class PlanarShape<T> : GeometryWithTransformation<T, Vector3>, IGeometry, M3.IPlanarGeometry, IParametricSurface<Vector3>, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, IOutline
         where T : AstraSW.Math.LinearAlgebra.Geometry.IGeometry<Vector3>
     {
         private bool _flipped;
@@ -154,6 +154,23 @@ namespace AstraSW.Modelling.Geometry.D3
         public double Area
         {
             get { return Shapes.AreaVector(Vertices).Length / 2; }
+        }
+
+        // uv spans the outline's bounding rectangle in its plane, u along the first edge, in placed coordinates.
+        public Vector3 Point(Vector2 uv)
+        {
+            var points = Vertices;
+            var u = (points[1] - points[0]).Normalized;
+            var v = Plane.Normal.CrossProduct(u);
+            double minU = points.Min(p => (p - points[0]).DotProduct(u)), maxU = points.Max(p => (p - points[0]).DotProduct(u));
+            double minV = points.Min(p => (p - points[0]).DotProduct(v)), maxV = points.Max(p => (p - points[0]).DotProduct(v));
+            return points[0] + u * (minU + uv.X1 * (maxU - minU)) + v * (minV + uv.X2 * (maxV - minV));
+        }
+
+        // The same at every uv: the plane's normal, or unnormalized twice the area vector.
+        public Vector3 Normal(bool normalize, Vector2 uv)
+        {
+            return normalize ? Plane.Normal : Shapes.AreaVector(Vertices);
         }
 
         public override bool IsValid

@@ -71,7 +71,7 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 
     public class Rotator<V> : ObserverBase<V> where V : struct, IVector<V, double>
     {
-        private ITransformation<V, double> _rotationInverse;
+        protected ITransformation<V, double> _rotationInverse;
         private V _centerOfRotation;
         private bool _isRotating;
 
