@@ -97,6 +97,13 @@ namespace AstraSW.DesignCenter.Project
 
         private static readonly List<WeakReference<ProjectEditor>> _editors = new List<WeakReference<ProjectEditor>>();
 
+        // Undo puts back what the last move or rotation in the scene changed.
+        static ProjectEditor()
+        {
+            System.Windows.Input.CommandManager.RegisterClassCommandBinding(typeof(ProjectEditor), new System.Windows.Input.CommandBinding(AstraSW.UI.WPF.CommandHelper.UndoCommand,
+                (s, e) => AstraSW.Modelling.WPF.Scene.D3.Manipulations.Undo(), (s, e) => e.CanExecute = AstraSW.Modelling.WPF.Scene.D3.Manipulations.CanUndo));
+        }
+
         public Project Project
         {
             get { return (Project)GetValue(ProjectProperty); }

@@ -1,6 +1,7 @@
 // Stand-in for the absent vendor framework: the working plane geometry (position, normal, snapping steps) of the scene editor.
 using System.Collections.Generic;
 using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.XML;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using M3 = AstraSW.Math.LinearAlgebra.Geometry.D3;
@@ -8,7 +9,7 @@ using PH = AstraSW.Common.PropertyDefinitions.Helper;
 
 namespace AstraSW.Modelling.Geometry.D3.WorkingPlane
 {
-    public class Plane : GeometryWithTransformation<Plane, Vector3>, IWorkingPlaneGeometry<Vector3>, IGeometry, M3.IPlanarGeometry
+    public class Plane : GeometryWithTransformation<Plane, Vector3>, IWorkingPlaneGeometry<Vector3>, IGeometry, M3.IPlanarGeometry, ISerializable
     {
         public static readonly IProperty SnapPointsStepProperty = PH.PropertyOf<Plane>("SnapPointsStep");
         public static readonly IProperty AngleSnappingStepProperty = PH.PropertyOf<Plane>("AngleSnappingStep");
@@ -88,6 +89,38 @@ namespace AstraSW.Modelling.Geometry.D3.WorkingPlane
                 yield return SnapPointsStepProperty;
                 yield return AngleSnappingStepProperty;
                 yield return UsePolarSnapPointsProperty;
+            }
+        }
+
+        public void Serialize(ISerializationData data)
+        {
+            data.Add(_position, "Position");
+            data.Add(_normal, "Normal");
+            data.Add(Transformation, "Transformation");
+            data.Add(_snapPointsStep, "SnapPointsStep");
+            data.Add(_angleSnappingStep, "AngleSnappingStep");
+            data.Add(_usePolarSnapPoints, "UsePolarSnapPoints");
+        }
+
+        public class Activator : IObjectActivator
+        {
+            public bool CanFillProperties
+            {
+                get { return true; }
+            }
+
+            public object CreateObject(IDeserializationData data)
+            {
+                return new Plane(data.GetPropertyValue("Position", Vector3.Zero), data.GetPropertyValue("Normal", Vector3.E2));
+            }
+
+            public void FillProperties(IDeserializationData data, object item)
+            {
+                var plane = (Plane)item;
+                plane.Transformation = data.GetPropertyValue("Transformation") as ITransformation<Vector3, double>;
+                plane.SnapPointsStep = data.GetPropertyValue("SnapPointsStep", 0.1);
+                plane.AngleSnappingStep = data.GetPropertyValue("AngleSnappingStep", 0.0);
+                plane.UsePolarSnapPoints = data.GetPropertyValue("UsePolarSnapPoints", false);
             }
         }
     }

@@ -701,7 +701,7 @@ namespace AstraSW.Modelling.Scene.Nodes
         {
             var clone = (GeometryNode<G, V>)base.DoClone();
             clone._geometry = _geometry == null ? default : (G)_geometry.Clone();
-            clone._material = _material;
+            clone._material = _material == null ? null : (IMaterial<V>)_material.Clone();
             clone.RegisterSubChange(true, clone._geometry, "Geometry");
             clone.RegisterSubChange(true, clone._material, "Material");
             return clone;
@@ -781,17 +781,30 @@ namespace AstraSW.Modelling.Scene.Nodes
             Transformation = new MatrixD3(right.X1, realUp.X1, back.X1, position.X1, right.X2, realUp.X2, back.X2, position.X2, right.X3, realUp.X3, back.X3, position.X3);
         }
 
-        // Moves the camera back along its direction until the box, seen from the target side, fits the view.
+        // Keeps the camera's direction and aims it at the target: Point keeps the camera's distance to the target,
+        // the other modes move it back until the box's sizes they name (Size0, Size1, Size2 for X1, X2, X3) fit the view.
         public void Zoom(IBoundingBox<Vector3> box, Vector3 target, SizeModes3D sizeMode, double aspectRatio)
         {
             if (box == null)
             {
                 return;
             }
-            var center = box.Center;
-            var radius = box.HalfSize.Length;
-            var distance = DistanceToFit(radius, aspectRatio);
-            SetView(center - Direction * distance, Direction, Up);
+            double distance;
+            if (sizeMode == SizeModes3D.Point)
+            {
+                distance = (target - Position).DotProduct(Direction.Normalized);
+                if (distance <= 0)
+                {
+                    distance = (target - Position).Length;
+                }
+            }
+            else
+            {
+                var half = box.HalfSize;
+                var fitted = new Vector3(sizeMode.HasFlag(SizeModes3D.Size0) ? half.X1 : 0, sizeMode.HasFlag(SizeModes3D.Size1) ? half.X2 : 0, sizeMode.HasFlag(SizeModes3D.Size2) ? half.X3 : 0);
+                distance = DistanceToFit(fitted.Length, aspectRatio);
+            }
+            SetView(target - Direction.Normalized * distance, Direction, Up);
         }
 
         protected abstract double DistanceToFit(double radius, double aspectRatio);

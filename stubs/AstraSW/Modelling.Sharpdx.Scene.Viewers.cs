@@ -44,12 +44,12 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             return VisibleNodePredicate == null || VisibleNodePredicate(node);
         }
 
-        // Moves a projection camera so the box fits the view; Point names no size to fit.
+        // Aims a projection camera at the box's centre, fitting the sizes the modes name; Point fits none.
         public virtual void Zoom(IBoundingBox<V> boundingBox, SizeModes3D sizeModes, double aspectRatio)
         {
             var camera = Camera as ProjectionCameraNode;
             var box = boundingBox as IBoundingBox<Vector3>;
-            if (camera != null && box != null && sizeModes != SizeModes3D.Point)
+            if (camera != null && box != null)
                 camera.Zoom(box, box.Center, sizeModes, aspectRatio);
         }
 

@@ -10,6 +10,7 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Modelling.Geometry.D3.WorkingPlane;
 using AstraSW.Modelling.Scene.Nodes;
 using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Scene.Nodes.Factories;
 using AstraSW.UI.WPF;
 using Resources = AstraSW.Modelling.WPF.Properties.Resources;
 using M3 = AstraSW.Math.LinearAlgebra.Geometry.D3;
@@ -32,8 +33,12 @@ namespace AstraSW.Modelling.WPF.Scene.D3
                 var normal = global == null ? WorkingPlane.Geometry.Normal : global.TransformVector(WorkingPlane.Geometry.Normal);
                 var along = ray.Direction.DotProduct(normal);
                 var t = along == 0 ? -1 : (position - ray.Start).DotProduct(normal) / along;
-                if (t > 0)
-                    CursorPositionInWorld = ray.Point(t);
+                var snapper = Observers.OfType<Snapper>().FirstOrDefault(o => o.IsEnabled && o.IsSnapingEnabled);
+                Vector3? cursor = t > 0 ? ray.Point(t) : (Vector3?)null;
+                if (snapper != null)
+                    cursor = snapper.Snap(cursor, ray, camera.Ray(mouse.X + snapper.SnapParameters.Tolerance, mouse.Y, ActualWidth, ActualHeight));
+                if (cursor != null)
+                    CursorPositionInWorld = cursor.Value;
             }
             base.OnMouseMove(e);
         }
@@ -66,6 +71,38 @@ namespace AstraSW.Modelling.WPF.Scene.D3
             ITransformation<V, double> parentGlobal = global == null ? null : (local == null ? global : local.Inverse.Append(global));
             var step = parentGlobal == null ? world : parentGlobal.Append(world).Append(parentGlobal.Inverse);
             node.Transformation = local == null ? step : local.Append(step);
+        }
+    }
+
+    // What each manipulation changed from its start: the selected nodes' transformations and grid item rotations from
+    // before it; Undo puts back those of the last one.
+    internal static class Manipulations
+    {
+        private static readonly Stack<Action> _undo = new Stack<Action>();
+
+        public static bool CanUndo
+        {
+            get { return _undo.Count > 0; }
+        }
+
+        public static void Start<V>(IEnumerable<ISceneNode<V>> nodes) where V : struct, IVector<V, double>
+        {
+            var saved = nodes.Select(n => Tuple.Create(n, n.Transformation, n is GridNodeFactory<V> ? ((GridNodeFactory<V>)n).ItemRotation : null)).ToList();
+            _undo.Push(() =>
+            {
+                foreach (var item in saved)
+                {
+                    item.Item1.Transformation = item.Item2;
+                    if (item.Item1 is GridNodeFactory<V>)
+                        ((GridNodeFactory<V>)item.Item1).ItemRotation = item.Item3;
+                }
+            });
+        }
+
+        public static void Undo()
+        {
+            if (_undo.Count > 0)
+                _undo.Pop()();
         }
     }
 
@@ -115,6 +152,8 @@ namespace AstraSW.Modelling.WPF.Scene.D3
             {
                 _rotationInverse = null;
                 _isRotating = false;
+                if (IsEnabled && Observable != null)
+                    Manipulations.Start(Observable.SceneManager.SelectedNodes);
             }
         }
 
@@ -194,6 +233,13 @@ namespace AstraSW.Modelling.WPF.Scene.D3
         protected override RoutedUICommandEx[] CreateCommands()
         {
             return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Translator, null, "Translator", GetType()) };
+        }
+
+        protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
+        {
+            base.DoOnPropertyChanged(propertyName, newValue, oldValue);
+            if (propertyName == "IsEnabled" && IsEnabled && Observable != null)
+                Manipulations.Start(Observable.SceneManager.SelectedNodes);
         }
 
         public void ApplyTranslation(Vector3 offset)
@@ -455,6 +501,95 @@ namespace AstraSW.Modelling.WPF.Scene.D3
         {
             get { return _settings; }
             set { SetValue("Settings", !ReferenceEquals(_settings, value), value, _settings, () => _settings = value); }
+        }
+
+        // Where the cursor goes for the mouse ray, given its point on the working plane (null when the ray misses it) and
+        // the ray Tolerance pixels aside: a scene node's vertex within that distance of the ray, when snapping to scene
+        // nodes; else the nearest scene node the ray meets, when hit-testing them; else the point on the working plane,
+        // moved to the plane's point step (polar: distance on the step and angle on the angle step about the plane's position).
+        public Vector3? Snap(Vector3? onPlane, M3.Line ray, M3.Line aside)
+        {
+            var editor = Observable as SceneEditor<Vector3>;
+            var viewer = Observable == null || Observable.CurrentRenderWindow == null ? null : Observable.CurrentRenderWindow.SceneViewer;
+            var nodes = (Observable == null ? Enumerable.Empty<IGeometryNode<Vector3>>() : Visible(Observable.Scene, viewer)).ToList();
+            var dir = ray.Direction;
+            if (Settings.SnapToSceneNodes)
+            {
+                var vertex = nodes.SelectMany(n => Vertices(n)).Select(p => new { Point = p, At = (p - ray.Start).DotProduct(dir) / dir.DotProduct(dir) })
+                    .Where(v => v.At > 0).Select(v => new { v.Point, v.At, Off = (v.Point - ray.Point(v.At)).Length / (aside.Point(v.At) - ray.Point(v.At)).Length })
+                    .Where(v => v.Off <= 1).OrderBy(v => v.Off).ThenBy(v => v.At).FirstOrDefault();
+                if (vertex != null)
+                    return vertex.Point;
+            }
+            if (Settings.HitTestSceneNodes)
+            {
+                var hit = nodes.SelectMany(n => Hits(n, ray, SnapParameters.HitTestTolerance)).OrderBy(h => h.Parameter).Select(h => (Vector3?)ray.Point(h.Parameter)).FirstOrDefault();
+                if (hit != null)
+                    return hit;
+            }
+            var plane = editor == null || editor.WorkingPlane == null ? null : editor.WorkingPlane.Geometry as AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane;
+            if (onPlane == null || plane == null || !Settings.SnapToWorkingPlane)
+                return onPlane;
+            return OnPlaneSteps(onPlane.Value, plane, editor.WorkingPlane.GlobalTransformation);
+        }
+
+        private static Vector3 OnPlaneSteps(Vector3 point, AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane plane, ITransformation<Vector3, double> global)
+        {
+            var normal = plane.Normal;
+            var u = (System.Math.Abs(normal.X1) < 0.9 ? Vector3.E1 : Vector3.E3);
+            u = (u - normal * u.DotProduct(normal)).Normalized;
+            var v = normal.CrossProduct(u);
+            var origin = global == null ? plane.Position : global.TransformPoint(plane.Position);
+            if (global != null)
+            {
+                u = global.TransformVector(u).Normalized;
+                v = global.TransformVector(v).Normalized;
+            }
+            double a = (point - origin).DotProduct(u), b = (point - origin).DotProduct(v), step = plane.SnapPointsStep;
+            if (plane.UsePolarSnapPoints)
+            {
+                double radius = System.Math.Sqrt(a * a + b * b), angle = System.Math.Atan2(b, a), angleStep = plane.AngleSnappingStep;
+                if (step > 0)
+                    radius = System.Math.Round(radius / step) * step;
+                if (angleStep > 0)
+                    angle = System.Math.Round(angle / angleStep) * angleStep;
+                a = radius * System.Math.Cos(angle);
+                b = radius * System.Math.Sin(angle);
+            }
+            else if (step > 0)
+            {
+                a = System.Math.Round(a / step) * step;
+                b = System.Math.Round(b / step) * step;
+            }
+            return origin + u * a + v * b;
+        }
+
+        private static IEnumerable<IGeometryNode<Vector3>> Visible(ISceneNode<Vector3> node, AstraSW.Modelling.Sharpdx.Scene.Viewers.SceneViewer<Vector3> viewer)
+        {
+            if (node == null || !node.IsEnabled || !node.IsVisible || (node.Layer != null && !node.Layer.IsVisible) || (viewer != null && !viewer.IsVisible(node)))
+                return Enumerable.Empty<IGeometryNode<Vector3>>();
+            var children = node.Children.SelectMany(c => Visible(c, viewer));
+            var geometryNode = node as IGeometryNode<Vector3>;
+            return geometryNode == null || geometryNode.Geometry == null ? children : new[] { geometryNode }.Concat(children);
+        }
+
+        // The corners of the node's triangles or curve segments, in the world.
+        private static IEnumerable<Vector3> Vertices(IGeometryNode<Vector3> node)
+        {
+            var curve = node.Geometry as AstraSW.Math.LinearAlgebra.Geometry.ICurve<Vector3>;
+            var points = curve != null ? M3.Helper.Segments(curve).SelectMany(s => new[] { s.Start, s.End })
+                : (IEnumerable<Vector3>)(M3.Helper.Triangulate(node.Geometry) ?? new M3.TriangleMesh()).Points;
+            var global = node.GlobalTransformation;
+            return global == null ? points : points.Select(p => global.TransformPoint(p));
+        }
+
+        // An affine map keeps the ray's parameters, so a hit's parameter in the node's own space gives its point in the world.
+        private static IEnumerable<M3.LineIntersection> Hits(IGeometryNode<Vector3> node, M3.Line ray, double tolerance)
+        {
+            var local = (M3.Line)ray.Clone();
+            if (node.InverseGlobalTransformation != null)
+                local.Transform(node.InverseGlobalTransformation);
+            return M3.Helper.IntersectionPoints(node.Geometry, local, tolerance).Where(i => i.Parameter > 0);
         }
     }
 

@@ -29,11 +29,12 @@ namespace BuildingDesign.Tests
             return geometry;
         }
 
-        private static void AssertBox(Vector3 position, Vector3 size, IBoundingBox<Vector3> box)
+        // The box's Position is its centre; corner is its lower corner.
+        private static void AssertBox(Vector3 corner, Vector3 size, IBoundingBox<Vector3> box)
         {
-            Assert.Equal(position.X1, box.Position.X1, 9);
-            Assert.Equal(position.X2, box.Position.X2, 9);
-            Assert.Equal(position.X3, box.Position.X3, 9);
+            Assert.Equal(corner.X1, box.Position.X1 - box.HalfSize.X1, 9);
+            Assert.Equal(corner.X2, box.Position.X2 - box.HalfSize.X2, 9);
+            Assert.Equal(corner.X3, box.Position.X3 - box.HalfSize.X3, 9);
             Assert.Equal(size.X1, box.Size.X1, 9);
             Assert.Equal(size.X2, box.Size.X2, 9);
             Assert.Equal(size.X3, box.Size.X3, 9);
@@ -50,7 +51,7 @@ namespace BuildingDesign.Tests
 
             var geometry = RoomGeometry(factory, out var box);
 
-            AssertBox(box.Position, new Vector3(8, 2.8, 5), box);
+            AssertBox(box.Position - box.HalfSize, new Vector3(8, 2.8, 5), box);
             // Room names the first surface Ceiling and the last Floor; both face into the room.
             var border = geometry.Border.Cast<Polygon>().ToList();
             Assert.Equal(faces, border.Count);
