@@ -88,6 +88,20 @@ namespace BuildingDesign.Tests
         }
 
         [Fact]
+        public void GridOnTheDefaultAreaKeepsEveryPoint()
+        {
+            var areaFactory = new BuildingDesign.Area.Wizard.Factories.RectangleAreaFactory();
+            areaFactory.SetDefaultValues();
+            var area = areaFactory.CreateObject();
+            var grid = new GridNodeOnSurfaceFactory { SurfaceNode = area, WidthCount = 5, WidthStep = 5, DepthCount = 3, DepthStep = 5 };
+            area.Children.Add(grid);
+
+            grid.Template = new AstraSW.Modelling.Scene.Nodes.GroupNode<Vector3>();
+
+            Assert.Equal(15, grid.Children.Count);
+        }
+
+        [Fact]
         public void CenterPaddingCentresTheGrid()
         {
             var grid = GridOnFloor(widthCount: 3, widthStep: 4);

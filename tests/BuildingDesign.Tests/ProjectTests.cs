@@ -31,11 +31,14 @@ namespace BuildingDesign.Tests
             var writer = new XmlDataWriter();
             writer.Serializators[typeof(MethodList)] = new MethodList.Serializator();
             writer.Serializators[typeof(PluginList)] = new PluginList.Serializator();
+            AstraSW.Math.Helper.AddXMLSerializators(writer);
+            var reader = new XmlDataReader();
+            AstraSW.Math.Helper.AddXMLActivators(reader);
             using (var stream = new MemoryStream())
             {
                 writer.Write(stream, new object[] { item });
                 stream.Position = 0;
-                return (T)new XmlDataReader().Read(stream)[0];
+                return (T)reader.Read(stream)[0];
             }
         }
 
@@ -70,6 +73,22 @@ namespace BuildingDesign.Tests
             Assert.Same(opened, opened.Value<PluginList>(ProjectHelper.ActivePluginsProperty).Project);
             Assert.Same(opened, opened.Value<MethodList>(ProjectHelper.ActiveMethodsProperty).Project);
             Assert.Equal(new[] { true, true, true, true, false }, opened.ViewMode3D().ViewModeItems.Select(i => i.IsEnabled));
+        }
+
+        [Fact]
+        public void SavedProjectReadsBackItsSnapSteps()
+        {
+            var project = new Project();
+            project.SetValue(ProjectHelper.ActivePluginsProperty, new PluginList(project), false);
+            project.SetValue(ProjectHelper.ActiveMethodsProperty, new MethodList(project), false);
+            // As a new project sets its working plane, here with polar snapping on.
+            project.SetWorkingPlane(new WorkingPlane(new AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane() { SnapPointsStep = 0.05, AngleSnappingStep = AstraSW.Math.AngleHelper.DegreeToRadian(15.0), UsePolarSnapPoints = true }));
+
+            var plane = (AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane)Reopen(new UIDocument<Project>(project)).Data.WorkingPlane().Geometry;
+
+            Assert.Equal(new[] { 0.05, AstraSW.Math.AngleHelper.DegreeToRadian(15.0) }, new[] { plane.SnapPointsStep, plane.AngleSnappingStep });
+            Assert.True(plane.UsePolarSnapPoints);
+            Assert.Equal(Vector3.E2, plane.Normal);
         }
 
         [Theory]

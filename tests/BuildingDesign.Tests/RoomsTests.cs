@@ -123,6 +123,43 @@ namespace BuildingDesign.Tests
         }
 
         [Fact]
+        public void PastedAreaGetsItsOwnMaterial()
+        {
+            var factory = new RectangleAreaFactory();
+            factory.SetDefaultValues();
+            var area = factory.CreateObject();
+            var reflectance = ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance;
+
+            // Paste clones the copied node as OnClipboardPaste does.
+            var copy = AstraSW.Common.Helper.CloneOrDefault(area, null);
+            ((AstraSW.Lighting.Materials.IlluminationMaterial)copy.Material).Reflectance = reflectance / 2;
+
+            Assert.Equal(reflectance, ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance, 9);
+        }
+
+        // OpeningFactory places an opening at its wall segment's BoundingBox.Position and turns its X3 onto the
+        // segment's normal, taking the segments from the border of the room's solid.
+        [Fact]
+        public void WallSegmentsGiveOpeningsTheirMiddleAndFacing()
+        {
+            var factory = new CuboidRoomFactory();
+            factory.SetDefaultValues();
+            var walls = RoomGeometry(factory, out _).Border.Cast<IGeometry<Vector3>>().Where(w => System.Math.Abs(((IPlanarGeometry)w).Plane.Normal.X2) < 0.5).ToList();
+
+            Assert.Equal(4, walls.Count);
+            foreach (var wall in walls)
+            {
+                var plane = ((IPlanarGeometry)wall).Plane;
+                var normal = Assert.IsAssignableFrom<IParametricSurface<Vector3>>(wall).Normal(true, new Vector2(0, 0));
+                Assert.Equal(1, normal.DotProduct(plane.Normal), 9);
+                Assert.Equal(0, plane.SignedDistance(wall.BoundingBox.Position), 9);
+                Assert.Equal(1.4, wall.BoundingBox.Position.X2, 9);
+                Assert.Equal(0, (wall.BoundingBox.Position - plane.Position).Length, 9);
+            }
+            Assert.Equal(2, walls.Count(w => System.Math.Abs(((IParametricSurface<Vector3>)w).Normal(true, new Vector2(0, 0)).X1) > 0.99));
+        }
+
+        [Fact]
         public void CADRectangleAreaCoversThePickedCorners()
         {
             var factory = new CADRectangleAreaFactory();
