@@ -505,8 +505,9 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 
         // Where the cursor goes for the mouse ray, given its point on the working plane (null when the ray misses it) and
         // the ray Tolerance pixels aside: a scene node's vertex within that distance of the ray, when snapping to scene
-        // nodes; else the nearest scene node the ray meets, when hit-testing them; else the point on the working plane,
-        // moved to the plane's point step (polar: distance on the step and angle on the angle step about the plane's position).
+        // nodes; else the nearest scene surface the ray meets before the working plane (only surfaces facing the ray with
+        // HitTestOnlyIncomingNormal), when hit-testing them; else the point on the working plane, moved to the plane's
+        // point step (polar: distance on the step and angle on the angle step about the plane's position).
         public Vector3? Snap(Vector3? onPlane, M3.Line ray, M3.Line aside)
         {
             var editor = Observable as SceneEditor<Vector3>;
@@ -523,9 +524,10 @@ namespace AstraSW.Modelling.WPF.Scene.D3
             }
             if (Settings.HitTestSceneNodes)
             {
-                var hit = nodes.SelectMany(n => Hits(n, ray, SnapParameters.HitTestTolerance)).OrderBy(h => h.Parameter).Select(h => (Vector3?)ray.Point(h.Parameter)).FirstOrDefault();
-                if (hit != null)
-                    return hit;
+                var hits = nodes.SelectMany(n => Hits(n, ray, SnapParameters.HitTestTolerance, HitTestOnlyIncomingNormal)).ToList();
+                var atPlane = onPlane == null ? double.PositiveInfinity : (onPlane.Value - ray.Start).DotProduct(dir) / dir.DotProduct(dir);
+                if (hits.Count > 0 && hits.Min() < atPlane - SnapParameters.HitTestTolerance / dir.Length)
+                    return ray.Point(hits.Min());
             }
             var plane = editor == null || editor.WorkingPlane == null ? null : editor.WorkingPlane.Geometry as AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane;
             if (onPlane == null || plane == null || !Settings.SnapToWorkingPlane)
@@ -583,13 +585,18 @@ namespace AstraSW.Modelling.WPF.Scene.D3
             return global == null ? points : points.Select(p => global.TransformPoint(p));
         }
 
-        // An affine map keeps the ray's parameters, so a hit's parameter in the node's own space gives its point in the world.
-        private static IEnumerable<M3.LineIntersection> Hits(IGeometryNode<Vector3> node, M3.Line ray, double tolerance)
+        // The ray's parameters where it meets the node's triangles in front of its start; an affine map keeps them, so
+        // the parameters in the node's own space are those in the world.
+        private static IEnumerable<double> Hits(IGeometryNode<Vector3> node, M3.Line ray, double tolerance, bool onlyIncoming)
         {
             var local = (M3.Line)ray.Clone();
             if (node.InverseGlobalTransformation != null)
                 local.Transform(node.InverseGlobalTransformation);
-            return M3.Helper.IntersectionPoints(node.Geometry, local, tolerance).Where(i => i.Parameter > 0);
+            var triangles = node.Geometry is AstraSW.Math.LinearAlgebra.Geometry.ICurve<Vector3> ? null : M3.Helper.Triangulate(node.Geometry);
+            if (triangles == null)
+                return Enumerable.Empty<double>();
+            return triangles.Triangles.Where(t => !onlyIncoming || t.NormalVector.DotProduct(local.Direction) < 0)
+                .SelectMany(t => M3.Helper.IntersectionPoints(t, local, tolerance)).Where(i => i.Parameter > 0).Select(i => i.Parameter);
         }
     }
 
