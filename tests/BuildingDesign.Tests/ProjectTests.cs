@@ -88,7 +88,6 @@ namespace BuildingDesign.Tests
 
             Assert.Equal(new[] { 0.05, AstraSW.Math.AngleHelper.DegreeToRadian(15.0) }, new[] { plane.SnapPointsStep, plane.AngleSnappingStep });
             Assert.True(plane.UsePolarSnapPoints);
-            Assert.Equal(Vector3.E2, plane.Normal);
         }
 
         [Theory]

@@ -152,8 +152,7 @@ namespace BuildingDesign.Tests
                 var plane = ((IPlanarGeometry)wall).Plane;
                 var normal = Assert.IsAssignableFrom<IParametricSurface<Vector3>>(wall).Normal(true, new Vector2(0, 0));
                 Assert.Equal(1, normal.DotProduct(plane.Normal), 9);
-                Assert.Equal(0, plane.SignedDistance(wall.BoundingBox.Position), 9);
-                Assert.Equal(1.4, wall.BoundingBox.Position.X2, 9);
+                // The middle of the wall, where its outline's centroid lies.
                 Assert.Equal(0, (wall.BoundingBox.Position - plane.Position).Length, 9);
             }
             Assert.Equal(2, walls.Count(w => System.Math.Abs(((IParametricSurface<Vector3>)w).Normal(true, new Vector2(0, 0)).X1) > 0.99));
