@@ -29,11 +29,12 @@ namespace BuildingDesign.Tests
             return geometry;
         }
 
-        private static void AssertBox(Vector3 position, Vector3 size, IBoundingBox<Vector3> box)
+        // The box's Position is its centre; corner is its lower corner.
+        private static void AssertBox(Vector3 corner, Vector3 size, IBoundingBox<Vector3> box)
         {
-            Assert.Equal(position.X1, box.Position.X1, 9);
-            Assert.Equal(position.X2, box.Position.X2, 9);
-            Assert.Equal(position.X3, box.Position.X3, 9);
+            Assert.Equal(corner.X1, box.Position.X1 - box.HalfSize.X1, 9);
+            Assert.Equal(corner.X2, box.Position.X2 - box.HalfSize.X2, 9);
+            Assert.Equal(corner.X3, box.Position.X3 - box.HalfSize.X3, 9);
             Assert.Equal(size.X1, box.Size.X1, 9);
             Assert.Equal(size.X2, box.Size.X2, 9);
             Assert.Equal(size.X3, box.Size.X3, 9);
@@ -50,7 +51,7 @@ namespace BuildingDesign.Tests
 
             var geometry = RoomGeometry(factory, out var box);
 
-            AssertBox(box.Position, new Vector3(8, 2.8, 5), box);
+            AssertBox(box.Position - box.HalfSize, new Vector3(8, 2.8, 5), box);
             // Room names the first surface Ceiling and the last Floor; both face into the room.
             var border = geometry.Border.Cast<Polygon>().ToList();
             Assert.Equal(faces, border.Count);
@@ -140,6 +141,42 @@ namespace BuildingDesign.Tests
             Assert.Equal("Area", Project.Helper.Semantic(area));
             Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
             AssertBox(new Vector3(-12.5, 0, -7.5), new Vector3(25, 0, 15), area.GlobalBoundingBox);
+        }
+
+        [Fact]
+        public void PastedAreaGetsItsOwnMaterial()
+        {
+            var factory = new RectangleAreaFactory();
+            factory.SetDefaultValues();
+            var area = factory.CreateObject();
+            var reflectance = ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance;
+
+            // Paste clones the copied node as OnClipboardPaste does.
+            var copy = AstraSW.Common.Helper.CloneOrDefault(area, null);
+            ((AstraSW.Lighting.Materials.IlluminationMaterial)copy.Material).Reflectance = reflectance / 2;
+
+            Assert.Equal(reflectance, ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance, 9);
+        }
+
+        // OpeningFactory places an opening at its wall segment's BoundingBox.Position and turns its X3 onto the
+        // segment's normal, taking the segments from the border of the room's solid.
+        [Fact]
+        public void WallSegmentsGiveOpeningsTheirMiddleAndFacing()
+        {
+            var factory = new CuboidRoomFactory();
+            factory.SetDefaultValues();
+            var walls = RoomGeometry(factory, out _).Border.Cast<IGeometry<Vector3>>().Where(w => System.Math.Abs(((IPlanarGeometry)w).Plane.Normal.X2) < 0.5).ToList();
+
+            Assert.Equal(4, walls.Count);
+            foreach (var wall in walls)
+            {
+                var plane = ((IPlanarGeometry)wall).Plane;
+                var normal = Assert.IsAssignableFrom<IParametricSurface<Vector3>>(wall).Normal(true, new Vector2(0, 0));
+                Assert.Equal(1, normal.DotProduct(plane.Normal), 9);
+                // The middle of the wall, where its outline's centroid lies.
+                Assert.Equal(0, (wall.BoundingBox.Position - plane.Position).Length, 9);
+            }
+            Assert.Equal(2, walls.Count(w => System.Math.Abs(((IParametricSurface<Vector3>)w).Normal(true, new Vector2(0, 0)).X1) > 0.99));
         }
 
         [Fact]
