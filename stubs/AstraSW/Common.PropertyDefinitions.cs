@@ -248,6 +248,21 @@ namespace AstraSW.Common.PropertyDefinitions
             return new ForcedMetadataProperty(property);
         }
 
+        // The object that holds the property's value on the item: for a sub-property, its parents' value, down to the last child.
+        public static object OwnerOf(this IProperty property, object item)
+        {
+            for (var sub = property as SubProperty; sub != null && item != null; sub = sub.Child as SubProperty)
+                item = sub.Parent.GetValue(item);
+            return item;
+        }
+
+        // Read-only on this item: by the property itself, or by the flag set for the type of the object that holds its value.
+        public static bool IsReadOnlyOn(this IProperty property, object item)
+        {
+            var owner = property.OwnerOf(item);
+            return property.IsReadOnly || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, owner == null ? null : owner.GetType());
+        }
+
         private static string MemberName(Expression body)
         {
             while (body is UnaryExpression unary)

@@ -24,6 +24,28 @@ namespace AstraSW.Common.Qualities
     {
     }
 
+    public static class QualityHelper
+    {
+        // The quality a value kept in the given quality is shown in: the display quality set for its quantity, else its own.
+        public static IQuality DisplayQuality(IQuality quality, IDictionary<IContext<Guid>, IQuality> contextToDisplayQuality)
+        {
+            IQuality display;
+            return quality != null && quality.Context != null && contextToDisplayQuality != null && contextToDisplayQuality.TryGetValue(quality.Context, out display) ? display : quality;
+        }
+
+        // The qualities a value may be entered in: those set for its quantity, the one of the display unit being the display quality itself.
+        public static IList<IQuality> InputQualities(IQuality display, IDictionary<IContext<Guid>, IEnumerable<IQuality>> contextToQualities)
+        {
+            var qualities = new List<IQuality>();
+            IEnumerable<IQuality> set;
+            if (display != null && display.Context != null && contextToQualities != null && contextToQualities.TryGetValue(display.Context, out set))
+                qualities.AddRange(set.Select(q => q.Shortcut == display.Shortcut ? display : q));
+            if (display != null && !qualities.Contains(display))
+                qualities.Insert(0, display);
+            return qualities;
+        }
+    }
+
     public class Quality<T> : IQuality<T>
     {
         public Quality(IContext<Guid> context, string shortcut, MultiCulture<string> name = null, double factor = 1.0, double offset = 0.0)

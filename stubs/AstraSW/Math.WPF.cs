@@ -88,6 +88,15 @@ namespace AstraSW.Math.WPF
         public static readonly IProperty ScaleX2IProperty = PropertyHelper.PropertyOf<TransformationD3ViewModel>(nameof(ScaleX2), true, false);
         public static readonly IProperty ScaleX3IProperty = PropertyHelper.PropertyOf<TransformationD3ViewModel>(nameof(ScaleX3), true, false);
 
+        // Offsets are lengths in metres and angles in radians, so their editors show them in the display qualities of their quantities.
+        static TransformationD3ViewModel()
+        {
+            foreach (var offset in new[] { OffsetX1IProperty, OffsetX2IProperty, OffsetX3IProperty })
+                AstraSW.Common.Metadata.Quality[offset.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
+            foreach (var angle in new[] { AngleX1IProperty, AngleX2IProperty, AngleX3IProperty })
+                AstraSW.Common.Metadata.Quality[angle.Metadata] = AstraSW.Physics.Qualities.SI.Derived.Radian;
+        }
+
         private bool _showScaleEditor = true;
         private bool _showOffsetEditor = true;
         private bool _showRotationEditor = true;

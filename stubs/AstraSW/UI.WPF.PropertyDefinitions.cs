@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using AstraSW.Common;
 using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.Qualities;
 
 namespace AstraSW.UI.WPF.PropertyDefinitions
 {
@@ -82,14 +83,23 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
         public static readonly DependencyProperty PropertyProperty = DependencyProperty.Register("Property", typeof(IProperty), typeof(PropertyControl), new PropertyMetadata(null, (d, e) => ((PropertyControl)d).Refresh()));
         public static readonly DependencyProperty ValueTemplateProperty = DependencyProperty.Register("ValueTemplate", typeof(DataTemplate), typeof(PropertyControl), new PropertyMetadata(null));
         public static readonly DependencyProperty PropertyValueProperty = DependencyProperty.Register("PropertyValue", typeof(object), typeof(PropertyControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((PropertyControl)d).OnPropertyValueChanged(e.NewValue)));
+        private static readonly DependencyProperty ValueIsReadOnlyProperty = DependencyProperty.Register("ValueIsReadOnly", typeof(bool), typeof(PropertyControl), new PropertyMetadata(false));
+        private static readonly DependencyProperty ValueContextProperty = DependencyProperty.Register("ValueContext", typeof(object), typeof(PropertyControl), new PropertyMetadata(null));
+        private static readonly DependencyProperty ValueTypeProperty = DependencyProperty.Register("ValueType", typeof(Type), typeof(PropertyControl), new PropertyMetadata(null));
+        private static readonly DependencyProperty ValueQualityProperty = DependencyProperty.Register("ValueQuality", typeof(IQuality), typeof(PropertyControl), new PropertyMetadata(null));
 
         private bool _refreshing;
+        private INotifyPropertyChanged _createdValue;
 
         static PropertyControl()
         {
             var editor = new FrameworkElementFactory(typeof(ValueControl));
             editor.SetBinding(ValueControl.ValueProperty, new Binding("PropertyValue") { RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
             editor.SetBinding(ValueControl.ValueTemplateProperty, new Binding("ValueTemplate") { RelativeSource = RelativeSource.TemplatedParent });
+            editor.SetBinding(ValueControl.IsReadOnlyProperty, new Binding { Path = new PropertyPath(ValueIsReadOnlyProperty), RelativeSource = RelativeSource.TemplatedParent });
+            editor.SetBinding(ValueControl.ContextProperty, new Binding { Path = new PropertyPath(ValueContextProperty), RelativeSource = RelativeSource.TemplatedParent });
+            editor.SetBinding(ValueControl.ValueTypeProperty, new Binding { Path = new PropertyPath(ValueTypeProperty), RelativeSource = RelativeSource.TemplatedParent });
+            editor.SetBinding(ValueControl.QualityProperty, new Binding { Path = new PropertyPath(ValueQualityProperty), RelativeSource = RelativeSource.TemplatedParent });
             TemplateProperty.OverrideMetadata(typeof(PropertyControl), new FrameworkPropertyMetadata(new ControlTemplate(typeof(PropertyControl)) { VisualTree = editor }));
         }
 
@@ -135,6 +145,8 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
                 Refresh();
         }
 
+        // A property that cannot be assigned is shown by a viewer, or, when only its setter is missing, by an editor of its value;
+        // an assignable one by an assigning editor. A disabled property is shown but not editable. An empty value gets the editor of the declared type.
         private void Refresh()
         {
             _refreshing = true;
@@ -142,9 +154,22 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
             {
                 var item = Item;
                 var property = Property;
-                PropertyValue = item == null || property == null ? null : property.GetValue(item);
-                var templateKey = property == null || property.IsReadOnly ? AstraSW.Common.WPF.Metadata.ViewerTemplate : AstraSW.Common.WPF.Metadata.AssigningEditorTemplate;
-                SetValue(ValueTemplateProperty, property == null ? null : templateKey.GetValue(property.Metadata, item == null ? null : item.GetType()));
+                var owner = property == null ? null : property.OwnerOf(item);
+                var ownerType = owner == null ? null : owner.GetType();
+                var value = item == null || property == null ? null : property.GetValue(item);
+                var flaggedReadOnly = property == null || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, ownerType);
+                var readOnly = property == null || property.IsReadOnlyOn(item);
+                SetCreatedValue(null);
+                if (value == null && !readOnly && item != null && property.PropertyType == typeof(IMultiCulture<string>))
+                    value = SetCreatedValue(new MultiCulture<string>());
+                SetValue(ValueIsReadOnlyProperty, readOnly);
+                SetValue(ValueContextProperty, readOnly && !flaggedReadOnly ? ValueControl.EditorContext : null);
+                SetValue(ValueTypeProperty, property == null ? null : property.PropertyType);
+                SetValue(ValueQualityProperty, property == null ? null : AstraSW.Common.Metadata.Quality[property.Metadata]);
+                IsEnabled = property == null || Metadata.IsEnabled.GetValue(property.Metadata, ownerType);
+                var templateKey = readOnly ? AstraSW.Common.WPF.Metadata.ViewerTemplate : AstraSW.Common.WPF.Metadata.AssigningEditorTemplate;
+                SetValue(ValueTemplateProperty, property == null ? null : templateKey.GetValue(property.Metadata, ownerType));
+                PropertyValue = value;
             }
             finally
             {
@@ -152,12 +177,30 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
             }
         }
 
+        // The multi-culture text editor edits the text of its value, so an empty property is shown a new value, assigned once its text is typed.
+        private object SetCreatedValue(INotifyPropertyChanged value)
+        {
+            if (_createdValue != null) _createdValue.PropertyChanged -= OnCreatedValueChanged;
+            _createdValue = value;
+            if (value != null) value.PropertyChanged += OnCreatedValueChanged;
+            return value;
+        }
+
+        private void OnCreatedValueChanged(object sender, PropertyChangedEventArgs e)
+        {
+            var item = Item;
+            var property = Property;
+            SetCreatedValue(null);
+            if (item != null && property != null && property.GetValue(item) == null)
+                property.SetValue(item, sender);
+        }
+
         private void OnPropertyValueChanged(object value)
         {
             if (_refreshing) return;
             var item = Item;
             var property = Property;
-            if (item == null || property == null || property.IsReadOnly) return;
+            if (item == null || property == null || property.IsReadOnlyOn(item) || !IsEnabled) return;
             if (!Equals(property.GetValue(item), value))
                 property.SetValue(item, value);
         }
@@ -231,7 +274,7 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
 
         private void Sort()
         {
-            var properties = (ValueProperties ?? PropertiesProvider?.PropertiesOf(Value) ?? Enumerable.Empty<IProperty>()).Where(p => p != null && Metadata.IsEnabled[p.Metadata]).ToList();
+            var properties = (ValueProperties ?? PropertiesProvider?.PropertiesOf(Value) ?? Enumerable.Empty<IProperty>()).Where(p => p != null).ToList();
             var comparer = ValuePropertiesComparer;
             if (comparer != null) properties.Sort(comparer);
             SetValue(SortedPropertiesKey, properties);

@@ -866,8 +866,50 @@ namespace AstraSW.UI.WPF
         }
     }
 
+    // Shows a number kept in its plain quality in a quality of its quantity: the display quality at first, or another one it may be entered in.
     public class QualifiedDoubleEditor : QualifiedValueEditor
     {
+        internal static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(QualifiedDoubleEditor), new PropertyMetadata(false));
+        private static readonly DependencyProperty QualitiesProperty = DependencyProperty.Register("Qualities", typeof(IList<IQuality>), typeof(QualifiedDoubleEditor), new PropertyMetadata(null));
+        private static readonly DependencyProperty QualityProperty = DependencyProperty.Register("Quality", typeof(IQuality), typeof(QualifiedDoubleEditor), new PropertyMetadata(null));
+        private static readonly DependencyProperty ShownValueProperty = DependencyProperty.Register("ShownValue", typeof(object), typeof(QualifiedDoubleEditor), new PropertyMetadata(null));
+
+        private bool _updating;
+
+        static QualifiedDoubleEditor()
+        {
+            var panel = new FrameworkElementFactory(typeof(DockPanel));
+            var unit = new FrameworkElementFactory(typeof(ComboBox));
+            unit.SetValue(DockPanel.DockProperty, Dock.Right);
+            unit.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Path = new PropertyPath(QualitiesProperty), RelativeSource = RelativeSource.TemplatedParent });
+            unit.SetBinding(Selector.SelectedItemProperty, new Binding { Path = new PropertyPath(QualityProperty), RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
+            var editor = new FrameworkElementFactory(typeof(ValueControl));
+            editor.SetValue(ValueControl.QualityProperty, null);
+            editor.SetBinding(ValueControl.ValueProperty, new Binding { Path = new PropertyPath(ShownValueProperty), RelativeSource = RelativeSource.TemplatedParent, Mode = BindingMode.TwoWay });
+            editor.SetBinding(ValueControl.IsReadOnlyProperty, new Binding { Path = new PropertyPath(IsReadOnlyProperty), RelativeSource = RelativeSource.TemplatedParent });
+            panel.AppendChild(unit);
+            panel.AppendChild(editor);
+            TemplateProperty.OverrideMetadata(typeof(QualifiedDoubleEditor), new FrameworkPropertyMetadata(new ControlTemplate(typeof(QualifiedDoubleEditor)) { VisualTree = panel }));
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == PlainValueQualityProperty || e.Property == ContextToDisplayQualityProperty || e.Property == ContextToQualitiesProperty)
+            {
+                var display = QualityHelper.DisplayQuality(PlainValueQuality, GetContextToDisplayQuality(this));
+                SetValue(QualitiesProperty, QualityHelper.InputQualities(display, GetContextToQualities(this)));
+                SetValue(QualityProperty, display);
+            }
+            if (e.Property == ValueProperty || e.Property == QualityProperty || e.Property == PlainValueQualityProperty)
+            {
+                _updating = true;
+                SetValue(ShownValueProperty, Value is double ? ((double)Value).Convert(PlainValueQuality, (IQuality)GetValue(QualityProperty)) : Value);
+                _updating = false;
+            }
+            else if (e.Property == ShownValueProperty && !_updating && !(bool)GetValue(IsReadOnlyProperty) && e.NewValue is double)
+                SetCurrentValue(ValueProperty, ((double)e.NewValue).Convert((IQuality)GetValue(QualityProperty), PlainValueQuality));
+        }
     }
 
     public class RoutedUICommandEx : RoutedUICommand
@@ -906,6 +948,11 @@ namespace AstraSW.UI.WPF
         }
 
         public string Description { get; private set; }
+
+        public override string ToString()
+        {
+            return Text;
+        }
     }
 
     public static class SelectedItemsSynchronizer
@@ -1033,7 +1080,7 @@ namespace AstraSW.UI.WPF
     public class TextBoxWithDefaultValue : TextBox
     {
         public static readonly DependencyProperty DefaultTextProperty = DependencyProperty.Register("DefaultText", typeof(string), typeof(TextBoxWithDefaultValue), new PropertyMetadata(null));
-        public static readonly DependencyProperty TextValueProperty = DependencyProperty.Register("TextValue", typeof(string), typeof(TextBoxWithDefaultValue), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextBoxWithDefaultValue)d).OnTextValueChanged((string)e.NewValue), null, false, UpdateSourceTrigger.LostFocus));
+        public static readonly DependencyProperty TextValueProperty = DependencyProperty.Register("TextValue", typeof(string), typeof(TextBoxWithDefaultValue), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((TextBoxWithDefaultValue)d).OnTextValueChanged((string)e.NewValue), null, false, UpdateSourceTrigger.PropertyChanged));
 
         private bool _synchronizing;
 
@@ -1145,6 +1192,12 @@ namespace AstraSW.UI.WPF
         public static readonly DependencyProperty IsReadOnlyProperty = DependencyProperty.Register("IsReadOnly", typeof(bool), typeof(ValueControl), new PropertyMetadata(false, (d, e) => ((ValueControl)d).UpdateContent()));
         public static readonly DependencyProperty ContextProperty = DependencyProperty.Register("Context", typeof(object), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
         public static readonly DependencyProperty ValueTemplateProperty = DependencyProperty.Register("ValueTemplate", typeof(DataTemplate), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
+        // The declared type of the value, whose template is used while the value is empty.
+        internal static readonly DependencyProperty ValueTypeProperty = DependencyProperty.Register("ValueType", typeof(Type), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
+        // The quality a number is kept in; editors of numbers within take it over.
+        internal static readonly DependencyProperty QualityProperty = DependencyProperty.Register("Quality", typeof(IQuality), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, (d, e) => ((ValueControl)d).UpdateContent()));
+
+        private static DataTemplate _qualifiedDoubleTemplate;
 
         public static readonly Binding ViewerBinding = new Binding { Mode = BindingMode.OneWay };
         public static readonly Binding EditorBinding = new Binding { Mode = BindingMode.OneWay };
@@ -1264,12 +1317,30 @@ namespace AstraSW.UI.WPF
             return Helper.CreateTemplate<EnumEditor.Unitialized>(EnumEditor.ValueProperty, AssigningEditorBinding);
         }
 
+        // Without a template of its own the value takes the template of its context, else an assigning editor falls back to an editor of the value
+        // and an editor to a viewer. A number with a quality is shown in the quality of its quantity.
         private void UpdateContent()
         {
             var value = Value;
             Content = value;
             var template = (DataTemplate)GetValue(ValueTemplateProperty);
-            ContentTemplate = template != null ? template : value == null ? null : FindTemplate(Context ?? (IsReadOnly ? ViewerContext : AssigningEditorContext), value.GetType());
+            var type = value != null ? value.GetType() : (Type)GetValue(ValueTypeProperty);
+            var context = Context ?? (IsReadOnly ? ViewerContext : AssigningEditorContext);
+            if (template == null && type == typeof(double) && GetValue(QualityProperty) != null)
+                template = _qualifiedDoubleTemplate ??= CreateQualifiedDoubleTemplate();
+            if (template == null && type != null)
+                template = FindTemplate(context, type) ?? (context == AssigningEditorContext ? FindTemplate(EditorContext, type) : context == EditorContext ? FindTemplate(ViewerContext, type) : null);
+            ContentTemplate = template;
+        }
+
+        private static DataTemplate CreateQualifiedDoubleTemplate()
+        {
+            var editor = new FrameworkElementFactory(typeof(QualifiedDoubleEditor));
+            var self = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(ValueControl), 1);
+            editor.SetBinding(QualifiedValueEditor.ValueProperty, AssigningEditorBinding);
+            editor.SetBinding(QualifiedValueEditor.PlainValueQualityProperty, new Binding { Path = new PropertyPath(QualityProperty), RelativeSource = self });
+            editor.SetBinding(QualifiedDoubleEditor.IsReadOnlyProperty, new Binding { Path = new PropertyPath(IsReadOnlyProperty), RelativeSource = self });
+            return new DataTemplate { VisualTree = editor };
         }
 
         private DataTemplate FindTemplate(object context, Type type)

@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Reflection;
+using AstraSW.Common;
 using AstraSW.Common.Collections;
+using AstraSW.Common.PropertyDefinitions;
+using AstraSW.Common.Qualities;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
@@ -106,6 +109,37 @@ namespace BuildingDesign.Tests
             area.Corners = new[] { new Vector3(0, 0, 0), new Vector3(2, 0, 1) };
             area.Corners = null;
             Assert.Equal(new[] { 0.0, 0.0 }, new[] { area.AreaWidth, area.AreaDepth });
+        }
+
+        [Fact]
+        public void CADFactoriesKeepWidthAndDepthReadOnlyAndTheirBasesEditable()
+        {
+            string[] ReadOnly(System.Collections.Generic.IEnumerable<IProperty> properties, object factory) =>
+                properties.Where(p => p.IsReadOnlyOn(factory)).Select(p => p.Name).ToArray();
+
+            Assert.Equal(new[] { "RoomDepth", "RoomWidth" }, ReadOnly(new CADCuboidRoomFactory().RoomGeometryProperties, new CADCuboidRoomFactory()));
+            Assert.Empty(ReadOnly(new CuboidRoomFactory().RoomGeometryProperties, new CuboidRoomFactory()));
+            Assert.Equal(new[] { "AreaDepth", "AreaWidth" }, ReadOnly(new CADRectangleAreaFactory().AreaGeometryProperties, new CADRectangleAreaFactory()));
+            Assert.Empty(ReadOnly(new RectangleAreaFactory().AreaGeometryProperties, new RectangleAreaFactory()));
+        }
+
+        [Fact]
+        public void RoomWidthInMetresIsShownAndEnteredInMillimetres()
+        {
+            var length = AstraSW.Physics.Qualities.Quantities.Length;
+            var meter = AstraSW.Physics.Qualities.SI.Base.Meter;
+            var milli = AstraSW.Physics.Qualities.SI.Prefixes.Milli;
+            var display = new System.Collections.Generic.Dictionary<AstraSW.Common.Contexts.IContext<System.Guid>, IQuality> { { length, meter.Multiply(milli) } };
+            var entered = new System.Collections.Generic.Dictionary<AstraSW.Common.Contexts.IContext<System.Guid>, System.Collections.Generic.IEnumerable<IQuality>> { { length, meter.Multiply(new[] { milli }) } };
+            var factory = new CuboidRoomFactory { RoomWidth = 8 };
+            var kept = AstraSW.Common.Metadata.Quality[CuboidRoomFactory.RoomWidthProperty.Metadata];
+
+            var shown = QualityHelper.DisplayQuality(kept, display);
+            Assert.Equal("mm", shown.Shortcut);
+            Assert.Equal(8000, factory.RoomWidth.Convert(kept, shown), 9);
+            Assert.Equal(2.5, 2500.0.Convert(shown, kept), 9);
+            Assert.Equal(new[] { "m", "mm" }, QualityHelper.InputQualities(shown, entered).Select(q => q.Shortcut));
+            Assert.Equal(2.5, 2.5.Convert(QualityHelper.InputQualities(shown, entered)[0], kept), 9);
         }
 
         [Fact]
