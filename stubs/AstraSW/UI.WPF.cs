@@ -1195,7 +1195,7 @@ namespace AstraSW.UI.WPF
         // The declared type of the value, whose template is used while the value is empty.
         internal static readonly DependencyProperty ValueTypeProperty = DependencyProperty.Register("ValueType", typeof(Type), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
         // The quality a number is kept in; editors of numbers within take it over.
-        internal static readonly DependencyProperty QualityProperty = DependencyProperty.Register("Quality", typeof(IQuality), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, (d, e) => ((ValueControl)d).UpdateContent()));
+        internal static readonly DependencyProperty QualityProperty = DependencyProperty.RegisterAttached("Quality", typeof(IQuality), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, (d, e) => (d as ValueControl)?.UpdateContent()));
 
         private static DataTemplate _qualifiedDoubleTemplate;
 
