@@ -901,14 +901,20 @@ namespace AstraSW.UI.WPF
                 SetValue(QualitiesProperty, QualityHelper.InputQualities(display, GetContextToQualities(this)));
                 SetValue(QualityProperty, display);
             }
-            if (e.Property == ValueProperty || e.Property == QualityProperty || e.Property == PlainValueQualityProperty)
+            if (_updating)
+                return;
+            _updating = true;
+            try
             {
-                _updating = true;
-                SetValue(ShownValueProperty, Value is double ? ((double)Value).Convert(PlainValueQuality, (IQuality)GetValue(QualityProperty)) : Value);
+                if (e.Property == ValueProperty || e.Property == QualityProperty || e.Property == PlainValueQualityProperty)
+                    SetValue(ShownValueProperty, Value is double ? ((double)Value).Convert(PlainValueQuality, (IQuality)GetValue(QualityProperty)) : Value);
+                else if (e.Property == ShownValueProperty && !(bool)GetValue(IsReadOnlyProperty) && e.NewValue is double)
+                    SetCurrentValue(ValueProperty, ((double)e.NewValue).Convert((IQuality)GetValue(QualityProperty), PlainValueQuality));
+            }
+            finally
+            {
                 _updating = false;
             }
-            else if (e.Property == ShownValueProperty && !_updating && !(bool)GetValue(IsReadOnlyProperty) && e.NewValue is double)
-                SetCurrentValue(ValueProperty, ((double)e.NewValue).Convert((IQuality)GetValue(QualityProperty), PlainValueQuality));
         }
     }
 
