@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Reflection;
 using AstraSW.Common.Collections;
+using AstraSW.Common.PropertyDefinitions;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
@@ -128,6 +129,18 @@ namespace BuildingDesign.Tests
             area.PropertyChanged += (s, e) => areaBox = area.CreateObject().GlobalBoundingBox;
             area.Corners = new[] { new Vector3(2, 0, 1), new Vector3(7, 0, 3) };
             AssertBox(new Vector3(2, 0, 1), new Vector3(5, 0, 2), areaBox);
+        }
+
+        [Fact]
+        public void CADFactoriesKeepWidthAndDepthReadOnlyAndTheirBasesEditable()
+        {
+            string[] ReadOnly(System.Collections.Generic.IEnumerable<IProperty> properties, object factory) =>
+                properties.Where(p => p.IsReadOnlyOn(factory)).Select(p => p.Name).ToArray();
+
+            Assert.Equal(new[] { "RoomDepth", "RoomWidth" }, ReadOnly(new CADCuboidRoomFactory().RoomGeometryProperties, new CADCuboidRoomFactory()));
+            Assert.Empty(ReadOnly(new CuboidRoomFactory().RoomGeometryProperties, new CuboidRoomFactory()));
+            Assert.Equal(new[] { "AreaDepth", "AreaWidth" }, ReadOnly(new CADRectangleAreaFactory().AreaGeometryProperties, new CADRectangleAreaFactory()));
+            Assert.Empty(ReadOnly(new RectangleAreaFactory().AreaGeometryProperties, new RectangleAreaFactory()));
         }
 
         [Fact]
