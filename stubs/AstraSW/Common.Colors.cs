@@ -11,20 +11,10 @@ namespace AstraSW.Common.Colors
         byte R { get; }
         byte G { get; }
         byte B { get; }
-        float ScA { get; }
-        float ScR { get; }
-        float ScG { get; }
-        float ScB { get; }
     }
 
     internal static class Transfer
     {
-        public static float ToLinear(byte value)
-        {
-            double c = value / 255.0;
-            return (float)(c <= 0.04045 ? c / 12.92 : System.Math.Pow((c + 0.055) / 1.055, 2.4));
-        }
-
         public static byte ToSRGB(float value)
         {
             double c = System.Math.Min(1.0, System.Math.Max(0.0, value));
@@ -59,25 +49,6 @@ namespace AstraSW.Common.Colors
         public byte R { get { return _r; } }
         public byte G { get { return _g; } }
         public byte B { get { return _b; } }
-        public float ScA { get { return _a / 255f; } }
-        public float ScR { get { return Transfer.ToLinear(_r); } }
-        public float ScG { get { return Transfer.ToLinear(_g); } }
-        public float ScB { get { return Transfer.ToLinear(_b); } }
-
-        public static explicit operator ColorSRGB(ColorScRGB color)
-        {
-            return new ColorSRGB(color.A, color.R, color.G, color.B);
-        }
-
-        public static bool operator ==(ColorSRGB left, ColorSRGB right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(ColorSRGB left, ColorSRGB right)
-        {
-            return !left.Equals(right);
-        }
 
         public bool Equals(ColorSRGB other)
         {
@@ -143,25 +114,6 @@ namespace AstraSW.Common.Colors
         public byte R { get { return Transfer.ToSRGB(_r); } }
         public byte G { get { return Transfer.ToSRGB(_g); } }
         public byte B { get { return Transfer.ToSRGB(_b); } }
-        public float ScA { get { return _a; } }
-        public float ScR { get { return _r; } }
-        public float ScG { get { return _g; } }
-        public float ScB { get { return _b; } }
-
-        public static explicit operator ColorScRGB(ColorSRGB color)
-        {
-            return new ColorScRGB(color.ScA, color.ScR, color.ScG, color.ScB);
-        }
-
-        public static bool operator ==(ColorScRGB left, ColorScRGB right)
-        {
-            return left.Equals(right);
-        }
-
-        public static bool operator !=(ColorScRGB left, ColorScRGB right)
-        {
-            return !left.Equals(right);
-        }
 
         public bool Equals(ColorScRGB other)
         {

@@ -110,7 +110,6 @@ namespace AstraSW.Common.Documents
 
         public DocumentType DocumentType { get; private set; }
         public List<DocumentType> ImportTypes { get { return _importTypes; } }
-        public List<DocumentType> ExportTypes { get { return _exportTypes; } }
 
         public IEnumerable<DocumentType> OpenableTypes
         {

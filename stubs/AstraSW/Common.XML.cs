@@ -76,7 +76,6 @@ namespace AstraSW.Common.XML
         IDictionary<string, IXmlParser> XmlParsers { get; }
         CultureInfo Culture { get; set; }
         int Version { get; }
-        IList<object> Read(Stream stream);
     }
 
     public interface IWriter
@@ -85,7 +84,6 @@ namespace AstraSW.Common.XML
         IDictionary<Type, IXmlValueWriter> XmlWriters { get; }
         CultureInfo Culture { get; set; }
         int Version { get; set; }
-        void Write(Stream stream, IEnumerable<object> items);
     }
 
     public class DelegateXmlParser : IXmlParser

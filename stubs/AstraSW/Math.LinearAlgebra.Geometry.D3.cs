@@ -517,20 +517,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.D3
             return result.OrderBy(i => i.Parameter).ToList();
         }
 
-        // Whether the infinite line (in world coordinates) meets the node's geometry placed by its global transformation.
-        public static bool Intersect(this IGeometryNode<Vector3> node, Line line, double tolerance = 1e-9)
-        {
-            if (node?.Geometry == null) return false;
-            var geometry = node.Geometry;
-            var global = node.GlobalTransformation;
-            if (global != null)
-            {
-                geometry = (IGeometry<Vector3>)geometry.Clone();
-                geometry.Transform(global);
-            }
-            return geometry.IntersectionPoints(line, tolerance).Any();
-        }
-
         public static bool Intersects(this ICurve<Vector3> curve, ICurve<Vector3> other, double tolerance)
         {
             var others = other.Segments().ToList();

@@ -162,8 +162,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
             }
         }
 
-        public bool HasTransformation => _transformation != null && !_transformation.IsIdentity;
-
         public abstract bool IsValid { get; }
 
         protected abstract IBoundingBox<V> GetLocalBoundingBox();

@@ -9,17 +9,10 @@ namespace AstraSW.Math.LinearAlgebra
 {
     public interface IVector<V, T> where V : struct, IVector<V, T>
     {
-        int Dimension { get; }
-        T this[int index] { get; }
         T Length { get; }
-        V Normalized { get; }
-        V Negated { get; }
-        bool IsZero { get; }
-        T DotProduct(V other);
         V Add(V other);
         V Subtract(V other);
         V Multiply(T factor);
-        V WithCoordinate(int index, T value);
     }
 
     public interface ITransformation<V, T>
@@ -50,9 +43,6 @@ namespace AstraSW.Math.LinearAlgebra
         public double X1 { get; set; }
         public double X2 { get; set; }
         public double X3 { get; set; }
-
-        public int Dimension => 3;
-        public double this[int index] => index == 0 ? X1 : index == 1 ? X2 : index == 2 ? X3 : throw new ArgumentOutOfRangeException(nameof(index));
         public double LengthSquared => X1 * X1 + X2 * X2 + X3 * X3;
         public double Length => System.Math.Sqrt(LengthSquared);
         public Vector3 Normalized { get { var l = Length; return new Vector3(X1 / l, X2 / l, X3 / l); } }
@@ -65,12 +55,6 @@ namespace AstraSW.Math.LinearAlgebra
         public Vector3 Add(Vector3 other) => this + other;
         public Vector3 Subtract(Vector3 other) => this - other;
         public Vector3 Multiply(double factor) => this * factor;
-        public Vector3 WithCoordinate(int index, double value)
-        {
-            var r = this;
-            if (index == 0) r.X1 = value; else if (index == 1) r.X2 = value; else if (index == 2) r.X3 = value; else throw new ArgumentOutOfRangeException(nameof(index));
-            return r;
-        }
         public double DistanceTo(Vector3 other) => (this - other).Length;
 
         public byte[] GetBytes()
@@ -101,64 +85,25 @@ namespace AstraSW.Math.LinearAlgebra
         public override string ToString() => ToString(null, CultureInfo.InvariantCulture);
         public string ToString(string format, IFormatProvider formatProvider) =>
             string.Format(formatProvider, "{0}; {1}; {2}", X1.ToString(format, formatProvider), X2.ToString(format, formatProvider), X3.ToString(format, formatProvider));
-
-        public static Vector3 Parse(string text)
-        {
-            var parts = text.Split(';');
-            return new Vector3(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture), double.Parse(parts[2], CultureInfo.InvariantCulture));
-        }
     }
 
     public struct Vector2 : IVector<Vector2, double>, IEquatable<Vector2>, IFormattable
     {
-        public const int ByteLenght = 2 * sizeof(double);
         public static readonly Vector2 Zero = new Vector2(0, 0);
-        public static readonly Vector2 E1 = new Vector2(1, 0);
-        public static readonly Vector2 E2 = new Vector2(0, 1);
 
         public Vector2(double x1, double x2) { X1 = x1; X2 = x2; }
-        public Vector2(double all) : this(all, all) { }
 
         public double X1 { get; set; }
         public double X2 { get; set; }
-
-        public int Dimension => 2;
-        public double this[int index] => index == 0 ? X1 : index == 1 ? X2 : throw new ArgumentOutOfRangeException(nameof(index));
         public double Length => System.Math.Sqrt(X1 * X1 + X2 * X2);
-        public Vector2 Normalized { get { var l = Length; return new Vector2(X1 / l, X2 / l); } }
-        public Vector2 Negated => new Vector2(-X1, -X2);
-        public bool IsZero => X1 == 0 && X2 == 0;
-        public bool IsNaN() => double.IsNaN(X1) || double.IsNaN(X2);
-        public double DotProduct(Vector2 other) => X1 * other.X1 + X2 * other.X2;
         public double CrossProduct(Vector2 other) => X1 * other.X2 - X2 * other.X1;
         public Vector2 Add(Vector2 other) => this + other;
         public Vector2 Subtract(Vector2 other) => this - other;
         public Vector2 Multiply(double factor) => this * factor;
-        public Vector2 WithCoordinate(int index, double value)
-        {
-            var r = this;
-            if (index == 0) r.X1 = value; else if (index == 1) r.X2 = value; else throw new ArgumentOutOfRangeException(nameof(index));
-            return r;
-        }
-
-        public byte[] GetBytes()
-        {
-            var result = new byte[ByteLenght];
-            BitConverter.GetBytes(X1).CopyTo(result, 0);
-            BitConverter.GetBytes(X2).CopyTo(result, 8);
-            return result;
-        }
-
-        public static Vector2 FromBytes(byte[] buffer, int index) => new Vector2(BitConverter.ToDouble(buffer, index), BitConverter.ToDouble(buffer, index + 8));
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X1 + b.X1, a.X2 + b.X2);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X1 - b.X1, a.X2 - b.X2);
-        public static Vector2 operator -(Vector2 a) => a.Negated;
         public static Vector2 operator *(Vector2 a, double f) => new Vector2(a.X1 * f, a.X2 * f);
-        public static Vector2 operator *(double f, Vector2 a) => a * f;
-        public static Vector2 operator /(Vector2 a, double f) => new Vector2(a.X1 / f, a.X2 / f);
-        public static bool operator ==(Vector2 a, Vector2 b) => a.Equals(b);
-        public static bool operator !=(Vector2 a, Vector2 b) => !a.Equals(b);
 
         public bool Equals(Vector2 other) => X1.Equals(other.X1) && X2.Equals(other.X2);
         public override bool Equals(object obj) => obj is Vector2 v && Equals(v);
@@ -171,7 +116,6 @@ namespace AstraSW.Math.LinearAlgebra
     public struct Size2 : IEquatable<Size2>
     {
         public static readonly Size2 NaN = new Size2(double.NaN, double.NaN);
-        public static readonly Size2 Zero = new Size2(0, 0);
 
         public Size2(double width, double height) { Width = width; Height = height; }
         public Size2(double size) : this(size, size) { }
@@ -179,35 +123,24 @@ namespace AstraSW.Math.LinearAlgebra
         public double Width { get; set; }
         public double Height { get; set; }
         public bool IsNaN => double.IsNaN(Width) || double.IsNaN(Height);
-        public Vector2 ToVector() => new Vector2(Width, Height);
 
         public bool Equals(Size2 other) => Width.Equals(other.Width) && Height.Equals(other.Height);
         public override bool Equals(object obj) => obj is Size2 s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
-        public static bool operator ==(Size2 a, Size2 b) => a.Equals(b);
-        public static bool operator !=(Size2 a, Size2 b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} x {1}", Width, Height);
     }
 
     public struct Size3 : IEquatable<Size3>
     {
-        public static readonly Size3 NaN = new Size3(double.NaN, double.NaN, double.NaN);
-        public static readonly Size3 Zero = new Size3(0, 0, 0);
-
         public Size3(double width, double height, double depth) { Width = width; Height = height; Depth = depth; }
-        public Size3(double size) : this(size, size, size) { }
 
         public double Width { get; set; }
         public double Height { get; set; }
         public double Depth { get; set; }
-        public bool IsNaN => double.IsNaN(Width) || double.IsNaN(Height) || double.IsNaN(Depth);
-        public Vector3 ToVector() => new Vector3(Width, Height, Depth);
 
         public bool Equals(Size3 other) => Width.Equals(other.Width) && Height.Equals(other.Height) && Depth.Equals(other.Depth);
         public override bool Equals(object obj) => obj is Size3 s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height, Depth);
-        public static bool operator ==(Size3 a, Size3 b) => a.Equals(b);
-        public static bool operator !=(Size3 a, Size3 b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0} x {1} x {2}", Width, Height, Depth);
     }
 
@@ -478,17 +411,6 @@ namespace AstraSW.Math.LinearAlgebra
                 points[i] = transformation.TransformPoint(points[i]);
             }
         }
-
-        public static void TransformVectors(this IList<Vector3> vectors, ITransformation<Vector3, double> transformation)
-        {
-            if (transformation == null) return;
-            for (int i = 0; i < vectors.Count; i++)
-            {
-                vectors[i] = transformation.TransformVector(vectors[i]);
-            }
-        }
-
-        public static MatrixD3 ToMatrixD3(this ITransformation<Vector3, double> transformation) => MatrixD3.From(transformation);
 
         public static TransformationD3 ToTransformationD3(this ITransformation<Vector3, double> transformation)
         {

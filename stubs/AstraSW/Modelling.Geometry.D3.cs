@@ -581,11 +581,6 @@ namespace AstraSW.Modelling.Geometry.D3
 
         protected abstract List<List<Vector3>> OutwardFaces { get; }
 
-        public bool IsFlipped
-        {
-            get { return _flipped; }
-        }
-
         // Faces in local coordinates; reversed after Flip so that they face inwards.
         public IList<IList<Vector3>> LocalFaces
         {
@@ -832,11 +827,6 @@ namespace AstraSW.Modelling.Geometry.D3
                 var length = _vector.Length;
                 Vector = length > 0 ? _vector * (value / length) : (_base == null ? Vector3.E2 : _base.Plane.Normal) * value;
             }
-        }
-
-        public bool Centered
-        {
-            get { return _centered; }
         }
 
         public override bool IsValid

@@ -10,21 +10,11 @@ namespace AstraSW.Modelling.Scene.Materials.D2
         public SurfaceMaterial()
         {
         }
-
-        public SurfaceMaterial(SurfaceModes mode, Brush fill, IMeshParameters<Vector2> meshParameters)
-            : base(mode, fill, meshParameters)
-        {
-        }
     }
 
     public class CurveMaterial : CurveMaterial<Vector2>
     {
         public CurveMaterial()
-        {
-        }
-
-        public CurveMaterial(double thickness, Brush fill, CurveDashStyle dashStyle, IMeshParameters<Vector2> meshParameters)
-            : base(thickness, fill, dashStyle, meshParameters)
         {
         }
     }

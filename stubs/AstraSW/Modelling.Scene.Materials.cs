@@ -24,8 +24,6 @@ namespace AstraSW.Modelling.Scene.Materials
 
     public abstract class Material<V> : DynamicProperties, IMaterial<V> where V : struct, IVector<V, double>
     {
-        public static readonly IProperty MeshParametersProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<Material<V>>("MeshParameters");
-
         private string _name;
         private string _description;
         private IMaterial<V> _selectedState;
@@ -117,7 +115,6 @@ namespace AstraSW.Modelling.Scene.Materials
 
         public string Name { get; private set; }
         public IList<double> Dashes { get; private set; }
-        public bool IsSolid { get { return Dashes.Count == 0; } }
 
         public override string ToString()
         {
@@ -468,11 +465,6 @@ namespace AstraSW.Modelling.Scene.Materials
     public class TextMaterial : TextMaterial<Vector3>
     {
         public TextMaterial()
-        {
-        }
-
-        public TextMaterial(string fontFamily, double size)
-            : base(fontFamily, size)
         {
         }
     }

@@ -247,12 +247,6 @@ namespace AstraSW.Products
             return _models.TryGetValue(product, out node) ? node : null;
         }
 
-        public static void SetModel3DNode(this Product product, ISceneNode<Vector3> node)
-        {
-            _models.Remove(product);
-            if (node != null) _models.Add(product, node);
-        }
-
         public static void AddXMLActivators(IReader reader)
         {
             reader.Activators[typeof(Product).ToString()] = new Product.Activator();

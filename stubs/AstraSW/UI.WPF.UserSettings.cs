@@ -148,8 +148,6 @@ namespace AstraSW.UI.WPF.UserSettings
             _toolBars = toolBars ?? new Tuple<string, int, int>[0];
         }
 
-        public IList<Tuple<string, int, int>> ToolBars { get { return _toolBars; } }
-
         public static ToolBarTraySettings Create(ToolBarTray tray, string name)
         {
             if (tray == null) return new ToolBarTraySettings(name, null);
@@ -277,11 +275,6 @@ namespace AstraSW.UI.WPF.UserSettings
         public static void SetControlPath(DependencyObject element, string path)
         {
             ControlPath.Set(element, path);
-        }
-
-        public static string GetControlPath(DependencyObject element)
-        {
-            return ControlPath.Get(element);
         }
 
         private static class ControlPath
