@@ -43,7 +43,6 @@ namespace AstraSW.Common.XML
     public interface IDeserializationData
     {
         IEnumerable<string> PropertyNames { get; }
-        bool HasProperty(string name);
         object GetPropertyValue(string name);
         T GetPropertyValue<T>(string name, T defaultValue);
     }
@@ -152,69 +151,6 @@ namespace AstraSW.Common.XML
         public void FillProperties(IDeserializationData data, object item)
         {
             _fill?.Invoke(data, item);
-        }
-    }
-
-    // Named values kept in memory: what is written through ISerializationData is read back through IDeserializationData.
-    public class SerializationData : ISerializationData, IDeserializationData
-    {
-        private readonly List<string> _names = new List<string>();
-        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-        private readonly Dictionary<string, SerializationType> _types = new Dictionary<string, SerializationType>();
-
-        public IEnumerable<string> PropertyNames { get { return _names; } }
-
-        public SerializationType GetSerializationType(string name)
-        {
-            SerializationType type;
-            return _types.TryGetValue(name, out type) ? type : SerializationType.Element;
-        }
-
-        public void Add(object value, string name, SerializationType type = SerializationType.Element)
-        {
-            if (!_values.ContainsKey(name)) _names.Add(name);
-            _values[name] = value;
-            _types[name] = type;
-        }
-
-        public void AddValueType<T>(T value, string name)
-        {
-            Add(value, name);
-        }
-
-        public void AddReferenceType<T>(T value, string name)
-        {
-            Add(value, name, SerializationType.Reference);
-        }
-
-        public void AddArray<T>(IEnumerable<T> items, string name, bool valueTypeItems = false, SerializationType type = SerializationType.Element)
-        {
-            Add(items, name, type);
-        }
-
-        public bool HasProperty(string name)
-        {
-            return _values.ContainsKey(name);
-        }
-
-        public object GetPropertyValue(string name)
-        {
-            object value;
-            return _values.TryGetValue(name, out value) ? value : null;
-        }
-
-        public T GetPropertyValue<T>(string name, T defaultValue)
-        {
-            object value;
-            if (!_values.TryGetValue(name, out value)) return defaultValue;
-            return Primitives.ConvertTo(value, defaultValue);
-        }
-
-        public static SerializationData Of(ISerializable item)
-        {
-            var data = new SerializationData();
-            item.Serialize(data);
-            return data;
         }
     }
 

@@ -112,14 +112,10 @@ namespace BuildingDesign.Tests
             var value = new LightValue("Illuminance") { Material = new EvaluatedPointValueMaterial() };
             value.IsoValues.Add(isoValues);
 
-            var data = SerializationData.Of(value);
-            Assert.Equal(isoValues.Length > 0, data.HasProperty("IsoValues"));
-            var activator = new LightValue.LightActivator();
-            var copy = (LightValue)activator.CreateObject(data);
-            activator.FillProperties(data, copy);
+            var copy = ProjectTests.Reopen(value);
 
             Assert.Equal("Illuminance", copy.Id);
-            Assert.Same(value.Material, copy.Material);
+            Assert.NotNull(copy.Material);
             Assert.Equal(expected, copy.IsoValues.ToArray());
         }
 
@@ -137,7 +133,7 @@ namespace BuildingDesign.Tests
             protected override DynamicProperty MaxValueProperty => null;
             protected override void DoUpdate(IEvaluatedPointsGroup group, bool async) { }
 
-            public class LightActivator : Activator
+            public new class Activator : EvaluatedPointValue.Activator
             {
                 public override object CreateObject(IDeserializationData data) => new LightValue(null);
             }

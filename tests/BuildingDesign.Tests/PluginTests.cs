@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using AstraSW.Common;
-using AstraSW.Common.XML;
 using BuildingDesign.Plugin;
 using Xunit;
 
@@ -17,7 +16,7 @@ namespace BuildingDesign.Tests
             var change = new MultiCulture<string>("Faster grids");
             var version = new PluginVersion("Lighting", new Version(2, 1, 0, 3), new IMultiCulture<string>[] { change }, date, true, 29);
 
-            var read = (PluginVersion)new PluginVersion.Activator().CreateObject(SerializationData.Of(version));
+            var read = ProjectTests.Reopen(version);
 
             Assert.Equal("Lighting", read.PluginId);
             Assert.Equal(new Version(2, 1, 0, 3), read.Version);

@@ -26,7 +26,7 @@ namespace BuildingDesign.Tests
 
         // The writer gets the list serializators of Helper.AddXMLSerializators; the reader finds
         // each class's own Activator, the ones Helper.AddXMLActivators registers.
-        private static T Reopen<T>(T item)
+        internal static T Reopen<T>(T item)
         {
             var writer = new XmlDataWriter();
             writer.Serializators[typeof(MethodList)] = new MethodList.Serializator();
