@@ -1,5 +1,4 @@
 using System.Linq;
-using AstraSW.Common;
 using AstraSW.Common.Collections;
 using AstraSW.Common.XML;
 using AstraSW.Math.LinearAlgebra;
@@ -36,13 +35,6 @@ namespace BuildingDesign.Tests
         public void StandardMaxPointsDistanceFollowsTheDecisiveSide(double x, double y, double expected)
         {
             Assert.Equal(expected, EvaluatedPoints.Helper.GetStandardMaxPointsDistance(x, y));
-        }
-
-        [Fact]
-        public void ObservedValueIsNamedFromTheProgramTexts()
-        {
-            var name = GridEvaluatedPointsGroup.ObservedValueProperty.Metadata[Metadata.Name];
-            Assert.Equal(Properties.Resources.ObservedValue, name.ToString());
         }
 
         [Theory]

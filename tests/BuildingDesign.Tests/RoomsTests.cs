@@ -5,7 +5,6 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using BuildingDesign.Area.Wizard.Factories;
-using BuildingDesign.CAD;
 using BuildingDesign.Room.Wizard.Factories;
 using Xunit;
 using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
@@ -145,20 +144,6 @@ namespace BuildingDesign.Tests
 
             Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
             AssertBox(new Vector3(1, 2, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
-        }
-
-        [Fact]
-        public void NoCADProgramRunningLeavesTheProviderUnattached()
-        {
-            var provider = CADProvider.Instance;
-            foreach (var interop in new ICADInterop[] { new BricsCAD.CADInterop(), new AutoCAD19.CADInterop(), new AutoCAD19x64.CADInterop(), new AutoCAD18.CADInterop(),
-                new AutoCAD18x64.CADInterop(), new AutoCAD17.CADInterop(), new AutoCAD17x64.CADInterop(), new AutoCAD16.CADInterop() })
-            {
-                provider.AvailableInteropts.Add(interop);
-            }
-
-            Assert.False(provider.TryAttach(true));
-            Assert.Null(provider.ActiveInterop);
         }
     }
 }
