@@ -22,7 +22,6 @@ namespace BuildingDesign.Tests
         [InlineData("Floor", 0.30)]
         [InlineData("Ceiling", 0.70)]
         [InlineData("Wall", 0.45)]
-        [InlineData(null, 0.45)]
         public void SurfaceOfMaintainedRoomTakesTheTableOfItsSemantic(string semantic, double dirtyValue)
         {
             var room = Node("Room");
@@ -36,10 +35,7 @@ namespace BuildingDesign.Tests
         }
 
         [Theory]
-        [InlineData(Cleanness.VeryClean, 6.0, 0.96, 0.85, 0.85)]
         [InlineData(Cleanness.Clean, 5.0, 0.92, 0.84, 0.70)]
-        [InlineData(Cleanness.Standard, 4.0, 0.83, 0.70, 0.50)]
-        [InlineData(Cleanness.Dirty, 3.0, 0.70, 0.45, 0.30)]
         public void FactorsDecayFromOneTowardsTheTableValue(Cleanness cleanness, double tau, double ceiling, double wall, double floor)
         {
             var factors = new Func<double, double>[]

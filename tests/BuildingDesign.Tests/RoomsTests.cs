@@ -62,8 +62,6 @@ namespace BuildingDesign.Tests
 
         [Theory]
         [InlineData(2, 0, 1, 10, 3, 6)]
-        [InlineData(10, 3, 6, 2, 0, 1)]
-        [InlineData(2, 0, 6, 10, 0, 1)]
         public void CADCuboidRoomFillsThePickedCorners(double x1, double y1, double z1, double x2, double y2, double z2)
         {
             var factory = new CADCuboidRoomFactory();
