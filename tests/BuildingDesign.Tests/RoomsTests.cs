@@ -75,15 +75,19 @@ namespace BuildingDesign.Tests
             AssertBox(new Vector3(2, 0, 1), new Vector3(8, 2.8, 5), box);
         }
 
-        [Fact]
-        public void CADPolygonRoomStandsOnThePickedOutlineWhateverItsWinding()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CADPolygonRoomStandsOnThePickedOutlineWhateverItsWinding(bool clockwise)
         {
             var factory = new CADPolygonRoomFactory();
             factory.SetDefaultValues();
             Assert.Null(RoomGeometry(factory, out _));
 
-            // Seen from above these run clockwise, so the outline faces down until the factory turns it.
-            factory.Points = new NotifyChangeList<Vector3> { new Vector3(1, 0, 1), new Vector3(5, 0, 1), new Vector3(5, 0, 4), new Vector3(1, 0, 4) };
+            // Seen from above these run clockwise, so the outline faces down until the factory turns it;
+            // reversed, it faces up and stays as picked.
+            var points = new[] { new Vector3(1, 0, 1), new Vector3(5, 0, 1), new Vector3(5, 0, 4), new Vector3(1, 0, 4) };
+            factory.Points = new NotifyChangeList<Vector3>(clockwise ? points : points.Reverse());
             RoomGeometry(factory, out var box);
 
             AssertBox(new Vector3(1, 0, 1), new Vector3(4, 2.8, 3), box);
