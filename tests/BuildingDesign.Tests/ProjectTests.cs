@@ -16,6 +16,13 @@ namespace BuildingDesign.Tests
     using Project = BuildingDesign.Project.Project;
     using ProjectHelper = BuildingDesign.Project.Helper;
 
+    /// <summary>
+    /// Projects are saved and opened through the program's XML writer and reader. The program's own registration,
+    /// BuildingDesign.Helper.AddXMLSerializators and AddXMLActivators (which DocumentFactory's writer and reader call),
+    /// cannot run here: Helper's static fields are WPF resource keys, and DocumentFactory also reads the desktop
+    /// settings. So Reopen gives the writer the two list serializators Helper.AddXMLSerializators adds, and the reader
+    /// finds each class's own nested Activator, the ones Helper.AddXMLActivators registers.
+    /// </summary>
     public class ProjectTests
     {
         static ProjectTests()
@@ -24,8 +31,6 @@ namespace BuildingDesign.Tests
             ViewMode3D.FillAvailableModeItems();
         }
 
-        // The writer gets the list serializators of Helper.AddXMLSerializators; the reader finds
-        // each class's own Activator, the ones Helper.AddXMLActivators registers.
         internal static T Reopen<T>(T item)
         {
             var writer = new XmlDataWriter();
