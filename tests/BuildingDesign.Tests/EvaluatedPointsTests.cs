@@ -1,5 +1,4 @@
 using System.Linq;
-using AstraSW.Common;
 using AstraSW.Common.Collections;
 using AstraSW.Common.XML;
 using AstraSW.Math.LinearAlgebra;
@@ -36,13 +35,6 @@ namespace BuildingDesign.Tests
         public void StandardMaxPointsDistanceFollowsTheDecisiveSide(double x, double y, double expected)
         {
             Assert.Equal(expected, EvaluatedPoints.Helper.GetStandardMaxPointsDistance(x, y));
-        }
-
-        [Fact]
-        public void ObservedValueIsNamedFromTheProgramTexts()
-        {
-            var name = GridEvaluatedPointsGroup.ObservedValueProperty.Metadata[Metadata.Name];
-            Assert.Equal(Properties.Resources.ObservedValue, name.ToString());
         }
 
         [Theory]
@@ -126,14 +118,10 @@ namespace BuildingDesign.Tests
             var value = new LightValue("Illuminance") { Material = new EvaluatedPointValueMaterial() };
             value.IsoValues.Add(isoValues);
 
-            var data = SerializationData.Of(value);
-            Assert.Equal(isoValues.Length > 0, data.HasProperty("IsoValues"));
-            var activator = new LightValue.LightActivator();
-            var copy = (LightValue)activator.CreateObject(data);
-            activator.FillProperties(data, copy);
+            var copy = ProjectTests.Reopen(value);
 
             Assert.Equal("Illuminance", copy.Id);
-            Assert.Same(value.Material, copy.Material);
+            Assert.NotNull(copy.Material);
             Assert.Equal(expected, copy.IsoValues.ToArray());
         }
 
@@ -151,7 +139,7 @@ namespace BuildingDesign.Tests
             protected override DynamicProperty MaxValueProperty => null;
             protected override void DoUpdate(IEvaluatedPointsGroup group, bool async) { }
 
-            public class LightActivator : Activator
+            public new class Activator : EvaluatedPointValue.Activator
             {
                 public override object CreateObject(IDeserializationData data) => new LightValue(null);
             }

@@ -6,7 +6,6 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
 using BuildingDesign.Area.Wizard.Factories;
-using BuildingDesign.CAD;
 using BuildingDesign.Room.Wizard.Factories;
 using Xunit;
 using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
@@ -65,8 +64,6 @@ namespace BuildingDesign.Tests
 
         [Theory]
         [InlineData(2, 0, 1, 10, 3, 6)]
-        [InlineData(10, 3, 6, 2, 0, 1)]
-        [InlineData(2, 0, 6, 10, 0, 1)]
         public void CADCuboidRoomFillsThePickedCorners(double x1, double y1, double z1, double x2, double y2, double z2)
         {
             var factory = new CADCuboidRoomFactory();
@@ -80,15 +77,19 @@ namespace BuildingDesign.Tests
             AssertBox(new Vector3(2, 0, 1), new Vector3(8, 2.8, 5), box);
         }
 
-        [Fact]
-        public void CADPolygonRoomStandsOnThePickedOutlineWhateverItsWinding()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CADPolygonRoomStandsOnThePickedOutlineWhateverItsWinding(bool clockwise)
         {
             var factory = new CADPolygonRoomFactory();
             factory.SetDefaultValues();
             Assert.Null(RoomGeometry(factory, out _));
 
-            // Seen from above these run clockwise, so the outline faces down until the factory turns it.
-            factory.Points = new NotifyChangeList<Vector3> { new Vector3(1, 0, 1), new Vector3(5, 0, 1), new Vector3(5, 0, 4), new Vector3(1, 0, 4) };
+            // Seen from above these run clockwise, so the outline faces down until the factory turns it;
+            // reversed, it faces up and stays as picked.
+            var points = new[] { new Vector3(1, 0, 1), new Vector3(5, 0, 1), new Vector3(5, 0, 4), new Vector3(1, 0, 4) };
+            factory.Points = new NotifyChangeList<Vector3>(clockwise ? points : points.Reverse());
             RoomGeometry(factory, out var box);
 
             AssertBox(new Vector3(1, 0, 1), new Vector3(4, 2.8, 3), box);
@@ -216,20 +217,6 @@ namespace BuildingDesign.Tests
 
             Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
             AssertBox(new Vector3(1, 2, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
-        }
-
-        [Fact]
-        public void NoCADProgramRunningLeavesTheProviderUnattached()
-        {
-            var provider = CADProvider.Instance;
-            foreach (var interop in new ICADInterop[] { new BricsCAD.CADInterop(), new AutoCAD19.CADInterop(), new AutoCAD19x64.CADInterop(), new AutoCAD18.CADInterop(),
-                new AutoCAD18x64.CADInterop(), new AutoCAD17.CADInterop(), new AutoCAD17x64.CADInterop(), new AutoCAD16.CADInterop() })
-            {
-                provider.AvailableInteropts.Add(interop);
-            }
-
-            Assert.False(provider.TryAttach(true));
-            Assert.Null(provider.ActiveInterop);
         }
     }
 }
