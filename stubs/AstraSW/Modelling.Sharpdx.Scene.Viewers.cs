@@ -1,6 +1,8 @@
 // Stand-in for the absent vendor framework: the Direct3D scene viewer and its generic node, mesh, text and texture viewers (nothing is drawn).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
 using AstraSW.Common;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
@@ -13,8 +15,17 @@ using AstraSW.Modelling.Sharpdx.Views;
 
 namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
 {
+    // Builds, for each visible node of the scene, the views that the view mode's node viewers create, and
+    // for each enabled view the geometry views of the geometry viewers that take it; nothing is drawn.
     public class SceneViewer<V> : ISceneViewer<V> where V : struct, IVector<V, double>
     {
+        private ISceneViewMode<V> _sceneViewMode;
+        private ISceneNode<V> _scene;
+        private Predicate<ISceneNode<V>> _visibleNodePredicate;
+        private readonly List<ISceneNodeView<V>> _views = new List<ISceneNodeView<V>>();
+        private readonly Dictionary<ISceneNodeView<V>, List<object>> _geometryViews = new Dictionary<ISceneNodeView<V>, List<object>>();
+        private bool _isBuilding;
+
         public SceneViewer(ISceneViewMode<V> sceneViewMode)
         {
             SceneViewMode = sceneViewMode;
@@ -22,11 +33,51 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
 
         public event EventHandler RedrawRequested;
 
-        public ISceneViewMode<V> SceneViewMode { get; set; }
+        public ISceneViewMode<V> SceneViewMode
+        {
+            get { return _sceneViewMode; }
+            set
+            {
+                if (ReferenceEquals(_sceneViewMode, value))
+                    return;
+                if (_sceneViewMode != null)
+                    _sceneViewMode.ViewerSetsChanged -= OnViewerSetsChanged;
+                _sceneViewMode = value;
+                if (_sceneViewMode != null)
+                    _sceneViewMode.ViewerSetsChanged += OnViewerSetsChanged;
+                RebuildViews();
+            }
+        }
+
         public ICameraNode<V> Camera { get; set; }
         public V Padding { get; set; }
-        public Predicate<ISceneNode<V>> VisibleNodePredicate { get; set; }
-        public ISceneNode<V> Scene { get; set; }
+
+        public Predicate<ISceneNode<V>> VisibleNodePredicate
+        {
+            get { return _visibleNodePredicate; }
+            set
+            {
+                _visibleNodePredicate = value;
+                RebuildViews();
+            }
+        }
+
+        public ISceneNode<V> Scene
+        {
+            get { return _scene; }
+            set
+            {
+                if (ReferenceEquals(_scene, value))
+                    return;
+                if (_scene != null)
+                    _scene.PropertyChanged -= OnScenePropertyChanged;
+                _scene = value;
+                if (_scene != null)
+                    _scene.PropertyChanged += OnScenePropertyChanged;
+                RebuildViews();
+            }
+        }
+
         public ISceneViewerHost SceneViewerHost { get; set; }
 
         public IBoundingBox<V> SceneBoundingBox
@@ -55,9 +106,106 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
 
         public void ForceRedraw()
         {
+            RebuildGeometryViews();
             var handler = RedrawRequested;
             if (handler != null)
                 handler(this, EventArgs.Empty);
+        }
+
+        private void OnViewerSetsChanged(object sender, EventArgs e)
+        {
+            RebuildViews();
+        }
+
+        // A node added or removed anywhere in the scene comes as "Children" (one per level); any other
+        // change is a value of a node, which the views take in themselves before their geometry is rebuilt.
+        private void OnScenePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != null && e.PropertyName.Split('.').All(n => n == "Children"))
+                RebuildViews();
+            else
+                RebuildGeometryViews();
+        }
+
+        private void RebuildViews()
+        {
+            if (_isBuilding)
+                return;
+            _isBuilding = true;
+            try
+            {
+                foreach (var view in _views)
+                    view.Dispose();
+                _views.Clear();
+                if (_scene != null && _sceneViewMode != null)
+                {
+                    var nodeViewers = _sceneViewMode.NodeViewers.OfType<ISceneNodeViewer<V>>().ToList();
+                    foreach (var node in _scene.ThisAndAllChildren().Where(IsVisible).ToList())
+                    {
+                        foreach (var nodeViewer in nodeViewers.Where(v => v.IsCompatible(node)))
+                        {
+                            var view = nodeViewer.CreateView(node, this);
+                            if (view != null)
+                                _views.Add(view);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                _isBuilding = false;
+            }
+            RebuildGeometryViews();
+        }
+
+        private void RebuildGeometryViews()
+        {
+            if (_isBuilding)
+                return;
+            _isBuilding = true;
+            try
+            {
+                _geometryViews.Clear();
+                if (_sceneViewMode == null)
+                    return;
+                var geometryViewers = _sceneViewMode.GeometryViewers.OfType<IGeometryViewer<V>>().ToList();
+                foreach (var view in _views.Where(v => v.IsEnabled))
+                {
+                    var geometryViews = new List<object>();
+                    foreach (var geometryViewer in geometryViewers.Where(v => v.IsCompatible(view)))
+                    {
+                        var geometryView = CreateGeometryView(geometryViewer, view);
+                        if (geometryView != null)
+                            geometryViews.Add(geometryView);
+                    }
+                    var nodeView = view as GeometryNodeView<Mesh<V>, V>;
+                    if (nodeView != null)
+                    {
+                        nodeView.GeometryViews.Clear();
+                        foreach (var mesh in geometryViews.OfType<Mesh<V>>())
+                            nodeView.GeometryViews.Add(mesh);
+                    }
+                    view.NeedsRecreateGeometryViews = false;
+                    _geometryViews[view] = geometryViews;
+                }
+            }
+            finally
+            {
+                _isBuilding = false;
+            }
+        }
+
+        private static object CreateGeometryView(IGeometryViewer<V> geometryViewer, ISceneNodeView<V> view)
+        {
+            var meshViewer = geometryViewer as MeshViewer<V>;
+            if (meshViewer != null)
+                return meshViewer.Create(view);
+            var textViewer = geometryViewer as TextSpriteViewerBase<V>;
+            if (textViewer != null)
+                return textViewer.Create(view);
+            var pointViewer = geometryViewer as AstraSW.Modelling.Sharpdx.Scene.D3.Viewers.PointViewer;
+            var pointView = view as ISceneNodeView<Vector3>;
+            return pointViewer != null && pointView != null ? pointViewer.Create(pointView) : null;
         }
     }
 
@@ -134,9 +282,19 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             return new TextsMesh<V>(CreateTextItems(view));
         }
 
+        // A node's text label stands at the node's origin, in the world.
         protected virtual IList<TextsMesh<V>.TextItem> CreateTextItems(ISceneNodeView<V> view)
         {
-            return new List<TextItem>();
+            var items = new List<TextItem>();
+            var textView = view as NodeTextPropertyView<V>;
+            if (textView == null || string.IsNullOrEmpty(textView.Text) || textView.SceneNode == null)
+                return items;
+            var position = default(V);
+            if (textView.SceneNode.GlobalTransformation != null)
+                textView.SceneNode.GlobalTransformation.TransformPoint(ref position);
+            var host = view.SceneViewer == null ? null : view.SceneViewer.SceneViewerHost as SharpDXControl;
+            items.Add(new TextItem(textView.Text, position, textView.Material, host == null ? 96d : host.DPI));
+            return items;
         }
     }
 

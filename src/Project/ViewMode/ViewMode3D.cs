@@ -124,6 +124,8 @@ namespace BuildingDesign.Project.ViewMode
 			_evaluatedValueViewer = new EvaluationPointValueViewer();
 			_evaluatedPointViewer = new EvaluationPointViewer();
 			_nodePropertyViewer = new EvaluationPointNameViewer();
+			_roomNodeOpeningViewer = new RoomNodeOpeningViewer();
+			_roomGeometryOpeningViewer = new RoomGeometryOpeningViewer();
 
 			// The color stroke viewer is made again in the public constructor, where a subclass
 			// override of CreateColorStrokeViewer also applies.
@@ -285,6 +287,16 @@ namespace BuildingDesign.Project.ViewMode
 		{
 			get { return _nodePropertyViewer; }
 		}
+
+		public RoomNodeOpeningViewer RoomNodeOpeningViewer
+		{
+			get { return _roomNodeOpeningViewer; }
+		}
+
+		public RoomGeometryOpeningViewer RoomGeometryOpeningViewer
+		{
+			get { return _roomGeometryOpeningViewer; }
+		}
 		#endregion
 		#region Methods
 		/// <summary>
@@ -428,9 +440,11 @@ namespace BuildingDesign.Project.ViewMode
 			viewMode.NodeViewers.AddNotContained(viewMode.GroupNodeViewer);
 			viewMode.NodeViewers.AddNotContained(viewMode.SceneNodeViewer);
 			viewMode.NodeViewers.AddNotContained(viewMode.GeometryNodeViewer);
+			viewMode.NodeViewers.AddNotContained(viewMode.RoomNodeOpeningViewer);
 
 			//GeometryViewers
 			viewMode.GeometryViewers.AddNotContained(viewMode.FilledGeometryViewer);
+			viewMode.GeometryViewers.AddNotContained(viewMode.RoomGeometryOpeningViewer);
 
 			//BrushViewers
 			viewMode.BrushViewers.AddNotContained(viewMode.LightBrushViewer);
@@ -593,6 +607,8 @@ namespace BuildingDesign.Project.ViewMode
 		private EvaluationPointValueViewer _evaluatedValueViewer;
 		private EvaluationPointViewer _evaluatedPointViewer;
 		private EvaluationPointNameViewer _nodePropertyViewer;
+		private RoomNodeOpeningViewer _roomNodeOpeningViewer;
+		private RoomGeometryOpeningViewer _roomGeometryOpeningViewer;
 		#endregion
 	}
 }
