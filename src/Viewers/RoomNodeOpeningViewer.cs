@@ -17,28 +17,28 @@ using BuildingDesign.Opening;
 namespace BuildingDesign.Viewers
 {
     /// <summary>
-    /// Builds the view for room nodes, showing the room's wall together with its openings.
+    /// Builds the view for each wall of a room, showing the wall together with the room's openings.
     /// </summary>
     public class RoomNodeOpeningViewer : SceneNodeViewer<Vector3>
     {
         public override bool IsCompatible(ISceneNode<Vector3> sceneNode)
         {
-            // Only nodes whose semantic is exactly "Room" (case-sensitive ordinal comparison) are
+            // Only nodes whose semantic is exactly "Wall" (case-sensitive ordinal comparison) are
             // handled.
             return base.IsCompatible(sceneNode)
-                && string.Equals(Project.Helper.Semantic(sceneNode), "Room");
+                && string.Equals(Project.Helper.Semantic(sceneNode), "Wall");
         }
 
         protected override ISceneNodeView<Vector3> DoCreateView(ISceneNode<Vector3> node, ISceneViewer<Vector3> sceneViewer)
         {
             var openings = Project.Helper
-                .FindSemanticChildren(node, "Opening")
+                .FindSemanticChildren(node.Parent, "Opening")
                 .ToList();
             var wall = Project.Helper.FindSemanticChildren(node, "Wall")
                 .ToList();
 
-            // First throws when the room has no "Wall" child. Only the first wall is used, and the
-            // cast yields null when that child is not an IGeometryNode<Vector3>.
+            // The wall itself is the first match; the cast yields null when it is not an
+            // IGeometryNode<Vector3>.
             return new RoomNodeOpeningView(wall.First() as IGeometryNode<Vector3>, openings, this, sceneViewer);
         }
     }

@@ -4,12 +4,17 @@ using AstraSW.Common.Collections;
 using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Math.LinearAlgebra.Geometry.D3;
+using AstraSW.Modelling.Sharpdx.Scene.D3.Viewers;
 using BuildingDesign.Area.Wizard.Factories;
 using BuildingDesign.CAD;
+using BuildingDesign.Project;
+using BuildingDesign.Project.ViewMode;
+using BuildingDesign.Viewers;
 using BuildingDesign.Room.Wizard.Factories;
 using Xunit;
 using ExtrudedGeometryVector = AstraSW.Modelling.Geometry.D3.ExtrudedGeometryVector;
 using Polygon = AstraSW.Modelling.Geometry.D3.Polygon;
+using Cuboid = AstraSW.Modelling.Geometry.D3.Cuboid;
 
 namespace BuildingDesign.Tests
 {
@@ -145,6 +150,44 @@ namespace BuildingDesign.Tests
 
             Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
             AssertBox(new Vector3(1, 2, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
+        }
+
+        // The room as Room explodes it (ceiling, walls, floor) and two 1 m by 1 m openings, one through the
+        // middle of each of the first two walls; Room and the opening factory read WPF, so both are laid by hand.
+        [Fact]
+        public void EachWallShowsTheOpeningsThroughIt()
+        {
+            var factory = new CuboidRoomFactory();
+            factory.SetDefaultValues();
+            var border = RoomGeometry(factory, out _).Border.Cast<AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry>().ToList();
+            var room = new AstraSW.Modelling.Scene.Nodes.SceneNode<Vector3>();
+            room.SetSemantic("Room");
+            foreach (var surface in border)
+            {
+                var semantic = surface == border[0] ? "Ceiling" : surface == border.Last() ? "Floor" : "Wall";
+                room.Children.Add(new AstraSW.Modelling.Scene.Nodes.D3.GeometryNode<AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry>(surface, Project.Helper.DefaultMaterial));
+                room.Children.Last().SetSemantic(semantic);
+            }
+            // The first wall lies along X1, the second along X3.
+            var holes = new[] { new Cuboid(1, 1, 0.2), new Cuboid(0.2, 1, 1) };
+            for (int i = 0; i < holes.Length; i++)
+            {
+                var opening = new Opening.Opening { Transformation = MatrixD3.Translation(border[i + 1].BoundingBox.Center) };
+                opening.Children.Add(new AstraSW.Modelling.Scene.Nodes.D3.GeometryNode<Cuboid>(holes[i]));
+                opening.SetSemantic("Opening");
+                room.Children.Add(opening);
+            }
+            var items = new NotifyChangeList<ViewModeItem<Vector3>>();
+            ViewMode3D.AddDefaultViewModeItems(items);
+            var viewMode = new ViewMode3D(items);
+            viewMode.SetEnableModeItems("ViewFilledGeometry");
+            var nodeViewer = viewMode.NodeViewers.OfType<RoomNodeOpeningViewer>().Single();
+            var geometryViewer = viewMode.GeometryViewers.OfType<RoomGeometryOpeningViewer>().Single();
+
+            var areas = room.Children.Where(nodeViewer.IsCompatible).Select(wall => nodeViewer.CreateView(wall, new SceneViewer(viewMode)))
+                .Select(view => ((TriangleMesh)geometryViewer.Create(view).Geometry).Triangles.Sum(t => t.Area));
+
+            Assert.Equal(new[] { 21.4, 13, 22.4, 14 }, areas.Select(a => System.Math.Round(a, 9)));
         }
 
         [Fact]
