@@ -165,7 +165,8 @@ namespace AstraSW.Modelling.Sharpdx.Scene.D3.Views
                         if (links[current].Count == 0)
                             links.Remove(current);
                         current = next;
-                        line.Add(crossings[current]);
+                        if ((crossings[current] - line[line.Count - 1]).Length > 1e-12)
+                            line.Add(crossings[current]);
                     }
                     links.Remove(current);
                     if (line.Count < 2)
