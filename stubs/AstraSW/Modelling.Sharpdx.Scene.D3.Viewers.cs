@@ -53,16 +53,11 @@ namespace AstraSW.Modelling.Sharpdx.Scene.D3.Viewers
             return base.IsCompatible(item) && GetMaterial(item) != null;
         }
 
-        // The point's mesh: the view's material at the node's origin, in the world.
+        // The point's mesh: the view's material at the node's origin (meshes lie in their node's coordinates).
         public virtual Mesh<Vector3> Create(ISceneNodeView<Vector3> view)
         {
             var material = GetMaterial(view);
-            if (material == null || view.SceneNode == null)
-                return null;
-            var position = Vector3.Zero;
-            if (view.SceneNode.GlobalTransformation != null)
-                view.SceneNode.GlobalTransformation.TransformPoint(ref position);
-            return new Mesh<Vector3>(material, view, this, view.SceneViewer, null) { Geometry = position };
+            return material == null ? null : new Mesh<Vector3>(material, view, this, view.SceneViewer, null) { Geometry = Vector3.Zero };
         }
 
         protected virtual PointMaterial<Vector3> GetMaterial(ISceneNodeView<Vector3> view)

@@ -24,6 +24,7 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
         private Predicate<ISceneNode<V>> _visibleNodePredicate;
         private readonly List<ISceneNodeView<V>> _views = new List<ISceneNodeView<V>>();
         private readonly Dictionary<ISceneNodeView<V>, List<object>> _geometryViews = new Dictionary<ISceneNodeView<V>, List<object>>();
+        private readonly List<ISceneNode<V>> _viewedNodes = new List<ISceneNode<V>>();
         private bool _isBuilding;
 
         public SceneViewer(ISceneViewMode<V> sceneViewMode)
@@ -117,13 +118,18 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             RebuildViews();
         }
 
-        // A node added or removed anywhere in the scene comes as "Children" (one per level); any other
-        // change is a value of a node, which the views take in themselves before their geometry is rebuilt.
+        // A node added or removed anywhere in the scene comes to the scene as "Children" (one per level).
         private void OnScenePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName != null && e.PropertyName.Split('.').All(n => n == "Children"))
                 RebuildViews();
-            else
+        }
+
+        // A value of a node: this handler is added after the views', so they have taken the change in first.
+        // Changes of children reach the child's own handler.
+        private void OnNodePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == null || !e.PropertyName.StartsWith("Children"))
                 RebuildGeometryViews();
         }
 
@@ -134,13 +140,18 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             _isBuilding = true;
             try
             {
+                foreach (var node in _viewedNodes)
+                    node.PropertyChanged -= OnNodePropertyChanged;
+                _viewedNodes.Clear();
                 foreach (var view in _views)
                     view.Dispose();
                 _views.Clear();
+                _geometryViews.Clear();
                 if (_scene != null && _sceneViewMode != null)
                 {
                     var nodeViewers = _sceneViewMode.NodeViewers.OfType<ISceneNodeViewer<V>>().ToList();
-                    foreach (var node in _scene.ThisAndAllChildren().Where(IsVisible).ToList())
+                    _viewedNodes.AddRange(_scene.ThisAndAllChildren().Where(IsVisible));
+                    foreach (var node in _viewedNodes)
                     {
                         foreach (var nodeViewer in nodeViewers.Where(v => v.IsCompatible(node)))
                         {
@@ -149,6 +160,8 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
                                 _views.Add(view);
                         }
                     }
+                    foreach (var node in _viewedNodes)
+                        node.PropertyChanged += OnNodePropertyChanged;
                 }
             }
             finally
@@ -158,25 +171,33 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             RebuildGeometryViews();
         }
 
+        // Makes the geometry views of each enabled view that has none yet or that the view marked as changed,
+        // and drops those of disabled views.
         private void RebuildGeometryViews()
         {
-            if (_isBuilding)
+            if (_isBuilding || _sceneViewMode == null)
                 return;
             _isBuilding = true;
             try
             {
-                _geometryViews.Clear();
-                if (_sceneViewMode == null)
-                    return;
                 var geometryViewers = _sceneViewMode.GeometryViewers.OfType<IGeometryViewer<V>>().ToList();
-                foreach (var view in _views.Where(v => v.IsEnabled))
+                foreach (var view in _views)
                 {
+                    var viewBase = view as SceneNodeViewBase<V>;
+                    var textView = view as NodeTextPropertyView<V>;
+                    var isEnabled = view.IsEnabled;
+                    if (isEnabled && _geometryViews.ContainsKey(view) && !view.NeedsRecreateGeometryViews
+                        && (viewBase == null || !viewBase.NeedsUpdateGeometryViews) && (textView == null || textView.IsTextValid))
+                        continue;
                     var geometryViews = new List<object>();
-                    foreach (var geometryViewer in geometryViewers.Where(v => v.IsCompatible(view)))
+                    if (isEnabled)
                     {
-                        var geometryView = CreateGeometryView(geometryViewer, view);
-                        if (geometryView != null)
-                            geometryViews.Add(geometryView);
+                        foreach (var geometryViewer in geometryViewers.Where(v => v.IsCompatible(view)))
+                        {
+                            var geometryView = CreateGeometryView(geometryViewer, view);
+                            if (geometryView != null)
+                                geometryViews.Add(geometryView);
+                        }
                     }
                     var nodeView = view as GeometryNodeView<Mesh<V>, V>;
                     if (nodeView != null)
@@ -186,7 +207,12 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
                             nodeView.GeometryViews.Add(mesh);
                     }
                     view.NeedsRecreateGeometryViews = false;
-                    _geometryViews[view] = geometryViews;
+                    if (viewBase != null)
+                        viewBase.NeedsUpdateGeometryViews = false;
+                    if (isEnabled)
+                        _geometryViews[view] = geometryViews;
+                    else
+                        _geometryViews.Remove(view);
                 }
             }
             finally
@@ -282,16 +308,14 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             return new TextsMesh<V>(CreateTextItems(view));
         }
 
-        // A node's text label stands at the node's origin, in the world.
+        // A node's text label stands at the node's origin (meshes lie in their node's coordinates).
         protected virtual IList<TextsMesh<V>.TextItem> CreateTextItems(ISceneNodeView<V> view)
         {
             var items = new List<TextItem>();
             var textView = view as NodeTextPropertyView<V>;
-            if (textView == null || string.IsNullOrEmpty(textView.Text) || textView.SceneNode == null)
+            if (textView == null || string.IsNullOrEmpty(textView.Text))
                 return items;
             var position = default(V);
-            if (textView.SceneNode.GlobalTransformation != null)
-                textView.SceneNode.GlobalTransformation.TransformPoint(ref position);
             var host = view.SceneViewer == null ? null : view.SceneViewer.SceneViewerHost as SharpDXControl;
             items.Add(new TextItem(textView.Text, position, textView.Material, host == null ? 96d : host.DPI));
             return items;
