@@ -1,6 +1,7 @@
 // Stand-in for the absent vendor framework: the Direct3D scene viewer and its generic node, mesh, text and texture viewers (nothing is drawn).
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using AstraSW.Common;
@@ -22,9 +23,8 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
         private ISceneViewMode<V> _sceneViewMode;
         private ISceneNode<V> _scene;
         private Predicate<ISceneNode<V>> _visibleNodePredicate;
-        private readonly List<ISceneNodeView<V>> _views = new List<ISceneNodeView<V>>();
+        private readonly Dictionary<ISceneNode<V>, List<ISceneNodeView<V>>> _views = new Dictionary<ISceneNode<V>, List<ISceneNodeView<V>>>();
         private readonly Dictionary<ISceneNodeView<V>, List<object>> _geometryViews = new Dictionary<ISceneNodeView<V>, List<object>>();
-        private readonly List<ISceneNode<V>> _viewedNodes = new List<ISceneNode<V>>();
         private bool _isBuilding;
 
         public SceneViewer(ISceneViewMode<V> sceneViewMode)
@@ -118,50 +118,75 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             RebuildViews();
         }
 
-        // A node added or removed anywhere in the scene comes to the scene as "Children" (one per level).
+        // A node added anywhere in the scene comes to the scene as the "Parent" of a child ("Children" once per
+        // level) when it has taken its place.
         private void OnScenePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName != null && e.PropertyName.Split('.').All(n => n == "Children"))
-                RebuildViews();
+            var names = (e.PropertyName ?? string.Empty).Split('.');
+            if (names.Length > 1 && names.Last() == "Parent" && names.Take(names.Length - 1).All(n => n == "Children"))
+                UpdateViews();
         }
 
-        // A value of a node: this handler is added after the views', so they have taken the change in first.
-        // Changes of children reach the child's own handler.
+        // A change of a node: this handler comes after the views', so they have taken the change in first.
+        // Changes of values of children reach the child's own handler.
         private void OnNodePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == null || !e.PropertyName.StartsWith("Children"))
+            var name = e.PropertyName;
+            if (name == null || name == "Children.Parent" || !name.StartsWith("Children"))
                 RebuildGeometryViews();
+        }
+
+        // Children added or removed, after the views have taken the change in; an added child is viewed once it
+        // has taken its place.
+        private void OnChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+                RebuildGeometryViews();
+            else
+                UpdateViews();
+        }
+
+        // The scene's nodes that have taken their place under their parent.
+        private static IEnumerable<ISceneNode<V>> SceneNodes(ISceneNode<V> node)
+        {
+            yield return node;
+            foreach (var child in node.Children.ToList())
+                if (ReferenceEquals(child.Parent, node))
+                    foreach (var n in SceneNodes(child))
+                        yield return n;
         }
 
         private void RebuildViews()
         {
             if (_isBuilding)
                 return;
+            foreach (var node in _views.Keys.ToList())
+                DropViews(node);
+            UpdateViews();
+        }
+
+        // Drops the views of nodes that left the scene and makes those of nodes that came into it.
+        private void UpdateViews()
+        {
+            if (_isBuilding)
+                return;
             _isBuilding = true;
             try
             {
-                foreach (var node in _viewedNodes)
-                    node.PropertyChanged -= OnNodePropertyChanged;
-                _viewedNodes.Clear();
-                foreach (var view in _views)
-                    view.Dispose();
-                _views.Clear();
-                _geometryViews.Clear();
-                if (_scene != null && _sceneViewMode != null)
+                var nodes = _scene == null || _sceneViewMode == null ? new List<ISceneNode<V>>() : SceneNodes(_scene).Where(IsVisible).ToList();
+                var present = new HashSet<ISceneNode<V>>(nodes);
+                foreach (var node in _views.Keys.Where(n => !present.Contains(n)).ToList())
+                    DropViews(node);
+                var nodeViewers = _sceneViewMode == null ? new List<ISceneNodeViewer<V>>() : _sceneViewMode.NodeViewers.OfType<ISceneNodeViewer<V>>().ToList();
+                foreach (var node in nodes.Where(n => !_views.ContainsKey(n)))
+                    _views[node] = nodeViewers.Where(v => v.IsCompatible(node)).Select(v => v.CreateView(node, this)).Where(v => v != null).ToList();
+                // Views may listen to other nodes than their own, so the viewer's handlers move behind theirs.
+                foreach (var node in nodes)
                 {
-                    var nodeViewers = _sceneViewMode.NodeViewers.OfType<ISceneNodeViewer<V>>().ToList();
-                    _viewedNodes.AddRange(_scene.ThisAndAllChildren().Where(IsVisible));
-                    foreach (var node in _viewedNodes)
-                    {
-                        foreach (var nodeViewer in nodeViewers.Where(v => v.IsCompatible(node)))
-                        {
-                            var view = nodeViewer.CreateView(node, this);
-                            if (view != null)
-                                _views.Add(view);
-                        }
-                    }
-                    foreach (var node in _viewedNodes)
-                        node.PropertyChanged += OnNodePropertyChanged;
+                    node.PropertyChanged -= OnNodePropertyChanged;
+                    node.PropertyChanged += OnNodePropertyChanged;
+                    node.Children.CollectionChanged -= OnChildrenChanged;
+                    node.Children.CollectionChanged += OnChildrenChanged;
                 }
             }
             finally
@@ -169,6 +194,18 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
                 _isBuilding = false;
             }
             RebuildGeometryViews();
+        }
+
+        private void DropViews(ISceneNode<V> node)
+        {
+            node.PropertyChanged -= OnNodePropertyChanged;
+            node.Children.CollectionChanged -= OnChildrenChanged;
+            foreach (var view in _views[node])
+            {
+                _geometryViews.Remove(view);
+                view.Dispose();
+            }
+            _views.Remove(node);
         }
 
         // Makes the geometry views of each enabled view that has none yet or that the view marked as changed,
@@ -181,7 +218,7 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             try
             {
                 var geometryViewers = _sceneViewMode.GeometryViewers.OfType<IGeometryViewer<V>>().ToList();
-                foreach (var view in _views)
+                foreach (var view in _views.Values.SelectMany(v => v))
                 {
                     var viewBase = view as SceneNodeViewBase<V>;
                     var textView = view as NodeTextPropertyView<V>;
