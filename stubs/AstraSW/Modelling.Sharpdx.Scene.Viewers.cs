@@ -361,6 +361,10 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
 
     public class TextSpriteViewer<V> : TextSpriteViewerBase<V> where V : struct, IVector<V, double>
     {
+        public override bool IsCompatible(ISceneNodeView<V> item)
+        {
+            return item is NodeTextPropertyView<V> && base.IsCompatible(item);
+        }
     }
 
     public class TextSpriteBrushViewer<V> : BrushViewer<V> where V : struct, IVector<V, double>
