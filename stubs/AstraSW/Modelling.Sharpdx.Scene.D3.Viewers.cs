@@ -53,6 +53,13 @@ namespace AstraSW.Modelling.Sharpdx.Scene.D3.Viewers
             return base.IsCompatible(item) && GetMaterial(item) != null;
         }
 
+        // The point's mesh: the view's material at the node's origin (meshes lie in their node's coordinates).
+        public virtual Mesh<Vector3> Create(ISceneNodeView<Vector3> view)
+        {
+            var material = GetMaterial(view);
+            return material == null ? null : new Mesh<Vector3>(material, view, this, view.SceneViewer, null) { Geometry = Vector3.Zero };
+        }
+
         protected virtual PointMaterial<Vector3> GetMaterial(ISceneNodeView<Vector3> view)
         {
             var geometryView = view as GeometryNodeView<Vector3>;
