@@ -284,11 +284,6 @@ namespace AstraSW.Common.Collections
         {
         }
 
-        public ObservableCollectionEx(IEnumerable<T> items)
-            : base(items)
-        {
-        }
-
         public void SetFrom(IEnumerable<T> items)
         {
             var list = items.ToList();
@@ -323,8 +318,6 @@ namespace AstraSW.Common.Collections
         {
             _parent = parent;
         }
-
-        public T Parent => _parent;
 
         protected override void InsertItem(int index, T item)
         {
@@ -489,15 +482,6 @@ namespace AstraSW.Common.Collections
 
         public MetadataCollection Metadata { get; }
 
-        public static IEnumerable<DynamicProperty> RegisteredProperties
-        {
-            get
-            {
-                lock (_registered)
-                    return _registered.ToArray();
-            }
-        }
-
         public static DynamicProperty Register<T>(string name, Type ownerType, T defaultValue = default, bool inherits = false, bool isSerializable = true,
             Func<DynamicProperties, object, object> coerceValue = null, Action<DynamicProperties, object, object> valueChanged = null)
         {
@@ -549,8 +533,6 @@ namespace AstraSW.Common.Collections
             public string Name => _property.Name;
 
             public Type PropertyType => _property.PropertyType;
-
-            public Type OwnerType => _property.OwnerType;
 
             public bool IsReadOnly => AstraSW.Common.Metadata.IsReadOnly[_property.Metadata];
 
@@ -615,8 +597,6 @@ namespace AstraSW.Common.Collections
             get { return GetValue(property); }
             set { SetValue(property, value); }
         }
-
-        public IEnumerable<DynamicProperty> LocalProperties => _values.Keys.ToArray();
 
         public virtual IEnumerable<IProperty> AvailableProperties
         {

@@ -3,6 +3,5 @@ namespace AstraSW.Common.Contexts
 {
     public interface IContext<T>
     {
-        T Id { get; }
     }
 }

@@ -56,10 +56,6 @@ namespace AstraSW.Common
     public interface IMetadataKey<TValue, TContext>
     {
         TValue this[MetadataCollection metadata] { get; set; }
-
-        void SetValue(MetadataCollection metadata, TValue value, Type type = null, TContext context = default);
-
-        TValue GetValue(MetadataCollection metadata, Type type = null, TContext context = default);
     }
 
     public interface IMetadataSetter
@@ -198,33 +194,11 @@ namespace AstraSW.Common
         public sealed class IsEnabled : MetadataKey<bool>
         {
             public IsEnabled() : base("IsEnabled", true) { }
-
-            public struct Set : IMetadataSetter
-            {
-                private readonly bool _value;
-
-                public Set(bool value) { _value = value; }
-
-                public static implicit operator Set(bool value) => new Set(value);
-
-                public void Apply(MetadataCollection metadata) => Metadata.IsEnabled[metadata] = _value;
-            }
         }
 
         public sealed class IsReadOnly : MetadataKey<bool>
         {
             public IsReadOnly() : base("IsReadOnly") { }
-
-            public struct Set : IMetadataSetter
-            {
-                private readonly bool _value;
-
-                public Set(bool value) { _value = value; }
-
-                public static implicit operator Set(bool value) => new Set(value);
-
-                public void Apply(MetadataCollection metadata) => Metadata.IsReadOnly[metadata] = _value;
-            }
         }
 
         public sealed class IsReadOnlyValue : MetadataKey<bool>

@@ -13,8 +13,6 @@ namespace AstraSW.Common.PropertyDefinitions
 
         Type PropertyType { get; }
 
-        Type OwnerType { get; }
-
         bool IsReadOnly { get; }
 
         MetadataCollection Metadata { get; }
@@ -133,8 +131,6 @@ namespace AstraSW.Common.PropertyDefinitions
         public string Name => Parent.Name + "." + Child.Name;
 
         public Type PropertyType => Child.PropertyType;
-
-        public Type OwnerType => Parent.OwnerType;
 
         public bool IsReadOnly => AstraSW.Common.Metadata.IsReadOnly[Metadata] || Child.IsReadOnly;
 
@@ -283,8 +279,6 @@ namespace AstraSW.Common.PropertyDefinitions
             public string Name => _inner.Name;
 
             public Type PropertyType => _inner.PropertyType;
-
-            public Type OwnerType => _inner.OwnerType;
 
             public bool IsReadOnly => AstraSW.Common.Metadata.IsReadOnly[Metadata] || _inner.IsReadOnly;
 

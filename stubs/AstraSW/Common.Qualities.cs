@@ -13,8 +13,6 @@ namespace AstraSW.Common.Qualities
 
         string Shortcut { get; }
 
-        IMultiCulture<string> Name { get; }
-
         double ToBase(double value);
 
         double FromBase(double value);

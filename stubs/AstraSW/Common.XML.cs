@@ -82,7 +82,6 @@ namespace AstraSW.Common.XML
         IDictionary<Type, ISerializator> Serializators { get; }
         IDictionary<Type, IXmlValueWriter> XmlWriters { get; }
         CultureInfo Culture { get; set; }
-        int Version { get; set; }
     }
 
     public class DelegateXmlParser : IXmlParser

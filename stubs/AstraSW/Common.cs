@@ -383,11 +383,6 @@ namespace AstraSW.Common
 
         public IEnumerable<CultureInfo> Cultures => _values.Keys.ToArray();
 
-        public void Add(CultureInfo culture, T value)
-        {
-            Set(culture, value);
-        }
-
         public IEnumerator<KeyValuePair<CultureInfo, T>> GetEnumerator()
         {
             return _values.GetEnumerator();

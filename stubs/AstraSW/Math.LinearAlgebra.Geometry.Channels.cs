@@ -18,29 +18,15 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.Channels
 
         public string Name { get; }
         public ChannelBind Bind { get; }
-        public abstract Type ValueType { get; }
         public override string ToString() => Name;
     }
 
     public class ChannelDeclaration<V, T> : ChannelDeclaration
     {
-        private readonly Func<object, T> _defaultValue;
-        private readonly Func<T, T, double, T> _interpolate;
-
         public ChannelDeclaration(string name, ChannelBind bind, Func<object, T> defaultValue, Func<T, T, double, T> interpolate)
             : base(name, bind)
         {
-            _defaultValue = defaultValue;
-            _interpolate = interpolate;
         }
-
-        public override Type ValueType => typeof(T);
-
-        public T GetDefaultValue(object item) => _defaultValue == null ? default(T) : _defaultValue(item);
-
-        public bool CanInterpolate => _interpolate != null;
-
-        public T Interpolate(T a, T b, double t) => _interpolate != null ? _interpolate(a, b, t) : (t < 0.5 ? a : b);
     }
 
     public class ChannelSetDeclaration<V> : IEnumerable<ChannelDeclaration>
@@ -51,10 +37,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.Channels
         {
             _channels = channels.Where(c => c != null).Distinct().ToList();
         }
-
-        public int Count => _channels.Count;
-        public bool Contains(ChannelDeclaration channel) => _channels.Contains(channel);
-        public ChannelDeclaration this[string name] => _channels.FirstOrDefault(c => c.Name == name);
         public IEnumerator<ChannelDeclaration> GetEnumerator() => _channels.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -40,7 +40,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.D3
 
         public double SignedDistance(Vector3 point) => (point - Position).DotProduct(Normal);
         public Vector3 Project(Vector3 point) => point - Normal * SignedDistance(point);
-        public Plane Flipped => new Plane(Position, Normal.Negated);
         public object Clone() => new Plane(Position, Normal);
         public override string ToString() => Position + " n " + Normal;
     }
@@ -248,8 +247,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.D3
         {
             foreach (var p in polygons) AddPolygon(p);
         }
-
-        public IList<int[]> ChildrenIndexes => _childrenIndexes;
         public override int ChildrenCount => _childrenIndexes.Count;
 
         public IList<Vector3> this[int index] => _childrenIndexes[index].Select(i => Points[i]).ToList();
@@ -275,8 +272,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.D3
             _childrenIndexes.InsertRange(index, replacement);
             OnGeometryChanged("Children");
         }
-
-        public Vector3 PolygonNormal(int index) => Plane.FromPoints(this[index]).Normal;
 
         protected override void DoRemoveChild(int index) => _childrenIndexes.RemoveAt(index);
         protected override IBoundingBox<Vector3> GetLocalBoundingBox() => Geometry.BoundingBox.FromPoints(_childrenIndexes.SelectMany(c => c).Select(i => Points[i]));

@@ -29,7 +29,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
         V Size { get; }
         V HalfSize { get; }
         V Center { get; }
-        V Max { get; }
         IEnumerable<V> Corners { get; }
         IBoundingBox<V> Merge(IBoundingBox<V> other);
     }
@@ -37,7 +36,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
     public interface IBoundingSphere<V> : IBoundingRegion<V>
     {
         V Position { get; }
-        double Radius { get; }
     }
 
     public interface IHaveBoundingRegion<V>
@@ -92,15 +90,11 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
     public interface ICurveMeshParameters<V> : IMeshParameters<V>
     {
         ICurveMesher<V> CurveMesher { get; }
-        ChannelSetDeclaration<V> Channels { get; }
     }
 
     public interface ISurfaceMeshParameters<V> : IMeshParameters<V>
     {
-        ICurveMesher<V> CurveMesher { get; }
         ISurfaceMesher<V> SurfaceMesher { get; }
-        ChannelSetDeclaration<V> PolygonChannels { get; }
-        ChannelSetDeclaration<V> TriangleChannels { get; }
     }
 
     public interface IMeshable
@@ -140,7 +134,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
         public ISurfaceMesher<V> SurfaceMesher { get; }
         public ChannelSetDeclaration<V> PolygonChannels { get; }
         public ChannelSetDeclaration<V> TriangleChannels { get; }
-        ChannelSetDeclaration<V> ICurveMeshParameters<V>.Channels => PolygonChannels;
     }
 
     // Geometry in local coordinates plus a Transformation; the collection initializer adds transformations.
@@ -285,12 +278,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
             p.X2 >= Min.X2 - tolerance && p.X2 <= Max.X2 + tolerance &&
             p.X3 >= Min.X3 - tolerance && p.X3 <= Max.X3 + tolerance;
 
-        public bool Intersects(IBoundingBox<Vector3> other) =>
-            !IsEmpty && other != null && !other.IsEmpty &&
-            Min.X1 <= other.Max.X1 && other.Max.X1 - other.Size.X1 <= Max.X1 &&
-            Min.X2 <= other.Max.X2 && other.Max.X2 - other.Size.X2 <= Max.X2 &&
-            Min.X3 <= other.Max.X3 && other.Max.X3 - other.Size.X3 <= Max.X3;
-
         public IBoundingBox<Vector3> Merge(IBoundingBox<Vector3> other)
         {
             if (other == null || other.IsEmpty) return (IBoundingBox<Vector3>)Clone();
@@ -353,11 +340,10 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
         public override string ToString() => IsEmpty ? "Empty" : Position + " r " + Radius;
     }
 
-    // Points plus index lists (children) and named per-point / per-child data channels.
+    // Points plus index lists (children) and named per-child data channels.
     public abstract class AbstractMesh<V> : GeometryWithTransformation<V> where V : struct, IVector<V, double>
     {
         private Dictionary<string, IList> _childrenChannels = new Dictionary<string, IList>();
-        private Dictionary<string, IList> _pointsChannels = new Dictionary<string, IList>();
 
         public IList<V> Points { get; private set; } = new List<V>();
 
@@ -365,10 +351,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
 
         public IList<T> ChildrenChannel<T>(string name) => _childrenChannels.TryGetValue(name, out var list) ? list as IList<T> : null;
         public void SetChildrenChannel<T>(string name, IList<T> values) { _childrenChannels[name] = (IList)values; OnGeometryChanged(name); }
-        public IList<T> PointsChannel<T>(string name) => _pointsChannels.TryGetValue(name, out var list) ? list as IList<T> : null;
-        public void SetPointsChannel<T>(string name, IList<T> values) { _pointsChannels[name] = (IList)values; OnGeometryChanged(name); }
-        public IEnumerable<string> ChildrenChannelNames => _childrenChannels.Keys;
-        public IEnumerable<string> PointsChannelNames => _pointsChannels.Keys;
 
         public void RemoveChild(int index)
         {
@@ -392,7 +374,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
             var c = (AbstractMesh<V>)clone;
             c.Points = new List<V>(Points);
             c._childrenChannels = _childrenChannels.ToDictionary(p => p.Key, p => CopyList(p.Value));
-            c._pointsChannels = _pointsChannels.ToDictionary(p => p.Key, p => CopyList(p.Value));
         }
 
         private static IList CopyList(IList list)
@@ -486,13 +467,6 @@ namespace AstraSW.Math.LinearAlgebra.Geometry
                 result = result == null ? (IBoundingBox<Vector3>)box.Clone() : result.Merge(box);
             }
             return result;
-        }
-
-        public static IBoundingBox<Vector3> Merge(this IBoundingBox<Vector3> box, IEnumerable<Vector3> points)
-        {
-            var list = points.ToList();
-            if (box == null || box.IsEmpty) return BoundingBox.FromPoints(list);
-            return BoundingBox.FromPoints(box.Corners.Concat(list));
         }
     }
 }

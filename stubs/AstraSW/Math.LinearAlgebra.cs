@@ -55,7 +55,6 @@ namespace AstraSW.Math.LinearAlgebra
         public Vector3 Add(Vector3 other) => this + other;
         public Vector3 Subtract(Vector3 other) => this - other;
         public Vector3 Multiply(double factor) => this * factor;
-        public double DistanceTo(Vector3 other) => (this - other).Length;
 
         public byte[] GetBytes()
         {

@@ -15,16 +15,8 @@ namespace AstraSW.Math
     {
         public const double PI = System.Math.PI;
         public const double PIHalf = System.Math.PI / 2;
-        public const double TwoPI = 2 * System.Math.PI;
 
         public static double DegreeToRadian(double degrees) => degrees * System.Math.PI / 180.0;
-        public static double RadianToDegree(double radians) => radians * 180.0 / System.Math.PI;
-
-        public static double Normalize(double radians)
-        {
-            var r = radians % TwoPI;
-            return r < 0 ? r + TwoPI : r;
-        }
     }
 
     public class ResourceValue<T> : ResourceValueBase<T>

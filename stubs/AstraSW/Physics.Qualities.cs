@@ -1,7 +1,5 @@
 // Stand-in for the absent vendor framework: physical quantities (the contexts of qualities), SI units and prefixes, and non-SI units.
 using System;
-using System.Security.Cryptography;
-using System.Text;
 using AstraSW.Common;
 using AstraSW.Common.Contexts;
 using AstraSW.Common.Qualities;
@@ -13,10 +11,8 @@ namespace AstraSW.Physics.Qualities
         public Quantity(string name)
         {
             Name = name;
-            Id = new Guid(MD5.HashData(Encoding.UTF8.GetBytes("Quantity:" + name)));
         }
 
-        public Guid Id { get; private set; }
         public string Name { get; private set; }
 
         public override string ToString()
