@@ -473,17 +473,6 @@ namespace AstraSW.Modelling.Geometry.D3
     {
         protected abstract IList<Vector3> CurvePoints { get; set; }
 
-        public double Length
-        {
-            get
-            {
-                var p = Shapes.Apply(Transformation, CurvePoints);
-                double length = 0;
-                for (int i = 0; i + 1 < p.Count; i++) length += (p[i + 1] - p[i]).Length;
-                return length;
-            }
-        }
-
         public override bool IsValid
         {
             get { return CurvePoints.Count >= 2 && !CurvePoints.Any(p => p.IsNaN()); }
@@ -894,21 +883,11 @@ namespace AstraSW.Modelling.Geometry.D3
         public PolygonMesh()
         {
         }
-
-        public PolygonMesh(IEnumerable<IEnumerable<Vector3>> polygons)
-            : base(polygons)
-        {
-        }
     }
 
     public class PolylineMesh : M3.PolylineMesh, IGeometry
     {
         public PolylineMesh()
-        {
-        }
-
-        public PolylineMesh(IEnumerable<IEnumerable<Vector3>> polylines)
-            : base(polylines)
         {
         }
     }

@@ -339,12 +339,6 @@ namespace AstraSW.Modelling.Scene.Materials
             set { SetValue("Size", _size != value, value, _size, () => _size = value); }
         }
 
-        public double Thickness
-        {
-            get { return _thickness; }
-            set { SetValue("Thickness", _thickness != value, value, _thickness, () => _thickness = value); }
-        }
-
         public Brush Fill
         {
             get { return _fill; }

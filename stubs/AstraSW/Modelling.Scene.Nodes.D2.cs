@@ -17,12 +17,6 @@ namespace AstraSW.Modelling.Scene.Nodes.D2
         {
         }
 
-        public double Scale
-        {
-            get { return _scale; }
-            set { SetValue("Scale", value != _scale, value, _scale, () => _scale = value); }
-        }
-
         public override void Serialize(ISerializationData data)
         {
             base.Serialize(data);

@@ -80,12 +80,6 @@ namespace AstraSW.Modelling.Scene.Nodes.D3
         {
         }
 
-        public double FieldOfView
-        {
-            get { return _fieldOfView; }
-            set { SetValue("FieldOfView", value != _fieldOfView, value, _fieldOfView, () => _fieldOfView = value); }
-        }
-
         protected override double DistanceToFit(double radius, double aspectRatio)
         {
             var half = AstraSW.Math.AngleHelper.DegreeToRadian(_fieldOfView) / 2.0;

@@ -30,7 +30,6 @@ namespace AstraSW.Modelling.Scene.Nodes
     public interface ISceneNodeLayer : INotifyPropertyChanged
     {
         Guid Id { get; }
-        string Name { get; set; }
         bool IsVisible { get; set; }
     }
 
@@ -732,12 +731,10 @@ namespace AstraSW.Modelling.Scene.Nodes
     public abstract class ProjectionCameraNode : CameraNode<Vector3>
     {
         private double _nearPlaneDistance;
-        private double _farPlaneDistance;
 
         protected ProjectionCameraNode(Vector3 position, Vector3 direction, Vector3 up, double nearPlaneDistance, double farPlaneDistance)
         {
             _nearPlaneDistance = nearPlaneDistance;
-            _farPlaneDistance = farPlaneDistance;
             SetView(position, direction, up);
         }
 
@@ -749,12 +746,6 @@ namespace AstraSW.Modelling.Scene.Nodes
         {
             get { return _nearPlaneDistance; }
             set { SetValue("NearPlaneDistance", value != _nearPlaneDistance, value, _nearPlaneDistance, () => _nearPlaneDistance = value); }
-        }
-
-        public double FarPlaneDistance
-        {
-            get { return _farPlaneDistance; }
-            set { SetValue("FarPlaneDistance", value != _farPlaneDistance, value, _farPlaneDistance, () => _farPlaneDistance = value); }
         }
 
         public Vector3 Position
@@ -823,19 +814,11 @@ namespace AstraSW.Modelling.Scene.Nodes
 
     public class TextNode<V> : SceneNode<V> where V : struct, IVector<V, double>
     {
-        public static readonly IProperty TextProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<TextNode<V>>("Text");
         public static readonly IProperty MaterialProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<TextNode<V>>("Material");
 
         public static object TextMeasurement { get; set; }
 
-        private string _text;
         private TextMaterial<V> _material;
-
-        public string Text
-        {
-            get { return _text; }
-            set { SetValue(TextProperty.Name, value != _text, value, _text, () => _text = value); }
-        }
 
         public TextMaterial<V> Material
         {
@@ -870,15 +853,6 @@ namespace AstraSW.Modelling.Scene.Nodes
                     yield return descendant;
                 }
             }
-        }
-
-        public static ISceneNode<V> Root<V>(this ISceneNode<V> node) where V : struct, IVector<V, double>
-        {
-            while (node.Parent != null)
-            {
-                node = node.Parent;
-            }
-            return node;
         }
 
         public static IEnumerable<T> ThisAndAllChildren<T>(this T item) where T : IChildren<T>

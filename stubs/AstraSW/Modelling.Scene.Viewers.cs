@@ -39,7 +39,6 @@ namespace AstraSW.Modelling.Scene.Viewers
 
     public interface IBrushViewer<V> where V : struct, IVector<V, double>
     {
-        string EffectFileName { get; set; }
     }
 
     public class SceneNodeViewer<V> : ISceneNodeViewer<V> where V : struct, IVector<V, double>

@@ -104,18 +104,6 @@ namespace AstraSW.Modelling.Scene
             set { SetValue("DefaultMaterial", !ReferenceEquals(value, _defaultMaterial), value, _defaultMaterial, () => _defaultMaterial = value); }
         }
 
-        public TextMaterial<V> SelectingTextMaterial
-        {
-            get { return _selectingTextMaterial; }
-            set { SetValue("SelectingTextMaterial", !ReferenceEquals(value, _selectingTextMaterial), value, _selectingTextMaterial, () => _selectingTextMaterial = value); }
-        }
-
-        public TextMaterial<V> HighlightingTextMaterial
-        {
-            get { return _highlightingTextMaterial; }
-            set { SetValue("HighlightingTextMaterial", !ReferenceEquals(value, _highlightingTextMaterial), value, _highlightingTextMaterial, () => _highlightingTextMaterial = value); }
-        }
-
         public virtual IMaterial<V> SelectingMaterial(IMaterial<V> material)
         {
             return material;

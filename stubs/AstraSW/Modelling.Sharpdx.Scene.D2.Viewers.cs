@@ -15,8 +15,6 @@ namespace AstraSW.Modelling.Sharpdx.Scene.D2.Viewers
     public class FilledGeometryViewer : MeshViewer<Vector2>
     {
         public FilledGeometryViewer() { }
-
-        public FilledGeometryViewer(VertexDeclaration vertexDeclaration) : base(vertexDeclaration) { }
     }
 
     public class WireGeometryViewer : MeshViewer<Vector2>

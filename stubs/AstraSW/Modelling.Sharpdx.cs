@@ -32,13 +32,6 @@ namespace AstraSW.Modelling.Sharpdx
             get { return Width > 0 && Height > 0 ? Width / Height : 1d; }
         }
 
-        protected virtual void OnDeviceCreated()
-        {
-            var handler = DeviceCreated;
-            if (handler != null)
-                handler(this, EventArgs.Empty);
-        }
-
         public void Dispose()
         {
             Device = null;
@@ -49,30 +42,11 @@ namespace AstraSW.Modelling.Sharpdx
 
     public class Effect
     {
-        public Effect(string fileName)
-        {
-            FileName = fileName;
-        }
-
-        public string FileName { get; private set; }
-
-        public Uri Uri
-        {
-            get { return StaticBaseAndDefaultUriContainer<Effect>.Resolve(FileName); }
-        }
     }
 
     public static class StaticBaseAndDefaultUriContainer<T>
     {
         public static Uri StaticBaseUri { get; set; }
-        public static Uri DefaultUri { get; set; }
-
-        public static Uri Resolve(string relative)
-        {
-            if (string.IsNullOrEmpty(relative))
-                return DefaultUri;
-            return StaticBaseUri != null ? new Uri(StaticBaseUri, relative) : new Uri(relative, UriKind.RelativeOrAbsolute);
-        }
     }
 
     public class MeshCache<V> where V : struct, IVector<V, double>
@@ -85,18 +59,6 @@ namespace AstraSW.Modelling.Sharpdx
         {
             lock (_meshes)
                 _meshes[Tuple.Create(geometry, meshParameters, meshType)] = mesh;
-        }
-
-        public bool TryGetMesh(object geometry, object meshParameters, Type meshType, out object mesh)
-        {
-            lock (_meshes)
-                return _meshes.TryGetValue(Tuple.Create(geometry, meshParameters, meshType), out mesh);
-        }
-
-        public void Clear()
-        {
-            lock (_meshes)
-                _meshes.Clear();
         }
     }
 

@@ -8,8 +8,6 @@ namespace AstraSW.Modelling.WPF.Properties
         public static string Translator { get { return "Move"; } }
         public static string Rotator { get { return "Rotate"; } }
         public static string Selector { get { return "Select"; } }
-        public static string Snapper { get { return "Snap"; } }
-        public static string Trackball { get { return "Orbit"; } }
         public static string PickPoint { get { return "Pick the next point"; } }
         public static string Cuboid { get { return "Cuboid"; } }
         public static string Prism { get { return "Prism"; } }

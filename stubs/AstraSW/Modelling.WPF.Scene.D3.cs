@@ -120,11 +120,6 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 
         public V StartPosition { get; protected set; }
 
-        public bool IsRotating
-        {
-            get { return _isRotating; }
-        }
-
         protected override RoutedUICommandEx[] CreateCommands()
         {
             return new[] { new RoutedUICommandEx(AstraSW.Modelling.WPF.Properties.Resources.Rotator, null, "Rotator", GetType()) };

@@ -60,11 +60,6 @@ namespace AstraSW.Modelling.WPF.Scene.Factories
             protected set { SetValue("Message", _message != value, value, _message, () => _message = value); }
         }
 
-        public IList<V> Points
-        {
-            get { return _points; }
-        }
-
         protected override RoutedUICommandEx[] CreateCommands()
         {
             return _factoryModes.Select(m => new RoutedUICommandEx(m.Name, m.Description, m.Name, GetType())).ToArray();

@@ -182,11 +182,6 @@ namespace AstraSW.Modelling.WPF.Scene
         public RenderWindow<V> CurrentRenderWindow { get; private set; }
         public bool IsDisposed { get; private set; }
 
-        public IList<RenderWindow<V>> RenderWindows
-        {
-            get { return _renderWindows; }
-        }
-
         public ISceneNode<V> Scene
         {
             get { return _scene; }

@@ -11,11 +11,6 @@ namespace SharpDX.Direct3D9
 
     public class AdapterInformation
     {
-        public AdapterInformation(AdapterDetails details)
-        {
-            Details = details;
-        }
-
         public AdapterDetails Details { get; private set; }
     }
 
@@ -31,11 +26,6 @@ namespace SharpDX.Direct3D9
 
     public class Device
     {
-        public Device(Direct3D direct3D)
-        {
-            Direct3D = direct3D;
-        }
-
         public Direct3D Direct3D { get; private set; }
         public long AvailableTextureMemory { get; set; }
     }

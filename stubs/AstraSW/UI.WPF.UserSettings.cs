@@ -84,9 +84,6 @@ namespace AstraSW.UI.WPF.UserSettings
             _rowUnits = rowUnits ?? new int[0];
         }
 
-        public IList<double> Columns { get { return _columns; } }
-        public IList<double> Rows { get { return _rows; } }
-
         public static GridSettings Create(Grid grid, string name)
         {
             if (grid == null) return new GridSettings(name, null, null, null, null);

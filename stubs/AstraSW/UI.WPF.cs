@@ -966,16 +966,6 @@ namespace AstraSW.UI.WPF
         public static readonly DependencyProperty SelectedItemsSynchronizedProperty = DependencyProperty.RegisterAttached("SelectedItemsSynchronized", typeof(IList), typeof(SelectedItemsSynchronizer), new PropertyMetadata(null, OnSelectedItemsSynchronizedChanged));
         private static readonly DependencyProperty SynchronizationProperty = DependencyProperty.RegisterAttached("Synchronization", typeof(Synchronization), typeof(SelectedItemsSynchronizer), new PropertyMetadata(null));
 
-        public static IList GetSelectedItemsSynchronized(DependencyObject element)
-        {
-            return (IList)element.GetValue(SelectedItemsSynchronizedProperty);
-        }
-
-        public static void SetSelectedItemsSynchronized(DependencyObject element, IList value)
-        {
-            element.SetValue(SelectedItemsSynchronizedProperty, value);
-        }
-
         private static void OnSelectedItemsSynchronizedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var selector = d as Selector;
