@@ -44,16 +44,16 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.Channels
     public static class CommonChannels<V> where V : struct, IVector<V, double>
     {
         public static readonly ChannelDeclaration<V, V> Position =
-            new ChannelDeclaration<V, V>("Position", ChannelBind.Vertex, null, (a, b, t) => a.Add(b.Subtract(a).Multiply(t)));
+            new ChannelDeclaration<V, V>("Position", ChannelBind.Vertex, null, null);
 
         public static readonly ChannelDeclaration<V, Vector2> TextureCoordinate =
-            new ChannelDeclaration<V, Vector2>("TextureCoordinate", ChannelBind.Vertex, null, (a, b, t) => a + (b - a) * t);
+            new ChannelDeclaration<V, Vector2>("TextureCoordinate", ChannelBind.Vertex, null, null);
     }
 
     public static class CommonChannels
     {
         public static readonly ChannelDeclaration<Vector3, Vector3> Normal =
-            new ChannelDeclaration<Vector3, Vector3>("Normal", ChannelBind.Vertex, null, (a, b, t) => (a + (b - a) * t).Normalized);
+            new ChannelDeclaration<Vector3, Vector3>("Normal", ChannelBind.Vertex, null, null);
 
         public static readonly ChannelDeclaration<Vector3, Vector3> PolygonNormal =
             new ChannelDeclaration<Vector3, Vector3>("PolygonNormal", ChannelBind.Polygon, null, null);

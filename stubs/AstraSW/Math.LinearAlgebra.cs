@@ -10,9 +10,7 @@ namespace AstraSW.Math.LinearAlgebra
     public interface IVector<V, T> where V : struct, IVector<V, T>
     {
         T Length { get; }
-        V Add(V other);
         V Subtract(V other);
-        V Multiply(T factor);
     }
 
     public interface ITransformation<V, T>
@@ -52,9 +50,7 @@ namespace AstraSW.Math.LinearAlgebra
 
         public double DotProduct(Vector3 other) => X1 * other.X1 + X2 * other.X2 + X3 * other.X3;
         public Vector3 CrossProduct(Vector3 o) => new Vector3(X2 * o.X3 - X3 * o.X2, X3 * o.X1 - X1 * o.X3, X1 * o.X2 - X2 * o.X1);
-        public Vector3 Add(Vector3 other) => this + other;
         public Vector3 Subtract(Vector3 other) => this - other;
-        public Vector3 Multiply(double factor) => this * factor;
 
         public byte[] GetBytes()
         {
@@ -96,13 +92,9 @@ namespace AstraSW.Math.LinearAlgebra
         public double X2 { get; set; }
         public double Length => System.Math.Sqrt(X1 * X1 + X2 * X2);
         public double CrossProduct(Vector2 other) => X1 * other.X2 - X2 * other.X1;
-        public Vector2 Add(Vector2 other) => this + other;
         public Vector2 Subtract(Vector2 other) => this - other;
-        public Vector2 Multiply(double factor) => this * factor;
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X1 + b.X1, a.X2 + b.X2);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.X1 - b.X1, a.X2 - b.X2);
-        public static Vector2 operator *(Vector2 a, double f) => new Vector2(a.X1 * f, a.X2 * f);
 
         public bool Equals(Vector2 other) => X1.Equals(other.X1) && X2.Equals(other.X2);
         public override bool Equals(object obj) => obj is Vector2 v && Equals(v);
