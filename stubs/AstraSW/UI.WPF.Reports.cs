@@ -683,8 +683,47 @@ namespace AstraSW.UI.WPF.Reports
         }
     }
 
-    // The table the program styles for item lists; nothing fills it.
+    // A header row with a column per property that the "Report" context shows of any item, then one
+    // row per item with its values shown as in PropertiesTable.
     public class ItemsPropertiesTable : Table
     {
+        public static readonly DependencyProperty ItemsProperty = DependencyProperty.Register("Items", typeof(System.Collections.IEnumerable), typeof(ItemsPropertiesTable), new PropertyMetadata(null, (d, e) => ((ItemsPropertiesTable)d).Regenerate()));
+
+        public System.Collections.IEnumerable Items
+        {
+            get { return (System.Collections.IEnumerable)GetValue(ItemsProperty); }
+            set { SetValue(ItemsProperty, value); }
+        }
+
+        private void Regenerate()
+        {
+            RowGroups.Clear();
+            Columns.Clear();
+            var items = Items == null ? new List<object>() : Items.Cast<object>().Where(i => i != null).ToList();
+            var properties = new List<IProperty>();
+            foreach (var item in items)
+            {
+                foreach (var property in PropertiesTable.ReportProperties(item))
+                    if (!properties.Contains(property)) properties.Add(property);
+            }
+            if (properties.Count == 0) return;
+            var header = new TableRow();
+            foreach (var property in properties)
+            {
+                Columns.Add(new TableColumn());
+                header.Cells.Add(new TableCell(new Paragraph(new Run(PropertyDefinitions.PropertiesNameComparer.DisplayName(property)))));
+            }
+            var group = new TableRowGroup();
+            group.Rows.Add(header);
+            foreach (var item in items)
+            {
+                var shown = PropertiesTable.ReportProperties(item).ToList();
+                var row = new TableRow();
+                foreach (var property in properties)
+                    row.Cells.Add(shown.Contains(property) ? new TableCell(PropertiesTable.ValueBlock(property, item)) : new TableCell());
+                group.Rows.Add(row);
+            }
+            RowGroups.Add(group);
+        }
     }
 }
