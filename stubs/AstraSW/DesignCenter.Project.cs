@@ -97,11 +97,11 @@ namespace AstraSW.DesignCenter.Project
 
         private static readonly List<WeakReference<ProjectEditor>> _editors = new List<WeakReference<ProjectEditor>>();
 
-        // Undo puts back what the last move or rotation in the scene changed.
+        // Undo puts back what the last move or rotation in this editor's scene changed.
         static ProjectEditor()
         {
             System.Windows.Input.CommandManager.RegisterClassCommandBinding(typeof(ProjectEditor), new System.Windows.Input.CommandBinding(AstraSW.UI.WPF.CommandHelper.UndoCommand,
-                (s, e) => AstraSW.Modelling.WPF.Scene.D3.Manipulations.Undo(), (s, e) => e.CanExecute = AstraSW.Modelling.WPF.Scene.D3.Manipulations.CanUndo));
+                (s, e) => AstraSW.Modelling.WPF.Scene.D3.Manipulations.Undo(s), (s, e) => e.CanExecute = AstraSW.Modelling.WPF.Scene.D3.Manipulations.CanUndo(s)));
         }
 
         public Project Project

@@ -75,20 +75,20 @@ namespace AstraSW.Modelling.WPF.Scene.D3
     }
 
     // What each manipulation changed from its start: the selected nodes' transformations and grid item rotations from
-    // before it; Undo puts back those of the last one.
+    // before it, with the scene editor it ran in; Undo on an element puts back those of the last one run in that element.
     internal static class Manipulations
     {
-        private static readonly Stack<Action> _undo = new Stack<Action>();
+        private static readonly List<Tuple<System.Windows.Media.Visual, Action>> _undo = new List<Tuple<System.Windows.Media.Visual, Action>>();
 
-        public static bool CanUndo
+        public static bool CanUndo(object target)
         {
-            get { return _undo.Count > 0; }
+            return _undo.Any(r => IsIn(r.Item1, target));
         }
 
-        public static void Start<V>(IEnumerable<ISceneNode<V>> nodes) where V : struct, IVector<V, double>
+        public static void Start<V>(System.Windows.Media.Visual editor, IEnumerable<ISceneNode<V>> nodes) where V : struct, IVector<V, double>
         {
             var saved = nodes.Select(n => Tuple.Create(n, n.Transformation, n is GridNodeFactory<V> ? ((GridNodeFactory<V>)n).ItemRotation : null)).ToList();
-            _undo.Push(() =>
+            _undo.Add(Tuple.Create(editor, (Action)(() =>
             {
                 foreach (var item in saved)
                 {
@@ -96,13 +96,21 @@ namespace AstraSW.Modelling.WPF.Scene.D3
                     if (item.Item1 is GridNodeFactory<V>)
                         ((GridNodeFactory<V>)item.Item1).ItemRotation = item.Item3;
                 }
-            });
+            })));
         }
 
-        public static void Undo()
+        public static void Undo(object target)
         {
-            if (_undo.Count > 0)
-                _undo.Pop()();
+            var record = _undo.LastOrDefault(r => IsIn(r.Item1, target));
+            if (record == null)
+                return;
+            _undo.Remove(record);
+            record.Item2();
+        }
+
+        private static bool IsIn(System.Windows.Media.Visual editor, object target)
+        {
+            return target is DependencyObject && editor.IsDescendantOf((DependencyObject)target);
         }
     }
 
@@ -148,7 +156,7 @@ namespace AstraSW.Modelling.WPF.Scene.D3
                 _rotationInverse = null;
                 _isRotating = false;
                 if (IsEnabled && Observable != null)
-                    Manipulations.Start(Observable.SceneManager.SelectedNodes);
+                    Manipulations.Start(Observable, Observable.SceneManager.SelectedNodes);
             }
         }
 
@@ -234,7 +242,7 @@ namespace AstraSW.Modelling.WPF.Scene.D3
         {
             base.DoOnPropertyChanged(propertyName, newValue, oldValue);
             if (propertyName == "IsEnabled" && IsEnabled && Observable != null)
-                Manipulations.Start(Observable.SceneManager.SelectedNodes);
+                Manipulations.Start(Observable, Observable.SceneManager.SelectedNodes);
         }
 
         public void ApplyTranslation(Vector3 offset)
