@@ -110,7 +110,7 @@ namespace AstraSW.Modelling.WPF.Scene.D3
 
         private static bool IsIn(System.Windows.Media.Visual editor, object target)
         {
-            return target is DependencyObject && editor.IsDescendantOf((DependencyObject)target);
+            return target is System.Windows.Media.Visual && editor.IsDescendantOf((System.Windows.Media.Visual)target);
         }
     }
 
