@@ -1278,7 +1278,7 @@ namespace AstraSW.UI.WPF
 
         public static void AddDefaultMultiCultureStringTemplate(ResourceDictionary resources, bool acceptsReturn, bool wrap, bool stretch, Style textBoxStyle, Style textBlockStyle)
         {
-            var editor = Helper.CreateTemplate<TextBox>(TextBox.TextProperty, new Binding("Current") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus });
+            var editor = Helper.CreateTemplate<TextBox>(TextBox.TextProperty, new Binding("Current") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
             editor.VisualTree.SetValue(TextBoxBase.AcceptsReturnProperty, acceptsReturn);
             editor.VisualTree.SetValue(TextBox.TextWrappingProperty, wrap ? TextWrapping.Wrap : TextWrapping.NoWrap);
             if (stretch)
