@@ -525,11 +525,7 @@ namespace BuildingDesign.Project
         new System.Windows.Input.CommandBinding(AddLevelCommand, OnAddLevel),
         new System.Windows.Input.CommandBinding(AddRoomCommand, OnAddRoom),
         new System.Windows.Input.CommandBinding(AddAreaCommand, OnAddArea),
-        // The points group goes into the current room or area, on the selected surface if any; its
-        // points take their value from a point-value factory, so one must be available.
-        new System.Windows.Input.CommandBinding(AddEvaluatedPointCommand,
-          (o, e) => AddPointGroup(CurrentRoom ?? CurrentArea, SelectedItem as AstraSW.Modelling.Scene.Nodes.IGeometryNode<AstraSW.Math.LinearAlgebra.Vector3>),
-          (o, e) => e.CanExecute = (CurrentRoom != null || CurrentArea != null) && EvaluatedPoints.Helper.AvailablePointsValueFactories.Any()),
+        new System.Windows.Input.CommandBinding(AddEvaluatedPointCommand, OnAddEvaluatedPoint, OnCanAddEvaluatedPoint),
         new System.Windows.Input.CommandBinding(AddWindowCommand, OnAddWindow, OnCanAddWindow),
         new System.Windows.Input.CommandBinding(DxfImportCommand, OnDxfImport)
       );

@@ -116,6 +116,19 @@ namespace BuildingDesign.Project
             StartAreaFactory(FactoryProvider.Instance.Factories.OfType<Area.Wizard.Factories.AreaFactory>().FirstOrDefault(), 0);
         }
 
+        void OnCanAddEvaluatedPoint(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
+        {
+            // The points group goes into the current room or area; its points take their value from a
+            // point-value factory, so one must be available.
+            e.CanExecute = (CurrentRoom != null || CurrentArea != null) && EvaluatedPoints.Helper.AvailablePointsValueFactories.Any();
+        }
+
+        void OnAddEvaluatedPoint(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+        {
+            // On the selected surface, if any.
+            AddPointGroup(CurrentRoom ?? CurrentArea, SelectedItem as IGeometryNode<Vector3>);
+        }
+
         void OnCanAddWindow(object sender, System.Windows.Input.CanExecuteRoutedEventArgs e)
         {
             // An opening is cut into a wall segment of a room, so such a segment must be selected.

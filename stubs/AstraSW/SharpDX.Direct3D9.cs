@@ -1,4 +1,4 @@
-// Stand-in for the absent vendor framework: the few Direct3D 9 device and adapter types the program reads (no device is ever created).
+// Stand-in for SharpDX's Direct3D9 types: the few device and adapter types the program reads (no device is ever created).
 using System.Collections.Generic;
 
 namespace SharpDX.Direct3D9

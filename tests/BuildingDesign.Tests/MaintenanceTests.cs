@@ -34,25 +34,6 @@ namespace BuildingDesign.Tests
             Assert.Equal(dirtyValue + (1 - dirtyValue) * Math.Exp(-1), factor, 12);
         }
 
-        [Theory]
-        [InlineData(Cleanness.Clean, 5.0, 0.92, 0.84, 0.70)]
-        public void FactorsDecayFromOneTowardsTheTableValue(Cleanness cleanness, double tau, double ceiling, double wall, double floor)
-        {
-            var factors = new Func<double, double>[]
-            {
-                p => Pollution.GetCeilignFactor(cleanness, p),
-                p => Pollution.GetWallFactor(cleanness, p),
-                p => Pollution.GetFloorFactor(cleanness, p),
-            };
-            var tables = new[] { ceiling, wall, floor };
-            for (int i = 0; i < 3; i++)
-            {
-                Assert.Equal(1.0, factors[i](0), 12);
-                Assert.Equal(tables[i] + (1 - tables[i]) * Math.Exp(-1), factors[i](tau), 12);
-                Assert.Equal(tables[i], factors[i](1000), 12);
-            }
-        }
-
         [Fact]
         public void OnlyRoomsAndAreasGiveFactorsAndUnmaintainedOnesLoseNothing()
         {

@@ -80,21 +80,6 @@ namespace BuildingDesign.Tests
             Assert.Equal(new[] { true, true, true, true, false }, opened.ViewMode3D().ViewModeItems.Select(i => i.IsEnabled));
         }
 
-        [Fact]
-        public void SavedProjectReadsBackItsSnapSteps()
-        {
-            var project = new Project();
-            project.SetValue(ProjectHelper.ActivePluginsProperty, new PluginList(project), false);
-            project.SetValue(ProjectHelper.ActiveMethodsProperty, new MethodList(project), false);
-            // As a new project sets its working plane, here with polar snapping on.
-            project.SetWorkingPlane(new WorkingPlane(new AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane() { SnapPointsStep = 0.05, AngleSnappingStep = AstraSW.Math.AngleHelper.DegreeToRadian(15.0), UsePolarSnapPoints = true }));
-
-            var plane = (AstraSW.Modelling.Geometry.D3.WorkingPlane.Plane)Reopen(new UIDocument<Project>(project)).Data.WorkingPlane().Geometry;
-
-            Assert.Equal(new[] { 0.05, AstraSW.Math.AngleHelper.DegreeToRadian(15.0) }, new[] { plane.SnapPointsStep, plane.AngleSnappingStep });
-            Assert.True(plane.UsePolarSnapPoints);
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]

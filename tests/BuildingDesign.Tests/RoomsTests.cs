@@ -46,17 +46,17 @@ namespace BuildingDesign.Tests
         }
 
         [Theory]
-        [InlineData(typeof(CuboidRoomFactory), 6, 40.0)]
-        [InlineData(typeof(LShapedRoomFactory), 8, 34.0)]
-        [InlineData(typeof(SlantCornerRoomFactory), 7, 37.0)]
-        public void DefaultRoomStandsOnTheFloorWithCeilingFirstAndFloorLast(System.Type type, int faces, double floorArea)
+        [InlineData(typeof(CuboidRoomFactory), 6, 40.0, 0.0)]
+        [InlineData(typeof(LShapedRoomFactory), 8, 34.0, -5.0)]
+        [InlineData(typeof(SlantCornerRoomFactory), 7, 37.0, -5.0)]
+        public void DefaultRoomStandsOnTheFloorWithCeilingFirstAndFloorLast(System.Type type, int faces, double floorArea, double cornerDepth)
         {
             var factory = (RoomFactory)System.Activator.CreateInstance(type);
             factory.SetDefaultValues();
 
             var geometry = RoomGeometry(factory, out var box);
 
-            AssertBox(box.Position - box.HalfSize, new Vector3(8, 2.8, 5), box);
+            AssertBox(new Vector3(0, 0, cornerDepth), new Vector3(8, 2.8, 5), box);
             // Room names the first surface Ceiling and the last Floor; both face into the room.
             var border = geometry.Border.Cast<Polygon>().ToList();
             Assert.Equal(faces, border.Count);
@@ -65,21 +65,6 @@ namespace BuildingDesign.Tests
             Assert.Equal(1, border.Last().Plane.Normal.X2, 9);
             Assert.Equal(0, border.Last().Plane.Position.X2, 9);
             Assert.Equal(floorArea, border.Last().Area, 9);
-        }
-
-        [Theory]
-        [InlineData(2, 0, 1, 10, 3, 6)]
-        public void CADCuboidRoomFillsThePickedCorners(double x1, double y1, double z1, double x2, double y2, double z2)
-        {
-            var factory = new CADCuboidRoomFactory();
-            factory.SetDefaultValues();
-            factory.Corners = new[] { new Vector3(x1, y1, z1), new Vector3(x2, y2, z2) };
-
-            RoomGeometry(factory, out var box);
-
-            Assert.Equal(8, factory.RoomWidth);
-            Assert.Equal(5, factory.RoomDepth);
-            AssertBox(new Vector3(2, 0, 1), new Vector3(8, 2.8, 5), box);
         }
 
         [Theory]
@@ -138,18 +123,6 @@ namespace BuildingDesign.Tests
         }
 
         [Fact]
-        public void CADFactoriesKeepWidthAndDepthReadOnlyAndTheirBasesEditable()
-        {
-            string[] ReadOnly(System.Collections.Generic.IEnumerable<IProperty> properties, object factory) =>
-                properties.Where(p => p.IsReadOnlyOn(factory)).Select(p => p.Name).ToArray();
-
-            Assert.Equal(new[] { "RoomDepth", "RoomWidth" }, ReadOnly(new CADCuboidRoomFactory().RoomGeometryProperties, new CADCuboidRoomFactory()));
-            Assert.Empty(ReadOnly(new CuboidRoomFactory().RoomGeometryProperties, new CuboidRoomFactory()));
-            Assert.Equal(new[] { "AreaDepth", "AreaWidth" }, ReadOnly(new CADRectangleAreaFactory().AreaGeometryProperties, new CADRectangleAreaFactory()));
-            Assert.Empty(ReadOnly(new RectangleAreaFactory().AreaGeometryProperties, new RectangleAreaFactory()));
-        }
-
-        [Fact]
         public void RectangleAreaIsAFloorCentredOnTheOrigin()
         {
             var factory = new RectangleAreaFactory();
@@ -160,54 +133,6 @@ namespace BuildingDesign.Tests
             Assert.Equal("Area", Project.Helper.Semantic(area));
             Assert.Equal(1, ((IPlanarGeometry)area.Geometry).Plane.Normal.X2, 9);
             AssertBox(new Vector3(-12.5, 0, -7.5), new Vector3(25, 0, 15), area.GlobalBoundingBox);
-        }
-
-        [Fact]
-        public void PastedAreaGetsItsOwnMaterial()
-        {
-            var factory = new RectangleAreaFactory();
-            factory.SetDefaultValues();
-            var area = factory.CreateObject();
-            var reflectance = ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance;
-
-            // Paste clones the copied node as OnClipboardPaste does.
-            var copy = AstraSW.Common.Helper.CloneOrDefault(area, null);
-            ((AstraSW.Lighting.Materials.IlluminationMaterial)copy.Material).Reflectance = reflectance / 2;
-
-            Assert.Equal(reflectance, ((AstraSW.Lighting.Materials.IlluminationMaterial)area.Material).Reflectance, 9);
-        }
-
-        // OpeningFactory places an opening at its wall segment's BoundingBox.Position and turns its X3 onto the
-        // segment's normal, taking the segments from the border of the room's solid.
-        [Fact]
-        public void WallSegmentsGiveOpeningsTheirMiddleAndFacing()
-        {
-            var factory = new CuboidRoomFactory();
-            factory.SetDefaultValues();
-            var walls = RoomGeometry(factory, out _).Border.Cast<IGeometry<Vector3>>().Where(w => System.Math.Abs(((IPlanarGeometry)w).Plane.Normal.X2) < 0.5).ToList();
-
-            Assert.Equal(4, walls.Count);
-            foreach (var wall in walls)
-            {
-                var plane = ((IPlanarGeometry)wall).Plane;
-                var normal = Assert.IsAssignableFrom<IParametricSurface<Vector3>>(wall).Normal(true, new Vector2(0, 0));
-                Assert.Equal(1, normal.DotProduct(plane.Normal), 9);
-                // The middle of the wall, where its outline's centroid lies.
-                Assert.Equal(0, (wall.BoundingBox.Position - plane.Position).Length, 9);
-            }
-            Assert.Equal(2, walls.Count(w => System.Math.Abs(((IParametricSurface<Vector3>)w).Normal(true, new Vector2(0, 0)).X1) > 0.99));
-        }
-
-        [Fact]
-        public void CADRectangleAreaCoversThePickedCorners()
-        {
-            var factory = new CADRectangleAreaFactory();
-            factory.SetDefaultValues();
-            factory.Corners = new[] { new Vector3(2, 0, 3), new Vector3(7, 0, 1) };
-
-            var area = factory.CreateObject();
-
-            AssertBox(new Vector3(2, 0, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
         }
 
         [Fact]

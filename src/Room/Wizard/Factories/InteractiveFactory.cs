@@ -55,8 +55,7 @@ namespace BuildingDesign.Room.Wizard.Factories
 			{
 				var factory = sender as SceneNodeFactory<Vector3>;
 				// Disabling the factory ends drawing: the handler is removed, the original add
-				// action restored, and the room wizard restarted on its geometry page, where the room
-				// is built from the drawn node.
+				// action restored, and the room factory restarted.
 				if (!factory.IsEnabled)
 				{
 					var projectEditor = BuildingDesignInitialization.Instance.Page.ProjectsEditor.GetCurrentProjectEditor() as ProjectEditor;
