@@ -190,7 +190,7 @@ namespace AstraSW.UI.WPF.Documents
             if ((commands & UIDocumentCommands.Open) != 0) wanted.Add(new CommandBinding(OpenCommand, (s, e) => { if (e.Parameter is string path) Open(path); else Open(); }, (s, e) => e.CanExecute = _documents.Factories.Count > 0));
             if ((commands & UIDocumentCommands.Save) != 0) wanted.Add(new CommandBinding(SaveCommand, (s, e) => Save(_documents.Current), (s, e) => e.CanExecute = _documents.Current != null));
             if ((commands & UIDocumentCommands.SaveAs) != 0) wanted.Add(new CommandBinding(SaveAsCommand, (s, e) => SaveAs(_documents.Current), (s, e) => e.CanExecute = _documents.Current != null));
-            if ((commands & UIDocumentCommands.Close) != 0) wanted.Add(new CommandBinding(CloseCommand, (s, e) => Close(_documents.Current), (s, e) => e.CanExecute = _closeEnabled && _documents.Current != null));
+            if ((commands & UIDocumentCommands.Close) != 0) wanted.Add(new CommandBinding(CloseCommand, (s, e) => Close(e.Parameter as IUIDocument ?? _documents.Current), (s, e) => e.CanExecute = _closeEnabled && _documents.Current != null));
             if ((commands & UIDocumentCommands.CloseAll) != 0) wanted.Add(new CommandBinding(CloseAllCommand, (s, e) => CloseAll(), (s, e) => e.CanExecute = _closeEnabled && _documents.Count > 0));
 
             var commandsToReplace = wanted.Select(b => b.Command).ToList();
@@ -346,8 +346,9 @@ namespace AstraSW.UI.WPF.Documents
     }
 
     // With a panel named PART_DocumentsHost in its template, each open document gets its own content made from
-    // ContentTemplate (a project editor), kept in that panel and shown while the document is the selected one; when the
-    // document closes, its content is taken out of the panel, so it leaves the visual tree, and lets go of the document.
+    // ContentTemplate (a project editor), kept in that panel and shown while the document is the selected one, hidden but
+    // still laid out otherwise; when the document closes, its content is taken out of the panel, so it leaves the visual
+    // tree, and lets go of the document.
     public class UIDocumentsTabs : TabControl
     {
         private readonly Dictionary<object, FrameworkElement> _contents = new Dictionary<object, FrameworkElement>();
@@ -395,7 +396,7 @@ namespace AstraSW.UI.WPF.Documents
                     content.ApplyTemplate();
                     content.DataContext = item;
                 }
-                content.Visibility = ReferenceEquals(item, SelectedItem) ? Visibility.Visible : Visibility.Collapsed;
+                content.Visibility = ReferenceEquals(item, SelectedItem) ? Visibility.Visible : Visibility.Hidden;
             }
         }
     }
