@@ -252,11 +252,11 @@ namespace AstraSW.Common.PropertyDefinitions
             return item;
         }
 
-        // Read-only on this item: by the property itself, or by the flag set for the type of the object that holds its value.
-        public static bool IsReadOnlyOn(this IProperty property, object item)
+        // Read-only on this item: by the property itself, or by the flag set for the type of the object that holds its value, in the given place.
+        public static bool IsReadOnlyOn(this IProperty property, object item, object context = null)
         {
             var owner = property.OwnerOf(item);
-            return property.IsReadOnly || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, owner == null ? null : owner.GetType());
+            return property.IsReadOnly || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, owner == null ? null : owner.GetType(), context);
         }
 
         private static string MemberName(Expression body)

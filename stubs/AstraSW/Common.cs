@@ -363,10 +363,17 @@ namespace AstraSW.Common
             set { Set(culture ?? CultureInfo.InvariantCulture, value); }
         }
 
+        // Text set in the selected culture is also the invariant text while that is empty or the text being replaced.
         public T Current
         {
             get { return Lookup(CultureSelector.Instance.Culture); }
-            set { Set(CultureSelector.Instance.Culture, value); }
+            set
+            {
+                var invariant = Invariant;
+                if (invariant == null || "".Equals(invariant) || Equals(invariant, Current))
+                    Invariant = value;
+                Set(CultureSelector.Instance.Culture, value);
+            }
         }
 
         public T CurrentUI

@@ -145,8 +145,16 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
                 Refresh();
         }
 
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == AstraSW.UI.WPF.UserSettings.Helper.ControlPath.Property)
+                Refresh();
+        }
+
         // A property that cannot be assigned is shown by a viewer, or, when only its setter is missing, by an editor of its value;
         // an assignable one by an assigning editor. A disabled property is shown but not editable. An empty value gets the editor of the declared type.
+        // The metadata is that of the owner's type in the grid's control path.
         private void Refresh()
         {
             _refreshing = true;
@@ -156,9 +164,10 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
                 var property = Property;
                 var owner = property == null ? null : property.OwnerOf(item);
                 var ownerType = owner == null ? null : owner.GetType();
+                var path = AstraSW.UI.WPF.UserSettings.Helper.GetControlPath(this);
                 var value = item == null || property == null ? null : property.GetValue(item);
-                var flaggedReadOnly = property == null || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, ownerType);
-                var readOnly = property == null || property.IsReadOnlyOn(item);
+                var flaggedReadOnly = property == null || AstraSW.Common.Metadata.IsReadOnly.GetValue(property.Metadata, ownerType, path);
+                var readOnly = property == null || property.IsReadOnlyOn(item, path);
                 SetCreatedValue(null);
                 if (value == null && !readOnly && item != null && property.PropertyType == typeof(IMultiCulture<string>))
                     value = SetCreatedValue(new MultiCulture<string>());
@@ -166,9 +175,10 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
                 SetValue(ValueContextProperty, readOnly && !flaggedReadOnly ? ValueControl.EditorContext : null);
                 SetValue(ValueTypeProperty, property == null ? null : property.PropertyType);
                 SetValue(ValueQualityProperty, property == null ? null : AstraSW.Common.Metadata.Quality[property.Metadata]);
-                IsEnabled = property == null || Metadata.IsEnabled.GetValue(property.Metadata, ownerType);
+                IsEnabled = property == null || Metadata.IsEnabled.GetValue(property.Metadata, ownerType, path);
+                SetValue(ValueControl.ValidationRuleProperty, property == null ? null : AstraSW.Common.WPF.Metadata.ValidationRule.GetValue(property.Metadata, ownerType, path));
                 var templateKey = readOnly ? AstraSW.Common.WPF.Metadata.ViewerTemplate : AstraSW.Common.WPF.Metadata.AssigningEditorTemplate;
-                SetValue(ValueTemplateProperty, property == null ? null : templateKey.GetValue(property.Metadata, ownerType));
+                SetValue(ValueTemplateProperty, property == null ? null : templateKey.GetValue(property.Metadata, ownerType, path));
                 PropertyValue = value;
             }
             finally
@@ -200,7 +210,7 @@ namespace AstraSW.UI.WPF.PropertyDefinitions
             if (_refreshing) return;
             var item = Item;
             var property = Property;
-            if (item == null || property == null || property.IsReadOnlyOn(item) || !IsEnabled) return;
+            if (item == null || property == null || property.IsReadOnlyOn(item, AstraSW.UI.WPF.UserSettings.Helper.GetControlPath(this)) || !IsEnabled) return;
             if (!Equals(property.GetValue(item), value))
                 property.SetValue(item, value);
         }

@@ -274,9 +274,15 @@ namespace AstraSW.UI.WPF.UserSettings
             ControlPath.Set(element, path);
         }
 
-        private static class ControlPath
+        public static string GetControlPath(DependencyObject element)
         {
-            public static readonly DependencyProperty Property = DependencyProperty.RegisterAttached("ControlPath", typeof(string), typeof(ControlPath), new PropertyMetadata(null, OnChanged));
+            return ControlPath.Get(element);
+        }
+
+        // The named place of an element and of all within it; the window whose content it names keeps its size there.
+        internal static class ControlPath
+        {
+            public static readonly DependencyProperty Property = DependencyProperty.RegisterAttached("ControlPath", typeof(string), typeof(ControlPath), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, OnChanged));
 
             public static void Set(DependencyObject element, string path)
             {
@@ -293,7 +299,7 @@ namespace AstraSW.UI.WPF.UserSettings
                 if (d is FrameworkElement element)
                 {
                     element.Loaded -= OnLoaded;
-                    if (e.NewValue != null) element.Loaded += OnLoaded;
+                    if (e.NewValue != null && element.ReadLocalValue(Property) != DependencyProperty.UnsetValue) element.Loaded += OnLoaded;
                 }
             }
 
@@ -302,7 +308,7 @@ namespace AstraSW.UI.WPF.UserSettings
                 var element = (FrameworkElement)sender;
                 var path = Get(element);
                 var window = Window.GetWindow(element);
-                if (path == null || window == null || AppInitialization.Instance == null) return;
+                if (path == null || window == null || window.Content != element || AppInitialization.Instance == null) return;
                 bool resizable = window.ResizeMode != ResizeMode.NoResize;
                 IEnumerable<IUserSettings> stored;
                 if (resizable && AppInitialization.Instance.UserSettings.TryGetValue(path, out stored))

@@ -1219,6 +1219,8 @@ namespace AstraSW.UI.WPF
         internal static readonly DependencyProperty ValueTypeProperty = DependencyProperty.Register("ValueType", typeof(Type), typeof(ValueControl), new PropertyMetadata(null, (d, e) => ((ValueControl)d).UpdateContent()));
         // The quality a number is kept in; editors of numbers within take it over.
         internal static readonly DependencyProperty QualityProperty = DependencyProperty.RegisterAttached("Quality", typeof(IQuality), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits, (d, e) => (d as ValueControl)?.UpdateContent()));
+        // The rule a property row's metadata gives its value; the editors within check a typed value by it.
+        internal static readonly DependencyProperty ValidationRuleProperty = DependencyProperty.RegisterAttached("ValidationRule", typeof(ValidationRule), typeof(ValueControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
         private static DataTemplate _qualifiedDoubleTemplate;
 
@@ -1252,6 +1254,7 @@ namespace AstraSW.UI.WPF
                 Mode = BindingMode.TwoWay,
                 UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged,
                 Converter = converter,
+                ValidationRules = { new RowValidationRule() },
             };
         }
 
@@ -1278,7 +1281,7 @@ namespace AstraSW.UI.WPF
 
         public static void AddDefaultMultiCultureStringTemplate(ResourceDictionary resources, bool acceptsReturn, bool wrap, bool stretch, Style textBoxStyle, Style textBlockStyle)
         {
-            var editor = Helper.CreateTemplate<TextBox>(TextBox.TextProperty, new Binding("Current") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            var editor = Helper.CreateTemplate<TextBox>(TextBox.TextProperty, new Binding("Current") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged, ValidationRules = { new RowValidationRule() } });
             editor.VisualTree.SetValue(TextBoxBase.AcceptsReturnProperty, acceptsReturn);
             editor.VisualTree.SetValue(TextBox.TextWrappingProperty, wrap ? TextWrapping.Wrap : TextWrapping.NoWrap);
             if (stretch)
@@ -1381,6 +1384,20 @@ namespace AstraSW.UI.WPF
                     return template;
             }
             return null;
+        }
+
+        private sealed class RowValidationRule : ValidationRule
+        {
+            public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+            {
+                return ValidationResult.ValidResult;
+            }
+
+            public override ValidationResult Validate(object value, CultureInfo cultureInfo, BindingExpressionBase owner)
+            {
+                var rule = owner.Target == null ? null : (ValidationRule)owner.Target.GetValue(ValidationRuleProperty);
+                return rule == null ? ValidationResult.ValidResult : rule.Validate(value, cultureInfo, owner);
+            }
         }
 
         private sealed class ValueTemplateKey
