@@ -121,7 +121,7 @@ namespace AstraSW.Modelling.Geometry.D3
     }
 
     // Flat shapes given by an outline in local coordinates; placed by Transformation.
-    public abstract class PlanarShape<T> : GeometryWithTransformation<T, Vector3>, IGeometry, M3.IPlanarGeometry, IParametricSurface<Vector3>, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, IOutline
+    public abstract class PlanarShape<T> : GeometryWithTransformation<T, Vector3>, IGeometry, M3.IPlanarGeometry, IParametricSurface<Vector3>, IGeometryWithBorder<ICurve<Vector3>, Vector3>, IMeshable<ISurfaceMeshParameters<Vector3>, Vector3>, IOutline
         where T : AstraSW.Math.LinearAlgebra.Geometry.IGeometry<Vector3>
     {
         private bool _flipped;
@@ -144,6 +144,17 @@ namespace AstraSW.Modelling.Geometry.D3
         public IList<Vector3> Vertices
         {
             get { return Shapes.Apply(Transformation, LocalVertices); }
+        }
+
+        // The outline's edges, in placed coordinates.
+        public IEnumerable<ICurve<Vector3>> Border
+        {
+            get
+            {
+                var points = Vertices;
+                for (int i = 0; i < points.Count; i++)
+                    yield return new Line(points[i], points[(i + 1) % points.Count]);
+            }
         }
 
         public M3.Plane Plane

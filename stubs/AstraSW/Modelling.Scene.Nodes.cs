@@ -772,29 +772,17 @@ namespace AstraSW.Modelling.Scene.Nodes
             Transformation = new MatrixD3(right.X1, realUp.X1, back.X1, position.X1, right.X2, realUp.X2, back.X2, position.X2, right.X3, realUp.X3, back.X3, position.X3);
         }
 
-        // Keeps the camera's direction and aims it at the target: Point keeps the camera's distance to the target,
-        // the other modes move it back until the box's sizes they name (Size0, Size1, Size2 for X1, X2, X3) fit the view.
+        // Keeps the camera's direction, aims it at the target and moves it back until the box's sizes the modes name
+        // (Size0, Size1, Size2 for X1, X2, X3) fit the view; Point names no size and leaves the camera where it is.
         public void Zoom(IBoundingBox<Vector3> box, Vector3 target, SizeModes3D sizeMode, double aspectRatio)
         {
-            if (box == null)
+            if (box == null || sizeMode == SizeModes3D.Point)
             {
                 return;
             }
-            double distance;
-            if (sizeMode == SizeModes3D.Point)
-            {
-                distance = (target - Position).DotProduct(Direction.Normalized);
-                if (distance <= 0)
-                {
-                    distance = (target - Position).Length;
-                }
-            }
-            else
-            {
-                var half = box.HalfSize;
-                var fitted = new Vector3(sizeMode.HasFlag(SizeModes3D.Size0) ? half.X1 : 0, sizeMode.HasFlag(SizeModes3D.Size1) ? half.X2 : 0, sizeMode.HasFlag(SizeModes3D.Size2) ? half.X3 : 0);
-                distance = DistanceToFit(fitted.Length, aspectRatio);
-            }
+            var half = box.HalfSize;
+            var fitted = new Vector3(sizeMode.HasFlag(SizeModes3D.Size0) ? half.X1 : 0, sizeMode.HasFlag(SizeModes3D.Size1) ? half.X2 : 0, sizeMode.HasFlag(SizeModes3D.Size2) ? half.X3 : 0);
+            var distance = DistanceToFit(fitted.Length, aspectRatio);
             SetView(target - Direction.Normalized * distance, Direction, Up);
         }
 

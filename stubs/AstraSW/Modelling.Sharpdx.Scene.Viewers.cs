@@ -96,7 +96,8 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Viewers
             return VisibleNodePredicate == null || VisibleNodePredicate(node);
         }
 
-        // Aims a projection camera at the box's centre, fitting the sizes the modes name; Point fits none.
+        // Aims a projection camera at the box's centre, fitting the sizes the modes name; Point names none and leaves
+        // the camera where it is.
         public virtual void Zoom(IBoundingBox<V> boundingBox, SizeModes3D sizeModes, double aspectRatio)
         {
             var camera = Camera as ProjectionCameraNode;

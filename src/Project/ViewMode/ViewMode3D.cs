@@ -441,10 +441,16 @@ namespace BuildingDesign.Project.ViewMode
 			viewMode.NodeViewers.AddNotContained(viewMode.SceneNodeViewer);
 			viewMode.NodeViewers.AddNotContained(viewMode.GeometryNodeViewer);
 			viewMode.NodeViewers.AddNotContained(viewMode.RoomNodeOpeningViewer);
+			// Walls and their views go to the opening viewers alone, as in AddViewIllumination:
+			// otherwise the uncut wall would be drawn over the cut one.
+			viewMode.GeometryNodeViewer.IsSuitable = viewMode.GeometryNodeViewer.IsSuitable.AppendAnd(
+				(obj) => !viewMode.RoomNodeOpeningViewer.IsCompatible(obj));
 
 			//GeometryViewers
 			viewMode.GeometryViewers.AddNotContained(viewMode.FilledGeometryViewer);
 			viewMode.GeometryViewers.AddNotContained(viewMode.RoomGeometryOpeningViewer);
+			viewMode.FilledGeometryViewer.IsSuitable = viewMode.FilledGeometryViewer.IsSuitable.AppendAnd(
+				(obj) => !viewMode.RoomGeometryOpeningViewer.IsCompatible(obj));
 
 			//BrushViewers
 			viewMode.BrushViewers.AddNotContained(viewMode.LightBrushViewer);
