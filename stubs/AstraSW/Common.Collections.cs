@@ -39,7 +39,6 @@ namespace AstraSW.Common.Collections
 
     public interface INotifyChangeList<T> : INotifyChangedList<T>, ISuppressChangeNotifications, ICloneable
     {
-        void OnItemsReset();
     }
 
     public class NotifyChangeList<T> : NotifyPropertyChange, INotifyChangeList<T>, IList, ISerializable

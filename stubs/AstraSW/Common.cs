@@ -575,7 +575,6 @@ namespace AstraSW.Common
         Less,
         LessOrEqual,
         Greater,
-        GreaterOrEqual,
         Gt = Greater,
         MateriallySuperior = Greater,
     }

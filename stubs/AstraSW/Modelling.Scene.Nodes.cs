@@ -49,7 +49,6 @@ namespace AstraSW.Modelling.Scene.Nodes
         string DefaultName { get; }
         IGeometry<V> Geometry { get; }
         ITransformation<V, double> Transformation { get; set; }
-        ITransformation<V, double> InverseTransformation { get; }
         ITransformation<V, double> GlobalTransformation { get; }
         ITransformation<V, double> InverseGlobalTransformation { get; }
         IBoundingBox<V> GlobalBoundingBox { get; }

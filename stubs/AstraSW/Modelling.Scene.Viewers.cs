@@ -26,14 +26,12 @@ namespace AstraSW.Modelling.Scene.Viewers
 
     public interface ISceneNodeViewer<V> where V : struct, IVector<V, double>
     {
-        Predicate<ISceneNode<V>> IsSuitable { get; set; }
         bool IsCompatible(ISceneNode<V> sceneNode);
         ISceneNodeView<V> CreateView(ISceneNode<V> node, ISceneViewer<V> sceneViewer);
     }
 
     public interface IGeometryViewer<V> where V : struct, IVector<V, double>
     {
-        Predicate<ISceneNodeView<V>> IsSuitable { get; set; }
         bool IsCompatible(ISceneNodeView<V> sceneNodeView);
     }
 

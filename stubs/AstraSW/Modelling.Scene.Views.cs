@@ -12,7 +12,6 @@ namespace AstraSW.Modelling.Scene.Views
     public interface ISceneNodeView<V> : IDisposable where V : struct, IVector<V, double>
     {
         ISceneNode<V> SceneNode { get; }
-        ISceneNodeViewer<V> SceneNodeViewer { get; }
         ISceneViewer<V> SceneViewer { get; }
         bool IsEnabled { get; }
         bool IsHighlighted { get; set; }
@@ -23,7 +22,6 @@ namespace AstraSW.Modelling.Scene.Views
     public abstract class SceneNodeViewBase<V> : ISceneNodeView<V>, INotifyPropertyChanged where V : struct, IVector<V, double>
     {
         private ISceneNode<V> _sceneNode;
-        private readonly ISceneNodeViewer<V> _sceneNodeViewer;
         private readonly ISceneViewer<V> _sceneViewer;
         private bool _isHighlighted;
         private bool _isSelected;
@@ -32,7 +30,6 @@ namespace AstraSW.Modelling.Scene.Views
         protected SceneNodeViewBase(ISceneNode<V> sceneNode, ISceneNodeViewer<V> sceneNodeViewer, ISceneViewer<V> sceneViewer)
         {
             _sceneNode = sceneNode;
-            _sceneNodeViewer = sceneNodeViewer;
             _sceneViewer = sceneViewer;
             if (_sceneNode != null)
             {
@@ -45,11 +42,6 @@ namespace AstraSW.Modelling.Scene.Views
         public ISceneNode<V> SceneNode
         {
             get { return _sceneNode; }
-        }
-
-        public ISceneNodeViewer<V> SceneNodeViewer
-        {
-            get { return _sceneNodeViewer; }
         }
 
         public ISceneViewer<V> SceneViewer

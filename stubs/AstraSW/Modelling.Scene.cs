@@ -57,7 +57,6 @@ namespace AstraSW.Modelling.Scene
         ObservableCollection<object> GeometryViewers { get; }
         ObservableCollection<object> BrushViewers { get; }
         IMaterial<V> DefaultMaterial { get; }
-        IMaterial<V> SelectingMaterial(IMaterial<V> material);
         event EventHandler ViewerSetsChanged;
     }
 

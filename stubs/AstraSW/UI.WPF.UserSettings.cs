@@ -18,8 +18,6 @@ namespace AstraSW.UI.WPF.UserSettings
     {
         string Id { get; }
         IEnumerable<IUserSettings> UserSettings { get; }
-        void LoadUserSettings();
-        void StoreUserSettings();
     }
 
     public abstract class UserSettings : IUserSettings
