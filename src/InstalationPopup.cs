@@ -64,6 +64,8 @@ namespace BuildingDesign
                 AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = true;
                 Mouse.OverrideCursor = _cursor;
                 IsOpen = false;
+                if (t.Exception != null)
+                    MessageBox.Show(t.Exception.InnerException.Message, Properties.Resources.Instalation, MessageBoxButton.OK, MessageBoxImage.Error);
                 if (InstalationCompleted != null) InstalationCompleted(this, EventArgs.Empty);
             }, ApplicationBase.MainThreadTaskScheduler);
 

@@ -208,7 +208,15 @@ namespace BuildingDesign
 					XmlDocument doc = new XmlDocument();
 					// No resolver is set, so the reply cannot pull in external entities or DTDs.
 					doc.XmlResolver = null;
-					doc.Load(stringReader);
+					try
+					{
+						doc.Load(stringReader);
+					}
+					catch (XmlException)
+					{
+						MessageBox.Show(Properties.Resources.LoginFailed, Properties.Resources.Login, MessageBoxButton.OK, MessageBoxImage.Error);
+						return;
+					}
 
 					var sessionIdNode = doc.SelectSingleNode("/result/sessid");
 					var userNameNode = doc.SelectSingleNode("/result/user/name");

@@ -22,12 +22,15 @@ namespace BuildingDesign
             if (_remoteUris != null)
                 throw new InvalidOperationException("Download is already in progress");
 
+            if (remoteUris.Count() != localPaths.Count())
+                throw new ArgumentException("Remote uris and local paths must contain the amount of data.");
             _remoteUris = new List<Uri>(remoteUris);
             _localPaths = new List<string>(localPaths);
-            if (_remoteUris.Count != _localPaths.Count)
-                throw new ArgumentException("Remote uris and local paths must contain the amount of data.");
             _count = _remoteUris.Count;
-            DownloadNextFile();
+            if (_count > 0)
+                DownloadNextFile();
+            else
+                Dispatcher.BeginInvoke(new Action(() => OnDownloadCompleted(WebClient, new AsyncCompletedEventArgs(null, false, null))));
         }
 
         protected override void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)

@@ -253,6 +253,10 @@ namespace BuildingDesign.Plugin
       foreach (var avilablePlugin in _installedPlugins)
       {
         var id = avilablePlugin.Item1;
+        //An updated plugin replaces its loaded instance
+        var loadedPlugin = _loadedPlugins.FirstOrDefault(p => p.Id == id);
+        if (loadedPlugin != null && _loadedPlugins.Remove(loadedPlugin))
+          UnloadPlugin(loadedPlugin);
         //Initialize newly installed plugins
         DoLoadPlugins(string.Format("BuildingDesign.{0}.dll", id));
         //Remove plugin from availablePlugins
