@@ -608,7 +608,7 @@ namespace BuildingDesign
 
         public static string FormatPlugin(string pluginName, Version pluginVersion)
         {
-            return $"{pluginName} {pluginVersion.Major}.{pluginVersion.Minor}.{pluginVersion.Revision}";
+            return $"{pluginName} {pluginVersion.Major}.{pluginVersion.Minor}.{pluginVersion.Build}";
         }
 
         #endregion Public Static Methods
@@ -706,7 +706,11 @@ namespace BuildingDesign
                         _availablePluginVersions.Add(xmlSource.Query<PluginVersion>());
                         availablePlugins.Add(xmlSource.Query<AvailablePlugin>());
                     }
-                    catch { }
+                    catch
+                    {
+                        ServerDataState = ServerDataState.Invalid;
+                        return;
+                    }
                 }
 
                 bool newUpdates = false;

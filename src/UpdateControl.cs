@@ -198,7 +198,7 @@ namespace BuildingDesign
                 {
                     if (DeploymentManager.Instance.CreateDeploymentVersionFile(DeploymentManager.Instance.BuildingDesignVersion))
                     {
-                        File.Create(Path.Combine(DeploymentManager.Instance.TempDirectory, DeploymentManager.Instance.BuildingDesignVersion.ToString())); //using this file the app can determine, that the temp directory contains update files.
+                        File.Create(Path.Combine(DeploymentManager.Instance.TempDirectory, DeploymentManager.Instance.BuildingDesignVersion.ToString())).Dispose(); //using this file the app can determine, that the temp directory contains update files.
                         ProcessHelper.RestartCurrentProcess();
                     }
                     else

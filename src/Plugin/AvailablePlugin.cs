@@ -97,7 +97,8 @@ namespace BuildingDesign.Plugin
                                            (MultiCulture<String>)data.GetPropertyValue("Description"),
                                            (MultiCulture<String>)data.GetPropertyValue("ShortDescription"),
                                            (MultiCulture<String>)data.GetPropertyValue("InfoPath"),
-                                           (Brush)data.GetPropertyValue("Brush"));
+                                           (Brush)data.GetPropertyValue("Brush"),
+                                           (Version)data.GetPropertyValue("Version"));
             }
             public void FillProperties(IDeserializationData data, object item)
             {
@@ -116,6 +117,7 @@ namespace BuildingDesign.Plugin
             data.AddReferenceType(this._shortDescription, "ShortDescription");
             data.AddArray(this._prerequisities, "Prerequisities", false, SerializationType.Property);
             data.AddReferenceType(this.Brush, "Brush");
+            data.AddReferenceType(this._version, "Version");
         }
 
         #endregion

@@ -320,6 +320,7 @@ namespace BuildingDesign.Plugin
                 ProjectsEditor projectEditors = BuildingDesignInitialization.Instance.Page.ProjectsEditor;
 
                 projectEditors.UIDocuments.Documents.PropertyChanged += (OnDocumentsPropertyChanged);
+                OnCurrentProjectEditorChanged(null, projectEditors.GetCurrentProjectEditor() as ProjectEditor);
             }
         }
 
@@ -330,6 +331,7 @@ namespace BuildingDesign.Plugin
                 ProjectsEditor projectEditors = BuildingDesignInitialization.Instance.Page.ProjectsEditor;
 
                 projectEditors.UIDocuments.Documents.PropertyChanged -= (OnDocumentsPropertyChanged);
+                OnCurrentProjectEditorChanged(projectEditors.GetCurrentProjectEditor() as ProjectEditor, null);
             }
         }
 

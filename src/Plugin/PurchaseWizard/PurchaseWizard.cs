@@ -233,6 +233,7 @@ namespace BuildingDesign.Plugin.PurchaseWizard
 					{
 						MessageBox.Show(Resources.UserEmailInvalid);
 						ParentData.GoBack();
+						message.Dispose();
 						return;
 					}
 					else
