@@ -1001,7 +1001,7 @@ namespace BuildingDesign.Project
                     projectionCamera.SetView(Vector3.Zero, Vector3.E1.Negated, Vector3.E2);
                     break;
                 case CameraView.Left:
-                    projectionCamera.SetView(Vector3.Zero, Vector3.E2.Negated, Vector3.E3.Negated);
+                    projectionCamera.SetView(Vector3.Zero, Vector3.E2.Negated, Vector3.E3);
                     break;
                 case CameraView.Right:
                     projectionCamera.SetView(Vector3.Zero, Vector3.E2, Vector3.E3);

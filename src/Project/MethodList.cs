@@ -23,6 +23,11 @@ namespace BuildingDesign.Project
             _project = project;
         }
 
+        private MethodList()
+            : base(false)
+        {
+        }
+
         public Project Project
         {
             get
@@ -38,7 +43,7 @@ namespace BuildingDesign.Project
                 {
                     // The project may be absent from the data at this stage; FillProperties
                     // assigns it again afterwards.
-                    var list = new MethodList(data.GetPropertyValue<Project>("Project", (Project)null));
+                    var list = new MethodList { _project = data.GetPropertyValue<Project>("Project", (Project)null) };
 
                     for (var i = 0; i < count; i++)
                     {

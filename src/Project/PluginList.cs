@@ -22,6 +22,11 @@ namespace BuildingDesign.Project
             _project = project;
         }
 
+        private PluginList()
+            : base(false)
+        {
+        }
+
         #endregion
 
         #region Properties
@@ -38,7 +43,7 @@ namespace BuildingDesign.Project
         public class Activator : NotifyChangeList<Plugin.IPlugin>.Activator
         {
             public Activator()
-                : base((count, data) => { var result = new PluginList(data.GetPropertyValue<Project>("Project", null)); for (int i = 0; i < count; i++) { result.Add(null); } return result; },
+                : base((count, data) => { var result = new PluginList { _project = data.GetPropertyValue<Project>("Project", null) }; for (int i = 0; i < count; i++) { result.Add(null); } return result; },
                        (count, data) => new Plugin.IPlugin[count])
             {
             }

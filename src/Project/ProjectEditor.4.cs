@@ -195,13 +195,14 @@ namespace BuildingDesign.Project
 							(_sceneEditor.WorkingPlane.Geometry as Plane).UsePolarSnapPoints = true;
 
 						// centerOfRotation only rotates the first child
-						AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3> firstChild = (SelectedItem as AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3>).Children.First();
-						if (firstChild == null)
-							return;
+						AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3> firstChild = (SelectedItem as AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3>).Children.FirstOrDefault();
 
 						SceneEditor.ModellingHelper.PushValue("HitTestSceneNodes", Snapper.Settings.HitTestSceneNodes);
 						SceneEditor.ModellingHelper.PushValue("SnapToSceneNodes", Snapper.Settings.SnapToSceneNodes);
 						SceneEditor.ModellingHelper.PushValue("SnapToWorkingPlane", Snapper.Settings.SnapToWorkingPlane);
+						// The values are saved even without a child, as switching the rotator off restores them.
+						if (firstChild == null)
+							return;
 
 						_snapper.Settings.SnapToSceneNodes = false;
 						_snapper.Settings.HitTestSceneNodes = false;
@@ -242,6 +243,7 @@ namespace BuildingDesign.Project
 					{
 						Snapper.Settings.HitTestSceneNodes = SceneEditor.ModellingHelper.PopValue<bool>("HitTestSceneNodes");
 						Snapper.Settings.SnapToSceneNodes = SceneEditor.ModellingHelper.PopValue<bool>("SnapToSceneNodes");
+						Snapper.Settings.SnapToWorkingPlane = SceneEditor.ModellingHelper.PopValue<bool>("SnapToWorkingPlane");
 
 						PopWorkingPlaneTransformation();
 						_sceneEditor.WorkingPlane.SwitchSemanticNodes("WorkingPlaneAxis", false);
@@ -356,7 +358,7 @@ namespace BuildingDesign.Project
 			{
 				// This mirrors the grid rotator setup, which places the working plane at the first
 				// child rather than the selected node.
-				AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3> sceneNode = (SelectedItem as AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3>).Children.First();
+				AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3> sceneNode = (SelectedItem as AstraSW.Modelling.Scene.Nodes.ISceneNode<Vector3>).Children.FirstOrDefault();
 				if (sceneNode == null)
 					return;
 

@@ -56,12 +56,13 @@ namespace BuildingDesign.Project
             #region RenderWindow
 
             /// <summary>
-            /// Unloading disposes the whole view, so after this the instance is not meant to be
-            /// shown again.
+            /// Unloading disposes the whole view once its project editor has left the tree; any
+            /// other unload, as on re-parenting, keeps it for the next Loaded.
             /// </summary>
             protected void OnUnLoaded(object sender, RoutedEventArgs e)
             {
-                Dispose();
+                if (_projectEditor.VisualParent == null)
+                    Dispose();
             }
 
             protected virtual void OnLoaded(object sender, RoutedEventArgs e)

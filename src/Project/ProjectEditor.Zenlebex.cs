@@ -345,8 +345,8 @@ namespace BuildingDesign.Project
             }
             else if (semanticParent == "Building")
             {
-                // If no building, level, room or area is current, nothing is added, yet the clone
-                // is still selected and reported as pasted.
+                // If no building, level, room or area is current, nothing is added, and the clone
+                // is neither selected nor reported as pasted.
                 if(_currentBuilding != null)
                 {
                     node.AddAndMoveByOthers(scene, _currentBuilding, BuildingDesign.Helper.InitialWallThickness, new string[1] { "Level" });
@@ -395,6 +395,11 @@ namespace BuildingDesign.Project
                 {
                     Clipboard.Parent.Children.Add(node);
                 }
+            }
+
+            if (node.Parent == null)
+            {
+                return;
             }
 
             UpdateProjectSceneLayers();

@@ -443,7 +443,8 @@ namespace BuildingDesign.Project
       var rootItem = item.FillRootItems();
       // The new root is selected, which also puts the project into the editor's selection through
       // the sync handler.
-      item._treeView.SelectedItems.Add(rootItem);
+      if (rootItem != null)
+        item._treeView.SelectedItems.Add(rootItem);
     }
 
     /// <summary>
@@ -866,7 +867,6 @@ namespace BuildingDesign.Project
               remove = true;
               break;
             case System.Collections.Specialized.NotifyCollectionChangedAction.Replace:
-              items = e.NewItems;
               add = true;
               remove = true;
               break;

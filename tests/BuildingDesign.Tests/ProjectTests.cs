@@ -113,6 +113,32 @@ namespace BuildingDesign.Tests
         }
 
         [Fact]
+        public void MethodListWithoutItsProjectOpens()
+        {
+            var reader = new XmlDataReader();
+            using (var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes("<Data Version=\"7\"><V t=\"BuildingDesign.Project.MethodList\" id=\"1\" /></Data>")))
+            {
+                var opened = (MethodList)reader.Read(stream)[0];
+
+                Assert.Null(opened.Project);
+                Assert.Empty(opened);
+            }
+        }
+
+        [Fact]
+        public void LeftViewKeepsTheUpOfTheRightView()
+        {
+            var left = new OrthographicCameraNode(Vector3.Zero, Vector3.E1, Vector3.E2, 1, 0.1, 100);
+            var right = new OrthographicCameraNode(Vector3.Zero, Vector3.E1, Vector3.E2, 1, 0.1, 100);
+
+            left.SetCameraView(AstraSW.Modelling.Scene.CameraView.Left);
+            right.SetCameraView(AstraSW.Modelling.Scene.CameraView.Right);
+
+            Assert.Equal(-1, left.Direction.X2, 9);
+            Assert.Equal(right.Up.X3, left.Up.X3, 9);
+        }
+
+        [Fact]
         public void NewLevelIsNumberedAfterTheLevelsOfItsBuilding()
         {
             var building = ProjectHelper.CreateBuildingNode();

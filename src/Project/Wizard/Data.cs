@@ -22,7 +22,7 @@ namespace BuildingDesign.Project.Wizard
         /// </summary>
         public override bool CanFinish
         {
-            get { return !String.IsNullOrEmpty(AstraSW.Common.Collections.Helper.CurrentOrDefault(_project.Name));
+            get { return _project != null && !String.IsNullOrEmpty(AstraSW.Common.Collections.Helper.CurrentOrDefault(_project.Name));
             }
         }
         public override object Result
@@ -31,7 +31,7 @@ namespace BuildingDesign.Project.Wizard
         }
 
         /// <summary>
-        /// After Clear, _project is null, so CanFinish would throw and Result returns null.
+        /// After Clear, _project is null, so CanFinish is false and Result returns null.
         /// </summary>
         public override void Clear()
         {
