@@ -55,6 +55,7 @@ namespace BuildingDesign
             _combobox = AstraSW.UI.WPF.Helper.FindChild<ComboBox>(this);
             IEnumerable<IFactory> list = AstraSW.Common.Factories.FactoryProvider.Instance.FactoriesFor(typeof(IEvaluatedPointValue));
             _combobox.ItemsSource = list;
+            _combobox.SelectedItem = list.FirstOrDefault(i => EvaluatedPointValue != null && i.Name.Equals(EvaluatedPointValue.Id));
             _combobox.SelectionChanged += OnComboBoxSelectionChanged;
         }
 
@@ -83,6 +84,10 @@ namespace BuildingDesign
         {
             EvaluatedPointValueEditor ev = d as EvaluatedPointValueEditor;
             IEvaluatedPointValue value = e.NewValue as IEvaluatedPointValue;
+            // Before the template is applied there is no combo box yet; OnApplyTemplate selects
+            // the value then.
+            if (ev._combobox == null)
+                return;
             // Null clears the selection rather than choosing a factory.
             if (value == null)
             {

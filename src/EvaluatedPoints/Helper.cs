@@ -34,13 +34,13 @@ namespace BuildingDesign.EvaluatedPoints
         /// </summary>
         public static void UpdateValues(this IEvaluatedPointsGroup group, bool async)
         {
-            group.ObservedValue.Update(group, async);
+            group.ObservedValue?.Update(group, async);
         }
         public static void AutoUpdateValues(this IEvaluatedPointsGroup group, bool async)
         {
             if (group.AutoUpdate)
             {
-                group.ObservedValue.Update(group, async);
+                group.ObservedValue?.Update(group, async);
             }
         }
 

@@ -38,9 +38,9 @@ namespace BuildingDesign.Viewers
         {
             EvaluatedPoint ep = node as EvaluatedPoint;
             IEvaluatedPointsGroup g = Project.Helper.FindSemanticParent(node, new[] { "EvaluatedPointsGroup" }) as IEvaluatedPointsGroup;
-            // Assumes the group has an observed value with a material; IsCompatible only checks
-            // the group.
-            return new EvaluationPointValueView(g, ep, this, sceneViewer, g.ObservedValue.Material);
+            // A group without an observed value gives no material yet; the view then shows no
+            // text until a value is observed.
+            return new EvaluationPointValueView(g, ep, this, sceneViewer, g.ObservedValue?.Material);
         }
     }
 }

@@ -98,6 +98,11 @@ namespace BuildingDesign.Viewers
 			{
 				isovalueMaterial = epGroup.ObservedValue.Material as EvaluatedPointValueMaterial;
 			}
+			// Without a material there is nothing to colour the labels with, so none are made.
+			if (isovalueMaterial == null)
+			{
+				return textItems;
+			}
 
 			//the desired value
 			double desiredValue = epGroup.ObservedValue.GetDesiredValue(epGroup);

@@ -297,7 +297,7 @@ namespace BuildingDesign.Views
 			var logRoundedOval = Math.Pow(10, LogRound(oval));
 
 			// First multiple of the step above min; for min 0 and step 10 this is 10.
-			var startValue = min - (min % logRoundedOval) + logRoundedOval;
+			var startValue = Math.Floor(min / logRoundedOval) * logRoundedOval + logRoundedOval;
 			int startCount = Convert.ToInt32(Math.Floor((max - startValue)/logRoundedOval)) + 1;
 			var diff = Math.Abs(startCount - emptyIso);
 			var max1 = 1.0;

@@ -20,7 +20,7 @@ namespace BuildingDesign.Views
 		IEvaluatedPointsGroup _group;
 
 		public EvaluationPointValueView(IEvaluatedPointsGroup group, EvaluatedPoint point, ISceneNodeViewer<Vector3> sceneNodeViewer, ISceneViewer<Vector3> sceneViewer, EvaluatedPointValueMaterial material)
-			: base(point, sceneNodeViewer, sceneViewer, material.EqualTextMaterial)
+			: base(point, sceneNodeViewer, sceneViewer, material?.EqualTextMaterial)
 		{
 			_point = point;
 			_group = group;
@@ -31,7 +31,7 @@ namespace BuildingDesign.Views
 		{
 			get
 			{
-				return base.IsEnabled && Helper.ViewEvaluationPointsValues(_group.ObservedValue.Material);
+				return base.IsEnabled && _group.ObservedValue?.Material != null && Helper.ViewEvaluationPointsValues(_group.ObservedValue.Material);
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace BuildingDesign.Views
 		void OnGroupPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			var propertyName = e.PropertyName;
-			if (propertyName.Equals("ObservedValue.Material.ViewEvaluationPointsValues"))
+			if (propertyName.Equals("ObservedValue") || propertyName.Equals("ObservedValue.Material.ViewEvaluationPointsValues"))
 			{
 				if (IsEnabled)
 				{

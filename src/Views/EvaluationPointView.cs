@@ -29,7 +29,7 @@ namespace BuildingDesign.Views
 		{
 			get
 			{
-				return base.IsEnabled && Helper.ViewEvaluationPoints(Group.ObservedValue.Material);
+				return base.IsEnabled && Group.ObservedValue?.Material != null && Helper.ViewEvaluationPoints(Group.ObservedValue.Material);
 			}
 		}
 

@@ -5,7 +5,9 @@ using AstraSW.Math.LinearAlgebra;
 using AstraSW.Math.LinearAlgebra.Geometry;
 using AstraSW.Modelling.Geometry.D3;
 using AstraSW.Modelling.Scene.Nodes.D3;
+using AstraSW.Modelling.Sharpdx.Scene.Viewers;
 using BuildingDesign.EvaluatedPoints;
+using BuildingDesign.Viewers;
 using Xunit;
 
 namespace BuildingDesign.Tests
@@ -123,6 +125,34 @@ namespace BuildingDesign.Tests
             Assert.Equal("Illuminance", copy.Id);
             Assert.NotNull(copy.Material);
             Assert.Equal(expected, copy.IsoValues.ToArray());
+        }
+
+        // A group as it reads back from a file whose observed value did not load.
+        static CustomEvaluatedPointsGroup GroupWithoutObservedValue()
+        {
+            var group = (CustomEvaluatedPointsGroup)new CustomEvaluatedPointsGroup.Activator().CreateObject(null);
+            BuildingDesign.Project.Helper.SetSemantic(group, "EvaluatedPointsGroup");
+            return group;
+        }
+
+        [Fact]
+        public void GroupWithoutObservedValueTakesAutoUpdate()
+        {
+            var group = GroupWithoutObservedValue();
+            group.AutoUpdate = true;
+            Assert.True(group.AutoUpdate);
+        }
+
+        [Fact]
+        public void PointViewsOfAGroupWithoutObservedValueAreOff()
+        {
+            var group = GroupWithoutObservedValue();
+            var point = EvaluatedPoint.CreateInitialized();
+            group.Children.Add(point);
+            var sceneViewer = new SceneViewer<Vector3>(null);
+
+            Assert.False(new EvaluationPointValueViewer().CreateView(point, sceneViewer).IsEnabled);
+            Assert.False(new EvaluationPointViewer().CreateView(point, sceneViewer).IsEnabled);
         }
 
         // The smallest value a plugin gives: an id, and no computation.
