@@ -83,7 +83,7 @@ namespace BuildingDesign
 			{ 
 				// Dead references are skipped, so the count can shrink over time without any call
 				// to SetInvisibleNodes.
-				return _invisibleNodes.Where(wr => wr.IsAlive).Select(wr => wr.Target as ISceneNode<Vector3>); 
+				return _invisibleNodes.Where(wr => wr.IsAlive).Select(wr => wr.Target as ISceneNode<Vector3>).Where(n => n != null); 
 			}
 		}
 

@@ -61,8 +61,8 @@ namespace BuildingDesign.Report
         #region Private Methods
 
         /// <summary>
-        /// Rebuilds the whole row group from scratch; it is called only when Transformation
-        /// changes, so toggling ShowOffset alone does not redraw.
+        /// Rebuilds the whole row group from scratch; it is called when Transformation or
+        /// ShowOffset changes.
         /// </summary>
         private void RegenerateContent()
         {
@@ -121,7 +121,7 @@ namespace BuildingDesign.Report
         #region Event Handlers
 
         /// <summary>
-        /// Registered as the change callback of Transformation only.
+        /// Registered as the change callback of Transformation and ShowOffset.
         /// </summary>
         private static void OnTransformationChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -136,7 +136,7 @@ namespace BuildingDesign.Report
         /// <summary>
         /// ShowOffset defaults to true, so the offset row appears unless a caller turns it off.
         /// </summary>
-        public static readonly DependencyProperty ShowOffsetProperty = DependencyProperty.Register("ShowOffset", typeof(bool), typeof(TransformationViewer), new PropertyMetadata(true));
+        public static readonly DependencyProperty ShowOffsetProperty = DependencyProperty.Register("ShowOffset", typeof(bool), typeof(TransformationViewer), new PropertyMetadata(true, OnTransformationChanged));
         #endregion
     }
 }

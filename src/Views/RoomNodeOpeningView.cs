@@ -66,6 +66,12 @@ namespace BuildingDesign.Views
 
         #endregion
 
+        public override void Dispose()
+        {
+            ((INotifyCollectionChanged)_roomNode.Children).CollectionChanged -= RoomChildrenChanged;
+            base.Dispose();
+        }
+
         #region Room call-backs
 
         /// <summary>
