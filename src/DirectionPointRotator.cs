@@ -74,9 +74,9 @@ namespace BuildingDesign
 				var parent = BuildingDesign.Project.Helper.FindSemanticParent(node, "Room", "Area");
 				if (parent == null)
 				{
-					// Stops at the first selected node without a Room or Area parent; later nodes
-					// get no stored point.
-					break;
+					// A selected node without a Room or Area parent gets no stored point; later
+					// nodes still do.
+					continue;
 				}
 				if (parent.GlobalTransformation != null)
 				{
@@ -109,7 +109,7 @@ namespace BuildingDesign
 			{
 				if (IsEnabled)
 				{
-					var node = Observable.SceneManager.SelectedNodes.First();
+					var node = Observable.SceneManager.SelectedNodes.FirstOrDefault();
 					if (node != null && node.Transformation != null)
 					{
 						// Global translation

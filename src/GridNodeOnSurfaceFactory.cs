@@ -634,10 +634,10 @@ namespace BuildingDesign
                     transformation = transformation.Append(Parent.InverseGlobalTransformation);
                 }
                 Transformation = transformation;
+                // Transformation has just been replaced without height, so the full height is
+                // reapplied as an offset from zero.
+                OnHeightChanged(0, Height);
             }
-            // Transformation has just been replaced without height, so the full height is
-            // reapplied as an offset from zero.
-            OnHeightChanged(0, Height);
         }
 
         /// <summary>
@@ -694,12 +694,13 @@ namespace BuildingDesign
 
                 var factory = item as GridNodeOnSurfaceFactory;
                 // Paddings and height go straight into the fields to avoid regeneration and the
-                // height offset. SurfaceNode uses its setter, so its change handling runs.
+                // height offset. SurfaceNode uses its setter, so its change handling runs and
+                // places the factory at the stored height.
                 factory._leftPadding = (double)data.GetPropertyValue("LeftPadding");
                 factory._frontPadding = (double)data.GetPropertyValue("FrontPadding");
+                factory._height = (double)data.GetPropertyValue("Height");
 
                 factory.SurfaceNode = (IGeometryNode<Vector3>)data.GetPropertyValue("SurfaceNode");
-                factory._height = (double)data.GetPropertyValue("Height");
 
             }
 

@@ -68,6 +68,13 @@ namespace BuildingDesign.CAD
             return GetTwo((utility, first) => utility.GetCorner(first, "\nOpposite corner: "));
         }
 
+        public IList<Vector3> GetPoint()
+        {
+            dynamic utility = _application.ActiveDocument.Utility;
+            object point = Pick(() => utility.GetPoint(Type.Missing, "\nPoint: "));
+            return point == null ? null : new[] { ToVector(point) };
+        }
+
         public IList<Vector3> GetTwoPoints()
         {
             return GetTwo((utility, first) => utility.GetPoint(first, "\nSecond point: "));

@@ -262,11 +262,12 @@ namespace BuildingDesign.CAD
                 case "Points":
                 {
                     // The earlier node is detached before anything else, so an outline that is
-                    // rejected below leaves the parent with no object from this wizard, while
-                    // Object still refers to the removed node.
+                    // rejected below leaves the parent with no object from this wizard, and
+                    // Object is cleared.
                     if (oldValue != null && Object != null)
                     {
                         Parent.Children.Remove(Object);
+                        Object = null;
                     }
                     // At least three points are needed to span a plane; with fewer the old node
                     // stays removed and no new one is built.
@@ -345,10 +346,10 @@ namespace BuildingDesign.CAD
             AstraSW.Common.Collections.NotifyChangeList<Vector3> polyLine = new AstraSW.Common.Collections.NotifyChangeList<Vector3>();
             polyLine.Add(corners[0]);
             // The four points make a rectangle in the plane of constant X2 taken from the first
-            // corner. For example, corners (0,0,0) and (4,5,3) give (0,0,0), (4,0,0), (4,5,3),
-            // (0,0,3), so the second corner's X2 appears in only one of them.
+            // corner. For example, corners (0,0,0) and (4,5,3) give (0,0,0), (4,0,0), (4,0,3),
+            // (0,0,3), so the second corner's X2 is not used.
             polyLine.Add(new Vector3(corners[1].X1, corners[0].X2, corners[0].X3));
-            polyLine.Add(corners[1]);
+            polyLine.Add(new Vector3(corners[1].X1, corners[0].X2, corners[1].X3));
             polyLine.Add(new Vector3(corners[0].X1, corners[0].X2, corners[1].X3));
             // Assigning Points goes through the Points rebuild, so a pair of corners builds the
             // object the same way a picked polyline does.

@@ -140,7 +140,7 @@ namespace BuildingDesign.CAD
                 }
                 case CADPointsGetTypes.SinglePoint:
                 {
-                    OnNewPointsCollection(interop.GetTwoPoints());
+                    OnNewPointsCollection(interop.GetPoint());
                     break;
                 }
                 case CADPointsGetTypes.Polyline:
@@ -176,7 +176,7 @@ namespace BuildingDesign.CAD
             }
             else if (CADPointsGetType == CADPointsGetTypes.Polyline)
             {
-                // A polyline is wrapped in a change-notifying list; the two-point types are copied
+                // A polyline is wrapped in a change-notifying list; the other types are copied
                 // to an array.
                 _valueControl.Value = new AstraSW.Common.Collections.NotifyChangeList<Vector3>(points, false);
             }

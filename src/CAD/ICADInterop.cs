@@ -13,6 +13,7 @@ namespace BuildingDesign.CAD
         void Detach();
         void FocusCad();
         IList<Vector3> GetTwoCorners();
+        IList<Vector3> GetPoint();
         IList<Vector3> GetTwoPoints();
         void GetPoints(Action<IList<Vector3>> callback);
     }

@@ -149,6 +149,30 @@ namespace BuildingDesign.Tests
             AssertBox(new Vector3(1, 2, 1), new Vector3(5, 0, 2), area.GlobalBoundingBox);
         }
 
+        [Fact]
+        public void CADPolygonFactoriesBuildNothingBeforePointsArePicked()
+        {
+            // A new factory holds an empty point list.
+            Assert.Null(new CADPolygonAreaFactory().CreateObject());
+            Assert.Null(RoomGeometry(new CADPolygonRoomFactory(), out _));
+        }
+
+        [Fact]
+        public void GridKeepsItsHeightAboveTheFloorWhenReopenedAndWhenItsSurfaceIsCleared()
+        {
+            var floor = new AstraSW.Modelling.Scene.Nodes.D3.GeometryNode<AstraSW.Modelling.Geometry.D3.Rectangle>(
+                new AstraSW.Modelling.Geometry.D3.Rectangle(new Size2(10, 6), OriginLocation.Center));
+            var grid = new GridNodeOnSurfaceFactory { SurfaceNode = floor, Height = 0.85 };
+            var placed = grid.Transformation.TransformPoint(Vector3.Zero);
+            Assert.Equal(0.85, ((IPlanarGeometry)floor.Geometry).Plane.SignedDistance(placed), 9);
+
+            var reopened = ProjectTests.Reopen(grid);
+            Assert.Equal(placed, reopened.Transformation.TransformPoint(Vector3.Zero));
+
+            grid.SurfaceNode = null;
+            Assert.Equal(placed, grid.Transformation.TransformPoint(Vector3.Zero));
+        }
+
         // The room as Room explodes it (ceiling, walls, floor) and two 1 m by 1 m openings, one through the
         // middle of each of the first two walls; Room and the opening factory read WPF, so both are laid by hand.
         [Fact]

@@ -434,6 +434,7 @@ namespace BuildingDesign.Area.Wizard
             {
                 this.DynamicPropertiesPage.Clear();
             }
+            this.AreaGeometryPage.Clear();
             this.AreaTypePage.AreaFactory = null;
         }
 
@@ -508,10 +509,10 @@ namespace BuildingDesign.Area.Wizard
                 if (newValue != null)
                 {
                     var newNode = newValue as IGeometryNode<Vector3>;
-                    // The default name is set after CreateArea has copied the old name across, so
-                    // each regenerated area receives a fresh default name from the parent's
-                    // current children.
-                    newNode.Name = BuildingDesign.Project.Helper.GetDefaultName(AreaParent, "Area", Properties.Resources.Area);
+                    // Only a first area receives a default name from the parent's current
+                    // children; a regenerated area keeps the name CreateArea copied across.
+                    if (oldValue == null)
+                        newNode.Name = BuildingDesign.Project.Helper.GetDefaultName(AreaParent, "Area", Properties.Resources.Area);
                     // AreaFactory is dereferenced without a null check, so a non-null area may
                     // only be assigned while a factory is selected.
                     if (AreaTypePage.AreaFactory.MoveByOthers)

@@ -102,7 +102,7 @@ namespace BuildingDesign.Opening.Wizard
                     throw new NullReferenceException();
 
                 // This sets Wall on the shared factory instance returned by the provider. Picking
-                // another factory later does not set its Wall.
+                // another factory later hands the same Wall on to it.
                 OpeningFactory.Wall = wallGeometry;
             }
 
@@ -186,7 +186,11 @@ namespace BuildingDesign.Opening.Wizard
                 base.DoOnPropertyChanged(propertyName, newValue, oldValue);
 
                 if (propertyName == "OpeningFactory")
+                {
+                    if (oldValue != null && newValue != null)
+                        (newValue as OpeningFactory).Wall = (oldValue as OpeningFactory).Wall;
                     OnPropertyChanged("AvailableProperties");
+                }
             }
         }
     }

@@ -153,9 +153,9 @@ namespace BuildingDesign.Room.Wizard
 				// Exploded nodes are read by position: the first is taken as the ceiling, index 1
 				// seeds the walls material and the last is the floor (see
 				// DynamicPropertiesPageData). The material at index 2 is copied to every node from
-				// index 3 onward, so those faces finish with the same material as index 2.
+				// index 3 up to the floor, so those faces finish with the same material as index 2.
 				var mat = room.ExplodedNodes.ElementAt(2).Material;
-				foreach (var face in room.ExplodedNodes.Skip(3))
+				foreach (var face in room.ExplodedNodes.Skip(3).SkipLast(1))
 				{
 					// Each face gets its own clone, so later edits to one face's material do not
 					// reach the others. A material that is not an IMaterial<Vector3> reaches
@@ -520,8 +520,8 @@ namespace BuildingDesign.Room.Wizard
             private void OnRoomFactoryPropertyChanged(object sender, PropertyChangedEventArgs e)
             {
                 // A height change is applied to the current room in place. Any other factory
-                // change rebuilds the whole room.
-                if (e.PropertyName == "RoomHeight")
+                // change, or a height change while there is no room, rebuilds the whole room.
+                if (e.PropertyName == "RoomHeight" && this.ParentData.Room != null)
                 {
                     this.ParentData.Room.Geometry.Height = (sender as RoomFactory).RoomHeight;                    
  				}
@@ -687,11 +687,11 @@ namespace BuildingDesign.Room.Wizard
 						// own material, so edits here change nothing until
 						// OnWallsMaterialPropertyChanged copies it out.
 						_wallsMaterial = parentData.Room.ExplodedNodes.ElementAt(1).Material.Clone() as IlluminationMaterial;
-						_wallsMaterial.Reflectance = 0.5;
 						// This handler is attached only when the cached material is built.
 						// Clearing the cache on a room change drops the reference but leaves the
 						// handler on the old material.
 						_wallsMaterial.PropertyChanged += OnWallsMaterialPropertyChanged;
+						_wallsMaterial.Reflectance = 0.5;
 					}
 					return _wallsMaterial;
 				}

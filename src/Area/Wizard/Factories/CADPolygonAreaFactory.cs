@@ -109,7 +109,7 @@ namespace BuildingDesign.Area.Wizard.Factories
         public override void SetDefaultValues()
         {
             base.SetDefaultValues();
-            // The list is nulled rather than emptied, so CreateAreaGeometry returns null until
+            // The list is nulled, so CreateAreaGeometry returns null until
             // Points is set again.
             _points = null;
             _offset = Vector3.Zero;
@@ -148,7 +148,7 @@ namespace BuildingDesign.Area.Wizard.Factories
         protected override IGeometry CreateAreaGeometry(out ITransformation<Vector3, double> areaTransformation)
         {
             areaTransformation = null;
-            if (_points == null)
+            if (_points.IsNullOrEmpty())
                 return null;
             areaTransformation = MatrixD3.Translation(_offset);
             Polygon polygon = new Polygon(_points);

@@ -114,8 +114,8 @@ namespace BuildingDesign.Opening.Wizard.Factories
             get { return _wall; }
             set
             {
-                // Assigning a new wall goes through OnSetWall, which rebuilds WallSegments;
-                // WallSegmentIndex is not reset, so it may point past the new list.
+                // Assigning a new wall goes through OnSetWall, which rebuilds WallSegments and
+                // resets WallSegmentIndex to the first segment.
                 SetValue("Wall", !ReferenceEquals(value, _wall), value, _wall, () => { OnSetWall(value); });
             }
         }
@@ -151,6 +151,7 @@ namespace BuildingDesign.Opening.Wizard.Factories
         private void OnSetWall(IGeometry<Vector3> value)
         {
             _wall = value;
+            WallSegmentIndex = 0;
             if (Wall != null && Wall is IGeometryWithBorder<ISurface<Vector3>, Vector3>)
             {
                 // Border entries that are not IGeometry<Vector3> become null entries in the list,

@@ -103,7 +103,7 @@ namespace BuildingDesign.Room.Wizard.Factories
         }
 
         /// <summary>
-        /// Clears the points to null, not to an empty list, so CreateRoomGeometry then yields no
+        /// Clears the points to null, so CreateRoomGeometry then yields no
         /// room.
         /// </summary>
         public override void SetDefaultValues()
@@ -149,7 +149,7 @@ namespace BuildingDesign.Room.Wizard.Factories
         {
             roomTransformation = null;
 
-            if (_points == null)
+            if (_points.IsNullOrEmpty())
                 return null;
             
             // Moves the locally built room back to where the points were picked.

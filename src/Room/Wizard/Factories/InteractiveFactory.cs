@@ -42,9 +42,12 @@ namespace BuildingDesign.Room.Wizard.Factories
 			factory.PropertyChanged += OnFactoryPropertyChanged;
 
 			// The editor's own add handler is saved so it can be restored when drawing ends; every
-			// push needs a matching pop.
-			projectEditor.SceneEditor.ModellingHelper.PushValue("InteractiveFactory.Factory.AddNodeToEditor", factory.AddNodeToEditor);
-			factory.AddNodeToEditor = AddNodeToProject;
+			// push needs a matching pop, so a repeated activation pushes nothing.
+			if (factory.AddNodeToEditor != (System.Action<ISceneNode<Vector3>, SceneEditor<Vector3>>)AddNodeToProject)
+			{
+				projectEditor.SceneEditor.ModellingHelper.PushValue("InteractiveFactory.Factory.AddNodeToEditor", factory.AddNodeToEditor);
+				factory.AddNodeToEditor = AddNodeToProject;
+			}
 		}
 
 		#region Private
