@@ -102,7 +102,7 @@ namespace BuildingDesign.Opening.Wizard
                     throw new NullReferenceException();
 
                 // This sets Wall on the shared factory instance returned by the provider. Picking
-                // another factory later hands the same Wall on to it.
+                // another factory later hands the same Wall and wall segment on to it.
                 OpeningFactory.Wall = wallGeometry;
             }
 
@@ -188,7 +188,10 @@ namespace BuildingDesign.Opening.Wizard
                 if (propertyName == "OpeningFactory")
                 {
                     if (oldValue != null && newValue != null)
+                    {
                         (newValue as OpeningFactory).Wall = (oldValue as OpeningFactory).Wall;
+                        (newValue as OpeningFactory).WallSegmentIndex = (oldValue as OpeningFactory).WallSegmentIndex;
+                    }
                     OnPropertyChanged("AvailableProperties");
                 }
             }
