@@ -209,6 +209,13 @@ namespace BuildingDesign.Tests
                 .Select(view => ((TriangleMesh)geometryViewer.Create(view).Geometry).Triangles.Sum(t => t.Area));
 
             Assert.Equal(new[] { 21.4, 13, 22.4, 14 }, areas.Select(a => System.Math.Round(a, 9)));
+
+            // A disposed wall view no longer follows the room's children.
+            var disposed = (Views.RoomNodeOpeningView)nodeViewer.CreateView(room.Children.ElementAt(1), new SceneViewer(viewMode));
+            var openings = disposed.Openings;
+            disposed.Dispose();
+            room.Children.Remove(room.Children.Last());
+            Assert.Same(openings, disposed.Openings);
         }
     }
 }

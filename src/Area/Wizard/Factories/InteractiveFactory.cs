@@ -64,13 +64,17 @@ namespace BuildingDesign.Area.Wizard.Factories
             sceneNodeFactory.IsEnabled = true;
             // The scene factory's own add handler is saved on a stack and replaced;
             // OnFactoryPropertyChanged pops it back under the same key, so the two strings must
-            // match and every push needs a pop.
-            projectEditor.SceneEditor.ModellingHelper.PushValue(
-                @"InteractiveFactory.Factory.AddNodeToEditor",
-                sceneNodeFactory.AddNodeToEditor);
-            // Drawn nodes are redirected to AddNodeToProject, which tags them with this factory
-            // for later lookup.
-            sceneNodeFactory.AddNodeToEditor = AddNodeToProject;
+            // match and every push needs a pop, so a repeated activation pushes nothing.
+            if (sceneNodeFactory.AddNodeToEditor != (Action<ISceneNode<Vector3>, SceneEditor<Vector3>>)AddNodeToProject)
+            {
+                projectEditor.SceneEditor.ModellingHelper.PushValue(
+                    @"InteractiveFactory.Factory.AddNodeToEditor",
+                    sceneNodeFactory.AddNodeToEditor);
+                // Drawn nodes are redirected to AddNodeToProject, which tags them with this factory
+                // for later lookup.
+                sceneNodeFactory.AddNodeToEditor = AddNodeToProject;
+            }
+            sceneNodeFactory.PropertyChanged -= OnFactoryPropertyChanged;
             sceneNodeFactory.PropertyChanged += OnFactoryPropertyChanged;
         }
 
