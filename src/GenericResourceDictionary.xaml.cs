@@ -28,7 +28,7 @@ namespace BuildingDesign
 
         void OnExpanderLoadedStretchItsHeader(object sender, RoutedEventArgs e)
         {
-            // The header presenter is the first named ContentPresenter below the expander,
+            // The header presenter is the first ContentPresenter below the expander,
             // skipping the expander itself; stretching it lets header content fill the full width.
             var header = AstraSW.UI.WPF.Helper.FindChild(sender as DependencyObject, child => child is ContentPresenter && (child as ContentPresenter).Name != null, alsoCheckSelf: false) as ContentPresenter;
             if (header != null)

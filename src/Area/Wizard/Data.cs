@@ -453,7 +453,6 @@ namespace BuildingDesign.Area.Wizard
 
             this.Pages.Add(new AreaGeometryPageData(data));
 
-            var dynamicPropertiesPage = new DynamicPropertiesPageData(data);
             _requiredAreaAditionalPropertyGroups = new List<string>();
             // Required groups are merged without duplicates. For example, groups {A,B} and {B,C}
             // give {A,B,C}.
@@ -474,7 +473,7 @@ namespace BuildingDesign.Area.Wizard
             // Otherwise the wizard has two pages and DynamicPropertiesPage returns null.
             if (!AstraSW.Common.Collections.Helper.IsNullOrEmpty(RequiredAreaAditionalPropertyGroups))
             {
-                this.Pages.Add(dynamicPropertiesPage);
+                this.Pages.Add(new DynamicPropertiesPageData(data));
             }
 
             // The current index is set after all pages are added, so a starting index that points

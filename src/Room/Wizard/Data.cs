@@ -263,7 +263,6 @@ namespace BuildingDesign.Room.Wizard
 			var roomGeometryPage = new RoomGeometryPageData(data);
 			this.Pages.Add(roomGeometryPage);
 
-            var dynamicPropertiesPage = new DynamicPropertiesPageData(data);
             _requiredRoomAditionalPropertyGroups = new List<string>();
 
             // Groups are merged across active plug-ins without duplicates, keeping first-seen
@@ -286,7 +285,7 @@ namespace BuildingDesign.Room.Wizard
             // DynamicPropertiesPage may be null.
             if (!this.RequiredRoomAditionalPropertyGroups.IsNullOrEmpty())
             {
-                this.Pages.Add(dynamicPropertiesPage);
+                this.Pages.Add(new DynamicPropertiesPageData(data));
             }
         
 			this.Pages.CurrentIndex = startingPageIndex;
@@ -425,7 +424,8 @@ namespace BuildingDesign.Room.Wizard
                     if (propertiesPage != null)
                     {
                         // Reading these getters builds the cached materials for the new room and
-                        // sets their default reflectance. A null material means the room's
+                        // sets the default reflectance of those not carried over.
+                        // A null material means the room's
                         // exploded nodes do not hold IlluminationMaterial, which is raised as an
                         // error.
                         if (propertiesPage.FloorMaterial == null || propertiesPage.CeilingMaterial == null || propertiesPage.WallsMaterial == null)
@@ -621,6 +621,7 @@ namespace BuildingDesign.Room.Wizard
 																										{ Metadata.Name, AstraSW.Modelling.Properties.Resources.Material } });
 
 			private IlluminationMaterial _floorMaterial, _ceilingMaterial, _wallsMaterial;
+			private bool _keepReflectance;
 
 			/// <summary>
 			/// Initializes a new instance of the <see cref="DynamicPropertiesPageData"/> class.
@@ -648,9 +649,10 @@ namespace BuildingDesign.Room.Wizard
                         // Floor and ceiling use the node's own material instance, not a clone, so
                         // the reflectance set here changes the room directly.
                         _floorMaterial = parentData.Room.ExplodedNodes.Last().Material as IlluminationMaterial;
-						// Reflectance defaults are set only the first time the material is built
-						// for a room: floor 0.3, ceiling 0.7, walls 0.5.
-						_floorMaterial.Reflectance = 0.3;
+						// Reflectance defaults are set only for a room that carries no materials
+						// over from a previous one: floor 0.3, ceiling 0.7, walls 0.5.
+						if (!_keepReflectance)
+							_floorMaterial.Reflectance = 0.3;
 					}
 					return _floorMaterial;
 				}
@@ -667,7 +669,8 @@ namespace BuildingDesign.Room.Wizard
 					if (parentData != null && _ceilingMaterial == null && parentData.Room != null)
 					{
 						_ceilingMaterial = parentData.Room.ExplodedNodes.First().Material as IlluminationMaterial;
-						_ceilingMaterial.Reflectance = 0.7;
+						if (!_keepReflectance)
+							_ceilingMaterial.Reflectance = 0.7;
 					}
 					return _ceilingMaterial;
 				}
@@ -691,7 +694,8 @@ namespace BuildingDesign.Room.Wizard
 						// Clearing the cache on a room change drops the reference but leaves the
 						// handler on the old material.
 						_wallsMaterial.PropertyChanged += OnWallsMaterialPropertyChanged;
-						_wallsMaterial.Reflectance = 0.5;
+						if (!_keepReflectance)
+							_wallsMaterial.Reflectance = 0.5;
 					}
 					return _wallsMaterial;
 				}
@@ -764,6 +768,11 @@ namespace BuildingDesign.Room.Wizard
 					// Room hand-over is possible only with the library's event args that carry the
 					// old and new values. Plain args only clear the cached materials.
 					var newOldValue = e as AstraSW.Common.Events.PropertyChangedEventArgs;
+					// A room built in place of another one takes over its materials
+					// (CopyRoomProperties). When it keeps the previous floor, their reflectance is
+					// kept and not reset to the defaults.
+					var previousRoom = newOldValue != null ? newOldValue.OldValue as Room : null;
+					_keepReflectance = previousRoom != null && this.ParentData.Room != null && previousRoom.GetRoomBase()?.Material == this.ParentData.Room.GetRoomBase()?.Material;
 					if (newOldValue != null)
 					{
 						var newValue = newOldValue.NewValue as Room;
