@@ -589,7 +589,7 @@ namespace AstraSW.Math.LinearAlgebra.Geometry.D3
                 for (int i = 0; i < 3; i++)
                 {
                     int j = (i + 1) % 3;
-                    if (System.Math.Abs(d[i]) < 1e-9) section.Add(plane.Project(p[i]));
+                    if (System.Math.Abs(d[i]) < Epsilon) section.Add(plane.Project(p[i]));
                     else if (d[i] * d[j] < 0) section.Add(plane.Project(p[i] + (p[j] - p[i]) * (d[i] / (d[i] - d[j]))));
                 }
             }
