@@ -673,7 +673,7 @@ namespace AstraSW.Common.Collections
         protected virtual void DoOnPropertyChanged(DynamicProperty property, object newValue, object oldValue)
         {
             var args = new PropertyChangedEventArgs(property, newValue, oldValue);
-            DoOnPropertyChanged((System.ComponentModel.PropertyChangedEventArgs)args);
+            DoOnPropertyChanged(args);
             property.ValueChanged?.Invoke(this, newValue, oldValue);
             property.RaisePropertyChanged(this, args);
         }

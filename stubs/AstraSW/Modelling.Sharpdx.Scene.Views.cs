@@ -34,7 +34,7 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Views
             get
             {
                 var node = SceneNode as IGeometryNode<V>;
-                return node == null ? null : node.Geometry as IGeometry<V>;
+                return node == null ? null : node.Geometry;
             }
         }
 
@@ -45,7 +45,7 @@ namespace AstraSW.Modelling.Sharpdx.Scene.Views
                 if (_actualMaterial != null)
                     return _actualMaterial;
                 var node = SceneNode as IGeometryNode<V>;
-                return node == null ? null : node.Material as IMaterial<V>;
+                return node == null ? null : node.Material;
             }
             set { _actualMaterial = value; }
         }

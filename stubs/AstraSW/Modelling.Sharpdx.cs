@@ -75,7 +75,7 @@ namespace AstraSW.Modelling.Sharpdx
             var material = geometryView.ActualMaterial;
             var curve = material as CurveMaterial<V>;
             if (curve == null && material is SurfaceMaterial<V>)
-                curve = (material as SurfaceMaterial<V>).Wire as CurveMaterial<V>;
+                curve = (material as SurfaceMaterial<V>).Wire;
             return curve != null && curve.Thickness > thickness;
         }
     }

@@ -583,7 +583,7 @@ namespace AstraSW.Modelling.WPF.Scene.D3
         {
             var curve = node.Geometry as AstraSW.Math.LinearAlgebra.Geometry.ICurve<Vector3>;
             var points = curve != null ? M3.Helper.Segments(curve).SelectMany(s => new[] { s.Start, s.End })
-                : (IEnumerable<Vector3>)(M3.Helper.Triangulate(node.Geometry) ?? new M3.TriangleMesh()).Points;
+                : (M3.Helper.Triangulate(node.Geometry) ?? new M3.TriangleMesh()).Points;
             var global = node.GlobalTransformation;
             return global == null ? points : points.Select(p => global.TransformPoint(p));
         }

@@ -293,9 +293,9 @@ namespace AstraSW.Modelling.WPF.Scene
         {
             get
             {
-                yield return (IProperty)AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("HitTestSceneNodes");
-                yield return (IProperty)AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("SnapToSceneNodes");
-                yield return (IProperty)AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("SnapToWorkingPlane");
+                yield return AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("HitTestSceneNodes");
+                yield return AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("SnapToSceneNodes");
+                yield return AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<SnapperSettings<V>>("SnapToWorkingPlane");
             }
         }
     }

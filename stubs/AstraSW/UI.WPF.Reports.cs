@@ -397,7 +397,7 @@ namespace AstraSW.UI.WPF.Reports
 
         public void Print(string jobDescription)
         {
-            var document = _documentViewer.Document as IDocumentPaginatorSource;
+            var document = _documentViewer.Document;
             if (document == null) return;
             var dialog = new PrintDialog();
             var settings = Report?.ReportSettings;

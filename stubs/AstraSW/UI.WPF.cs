@@ -44,7 +44,7 @@ namespace AstraSW.UI.WPF
             Instance = this;
             UserSettingsReader = new UserSettingsReader();
             UserSettingsWriter = new UserSettingsWriter();
-            var notifying = (object)UserSettingsReader as INotifyPropertyChanged;
+            var notifying = UserSettingsReader as INotifyPropertyChanged;
             if (notifying != null)
                 notifying.PropertyChanged += OnUserSettingsReaderPropertyChanged;
         }
