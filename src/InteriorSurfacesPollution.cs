@@ -33,7 +33,7 @@ namespace BuildingDesign
         /// Factor decays from 1.0 at period 0 towards CeilingData[c] as period grows; e.g. level 3
         /// with period 3 gives 0.70 + 0.30 * e^-1, about 0.81.
         /// </summary>
-        public double GetCeilignFactor(BuildingDesign.Room.Cleanness cleanness, double period)
+        public double GetCeilingFactor(BuildingDesign.Room.Cleanness cleanness, double period)
         {
             // A cleanness value outside 0..3 makes the array lookup throw
             // IndexOutOfRangeException.
@@ -53,7 +53,7 @@ namespace BuildingDesign
             }
             if (Room.Helper.IsMaintenanceCalculated(areaNode))
             {
-                return GetCeilignFactor(Room.Helper.Cleanness(areaNode), Room.Helper.MaintenanceInterval(areaNode));
+                return GetCeilingFactor(Room.Helper.Cleanness(areaNode), Room.Helper.MaintenanceInterval(areaNode));
             }
             else
             {
@@ -123,7 +123,7 @@ namespace BuildingDesign
             }
             else if (semantic == "Ceiling")
             {
-                return GetCeilignFactor(cleanness, period);
+                return GetCeilingFactor(cleanness, period);
             }
             else
             {
