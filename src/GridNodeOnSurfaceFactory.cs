@@ -47,29 +47,24 @@ namespace BuildingDesign
         /// </summary>
         static GridNodeOnSurfaceFactory()
         {
-            var leftPaddingProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("LeftPadding", true);
-            LeftPaddingProperty = leftPaddingProperty;
+            LeftPaddingProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("LeftPadding", true);
             Metadata.Name.SetValue(LeftPaddingProperty.Metadata, new ResourceValue<string>("Group_GridNodeFactoryPaddingLeft"));
             Metadata.Group[LeftPaddingProperty.Metadata] = Resources.Group_GridNodeFactoryPadding;
 
-            var frontPaddingProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("FrontPadding", true);
-            FrontPaddingProperty = frontPaddingProperty;
+            FrontPaddingProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("FrontPadding", true);
             Metadata.Name.SetValue(FrontPaddingProperty.Metadata, new ResourceValue<string>("Group_GridNodeFactoryPaddingFront"));
             Metadata.Group[FrontPaddingProperty.Metadata] = Resources.Group_GridNodeFactoryPadding;
 
-            var surfaceNodeProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("SurfaceNode", true);
-            SurfaceNodeProperty = surfaceNodeProperty;
+            SurfaceNodeProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("SurfaceNode", true);
             Metadata.Name.SetValue(SurfaceNodeProperty.Metadata, new AstraSW.Modelling.ResourceValue<string>("Surface"));
             Metadata.Group[SurfaceNodeProperty.Metadata] = ModelResources.Group_GridNodeFactoryProperties;
 
-            var heightProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("Height", true);
-            HeightProperty = heightProperty;
+            HeightProperty = PropertyHelper.PropertyOf<GridNodeOnSurfaceFactory>("Height", true);
             Metadata.Name.SetValue(HeightProperty.Metadata, new AstraSW.Common.Collections.ResourceValue<string>("Height"));
             Metadata.Group[HeightProperty.Metadata] = Resources.Group_GridNodeFactoryPadding;
             Metadata.Quality[HeightProperty.Metadata] = Base.Meter;
             
-            var childrenCountProperty = PropertyHelper.PropertyOfReadOnly<GridNodeOnSurfaceFactory>("ChildrenCount", new ResourceValue<string>("Count"));
-            ChildrenCountProperty = childrenCountProperty;
+            ChildrenCountProperty = PropertyHelper.PropertyOfReadOnly<GridNodeOnSurfaceFactory>("ChildrenCount", new ResourceValue<string>("Count"));
             Metadata.IsReadOnly[ChildrenCountProperty.Metadata] = true;
             Metadata.Group[ChildrenCountProperty.Metadata] = Resources.Group_Design;
 
@@ -102,8 +97,7 @@ namespace BuildingDesign
         /// </summary>
         public void Deploy(int count)
         {
-            var patternSize = UsableRectangle;
-            if (patternSize.IsNaN)
+            if (UsableRectangle.IsNaN)
             {
                 return;
             }
@@ -119,14 +113,14 @@ namespace BuildingDesign
 
             // The template's bounding box, rotated by ItemRotation when one is set, gives the
             // footprint: X1 is the width across the grid and X3 is the depth.
-            var bb = ((IHaveBoundingRegion<Vector3>)Template).BoundingBox;
+            var bb = Template.BoundingBox;
             if (ItemRotation != null)
             {
                 bb = GeometryHelper.TransformClone<IBoundingBox<Vector3>, Vector3>(bb, ItemRotation);
             }
 
             var itemSize = bb.Size;
-            var sizes = new Size2(itemSize.X1, ((IHaveBoundingRegion<Vector3>)bb).BoundingBox.Size.X3);
+            var sizes = new Size2(itemSize.X1, bb.BoundingBox.Size.X3);
             DoDeploy(count, UsableRectangle, sizes, true);
 
             // Padding never drops below half the item size, so the outermost items do not overhang
@@ -148,8 +142,7 @@ namespace BuildingDesign
 
         public void CenterPadding(bool frontPadding)
         {
-            var patternSize = UsableRectangle;
-            if (patternSize.IsNaN)
+            if (UsableRectangle.IsNaN)
             {
                 return;
             }
@@ -167,9 +160,9 @@ namespace BuildingDesign
         public void MinimizePadding(bool frontPadding)
         {
             var itemSize = Vector3.Zero;
-            if (Template != null && ((IHaveBoundingRegion<Vector3>)Template).BoundingBox != null)
+            if (Template != null && Template.BoundingBox != null)
             {
-                itemSize = ((IHaveBoundingRegion<Vector3>)Template).BoundingBox.Size;
+                itemSize = Template.BoundingBox.Size;
             }
 
             if (frontPadding)
@@ -188,8 +181,7 @@ namespace BuildingDesign
         /// </summary>
         public void ComputeCountFromStep(bool depthCount, bool paddingCalculate)
         {
-            var patternSize = UsableRectangle;
-            if (patternSize.IsNaN)
+            if (UsableRectangle.IsNaN)
             {
                 return;
             }
@@ -242,8 +234,7 @@ namespace BuildingDesign
         /// </summary>
         public void ComputeStepFromCount(bool depthCount, bool calculatePadding)
         {
-            var patternSize = UsableRectangle;
-            if (patternSize.IsNaN)
+            if (UsableRectangle.IsNaN)
             {
                 return;
             }
@@ -428,9 +419,9 @@ namespace BuildingDesign
         /// This is the padding that centres count items spaced step apart along a length. Example:
         /// (10 - 2 * 3) / 2 = 2. The result is negative when the grid is longer than the length.
         /// </summary>
-        protected static double ComputePadding(int count, double step, double lenght)
+        protected static double ComputePadding(int count, double step, double length)
         {
-            return (lenght - (count - 1) * step) / 2.0;
+            return (length - (count - 1) * step) / 2.0;
         }
 
         #endregion
