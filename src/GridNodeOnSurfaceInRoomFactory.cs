@@ -19,9 +19,8 @@ namespace BuildingDesign
         static GridNodeOnSurfaceInRoomFactory()
         {
             
-            var __propertyBuilder = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
-            RoomProperty = __propertyBuilder;
-            Metadata.Name[__propertyBuilder.Metadata] = Properties.Resources.Room;
+            RoomProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
+            Metadata.Name[RoomProperty.Metadata] = Properties.Resources.Room;
         }
 
         private Room.Room _room;
