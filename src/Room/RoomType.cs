@@ -56,25 +56,25 @@ namespace BuildingDesign.Room
             // ResourceValue type.
             IdProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOfReadOnly< RoomType >(
                 "Id", new ResourceValue< String>( "Id" ), null );
-            ((IMetadataKey< String, Object >) Metadata.Group)[IdProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+            Metadata.Group[IdProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
             Metadata.IsReadOnly[IdProperty.Metadata] = true;
             Metadata.UseCustomControl[IdProperty.Metadata] = false;
 
             NameProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOfReadOnly< RoomType >(
                 "Name", new AstraSW.Common.Collections.ResourceValue< String>( "Name" ), null );
-            ((IMetadataKey< String, Object >) Metadata.Group)[NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+            Metadata.Group[NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
             Metadata.IsReadOnly[NameProperty.Metadata] = true;
             Metadata.UseCustomControl[NameProperty.Metadata] = false;
 
             DescriptionProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOfReadOnly< RoomType >(
                 "Description", new AstraSW.Common.Collections.ResourceValue< String>( "Description" ), null );
-            ((IMetadataKey< String, Object >) Metadata.Group)[DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+            Metadata.Group[DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
             Metadata.IsReadOnly[DescriptionProperty.Metadata] = true;
             Metadata.UseCustomControl[DescriptionProperty.Metadata] = false;
 
             MemoProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOfReadOnly< RoomType >(
                 "Memo", new AstraSW.Products.ResourceValue< String>( "Memo" ), null );
-            ((IMetadataKey< String, Object >) Metadata.Group)[MemoProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+            Metadata.Group[MemoProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
             Metadata.IsReadOnly[MemoProperty.Metadata] = true;
             Metadata.UseCustomControl[MemoProperty.Metadata] = false;
             #endregion

@@ -50,11 +50,11 @@ namespace BuildingDesign.Room.Wizard.Factories
 
         static CADPolygonRoomFactory()
         {
-            var pointsProperty = PointsProperty =
+            PointsProperty =
                 AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADPolygonRoomFactory>("Points");
 
-            AstraSW.Common.Metadata.Name[pointsProperty.Metadata] = CADProperties.Resources.GetPointsFromCAD;
-            ((AstraSW.Common.IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[pointsProperty.Metadata] = CADProperties.Resources.CADGroup;
+            AstraSW.Common.Metadata.Name[PointsProperty.Metadata] = CADProperties.Resources.GetPointsFromCAD;
+            AstraSW.Common.Metadata.Group[PointsProperty.Metadata] = CADProperties.Resources.CADGroup;
         }
         #endregion
 

@@ -69,29 +69,29 @@ namespace BuildingDesign.Room.Wizard.Factories
             // display names and the Geometry group come from shared library resources.
             CornerProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LShapedRoomFactory>( "Corner", true, false, null );
             Metadata.Name[CornerProperty.Metadata] = Resources.RoomCorner;
-            ((IMetadataKey<String, Object>) Metadata.Group)[CornerProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            Metadata.Group[CornerProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
 
             // RoomWidth is shown under the generic "Length" caption and RoomDepth under "Width",
             // so the grid captions differ from the member names.
             RoomWidthProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LShapedRoomFactory>( "RoomWidth", true, false, null );
             Metadata.Name[RoomWidthProperty.Metadata] = AstraSW.Common.Properties.Resources.Length;
             Metadata.Quality[RoomWidthProperty.Metadata] = Meter.Instance;
-            ((IMetadataKey<String, Object>) Metadata.Group)[RoomWidthProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            Metadata.Group[RoomWidthProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
 
             RoomDepthProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LShapedRoomFactory>( "RoomDepth", true, false, null );
             Metadata.Name[RoomDepthProperty.Metadata] = AstraSW.Common.Properties.Resources.Width;
             Metadata.Quality[RoomDepthProperty.Metadata] = Meter.Instance;
-            ((IMetadataKey<String, Object>) Metadata.Group)[RoomDepthProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            Metadata.Group[RoomDepthProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
 
             // A and B are given the corner width and corner depth captions and are measured in
             // meters like the room sizes.
             AProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LShapedRoomFactory>( "A", true, false, null );
-            ((IMetadataKey<String, Object>) Metadata.Group)[AProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            Metadata.Group[AProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
             Metadata.Quality[AProperty.Metadata] = Meter.Instance;
             Metadata.Name[AProperty.Metadata] = Resources.CornerWidth_Name;
 
             BProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<LShapedRoomFactory>( "B", true, false, null );
-            ((IMetadataKey<String, Object>) Metadata.Group)[BProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            Metadata.Group[BProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
             Metadata.Quality[BProperty.Metadata] = Meter.Instance;
             Metadata.Name[BProperty.Metadata] = Resources.CornerDepth_Name;
 

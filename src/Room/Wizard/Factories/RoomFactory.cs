@@ -46,12 +46,12 @@ namespace BuildingDesign.Room.Wizard.Factories
         /// </summary>
         static RoomFactory()
         {
-            var roomHeightProperty = RoomHeightProperty =
+            RoomHeightProperty =
                 AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RoomFactory>("RoomHeight");
 
-            AstraSW.Common.Metadata.Name[roomHeightProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
-            ((AstraSW.Common.IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[roomHeightProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
-            AstraSW.Common.Metadata.Quality[roomHeightProperty.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
+            AstraSW.Common.Metadata.Name[RoomHeightProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
+            AstraSW.Common.Metadata.Group[RoomHeightProperty.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            AstraSW.Common.Metadata.Quality[RoomHeightProperty.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
         }
 
         #endregion
@@ -112,15 +112,15 @@ namespace BuildingDesign.Room.Wizard.Factories
             ITransformation<Vector3, double> roomTransformation;
 
             // A null geometry means the factory has no input yet, and no room is created.
-            ExtrudedGeometryVector vertices = CreateRoomGeometry(out roomTransformation);
+            ExtrudedGeometryVector roomGeometry = CreateRoomGeometry(out roomTransformation);
 
-            if (vertices == null)
+            if (roomGeometry == null)
             {
                 return null;
             }
 
             // Each room gets its own copy of the default material, or null when none exists.
-            Room room = new Room(vertices, BuildingDesign.Project.Helper.DefaultMaterial.CloneOrDefault(null));
+            Room room = new Room(roomGeometry, BuildingDesign.Project.Helper.DefaultMaterial.CloneOrDefault(null));
             room.Transformation = roomTransformation;
 
             BuildingDesign.Project.Helper.SetSemantic(room, "Room");
