@@ -500,7 +500,7 @@ namespace BuildingDesign.Room.Wizard
                     for (int i = 0; i <= oldRoom.Children.Count - 1; i++)
                     {
                         var childNode = oldRoom.Children[i] as IGeometryNode<Vector3>;
-                        if (childNode as IGeometryNode<Vector3> != null && i <= newRoom.Children.Count - 1)
+                        if (childNode != null && i <= newRoom.Children.Count - 1)
                         {
                             var childNewNode = newRoom.Children[i] as IGeometryNode<Vector3>;
                             if (childNewNode != null)

@@ -72,7 +72,7 @@ namespace BuildingDesign.Area.Wizard.Factories
             GeometryNode<IGeometry> areaGeometryNode = new GeometryNode<IGeometry>(geometry);
             // The default material is cloned, not shared, so editing this area's material cannot
             // alter the project default or other areas.
-            areaGeometryNode.Material = (IMaterial<Vector3>)AstraSW.Common.Helper.CloneOrDefault(BuildingDesign.Project.Helper.DefaultMaterial, (IlluminationMaterial)null);
+            areaGeometryNode.Material = AstraSW.Common.Helper.CloneOrDefault(BuildingDesign.Project.Helper.DefaultMaterial, (IlluminationMaterial)null);
             areaGeometryNode.Name = BuildingDesign.Properties.Resources.Area;
             // Subclasses may leave the transform null, which keeps the geometry at its own
             // coordinates.
