@@ -28,13 +28,11 @@ namespace BuildingDesign.Area.Wizard.Factories
         static CADPolygonAreaFactory()
         {
             PropertyWithDescriptor p;
-            IProperty tp;
 
             p = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADPolygonAreaFactory>("Points");
-            tp = p;
             PointsProperty = p;
-            AstraSW.Common.Metadata.Name[tp.Metadata] = Resources.GetPointsFromCAD;
-            ((IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[tp.Metadata] = Resources.CADGroup;
+            AstraSW.Common.Metadata.Name[p.Metadata] = Resources.GetPointsFromCAD;
+            AstraSW.Common.Metadata.Group[p.Metadata] = Resources.CADGroup;
         }
 
         #endregion

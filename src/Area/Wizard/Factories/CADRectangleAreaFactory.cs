@@ -30,13 +30,11 @@ namespace BuildingDesign.Area.Wizard.Factories
         static CADRectangleAreaFactory()
         {
             PropertyWithDescriptor p;
-            IProperty tp;
 
             p = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<CADRectangleAreaFactory>("Corners");
-            tp = p;
             CornersProperty = p;
-            AstraSW.Common.Metadata.Name[tp.Metadata] = BuildingDesign.CAD.Properties.Resources.GetCornersFromCAD;
-            ((IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[tp.Metadata] = BuildingDesign.CAD.Properties.Resources.CADGroup;
+            AstraSW.Common.Metadata.Name[p.Metadata] = BuildingDesign.CAD.Properties.Resources.GetCornersFromCAD;
+            AstraSW.Common.Metadata.Group[p.Metadata] = BuildingDesign.CAD.Properties.Resources.CADGroup;
             // Width and depth are read-only only for this subclass, because OnCornersChanged
             // derives them from the corners.
             AstraSW.Common.Metadata.IsReadOnly.SetValue(RectangleAreaFactory.AreaWidthProperty.Metadata, true, typeof(CADRectangleAreaFactory), null);
@@ -117,14 +115,14 @@ namespace BuildingDesign.Area.Wizard.Factories
         /// <summary>
         /// Creates the Area geometry.
         /// </summary>
-        /// <param name="roomTransformation">The area transformation.</param>
+        /// <param name="areaTransformation">The area transformation.</param>
         /// <returns></returns>
-        protected override IGeometry CreateAreaGeometry(out ITransformation<Vector3, double> roomTransformation)
+        protected override IGeometry CreateAreaGeometry(out ITransformation<Vector3, double> areaTransformation)
         {
-            IGeometry geometry = base.CreateAreaGeometry(out roomTransformation);
+            IGeometry geometry = base.CreateAreaGeometry(out areaTransformation);
             // The base transform is replaced by a translation to the minimum corner plus half the
             // size, which puts the centred rectangle between the two corners.
-            roomTransformation = MatrixD3.Translation(_offset + new Vector3(AreaWidth / 2, 0, AreaDepth / 2));
+            areaTransformation = MatrixD3.Translation(_offset + new Vector3(AreaWidth / 2, 0, AreaDepth / 2));
 
             return geometry;
         }

@@ -37,24 +37,21 @@ namespace BuildingDesign.Area.Wizard.Factories
         static RectangleAreaFactory()
         {
             PropertyWithDescriptor p;
-            IProperty tp;
 
             // The display names cross over: AreaWidth is shown as Length and AreaDepth as Width.
             // Keep the property name strings equal to the C# property names, since SetValue raises
             // changes by these names.
             p = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleAreaFactory>("AreaWidth");
-            tp = p;
             AreaWidthProperty = p;
-            AstraSW.Common.Metadata.Name[tp.Metadata] = AstraSW.Common.Properties.Resources.Length;
-            ((IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[tp.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
-            AstraSW.Common.Metadata.Quality[tp.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
+            AstraSW.Common.Metadata.Name[p.Metadata] = AstraSW.Common.Properties.Resources.Length;
+            AstraSW.Common.Metadata.Group[p.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            AstraSW.Common.Metadata.Quality[p.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
 
             p = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleAreaFactory>("AreaDepth");
-            tp = p;
             AreaDepthProperty = p;
-            AstraSW.Common.Metadata.Name[tp.Metadata] = AstraSW.Common.Properties.Resources.Width;
-            ((IMetadataKey<string, object>)AstraSW.Common.Metadata.Group)[tp.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
-            AstraSW.Common.Metadata.Quality[tp.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
+            AstraSW.Common.Metadata.Name[p.Metadata] = AstraSW.Common.Properties.Resources.Width;
+            AstraSW.Common.Metadata.Group[p.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
+            AstraSW.Common.Metadata.Quality[p.Metadata] = AstraSW.Physics.Qualities.SI.Base.Meter;
         }
 
         /// <summary>
