@@ -79,18 +79,18 @@ namespace BuildingDesign.Area.Wizard
                 // A new area is built from the factory's current settings each time this runs. The
                 // previous area's name, description, dynamic properties and child materials carry
                 // over, so user edits survive a change of factory settings.
-                IGeometryNode<Vector3> tmp = AreaFactory.CreateObject();
-                if (tmp != null)
+                IGeometryNode<Vector3> area = AreaFactory.CreateObject();
+                if (area != null)
                 {
                     // On the first call there is no previous area, so nothing is copied.
                     if (parentData.Area != null)
                     {
-                        CopyAreaProperties(parentData.Area, tmp);
+                        CopyAreaProperties(parentData.Area, area);
                     }
                 }
                 // This runs even when the factory returns null, which clears the current area and
                 // removes it from the scene.
-                parentData.Area = tmp;
+                parentData.Area = area;
             }
 
             protected override void DoOnPropertyChanged(string propertyName, object newValue = null, object oldValue = null)
@@ -203,7 +203,7 @@ namespace BuildingDesign.Area.Wizard
                     if (ParentData.Area != null)
                     {
                         foreach (var p in ParentData.Area.AvailableProperties)
-                            if (object.Equals(((IMetadataKey<string, object>)Metadata.Group)[p.Metadata], AstraSW.Common.Properties.Resources.Group_General))
+                            if (object.Equals(Metadata.Group[p.Metadata], AstraSW.Common.Properties.Resources.Group_General))
                                 yield return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(AreaProperty, p);
                     }
                 }
@@ -259,15 +259,15 @@ namespace BuildingDesign.Area.Wizard
                 // AvailableProperties changes refresh this page.
                 if (e.PropertyName == "Area")
                 {
-                    AstraSW.Common.Events.PropertyChangedEventArgs tmp = e as AstraSW.Common.Events.PropertyChangedEventArgs;
-                    if (tmp != null)
+                    AstraSW.Common.Events.PropertyChangedEventArgs args = e as AstraSW.Common.Events.PropertyChangedEventArgs;
+                    if (args != null)
                     {
-                        IGeometryNode<Vector3> newV = tmp.NewValue as IGeometryNode<Vector3>;
+                        IGeometryNode<Vector3> newV = args.NewValue as IGeometryNode<Vector3>;
                         if (newV != null)
                         {
                             newV.PropertyChanged += OnAreaPropertyChanged;
                         }
-                        IGeometryNode<Vector3> oldV = tmp.OldValue as IGeometryNode<Vector3>; 
+                        IGeometryNode<Vector3> oldV = args.OldValue as IGeometryNode<Vector3>; 
                         if (oldV != null)
                         {
                             oldV.PropertyChanged -= OnAreaPropertyChanged;
@@ -284,7 +284,7 @@ namespace BuildingDesign.Area.Wizard
                 }
             }
 
-            private static SubProperty GetParent(IProperty p)
+            private static SubProperty AreaSubProperty(IProperty p)
             {
                 return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(ParentDataProperty, AstraSW.Common.PropertyDefinitions.Helper.SubProperty(AreaProperty, p));
             }
