@@ -29,19 +29,17 @@ namespace BuildingDesign.Opening.Wizard.Factories
 
         static OpeningFactory()
         {
-            IProperty property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("Offset");
-            OffsetProperty = property;
-            AstraSW.Common.Metadata.Name[property.Metadata] = Properties.Resources.Offset;
+            OffsetProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("Offset");
+            AstraSW.Common.Metadata.Name[OffsetProperty.Metadata] = Properties.Resources.Offset;
 
-            property = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("WallSegmentIndex");
-            WallSegmentProperty = property;
-            AstraSW.Common.Metadata.Name[property.Metadata] = Properties.Resources.WallSegment;
+            WallSegmentProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<OpeningFactory>("WallSegmentIndex");
+            AstraSW.Common.Metadata.Name[WallSegmentProperty.Metadata] = Properties.Resources.WallSegment;
 
             // The segment editor is a combo box whose items are bound to AvailableWallSegments, so
             // the user can only choose indices of existing segments.
             DataTemplate segmentTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
             segmentTemplate.VisualTree.SetBinding(ItemsControl.ItemsSourceProperty, PropertyControl.CreateOtherItemPropertyBinding("OpeningFactory.AvailableWallSegments", null));
-            AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[property.Metadata] = segmentTemplate;
+            AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[WallSegmentProperty.Metadata] = segmentTemplate;
         }
 
         /// <summary>

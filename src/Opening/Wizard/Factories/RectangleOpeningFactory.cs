@@ -16,13 +16,11 @@ namespace BuildingDesign.Opening.Wizard.Factories
 
 		static RectangleOpeningFactory()
 		{
-			var widthProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleOpeningFactory>("Width");
-			WidthProperty = widthProperty;
-			AstraSW.Common.Metadata.Name[widthProperty.Metadata] = AstraSW.Common.Properties.Resources.Width;
+			WidthProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleOpeningFactory>("Width");
+			AstraSW.Common.Metadata.Name[WidthProperty.Metadata] = AstraSW.Common.Properties.Resources.Width;
 
-			var heightProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleOpeningFactory>("Height");
-			HeightProperty = heightProperty;
-			AstraSW.Common.Metadata.Name[heightProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
+			HeightProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<RectangleOpeningFactory>("Height");
+			AstraSW.Common.Metadata.Name[HeightProperty.Metadata] = AstraSW.Common.Properties.Resources.Height;
 		}
 
 
