@@ -129,17 +129,17 @@ namespace BuildingDesign
 
 		protected override IBoundingRegion<Vector3> GetBoundingRegionOfThisNode()
 		{
-			return ((AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry)Geometry).BoundingRegion;
+			return Geometry.BoundingRegion;
 		}
 
 		protected override IBoundingSphere<Vector3> GetBoundingSphereOfThisNode()
 		{
-			return (Geometry as IHaveBoundingRegion<Vector3>).BoundingSphere;
+			return Geometry.BoundingSphere;
 		}
 
 		protected override IBoundingBox<Vector3> GetBoundingBoxOfThisNode()
 		{
-			return (Geometry as IHaveBoundingRegion<Vector3>).BoundingBox;
+			return Geometry.BoundingBox;
 		}
 
 		protected virtual ISceneNode<Vector3> CreateSurfaceNode(AstraSW.Math.LinearAlgebra.Geometry.D3.IGeometry geometry, IMaterial<Vector3> material, int index, int count)

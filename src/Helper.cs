@@ -314,8 +314,8 @@ namespace BuildingDesign
 				// The editor origin is in device pixels and is divided by the DPI ratio to get WPF
 				// units; the 5-unit offset keeps the window from covering the editor's corner
 				// exactly.
-				window.Left = (pos.X + 5) / ((AppInitialization)AppInitialization<MainPage, BuildingDesignInitialization>.Instance).DpiRatio;
-				window.Top = (pos.Y + 5) / ((AppInitialization)AppInitialization<MainPage, BuildingDesignInitialization>.Instance).DpiRatio;
+				window.Left = (pos.X + 5) / AppInitialization<MainPage, BuildingDesignInitialization>.Instance.DpiRatio;
+				window.Top = (pos.Y + 5) / AppInitialization<MainPage, BuildingDesignInitialization>.Instance.DpiRatio;
 			}
 
 			var currentWindow = AstraSW.UI.WPF.Helper.GetCurrentWindow();
