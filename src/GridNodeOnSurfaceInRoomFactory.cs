@@ -91,8 +91,8 @@ namespace BuildingDesign
             if (SurfaceNode == null)
                 return;
 
-            var r = AstraSW.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
-            if (r != null)
+            var surfaceRoom = AstraSW.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
+            if (surfaceRoom != null)
                 return;
 
             var node = SurfaceNode;
