@@ -179,14 +179,14 @@ namespace BuildingDesign
         /// Derives the row or column count from the current step and does nothing unless the step
         /// is positive.
         /// </summary>
-        public void ComputeCountFromStep(bool depthCount, bool paddingCalculate)
+        public void ComputeCountFromStep(bool depth, bool paddingCalculate)
         {
             if (UsableRectangle.IsNaN)
             {
                 return;
             }
 
-            if (depthCount)
+            if (depth)
             {
                 var depthStep = DepthStep;
                 if (depthStep > 0)
@@ -232,14 +232,14 @@ namespace BuildingDesign
         /// Derives the step from the current count. Division by the count assumes DepthCount and
         /// WidthCount are non-zero here.
         /// </summary>
-        public void ComputeStepFromCount(bool depthCount, bool calculatePadding)
+        public void ComputeStepFromCount(bool depth, bool calculatePadding)
         {
             if (UsableRectangle.IsNaN)
             {
                 return;
             }
 
-            if (depthCount)
+            if (depth)
             {
                 // Spreads the rows between the two existing front paddings. If there is only one
                 // row, padding is requested, or the resulting step is not positive, it falls back
