@@ -19,9 +19,8 @@ namespace BuildingDesign
         static GridNodeOnSurfaceInRoomFactory()
         {
             
-            var __propertyBuilder = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
-            RoomProperty = __propertyBuilder;
-            Metadata.Name[__propertyBuilder.Metadata] = Properties.Resources.Room;
+            RoomProperty = AstraSW.Common.PropertyDefinitions.Helper.PropertyOf<GridNodeOnSurfaceInRoomFactory>("Room");
+            Metadata.Name[RoomProperty.Metadata] = Properties.Resources.Room;
         }
 
         private Room.Room _room;
@@ -92,8 +91,8 @@ namespace BuildingDesign
             if (SurfaceNode == null)
                 return;
 
-            var r = AstraSW.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
-            if (r != null)
+            var surfaceRoom = AstraSW.Common.Helper.FindParent(SurfaceNode, p => ReferenceEquals(p, Room));
+            if (surfaceRoom != null)
                 return;
 
             var node = SurfaceNode;
