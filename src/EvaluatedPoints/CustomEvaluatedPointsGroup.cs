@@ -98,7 +98,7 @@ namespace BuildingDesign.EvaluatedPoints
 
             result.SetSemantic("EvaluatedPointsGroup");
             result.Name = Resources.NewEvaluatedPointsGroup;
-            result.Layer = Project.Helper.EvaluatedPoitnsLayer;
+            result.Layer = Project.Helper.EvaluatedPointsLayer;
 
             // The first available value factory supplies the default, so that list must not be
             // empty.

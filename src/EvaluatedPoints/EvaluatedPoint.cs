@@ -25,7 +25,7 @@ namespace BuildingDesign.EvaluatedPoints
 
             result.SetSemantic( "EvaluatedPoint" );
             result.Name = Resources.EvaluatedPoint;
-            result.Layer = BuildingDesign.Project.Helper.EvaluatedPoitnsLayer;
+            result.Layer = BuildingDesign.Project.Helper.EvaluatedPointsLayer;
 
             return result;
         }

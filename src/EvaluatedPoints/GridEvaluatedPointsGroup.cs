@@ -133,7 +133,7 @@ namespace BuildingDesign.EvaluatedPoints
                 result.Template = EvaluatedPoint.CreateInitialized();
                 // Throws if no points value factory is available, because First is used.
                 result.ObservedValue = Helper.AvailablePointsValueFactories.First().CreateObject();
-                result.Layer = BuildingDesign.Project.Helper.EvaluatedPoitnsLayer;
+                result.Layer = BuildingDesign.Project.Helper.EvaluatedPointsLayer;
                 result.WidthCount = 1;
                 result.DepthCount = 1;
                 result.WidthStep = 1;

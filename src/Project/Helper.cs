@@ -240,7 +240,7 @@ namespace BuildingDesign.Project
         /// <summary>
         /// The layer of the evaluated-points groups.
         /// </summary>
-        public static readonly SceneNodeLayer EvaluatedPoitnsLayer = new SceneNodeLayer(Guid.Parse("{BB9FAABB-7FB9-4398-BD28-F8C5FACCD7BC}"))
+        public static readonly SceneNodeLayer EvaluatedPointsLayer = new SceneNodeLayer(Guid.Parse("{BB9FAABB-7FB9-4398-BD28-F8C5FACCD7BC}"))
         {
             Name = Properties.Resources.EvaluatedPointsGroups,
         };
