@@ -310,17 +310,17 @@ namespace BuildingDesign.EvaluatedPoints
             
             public virtual void FillProperties(IDeserializationData data, object item)
             {
-                var group = item as EvaluatedPointValue;
+                var pointValue = item as EvaluatedPointValue;
                 // A missing Id yields null rather than an error.
-                group._id = data.GetPropertyValue("Id") as String;
-                group._material = data.GetPropertyValue<EvaluatedPointValueMaterial>("Material", null);
+                pointValue._id = data.GetPropertyValue("Id") as String;
+                pointValue._material = data.GetPropertyValue<EvaluatedPointValueMaterial>("Material", null);
                 // The material is assigned straight to the field, bypassing the setter, so change
                 // tracking is registered by hand.
-                group.RegisterSubChange(true, group._material, "Material");
+                pointValue.RegisterSubChange(true, pointValue._material, "Material");
 
                 var values = data.GetPropertyValue<IEnumerable<double>>("IsoValues", null);
                 if (values != null)
-                    group._isoValues.Add(values);
+                    pointValue._isoValues.Add(values);
             }
         }
         #endregion

@@ -63,7 +63,7 @@ namespace BuildingDesign.EvaluatedPoints
                 if (pValueOld != null) pValueOld.Clear(group, true);
 
                 UpdateDesiredValue(group);
-                (group as IHaveDynamicProperties).DP.NotifyAvailablePropertiesChanged();
+                group.DP.NotifyAvailablePropertiesChanged();
                 group.AutoUpdateValues(false);
             }
             else if (id.Equals("Parent"))
@@ -90,7 +90,7 @@ namespace BuildingDesign.EvaluatedPoints
             IEvaluatedPointsGroup group = point.Parent as IEvaluatedPointsGroup;
             if (group == null || group.ObservedValue == null) return string.Empty;
 
-            object value = (point as DynamicProperties).DP[group.ObservedValue.Property];
+            object value = point.DP[group.ObservedValue.Property];
             if (value == null) return string.Empty;
             // F2 unless the property's metadata gives its own number format, e.g. 3.14159 shows as
             // 3.14.

@@ -230,12 +230,12 @@ namespace BuildingDesign.EvaluatedPoints.Wizard
             if( propertyName == "EvaluatedPointsGroupFactory" )
             {
                 // Keeps the previous group so its name can be carried over to the replacement.
-                var name = PointsGroup;
+                var previousGroup = PointsGroup;
                 PointsGroup = EvaluatedPointsGroupFactory.CreateObject();
                 // Auto update is turned off for groups created while the wizard is editing.
                 PointsGroup.AutoUpdate = false;
-                if( name != null )
-                    PointsGroup.Name = name.Name;
+                if( previousGroup != null )
+                    PointsGroup.Name = previousGroup.Name;
             }
             else if( propertyName == "PointsGroup" )
             {
@@ -257,7 +257,7 @@ namespace BuildingDesign.EvaluatedPoints.Wizard
                     group.Name = BuildingDesign.Project.Helper.GetDefaultName(
                                    parent, "EvaluatedPointsGroup", Resources.EvaluatedPointsGroup );
 
-                    parent.Children.Add( newValue as ISceneNode<Vector3> );
+                    parent.Children.Add( group );
 
                     var evaluatedGroup = newValue as GridEvaluatedPointsGroup;
                     if( evaluatedGroup != null )
@@ -268,18 +268,18 @@ namespace BuildingDesign.EvaluatedPoints.Wizard
                         if( SurfaceNode == null || SurfaceNode.Geometry == null )
                         {
                             if( parent is Room.Room )
-                                ( newValue as GridEvaluatedPointsGroup ).SurfaceNode = ( parent as Room.Room ).GetRoomBase();
+                                evaluatedGroup.SurfaceNode = ( parent as Room.Room ).GetRoomBase();
                         }
                         else
-                            ( newValue as GridEvaluatedPointsGroup ).SurfaceNode = SurfaceNode;
+                            evaluatedGroup.SurfaceNode = SurfaceNode;
                     }
                 }
             }
             else if( propertyName == "Height" )
             {
-                var point = PointsGroup as GridEvaluatedPointsGroup;
-                if( point != null )
-                    point.Height = Height;
+                var gridGroup = PointsGroup as GridEvaluatedPointsGroup;
+                if( gridGroup != null )
+                    gridGroup.Height = Height;
             }
         }
 
@@ -289,9 +289,9 @@ namespace BuildingDesign.EvaluatedPoints.Wizard
         /// </summary>
         void OnRoomGeometryChanged( object sender, EventArgs e )
         {
-            var point = PointsGroup as GridEvaluatedPointsGroup;
-            if( point != null && ParentNode is Room.Room )
-                point.SurfaceNode = ( ParentNode as Room.Room ).GetRoomBase();
+            var gridGroup = PointsGroup as GridEvaluatedPointsGroup;
+            if( gridGroup != null && ParentNode is Room.Room )
+                gridGroup.SurfaceNode = ( ParentNode as Room.Room ).GetRoomBase();
         }
     }
 }
