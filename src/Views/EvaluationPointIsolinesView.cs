@@ -121,60 +121,60 @@ namespace BuildingDesign.Views
 			// the surface border.
 			for (var i = triangleMesh.ChildrenIndexes.Count - 1; i >= 0; i--)
 			{
-				var index = triangleMesh[i];
+				var triangle = triangleMesh[i];
 				if (group.Transformation != null)
 				{
-					index.Transform(group.Transformation);
+					triangle.Transform(group.Transformation);
 				}
 				if (group.SurfaceNode.Transformation != null)
 				{
-					index.Transform(group.SurfaceNode.Transformation.Inverse);
+					triangle.Transform(group.SurfaceNode.Transformation.Inverse);
 				}
-				bool pointHasInersection = true;
+				bool pointHasIntersection = true;
 				for (var j = 0; j < 3; j++)
 				{
 					// The vertical line through the vertex; a vertex with no surface hit leaves
 					// the triangle unprojected but keeps it.
-					var line = new Line((Vector3)index.Points[j], Vector3.E2);
+					var line = new Line((Vector3)triangle.Points[j], Vector3.E2);
 					var intersections = group.SurfaceNode.Geometry.IntersectionPoints(line, 0.000001);
 					if (!intersections.Any())
 					{
-						pointHasInersection = false;
+						pointHasIntersection = false;
 						break;
 					}
 					//Vertex point on surface, assign directly to triangle mesh
 					switch (j)
 					{
 						case 0:
-							index.Point1 = intersections.First().Point;
+							triangle.Point1 = intersections.First().Point;
 							break;
 						case 1:
-							index.Point2 = intersections.First().Point;
+							triangle.Point2 = intersections.First().Point;
 							break;
 						default:
-							index.Point3 = intersections.First().Point;
+							triangle.Point3 = intersections.First().Point;
 							break;
 					}
 				}
-				if (pointHasInersection)
+				if (pointHasIntersection)
 				{
-					var segments = index.Segments;
+					var segments = triangle.Segments;
 					foreach (var s in segments)
 					{
 						var border = (group.SurfaceNode.Geometry as IGeometryWithBorder<ICurve<Vector3>, Vector3>).Border;
 						// Here the flag is reused to mean "triangle removed", so the outer segment
 						// loop can stop.
-						pointHasInersection = false;
+						pointHasIntersection = false;
 						foreach (var curve in border)
 						{
 							if (curve.Intersects(s, 0.0001))
 							{
 								triangleMesh.RemoveChild(i);
-								pointHasInersection = true;
+								pointHasIntersection = true;
 								break;
 							}
 						}
-						if (pointHasInersection)
+						if (pointHasIntersection)
 						{
 							break;
 						}
@@ -285,54 +285,54 @@ namespace BuildingDesign.Views
 				return null;
 			}
 			// Target line count: ten, or the smaller grid dimension for grid groups.
-			var emptyIso = 10;
+			var targetLineCount = 10;
 			if (SceneNode is GridEvaluatedPointsGroup)
 			{
 				var gridGroup = SceneNode as GridEvaluatedPointsGroup;
-				emptyIso = Math.Min(gridGroup.WidthCount, gridGroup.DepthCount);
+				targetLineCount = Math.Min(gridGroup.WidthCount, gridGroup.DepthCount);
 			}
 			// Step magnitude: for example range 0 to 100 with 10 lines gives log10(10) = 1, so the
 			// step is 10.
-			var oval = Math.Log10((max - min)/emptyIso);
-			var logRoundedOval = Math.Pow(10, LogRound(oval));
+			var stepLog = Math.Log10((max - min)/targetLineCount);
+			var step = Math.Pow(10, LogRound(stepLog));
 
 			// First multiple of the step above min; for min 0 and step 10 this is 10.
-			var startValue = Math.Floor(min / logRoundedOval) * logRoundedOval + logRoundedOval;
-			int startCount = Convert.ToInt32(Math.Floor((max - startValue)/logRoundedOval)) + 1;
-			var diff = Math.Abs(startCount - emptyIso);
-			var max1 = 1.0;
+			var startValue = Math.Floor(min / step) * step + step;
+			int startCount = Convert.ToInt32(Math.Floor((max - startValue)/step)) + 1;
+			var diff = Math.Abs(startCount - targetLineCount);
+			var stepFactor = 1.0;
 			// Tries scaling the step by 5, 2, 0.5 and 0.2, keeping whichever brings the line count
 			// closest to the target; integer division is used for the coarser counts.
-			if (Math.Abs((startCount/5) - emptyIso) < diff)
+			if (Math.Abs((startCount/5) - targetLineCount) < diff)
 			{
-				diff = Math.Abs((startCount/5) - emptyIso);
-				max1 = 5.0;
+				diff = Math.Abs((startCount/5) - targetLineCount);
+				stepFactor = 5.0;
 			}
-			if (Math.Abs((startCount/2) - emptyIso) < diff)
+			if (Math.Abs((startCount/2) - targetLineCount) < diff)
 			{
-				diff = Math.Abs((startCount/2) - emptyIso);
-				max1 = 2.0;
+				diff = Math.Abs((startCount/2) - targetLineCount);
+				stepFactor = 2.0;
 			}
-			if (Math.Abs((startCount*2) - emptyIso) < diff)
+			if (Math.Abs((startCount*2) - targetLineCount) < diff)
 			{
-				diff = Math.Abs((startCount*2) - emptyIso);
-				max1 = 0.5;
+				diff = Math.Abs((startCount*2) - targetLineCount);
+				stepFactor = 0.5;
 			}
-			if (Math.Abs((startCount*5) - emptyIso) < diff)
+			if (Math.Abs((startCount*5) - targetLineCount) < diff)
 			{
-				diff = Math.Abs((startCount*5) - emptyIso);
-				max1 = 0.2;
+				diff = Math.Abs((startCount*5) - targetLineCount);
+				stepFactor = 0.2;
 			}
-			if (max1 != 1.0)
+			if (stepFactor != 1.0)
 			{
-				logRoundedOval = logRoundedOval*max1;
-				startValue = min - (min%logRoundedOval) + logRoundedOval;
-				startCount = Convert.ToInt32(Math.Floor((max - startValue)/logRoundedOval)) + 1;
+				step = step*stepFactor;
+				startValue = min - (min%step) + step;
+				startCount = Convert.ToInt32(Math.Floor((max - startValue)/step)) + 1;
 			}
 			var result = new double[startCount];
 			for (int i = 0; i < startCount; i++)
 			{
-				result[i] = startValue + i*logRoundedOval;
+				result[i] = startValue + i*step;
 			}
 			return result;
 		}
