@@ -19,8 +19,7 @@ namespace BuildingDesign.Viewers
             if (ep == null)
                 return false;
             // The group is found by semantic role, so it may be further up than the direct parent.
-            var p = Project.Helper.FindSemanticParent(node, new[] { "EvaluatedPointsGroup" });
-            var baseGroup = p as IEvaluatedPointsGroup;
+            var baseGroup = Project.Helper.FindSemanticParent(node, new[] { "EvaluatedPointsGroup" }) as IEvaluatedPointsGroup;
             if (baseGroup == null)
                 return false;
             return true;

@@ -96,7 +96,7 @@ namespace BuildingDesign.Viewers
 			EvaluatedPointValueMaterial isovalueMaterial = null;
 			if (epGroup.ObservedValue.Material != null)
 			{
-				isovalueMaterial = epGroup.ObservedValue.Material as EvaluatedPointValueMaterial;
+				isovalueMaterial = epGroup.ObservedValue.Material;
 			}
 			// Without a material there is nothing to colour the labels with, so none are made.
 			if (isovalueMaterial == null)
@@ -111,7 +111,7 @@ namespace BuildingDesign.Viewers
 			// must hold one entry per child.
 			for (int k = 0; k < polyline.ChildrenIndexes.Count; k++)
 			{
-				Polyline polyLine = polyline[k];
+				Polyline isoline = polyline[k];
 
 				//Isovalues
 				object isoValueObj = isoValues[k];
@@ -154,18 +154,18 @@ namespace BuildingDesign.Viewers
 				}
 				catch { }
 
-				double totalLenght = polyLine.Length;
+				double totalLength = isoline.Length;
 
 				//Starting position
 				Vector3 position;
 
 				//If the polyline is longer than the needed spacing, split the label
-				if (polyLine.Length > spacing)
+				if (isoline.Length > spacing)
 				{
 					//Split. Start from the start toward the end.
 					double loc = spacing / 2;
 					double length = 0;
-					foreach (Line line in polyLine.Segments)
+					foreach (Line line in isoline.Segments)
 					{
 						Vector3 dir = line.Direction.Normalized;
 
@@ -190,9 +190,9 @@ namespace BuildingDesign.Viewers
 				else
 				{
 					//Add a single one that would be in the middle
-					double mid = totalLenght / 2;
+					double mid = totalLength / 2;
 					double length = 0;
-					foreach (Line line in polyLine.Segments)
+					foreach (Line line in isoline.Segments)
 					{
 						double prev = length;
 						length += line.Length;
