@@ -428,7 +428,7 @@ namespace BuildingDesign.Project
         /// <summary>
         /// A new list of the view mode items a new project starts with.
         /// </summary>
-        public static NotifyChangeList<ViewModeItem<Vector3>> DefaultViewModelItems
+        public static NotifyChangeList<ViewModeItem<Vector3>> DefaultViewModeItems
         {
             get
             {

@@ -42,9 +42,8 @@ namespace BuildingDesign.Report
         public void LoadUserSettings()
         {
             IEnumerable<IUserSettings> settings;
-            var id = Id;
             // The lookup result is not applied to the viewer.
-            AppInitialization.Instance.UserSettings.TryGetValue(id, out settings);
+            AppInitialization.Instance.UserSettings.TryGetValue(Id, out settings);
         }
 
         public void StoreUserSettings()

@@ -74,7 +74,7 @@ namespace BuildingDesign.Report
             }
 
             TransformationD3 t3 = Transformation.ToTransformationD3();
-            TableRowGroup g = new TableRowGroup();
+            TableRowGroup rowGroup = new TableRowGroup();
 
             if (ShowOffset)
             {
@@ -94,27 +94,27 @@ namespace BuildingDesign.Report
                 row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X1.Convert<double>(SI.Base.Meter, quality).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
                 row.Cells.Add(new TableCell(new Paragraph(new Run(vector.X2.Convert<double>(SI.Base.Meter, quality).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
                 row.Cells.Add(new TableCell(new Paragraph(new Run((vector.X3.Convert<double>(SI.Base.Meter, quality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + quality.Shortcut))));
-                g.Rows.Add(row);
+                rowGroup.Rows.Add(row);
             }
 
             // Angles follow the unit chosen for the angle property and fall back to radians when
             // none is set.
-            IQuality angleQueality = PropertiesTable.DisplayQuality(TransformationD3ViewModel.AngleX1IProperty, SI.Derived.Radian, null);
-            if (angleQueality == null)
-                angleQueality = SI.Derived.Radian;
+            IQuality angleQuality = PropertiesTable.DisplayQuality(TransformationD3ViewModel.AngleX1IProperty, SI.Derived.Radian, null);
+            if (angleQuality == null)
+                angleQuality = SI.Derived.Radian;
 
             {
                 TableRow row = new TableRow();
                 // Cells are filled in the order X1, X3, X2, matching the axis swap applied to the
                 // offset above; keep this order in step with that frame.
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX1.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX3.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
-                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX2.Convert<double>(SI.Derived.Radian, angleQueality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + angleQueality.Shortcut))));
-                g.Rows.Add(row);
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX1.Convert<double>(SI.Derived.Radian, angleQuality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX3.Convert<double>(SI.Derived.Radian, angleQuality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture)))));
+                row.Cells.Add(new TableCell(new Paragraph(new Run((t3.AngleX2.Convert<double>(SI.Derived.Radian, angleQuality)).ToString(BuildingDesign.Helper.NumberStringFormat, CultureInfo.CurrentCulture) + " " + angleQuality.Shortcut))));
+                rowGroup.Rows.Add(row);
             }
 
             RowGroups.Clear();
-            RowGroups.Add(g);
+            RowGroups.Add(rowGroup);
         }
         #endregion
 

@@ -48,9 +48,9 @@ namespace BuildingDesign.Report
 			// and illumination range; changes made in the report do not reach the editor.
 			Project.Project project = BuildingDesignInitialization.Instance.Page.ProjectsEditor.GetCurrentProjectEditor().Project as Project.Project;
 			ViewMode3D viewMode = Project.Helper.ViewMode3D(project);
-			NotifyChangeList<ViewModeItem<Vector3>> viewModeItem = AstraSW.Common.Helper.CloneOrDefault(viewMode.ViewModeItems, Project.Helper.DefaultViewModelItems);
+			NotifyChangeList<ViewModeItem<Vector3>> viewModeItems = AstraSW.Common.Helper.CloneOrDefault(viewMode.ViewModeItems, Project.Helper.DefaultViewModeItems);
 
-			SceneViewMode = new ViewMode3D(viewModeItem) { MinIllumination = viewMode.MinIllumination, MaxIllumination = viewMode.MaxIllumination };
+			SceneViewMode = new ViewMode3D(viewModeItems) { MinIllumination = viewMode.MinIllumination, MaxIllumination = viewMode.MaxIllumination };
 			SceneViewMode2D = Project.Helper.DefaultSceneViewMode2D;
 			// The view modes must be set before this call, because CreateRenderWindow reads
 			// SceneViewMode.
