@@ -51,7 +51,7 @@ namespace BuildingDesign
             var layerEditorPopup = button.Tag as Popup;
             if (layerEditorPopup == null)
             {
-                var projectEditor = (sender as ButtonBase).FindParent<ProjectEditor>();
+                var projectEditor = button.FindParent<ProjectEditor>();
 
                 var layerEditor = new ContentPresenter
                 {
@@ -77,7 +77,7 @@ namespace BuildingDesign
             var viewModeEditorPopup  = button.Tag as Popup;
             if (viewModeEditorPopup == null)
             {
-                var projectEditor = (sender as ButtonBase).FindParent<ProjectEditor>();
+                var projectEditor = button.FindParent<ProjectEditor>();
                 // The view mode editor gets the scene view mode only when it is a ViewMode3D;
                 // otherwise the cast gives null.
                 var viewModeEditor = new ViewModeEditor { ViewMode = projectEditor.SceneEditor.SceneViewMode as ViewMode3D };
@@ -96,7 +96,7 @@ namespace BuildingDesign
             var snapperEditorPopup = button.Tag   as Popup;
             if (snapperEditorPopup == null)
             {
-                var projectEditor = (sender as ToggleButton).FindParent<ProjectEditor>();
+                var projectEditor = button.FindParent<ProjectEditor>();
                 snapperEditorPopup = CreatePopup(new SnapperSettingsEditor(projectEditor), button);
             }
 
@@ -109,17 +109,17 @@ namespace BuildingDesign
         void OnUserViewsEditorButtonChecked(object sender, RoutedEventArgs e)
         {
             var button                = sender                      as ToggleButton;
-            var userSceneViewsEditor  = button.Tag                  as Popup;
-            if (userSceneViewsEditor == null)
+            var userSceneViewsEditorPopup  = button.Tag                  as Popup;
+            if (userSceneViewsEditorPopup == null)
             {
-                var projectEditor = (sender as ToggleButton).FindParent<ProjectEditor>();
-                userSceneViewsEditor = CreatePopup(new UserSceneViewsEditor(projectEditor), button);
+                var projectEditor = button.FindParent<ProjectEditor>();
+                userSceneViewsEditorPopup = CreatePopup(new UserSceneViewsEditor(projectEditor), button);
             }
 
             if (button.IsChecked.Value)
-                userSceneViewsEditor.OpenAndFocus();
+                userSceneViewsEditorPopup.OpenAndFocus();
             else
-                userSceneViewsEditor.IsOpen = false;
+                userSceneViewsEditorPopup.IsOpen = false;
         }
 
         #endregion

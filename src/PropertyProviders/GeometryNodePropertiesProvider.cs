@@ -49,7 +49,7 @@ namespace BuildingDesign.PropertyProviders
                 // The query is lazy, so each group assignment happens only as the caller
                 // enumerates the result.
                 var geometryPropertyList = from p in geometryProperties.AvailableProperties
-                                           select SubProperty(p);
+                                           select GeometrySubProperty(p);
 
                 foreach (var p in geometryPropertyList) {
                     Metadata.Group[p.Metadata] = AstraSW.Math.Properties.Resources.Geometry;
@@ -69,7 +69,7 @@ namespace BuildingDesign.PropertyProviders
         }
 
 
-        private SubProperty SubProperty(IProperty p)
+        private SubProperty GeometrySubProperty(IProperty p)
         {
             // Wraps p as a sub-property reached through the node's Geometry property.
             return AstraSW.Common.PropertyDefinitions.Helper.SubProperty(_geometryProperty, p);
