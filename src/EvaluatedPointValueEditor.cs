@@ -82,22 +82,22 @@ namespace BuildingDesign
         /// </summary>
         static void OnEvaluatedPointValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            EvaluatedPointValueEditor ev = d as EvaluatedPointValueEditor;
+            EvaluatedPointValueEditor editor = d as EvaluatedPointValueEditor;
             IEvaluatedPointValue value = e.NewValue as IEvaluatedPointValue;
             // Before the template is applied there is no combo box yet; OnApplyTemplate selects
             // the value then.
-            if (ev._combobox == null)
+            if (editor._combobox == null)
                 return;
             // Null clears the selection rather than choosing a factory.
             if (value == null)
             {
-                ev._combobox.SelectedIndex = -1;
+                editor._combobox.SelectedIndex = -1;
                 return;
             }
-            IEnumerable<IFactory> list = ev._combobox.ItemsSource.OfType<IFactory>();
+            IEnumerable<IFactory> list = editor._combobox.ItemsSource.OfType<IFactory>();
             // With no matching factory the selection becomes null, which adds no item and so
             // creates nothing.
-            ev._combobox.SelectedItem = list.FirstOrDefault(i => i.Name.Equals(value.Id));
+            editor._combobox.SelectedItem = list.FirstOrDefault(i => i.Name.Equals(value.Id));
         }
 
 

@@ -57,10 +57,10 @@ namespace BuildingDesign
 
             // Inside a QualifiedDoubleEditor the step comes from the quantity kind and replaces
             // the Step property, even with 0 for unknown kinds.
-            var qde = AstraSW.UI.WPF.Helper.FindParent<QualifiedDoubleEditor>(_textBox, false);
-            if (qde != null)
+            var qualifiedEditor = AstraSW.UI.WPF.Helper.FindParent<QualifiedDoubleEditor>(_textBox, false);
+            if (qualifiedEditor != null)
             {
-                var quality = qde.PlainValueQuality as IQuality<double>;
+                var quality = qualifiedEditor.PlainValueQuality as IQuality<double>;
 
                 if (quality != null)
                 {

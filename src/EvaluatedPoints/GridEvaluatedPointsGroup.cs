@@ -230,10 +230,10 @@ namespace BuildingDesign.EvaluatedPoints
         /// </summary>
         protected override void UpdateLayout()
         {
-            var autoUpdates = AutoUpdate;
+            var autoUpdate = AutoUpdate;
             _autoUpdate = false;
             base.UpdateLayout();
-            _autoUpdate = autoUpdates;
+            _autoUpdate = autoUpdate;
         }
 
         protected override object DoClone()

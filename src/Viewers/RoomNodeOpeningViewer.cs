@@ -34,12 +34,12 @@ namespace BuildingDesign.Viewers
             var openings = Project.Helper
                 .FindSemanticChildren(node.Parent, "Opening")
                 .ToList();
-            var wall = Project.Helper.FindSemanticChildren(node, "Wall")
+            var walls = Project.Helper.FindSemanticChildren(node, "Wall")
                 .ToList();
 
             // The wall itself is the first match; the cast yields null when it is not an
             // IGeometryNode<Vector3>.
-            return new RoomNodeOpeningView(wall.First() as IGeometryNode<Vector3>, openings, this, sceneViewer);
+            return new RoomNodeOpeningView(walls.First() as IGeometryNode<Vector3>, openings, this, sceneViewer);
         }
     }
 }
