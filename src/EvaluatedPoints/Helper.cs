@@ -103,8 +103,7 @@ namespace BuildingDesign.EvaluatedPoints
             {
                 if ((value is double) && double.IsNaN((double)value)) return string.Empty;
                 if ((value is float) && float.IsNaN((float)value)) return string.Empty;
-                IFormattable fm = value as IFormattable;
-                return fm.ToString(format, null);
+                return (value as IFormattable).ToString(format, null);
             }
             else return value.ToString();
 
