@@ -64,10 +64,10 @@ namespace BuildingDesign.Project
 
       // The new camera inherits the old transformation, so the viewpoint stays where it was; only
       // the projection changes.
-      var pespectiveCamera = new PerspectiveCameraNode(Vector3.Zero, Vector3.E3, Vector3.E2, 45, 0.25, 1000);
-      pespectiveCamera.Transformation = camera.Transformation;
-      renderWindow.SceneViewer.Camera = pespectiveCamera;
-      Helper.SetCamera(this.Project, pespectiveCamera);
+      var perspectiveCamera = new PerspectiveCameraNode(Vector3.Zero, Vector3.E3, Vector3.E2, 45, 0.25, 1000);
+      perspectiveCamera.Transformation = camera.Transformation;
+      renderWindow.SceneViewer.Camera = perspectiveCamera;
+      Helper.SetCamera(this.Project, perspectiveCamera);
 
       // Roll is offered only with the perspective camera, and SetOrthoCamera removes it again.
       _trackball.AllowedModes.AddNotContained(TrackballModes.Roll);
@@ -328,21 +328,21 @@ namespace BuildingDesign.Project
       }
     }
 
-    private void AddMenu(MenuGroup menuItem, IEnumerable<CommandBinding> bindings)
+    private void AddMenu(MenuGroup group, IEnumerable<CommandBinding> bindings)
     {
-      AddMenu(menuItem, bindings.Select(b => Tuple.Create(b, int.MaxValue)));
+      AddMenu(group, bindings.Select(b => Tuple.Create(b, int.MaxValue)));
     }
 
-    private void AddMenu(MenuGroup menuItem, IEnumerable<Tuple<CommandBinding, int>> bindings)
+    private void AddMenu(MenuGroup group, IEnumerable<Tuple<CommandBinding, int>> bindings)
     {
       // Menus are found here by their display Name in Header but removed by the Id stored in Tag,
       // so both must stay unique per group.
-      MenuItem item = _menuItems.FirstOrDefault(m => menuItem.Name.Equals(m.Header));
+      MenuItem item = _menuItems.FirstOrDefault(m => group.Name.Equals(m.Header));
       if (null == item)
       {
         item = new MenuItem();
-        item.Header = menuItem.Name;
-        item.Tag = menuItem.Id;
+        item.Header = group.Name;
+        item.Tag = group.Id;
         _menuItems.Add(item);
 
         // As with toolbars, menus created before the main menu exists are added later by
@@ -417,7 +417,7 @@ namespace BuildingDesign.Project
       TreeView.Item item = treeViewItem.DataContext as TreeView.Item;
       // The clicked item becomes the selection before any command is queried, so every CanExecute
       // below is evaluated against the item under the mouse rather than the previous selection.
-      SelectedItem = (treeViewItem.DataContext as TreeView.Item).Tag;
+      SelectedItem = item.Tag;
 
       IList<ContextMenuCommandItemData> selectedCommands = new List<ContextMenuCommandItemData>();
 
@@ -475,10 +475,10 @@ namespace BuildingDesign.Project
         // before the first item.
         if (cInfo.Group != group && group != string.Empty)
         {
-          cm.Items.Add(new Separator() as UIElement);
+          cm.Items.Add(new Separator());
         }
         group = cInfo.Group;
-        cm.Items.Add(menu as UIElement);
+        cm.Items.Add(menu);
       }
     }
 
