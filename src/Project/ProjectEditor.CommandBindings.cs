@@ -121,7 +121,7 @@ namespace BuildingDesign.Project
           wizardData.RoomParent.Children.Remove(wizardData.Room);
         OnWizardFinished(wizard, false);
         // Selection falls back to the current room, then the level, then the building.
-        SelectedItem = _currentRoom ?? _currentLevel ?? _currentBuilding as AstraSW.Modelling.Scene.Nodes.ISceneNode<AstraSW.Math.LinearAlgebra.Vector3>;
+        SelectedItem = _currentRoom ?? _currentLevel ?? _currentBuilding;
       }
       else
       {

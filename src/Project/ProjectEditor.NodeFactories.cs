@@ -182,12 +182,11 @@ namespace BuildingDesign.Project
 		{
 			// A current room takes precedence over the current area; only when neither is set does
 			// the whole scene's bounding sphere supply the centre.
-			var currentArea = (ISceneNode<Vector3>)_currentRoom ?? (ISceneNode<Vector3>)_currentArea;
+			var currentNode = (ISceneNode<Vector3>)_currentRoom ?? _currentArea;
 
 			Vector3 origin;
-			var currentAreaSceneNode3D = currentArea;
 
-			if (currentAreaSceneNode3D == null)
+			if (currentNode == null)
 			{
 				var boundingSphere = sceneViewer.SceneBoundingSphere;
 
@@ -206,7 +205,7 @@ namespace BuildingDesign.Project
 				// scene, not just the area; the zoom below repeats it for both branches.
 				sceneViewer.Zoom(sceneViewer.SceneBoundingBox, SizeModes3D.Point, sceneViewer.SceneViewerHost.AspectRatio);
 
-				var boundingSphere = currentAreaSceneNode3D.GlobalBoundingSphere;
+				var boundingSphere = currentNode.GlobalBoundingSphere;
 
 				if (boundingSphere == null)
 				{
