@@ -50,8 +50,8 @@ namespace BuildingDesign.Project
             public override void FillProperties(IDeserializationData data, object item)
             {
                 base.FillProperties(data, item);
-                PluginList room = item as PluginList;
-                room._project = (Project)data.GetPropertyValue("Project");
+                PluginList list = item as PluginList;
+                list._project = (Project)data.GetPropertyValue("Project");
             }
         }
         public class Serializator : NotifyChangeList<Plugin.IPlugin>.Serializator

@@ -323,7 +323,7 @@ namespace BuildingDesign.Project
 		}
 
 		/// <summary>
-		/// Update Executability Manifculator property if selected node is not generated
+		/// Update Executability Manipulator property if selected node is not generated
 		/// </summary>
 		private void UpdateCanExecuteManipulator()
 		{
