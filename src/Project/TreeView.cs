@@ -204,7 +204,6 @@ namespace BuildingDesign.Project
       }
       if (e.NewItems != null)
       {
-        var first = e.NewItems.FirstNonGeneric();
         // AddNotContained keeps an object from entering the editor's selection twice.
         SelectedItems.AddNotContained(e.NewItems.OfType<Item>().Select(i => i.Tag));
       }
@@ -242,7 +241,7 @@ namespace BuildingDesign.Project
         var node = sceneNode as IGeometryNode<Vector3>;
         if (node is IGeometryNode<Vector3>)
         {
-          var geometry = (node as IGeometryNode<Vector3>).Geometry;
+          var geometry = node.Geometry;
           // Checks run in order, so a geometry deriving from several listed types gets the first
           // match.
           if (geometry is Cuboid)
@@ -305,9 +304,7 @@ namespace BuildingDesign.Project
         return null;
       foreach (var rootItem in rootItems)
       {
-        var rootItems2 = rootItem.ThisAndAllChildren();
-
-        var result = rootItems2.FirstOrDefault(i => i.Tag == item);
+        var result = rootItem.ThisAndAllChildren().FirstOrDefault(i => i.Tag == item);
         if (result != null)
           return result;
       }
@@ -393,7 +390,6 @@ namespace BuildingDesign.Project
       // Recorded on the preview pass so the press point is known before the inner tree view
       // handles the click.
       _startPoint = e.GetPosition(_treeView);
-      var pos = e.GetPosition(null);
       _isDragging = false;
     }
 
@@ -407,7 +403,7 @@ namespace BuildingDesign.Project
       var parent = tvitem.FindParent<TreeViewItem>(false);
       // The drop point is measured against the parent's items panel so it can be compared with
       // each sibling's visual offset.
-      var itemPosition = e.GetPosition(parent.FindChild<ItemsPresenter>(false));
+      var dropPosition = e.GetPosition(parent.FindChild<ItemsPresenter>(false));
       var treeItem = item.Tag;
       var currentPosition = treeItem.Parent.Children.IndexOf(treeItem);
       // By default the item moves to the end when it is dropped below every sibling.
@@ -415,9 +411,9 @@ namespace BuildingDesign.Project
       foreach (NodeItem listItem in parent.Items)
       {
         var tvItem = _treeView.FindTreeViewItem(listItem);
-        var itemPosition2 = VisualTreeHelper.GetOffset(tvItem);
+        var siblingPosition = VisualTreeHelper.GetOffset(tvItem);
         // The first sibling lying below the drop point marks the insertion place.
-        if (itemPosition2.Y > itemPosition.Y)
+        if (siblingPosition.Y > dropPosition.Y)
         {
           newPosition = treeItem.Parent.Children.IndexOf(listItem.Tag);
           if (newPosition <= currentPosition)
@@ -439,12 +435,12 @@ namespace BuildingDesign.Project
 
     private static void OnProjectChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-      var item = d as TreeView;
-      var rootItem = item.FillRootItems();
+      var treeView = d as TreeView;
+      var rootItem = treeView.FillRootItems();
       // The new root is selected, which also puts the project into the editor's selection through
       // the sync handler.
       if (rootItem != null)
-        item._treeView.SelectedItems.Add(rootItem);
+        treeView._treeView.SelectedItems.Add(rootItem);
     }
 
     /// <summary>

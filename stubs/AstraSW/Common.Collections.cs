@@ -885,15 +885,6 @@ namespace AstraSW.Common.Collections
             yield return item;
         }
 
-        public static object FirstNonGeneric(this IEnumerable items)
-        {
-            if (items == null)
-                return null;
-            foreach (var item in items)
-                return item;
-            return null;
-        }
-
         public static TValue Value<TKey, TValue>(this IDictionary<TKey, object> dictionary, TKey key, TValue defaultValue = default)
         {
             return dictionary != null && dictionary.TryGetValue(key, out var value) && value is TValue typed ? typed : defaultValue;
