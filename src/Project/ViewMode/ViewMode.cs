@@ -77,9 +77,9 @@ namespace BuildingDesign.Project.ViewMode
             // on, so only the single reset below triggers one rebuild instead of one per item.
             using (_viewModeItems.SuppressChangeNotifications())
             {
-                foreach (var viewModelItem in _viewModeItems)
+                foreach (var viewModeItem in _viewModeItems)
                 {
-                    viewModelItem.IsEnabled = false;
+                    viewModeItem.IsEnabled = false;
                 }
 
                 foreach (var id in ids)
@@ -125,11 +125,11 @@ namespace BuildingDesign.Project.ViewMode
             GeometryViewers.Clear();
             BrushViewers.Clear();
 
-            var tasks = _viewModeItems.Where(i => i.IsEnabled);
+            var enabledItems = _viewModeItems.Where(i => i.IsEnabled);
 
-            foreach (var task in tasks)
+            foreach (var item in enabledItems)
             {
-                foreach (var onExecute in task.OnEnabled)
+                foreach (var onExecute in item.OnEnabled)
                 {
                     onExecute(this);
                 }
