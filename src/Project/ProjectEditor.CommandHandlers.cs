@@ -193,8 +193,6 @@ namespace BuildingDesign.Project
                 return;
             }
 
-            ISceneNode<Vector3> scene = Helper.Scene(Project);
-
             ISceneNode<Vector3> parent = null;
             if (CurrentRoom != null)
             {
@@ -261,7 +259,7 @@ namespace BuildingDesign.Project
 
             StopManipulators();
 
-            ISceneNode<Vector3> parent = null, nd = null;
+            ISceneNode<Vector3> parent = null, modelNode = null;
             // Scene nodes are detached from their parent directly; products are removed through
             // their 3D node. Items without a parent stay where they are.
             foreach(var n in SelectedItems)
@@ -276,13 +274,13 @@ namespace BuildingDesign.Project
                 }
                 else if(n is Product)
                 {
-                    nd = (n as Product).Model3DNode();
-                    if(nd != null)
+                    modelNode = (n as Product).Model3DNode();
+                    if(modelNode != null)
                     {
-                        parent = nd.Parent;
+                        parent = modelNode.Parent;
                         if(parent != null)
                         {
-                            parent.Children.Remove(nd);
+                            parent.Children.Remove(modelNode);
                         }
                     }
                 }
@@ -563,17 +561,17 @@ namespace BuildingDesign.Project
             }
 
             List<TreeView.Item> noHide = new List<TreeView.Item>();
-            TreeView.Item ti2 = ti;
+            TreeView.Item current = ti;
 
             // The item and all its ancestors are kept visible; without visible ancestors the item
             // itself would stay hidden in the tree.
-            while(ti2 != null)
+            while(current != null)
             {
-                noHide.Add(ti2);
-                ti2 = ti2.Parent;
-                if(ti2 != null)
+                noHide.Add(current);
+                current = current.Parent;
+                if(current != null)
                 {
-                    ti2.IsVisible = true;
+                    current.IsVisible = true;
                 }
             }
 
@@ -644,14 +642,14 @@ namespace BuildingDesign.Project
 
             using (MouseCursor mouseCursor = new MouseCursor(System.Windows.Input.Cursors.Wait))
             {
-                ISceneNode<Vector3> cn = null;
+                ISceneNode<Vector3> node = null;
                 string name;
 
                 // Any exception from reading the file is reported with a message box and ends the
                 // import without changing the scene.
                 try
                 {
-                    cn = AstraSW.Modelling.IO.Dxf.Read(ofd.FileName, Helper.DefaultMaterial.MeshParameters, out name);
+                    node = AstraSW.Modelling.IO.Dxf.Read(ofd.FileName, Helper.DefaultMaterial.MeshParameters, out name);
                 }
                 catch(Exception)
                 {
@@ -659,21 +657,21 @@ namespace BuildingDesign.Project
                     return;
                 }
 
-                if (cn != null)
+                if (node != null)
                 {
-                    Helper.SetSemantic(cn, "Object");
+                    Helper.SetSemantic(node, "Object");
 
                     // The import matrix converts the drawing from file coordinates into scene
                     // coordinates before the node is added.
-                    cn.Transform(AstraSW.Modelling.IO.Dxf.ImportMatrix);
+                    node.Transform(AstraSW.Modelling.IO.Dxf.ImportMatrix);
 
-                    cn.Name = name;
+                    node.Name = name;
                     // The final semantic is "Dxf"; paste uses it when spacing top-level items
                     // apart.
-                    Helper.SetSemantic(cn, "Dxf");
-                    Helper.Scene(Project).Children.Add(cn);
+                    Helper.SetSemantic(node, "Dxf");
+                    Helper.Scene(Project).Children.Add(node);
                     AutoZoomCameraCommand.Execute(null, this);
-                    OnNodeCreated(cn);
+                    OnNodeCreated(node);
                 }
             }
         }
