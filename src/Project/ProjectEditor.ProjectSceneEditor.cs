@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using AstraSW.DesignCenter;
 using AstraSW.DesignCenter.Project;
-using AstraSW.DesignCenter.Project;
 using AstraSW.DesignCenter.Commands;
 using AstraSW.Common;
 using AstraSW.Common.CAD;
