@@ -1041,7 +1041,7 @@ namespace BuildingDesign.Project
             var nodeX = nodeBox.Corners.Min(v => v.X1);
             // The move flag marks whether any peer with a bounding box was found. A node with no
             // such peer stays where it was added.
-            var maxX = double.MinValue;
+            var maxShift = double.MinValue;
             var move = false;
             foreach (var peer in peers)
             {
@@ -1051,10 +1051,10 @@ namespace BuildingDesign.Project
                     if (peerBox != null)
                     {
                         var peerMaxX = peerBox.Corners.Max(v => v.X1);
-                        var test = peerMaxX - nodeX;
-                        if (test > maxX)
+                        var shift = peerMaxX - nodeX;
+                        if (shift > maxShift)
                         {
-                            maxX = test;
+                            maxShift = shift;
                             move = true;
                         }
                     }
@@ -1063,7 +1063,7 @@ namespace BuildingDesign.Project
 
             if (move)
             {
-                var transformation = MatrixD3.Translation(new Vector3(maxX + spacing, 0, 0));
+                var transformation = MatrixD3.Translation(new Vector3(maxShift + spacing, 0, 0));
                 node.Transform(transformation);
             }
         }
