@@ -45,7 +45,6 @@ using AstraSW.Plotting.Scene.InfoCalculators;
 
 namespace BuildingDesign.Project
 {
-  using ProjectAbstr = AstraSW.DesignCenter.Project.Project;
   using ProjectEditorAbstr = AstraSW.DesignCenter.Project.ProjectEditor;
 
   public partial class ProjectEditor : ProjectEditorAbstr, IWeakEventListener, IHaveUserSettings
