@@ -206,7 +206,7 @@ namespace BuildingDesign.Project
       // entry is a toolbar name with two position values. The grids keep their template layout.
       if (!AppInitialization.Instance.UserSettings.TryGetValue(Id, out settings))
       {
-        var tbtsDefault = new AstraSW.UI.WPF.UserSettings.ToolBarTraySettings
+        var defaultToolBarTraySettings = new AstraSW.UI.WPF.UserSettings.ToolBarTraySettings
         (
           "ToolBarTraySettings",
           new System.Tuple<string, int, int>[]
@@ -219,22 +219,22 @@ namespace BuildingDesign.Project
             System.Tuple.Create("GeneralObjects", 1, 2)
           }
         );
-        tbtsDefault.SetupToolBarTray(_toolBarTray);
+        defaultToolBarTraySettings.SetupToolBarTray(_toolBarTray);
         return;
       }
 
       // Entries that are missing from the stored set come back null and are skipped, leaving that
       // part as defined in the template.
-      var pgs = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectGridSettings");
-      var ptgs = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectTreeGridSettings");
-      var tbts = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.ToolBarTraySettings>(settings, "ToolBarTraySettings");
+      var projectGridSettings = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectGridSettings");
+      var projectTreeGridSettings = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.GridSettings>(settings, "ProjectTreeGridSettings");
+      var toolBarTraySettings = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<AstraSW.UI.WPF.UserSettings.ToolBarTraySettings>(settings, "ToolBarTraySettings");
 
-      if (pgs != null)
-        pgs.SetupGrid(_projectGrid);
-      if (ptgs != null)
-        ptgs.SetupGrid(_projectTreeGrid);
-      if (tbts != null)
-        tbts.SetupToolBarTray(_toolBarTray);
+      if (projectGridSettings != null)
+        projectGridSettings.SetupGrid(_projectGrid);
+      if (projectTreeGridSettings != null)
+        projectTreeGridSettings.SetupGrid(_projectTreeGrid);
+      if (toolBarTraySettings != null)
+        toolBarTraySettings.SetupToolBarTray(_toolBarTray);
     }
 
     /// <summary>
@@ -487,13 +487,13 @@ namespace BuildingDesign.Project
       AddCommandBindings("File", bindingArr);
       // The File toolbar is looked up by name after AddCommandBindings has created it. The Close
       // button is then dropped from that toolbar only.
-      var tbFile = _toolbars.FirstOrDefault(t => "File".Equals(t.Name));
-      var closeButton = tbFile.Items.OfType<System.Windows.Controls.Button>().FirstOrDefault(
+      var fileToolbar = _toolbars.FirstOrDefault(t => "File".Equals(t.Name));
+      var closeButton = fileToolbar.Items.OfType<System.Windows.Controls.Button>().FirstOrDefault(
         b => b.Command == AstraSW.UI.WPF.Documents.UIDocuments.CloseCommand);
       if (closeButton != null)
-        tbFile.Items.Remove(closeButton);
-      var mFile = _menuItems.FirstOrDefault(m => "File".Equals(m.Tag));
-      if (mFile != null)
+        fileToolbar.Items.Remove(closeButton);
+      var fileMenu = _menuItems.FirstOrDefault(m => "File".Equals(m.Tag));
+      if (fileMenu != null)
       {
         var recentMenu = new System.Windows.Controls.MenuItem();
         recentMenu.Style = AstraSW.UI.WPF.RoutedUICommandEx.MenuItemStyle;
@@ -504,8 +504,8 @@ namespace BuildingDesign.Project
 
         // The Recent submenu goes at position 2 of the File menu. The separator is inserted after
         // it, so its index is computed from the count that already includes the Recent item.
-        mFile.Items.Insert(2, recentMenu);
-        mFile.Items.Insert(mFile.Items.Count - 1, new System.Windows.Controls.Separator());
+        fileMenu.Items.Insert(2, recentMenu);
+        fileMenu.Items.Insert(fileMenu.Items.Count - 1, new System.Windows.Controls.Separator());
       }
     }
 
