@@ -332,16 +332,16 @@ namespace BuildingDesign.Project
             // Where the copy goes depends on the semantic of the source's parent, not of the
             // source itself; a top-level item, whose parent has no semantic, is pasted into the
             // scene.
-            string semanticParent = Clipboard.Parent == null ? null : Clipboard.Parent.Semantic();
+            string parentSemantic = Clipboard.Parent == null ? null : Clipboard.Parent.Semantic();
 
-            if(semanticParent == null)
+            if(parentSemantic == null)
             {
                 // AddAndMoveByOthers places the copy next to existing siblings of the listed
                 // semantics, spaced by the initial wall thickness, so it does not overlap them.
                 node.AddAndMoveByOthers(scene, scene, BuildingDesign.Helper.InitialWallThickness, new string[] { "Building", "Dxf" });
                 ZoomCamera(node.BoundingBox, null);
             }
-            else if (semanticParent == "Building")
+            else if (parentSemantic == "Building")
             {
                 // If no building, level, room or area is current, nothing is added, and the clone
                 // is neither selected nor reported as pasted.
@@ -351,7 +351,7 @@ namespace BuildingDesign.Project
                     ZoomCamera(node.BoundingBox, null);
                 }
             }
-            else if (semanticParent == "Level")
+            else if (parentSemantic == "Level")
             {
                 if (_currentLevel != null)
                 {
@@ -359,7 +359,7 @@ namespace BuildingDesign.Project
                     ZoomCamera(node.BoundingBox, null);
                 }
             }
-            else if ((semanticParent == "Room") || (semanticParent == "Area"))
+            else if ((parentSemantic == "Room") || (parentSemantic == "Area"))
             {
                 // Room takes precedence over area; a pasted "Object" is offset from the other
                 // objects, any other kind of node is added as is.
