@@ -187,7 +187,7 @@ namespace BuildingDesign
       AstraSW.UI.WPF.Helper.AddXMLActivators(UserSettingsReader);
       AstraSW.UI.WPF.Helper.AddXMLSerializators(UserSettingsWriter);
       InitTemplates();
-      InitReportFactory();
+      InitDocumentFactory();
       InitProjectsEditor();
       InitFactories();
       InitMenuGroups();
@@ -264,7 +264,7 @@ namespace BuildingDesign
       Page.ProjectsEditor.ProjectTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<Project.ProjectEditor>(Project.ProjectEditor.ProjectProperty, "Data");
       }
 
-    private void InitReportFactory()
+    private void InitDocumentFactory()
       {
       Page.ProjectsEditor.UIDocuments.Documents.Factories.Add(DocumentFactory.Instance);
       }
