@@ -986,28 +986,28 @@ namespace BuildingDesign
       // when present, so a missing entry keeps the current user data.
       if (UserSettings.TryGetValue("DefaultSupplier", out settings))
         {
-        var v = settings.GetSettings<ValueUserSettings<IMultiCulture<String>>>("Name", null);
+        var nameSettings = settings.GetSettings<ValueUserSettings<IMultiCulture<String>>>("Name", null);
 
         // The name is replaced only when its invariant text is non-empty. An empty stored name
         // never wipes out the existing name.
-        if (v != null  && v.Value != null && !String.IsNullOrEmpty(v.Value.Invariant))
-          DeploymentManager.Instance.User.Name = v.Value;
+        if (nameSettings != null  && nameSettings.Value != null && !String.IsNullOrEmpty(nameSettings.Value.Invariant))
+          DeploymentManager.Instance.User.Name = nameSettings.Value;
         
-        var ts = settings.GetSettings< ValueUserSettings<IList<IContact>>>("Contacts",null);
-        if(ts!=null)
+        var contactsSettings = settings.GetSettings< ValueUserSettings<IList<IContact>>>("Contacts",null);
+        if(contactsSettings!=null)
           {
           ((Subject)DeploymentManager.Instance.User).Contacts.Clear();
-          foreach (var c in ts.Value)
+          foreach (var c in contactsSettings.Value)
             ((Subject)DeploymentManager.Instance.User).Contacts.Add(c);
           }
         
-        var t = settings.GetSettings<ValueUserSettings<Address>>("DeliveryAddress",null);
-        if (t != null)
-          DeploymentManager.Instance.User.DeliveryAddress = t.Value;
+        var deliveryAddressSettings = settings.GetSettings<ValueUserSettings<Address>>("DeliveryAddress",null);
+        if (deliveryAddressSettings != null)
+          DeploymentManager.Instance.User.DeliveryAddress = deliveryAddressSettings.Value;
 
-        var w = settings.GetSettings<ValueUserSettings<bool>>("UseDeliveryAddress", null);
-        if (w != null)
-          DeploymentManager.Instance.User.UseDeliveryAddress = w.Value;
+        var useDeliveryAddressSettings = settings.GetSettings<ValueUserSettings<bool>>("UseDeliveryAddress", null);
+        if (useDeliveryAddressSettings != null)
+          DeploymentManager.Instance.User.UseDeliveryAddress = useDeliveryAddressSettings.Value;
 
         }
 
