@@ -450,24 +450,24 @@ namespace BuildingDesign
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.CheckBox>(ToggleButton.IsCheckedProperty, ValueControl.AssigningEditorBinding);
       AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Helper.IsDeployedByStandardProperty.Metadata] = dataTemplate;
 
-      DataTemplate pointsTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
-      Binding pointsBinding = new Binding("AvailableProperties") { Mode = BindingMode.OneWay };
-      pointsTemplate.VisualTree.SetBinding(PropertiesControl.ValuePropertiesProperty, pointsBinding);
-      pointsTemplate.VisualTree.SetValue(PropertiesControl.ShowGroupsProperty, false);
+      DataTemplate viewTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
+      Binding propertiesBinding = new Binding("AvailableProperties") { Mode = BindingMode.OneWay };
+      viewTemplate.VisualTree.SetBinding(PropertiesControl.ValuePropertiesProperty, propertiesBinding);
+      viewTemplate.VisualTree.SetValue(PropertiesControl.ShowGroupsProperty, false);
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(pointsTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(viewTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector2));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(viewTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector3));
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.DetailAssigningEditorContext, typeof(Vector3));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(viewTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
       // The viewer context reuses the Vector3 editor but with the editor disabled, so values are
       // shown read-only.
       dataTemplate.VisualTree.SetValue(UIElement.IsEnabledProperty, false);
@@ -479,7 +479,7 @@ namespace BuildingDesign
       dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size3>(propertiesControlEditorTemplate, () => { return new Size3ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size3));
 
-      pointsTemplate = Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationD3View")) as DataTemplate;
+      viewTemplate = Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationD3View")) as DataTemplate;
       Binding transformationD3Binding = ValueControl.CreateAssigningEditorBinding(null, null);
 
       // The display direction reorders the offset as (X1, -X3, X2) and swaps AngleX2 with AngleX3.
@@ -512,12 +512,12 @@ namespace BuildingDesign
 
       // This binding, including its axis-swapping converter, is shared with RotationEditorTemplate
       // below. The two editors therefore present rotations in the same axis order.
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(viewTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ITransformation<Vector3, Double>));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationTransformationD3View")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationTransformationD3View")) as DataTemplate;
 
-      RotationEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
+      RotationEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(viewTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
 
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
 
@@ -1209,7 +1209,7 @@ namespace BuildingDesign
       {
       Type[] types = new Type[] { typeof(Double) };
 
-      FrameworkElementFactory textBox = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
+      FrameworkElementFactory editorFactory = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
 
       // Values are displayed through NumberStringFormat2. An empty string is stored as 0. Text
       // that does not parse returns Binding.DoNothing, which leaves the bound value unchanged.
@@ -1225,10 +1225,10 @@ namespace BuildingDesign
           return d;
           }));
 
-      textBox.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
-      textBox.SetValue(UpDownDoubleEditor.StepProperty, 1d);
+      editorFactory.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
+      editorFactory.SetValue(UpDownDoubleEditor.StepProperty, 1d);
 
-      DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
+      DataTemplate dataTemplate = new DataTemplate() { VisualTree = editorFactory };
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
@@ -1239,7 +1239,7 @@ namespace BuildingDesign
 
       // Integers reuse the double up-down editor with a step of 1. Empty text becomes 0, and text
       // that is not a valid Int32, for example "1.5", leaves the value unchanged.
-      FrameworkElementFactory textBox = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
+      FrameworkElementFactory editorFactory = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
 
       Binding dataTemplateBinding = ValueControl.CreateAssigningEditorBinding(null,
         new DelegateConverter(v => { return String.Format(Helper.NumberStringFormat2, v); }, v =>
@@ -1253,10 +1253,10 @@ namespace BuildingDesign
           return d;
           }));
 
-      textBox.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
-      textBox.SetValue(UpDownDoubleEditor.StepProperty, 1d);
+      editorFactory.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
+      editorFactory.SetValue(UpDownDoubleEditor.StepProperty, 1d);
 
-      DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
+      DataTemplate dataTemplate = new DataTemplate() { VisualTree = editorFactory };
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
