@@ -1371,15 +1371,15 @@ namespace BuildingDesign
 
       // The viewer copies the unit and display-quality settings of the current project editor, so
       // reports use the same units as the editor.
-      AstraSW.DesignCenter.Project.ProjectEditor pe = Page.ProjectsEditor.GetCurrentProjectEditor();
-      var cd = QualifiedValueEditor.GetContextToDisplayQuality(pe);
-      var cq = QualifiedValueEditor.GetContextToQualities(pe);
+      AstraSW.DesignCenter.Project.ProjectEditor projectEditor = Page.ProjectsEditor.GetCurrentProjectEditor();
+      var contextToDisplayQuality = QualifiedValueEditor.GetContextToDisplayQuality(projectEditor);
+      var contextToQualities = QualifiedValueEditor.GetContextToQualities(projectEditor);
 
-      QualifiedValueEditor.SetContextToDisplayQuality(viewer, cd);
-      QualifiedValueEditor.SetContextToQualities(viewer, cq);
+      QualifiedValueEditor.SetContextToDisplayQuality(viewer, contextToDisplayQuality);
+      QualifiedValueEditor.SetContextToQualities(viewer, contextToQualities);
 
       ReportPage reportPage = new ReportPage();
-      Report.ReportViewerEx re = new Report.ReportViewerEx(viewer)
+      Report.ReportViewerEx reportViewerEx = new Report.ReportViewerEx(viewer)
         {
         UseLayoutRounding = false,
         SnapsToDevicePixels = true,
@@ -1389,17 +1389,17 @@ namespace BuildingDesign
 
         JobDescription = ProjectsEditor.GetFileName(Page.ProjectsEditor.UIDocuments.Documents.Current)
         };
-      re.Loaded += (s,e) => { (s as Report.ReportViewerEx).Focus(); };
-      reportPage.Content = re;
+      reportViewerEx.Loaded += (s,e) => { (s as Report.ReportViewerEx).Focus(); };
+      reportPage.Content = reportViewerEx;
       // With KeepAlive set to false, the page is unloaded when the user navigates away, which
       // triggers the cleanup in OnPrintPreviewPageUnloaded.
       reportPage.KeepAlive = false;
       reportPage.Unloaded += OnPrintPreviewPageUnloaded;
 
-      NavigationService ns = NavigationService.GetNavigationService(Page);
+      NavigationService navigationService = NavigationService.GetNavigationService(Page);
       // The method returns false when the page has no navigation service or navigation is refused.
       // Otherwise the preview page is shown.
-      return ns != null && ns.Navigate(reportPage);
+      return navigationService != null && navigationService.Navigate(reportPage);
       }
     private void OnHelp(object sender, ExecutedRoutedEventArgs e)
       {
