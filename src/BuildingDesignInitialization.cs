@@ -924,7 +924,7 @@ namespace BuildingDesign
 
       //properties
 
-      IDictionary<String, Int32> propertyMap = ((PropertiesNameComparer)PropertiesGroupNameComparer.Instance).PropertyMap;
+      IDictionary<String, Int32> propertyMap = PropertiesGroupNameComparer.Instance.PropertyMap;
 
       propertyMap[Project.Helper.ActiveMethodsProperty.Name] = Int32.MaxValue;
       propertyMap[ItemWithNameDescription<Product>.NameProperty.Name] = Int32.MinValue;
@@ -996,9 +996,9 @@ namespace BuildingDesign
         var contactsSettings = settings.GetSettings< ValueUserSettings<IList<IContact>>>("Contacts",null);
         if(contactsSettings!=null)
           {
-          ((Subject)DeploymentManager.Instance.User).Contacts.Clear();
+          DeploymentManager.Instance.User.Contacts.Clear();
           foreach (var c in contactsSettings.Value)
-            ((Subject)DeploymentManager.Instance.User).Contacts.Add(c);
+            DeploymentManager.Instance.User.Contacts.Add(c);
           }
         
         var deliveryAddressSettings = settings.GetSettings<ValueUserSettings<Address>>("DeliveryAddress",null);
@@ -1105,12 +1105,11 @@ namespace BuildingDesign
 
     private void InitReportPrint()
       {
-      var page = Page;
       ReportPrint reportPrint = new ReportPrint();
       reportPrint.ShowPrintPreviewMethod = ShowPrintPreview;
-      reportPrint.RegisterCommandBindings(true, page.ProjectsEditor.CommandBindings);
+      reportPrint.RegisterCommandBindings(true, Page.ProjectsEditor.CommandBindings);
 
-      page.ProjectsEditor.ReportPrint = reportPrint;
+      Page.ProjectsEditor.ReportPrint = reportPrint;
       }
 
     private void InitReportTemplates()
@@ -1283,7 +1282,7 @@ namespace BuildingDesign
       IUserSettings[] defaultSupplierSettings = new IUserSettings[]
         {
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IMultiCulture<String>>(DeploymentManager.Instance.User.Name, "Name", null, null),
-        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(((Subject)DeploymentManager.Instance.User).Contacts, "Contacts",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(DeploymentManager.Instance.User.Contacts, "Contacts",null, null),
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.UseDeliveryAddress, "UseDeliveryAddress",null, null),
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.DeliveryAddress, "DeliveryAddress",null, null),
         };
@@ -1384,7 +1383,7 @@ namespace BuildingDesign
         UseLayoutRounding = false,
         SnapsToDevicePixels = true,
 
-        ReportSettings = (ReportSettingsData)currentProject.ReportSettings,
+        ReportSettings = currentProject.ReportSettings,
         ReportSettingsTemplate = _reportSettingsTemplate,
 
         JobDescription = ProjectsEditor.GetFileName(Page.ProjectsEditor.UIDocuments.Documents.Current)
