@@ -32,7 +32,7 @@ namespace BuildingDesign
         private IPrice _sumPrice;
         private string _memo;
         private string _buildingDesignInstalatorPath;
-        private IList<PluginVersion> _invisibileUpdates = new List<PluginVersion>();
+        private IList<PluginVersion> _invisibleUpdates = new List<PluginVersion>();
 
         public static DataTemplate PriceTemplate;
 
@@ -144,7 +144,7 @@ namespace BuildingDesign
                         AddPluginVersion(item.Id, item.Version, remoteUris, localPaths, bdVersion);
                     else
                     {
-                        PluginVersion pv = _invisibileUpdates.FirstOrDefault(i => i.PluginId == plugin.Id);
+                        PluginVersion pv = _invisibleUpdates.FirstOrDefault(i => i.PluginId == plugin.Id);
                         if (pv != null)
                             AddPluginVersion(pv.PluginId, pv.Version, remoteUris, localPaths, bdVersion);
                         else if (DeploymentManager.Instance.BuildingDesignVersion != bdVersion)//e.g. update for PS1000, but user has not Plates, then installer is required to update BD, but not for the use of PS1000.
@@ -161,13 +161,13 @@ namespace BuildingDesign
                 wc.Headers.Add(HttpRequestHeader.UserAgent, Helper.WebClientIdentifier); //Wichtig für GitHub! (siehe https://developer.github.com/v3/#user-agent-required)
                 wc.Proxy = DeploymentManager.Instance.Proxy;
                 AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.WelcomePage.IsEnabled = false;
-                MultiDownloadProgressWindow mdpw = new MultiDownloadProgressWindow();
-                mdpw.Header = BuildingDesign.Properties.Resources.UpdateHeader;
-                mdpw.ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "UpdateDownloadProgressPopupTemplate")) as DataTemplate;
-                mdpw.WebClient = wc;
-                mdpw.DownloadAllFilesCompleted += OnFileDownloadCompleted;
-                mdpw.DownloadFilesAsync(remoteUris, localPaths);
-                mdpw.Show();
+                MultiDownloadProgressWindow progressWindow = new MultiDownloadProgressWindow();
+                progressWindow.Header = BuildingDesign.Properties.Resources.UpdateHeader;
+                progressWindow.ContentTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "UpdateDownloadProgressPopupTemplate")) as DataTemplate;
+                progressWindow.WebClient = wc;
+                progressWindow.DownloadAllFilesCompleted += OnFileDownloadCompleted;
+                progressWindow.DownloadFilesAsync(remoteUris, localPaths);
+                progressWindow.Show();
             }
             #endregion
         }
@@ -255,7 +255,7 @@ namespace BuildingDesign
                 if (optional != null)
                     list.Add(new Item(plugin, null, true, optional));
                 if (invisible != null)
-                    _invisibileUpdates.Add(invisible);
+                    _invisibleUpdates.Add(invisible);
             }
 
             if (list.Count > 1 && memo.Length > 0)
@@ -285,8 +285,8 @@ namespace BuildingDesign
 
         private static void AddPluginVersion(string id, Version version, List<Uri> remoteFiles, List<string> localFiles, int bdVersion)
         {
-            var m = PluginHost.Instance.PluginVersionIncrementations(id, version, bdVersion);
-            foreach (PluginVersion v in m)
+            var versions = PluginHost.Instance.PluginVersionIncrementations(id, version, bdVersion);
+            foreach (PluginVersion v in versions)
             {
                 remoteFiles.Add(DeploymentManager.Instance.GetRemoteFileUri(v.PluginId, v.Version, v.BuildingDesignVersion));
                 localFiles.Add(DeploymentManager.Instance.GetLocalFilePath(v.PluginId, v.Version));
@@ -337,13 +337,13 @@ namespace BuildingDesign
             private IEnumerable<IMultiCulture<string>> _changes;
             private DateTime _dateOfPublication;
 
-            public Item(IPlugin plugin, IPrice price, bool isManadatory, PluginVersion plugionVersion)
-                : base(plugin.Id, (MultiCulture<string>)plugin.Name, (MultiCulture<string>)plugin.Description, (MultiCulture<string>)plugin.ShortDescription, null, plugin.Brush, plugionVersion.Version)
+            public Item(IPlugin plugin, IPrice price, bool isMandatory, PluginVersion pluginVersion)
+                : base(plugin.Id, (MultiCulture<string>)plugin.Name, (MultiCulture<string>)plugin.Description, (MultiCulture<string>)plugin.ShortDescription, null, plugin.Brush, pluginVersion.Version)
             {
                 _price = price;
-                _isMandatory = isManadatory;
-                _changes = DeploymentManager.Instance.GetChanges(plugin.Id, PluginHost.Instance.LoadedPlugins.First(p => p.Id == plugin.Id).Version, plugionVersion.Version);
-                _dateOfPublication = plugionVersion.DateOfPublication;
+                _isMandatory = isMandatory;
+                _changes = DeploymentManager.Instance.GetChanges(plugin.Id, PluginHost.Instance.LoadedPlugins.First(p => p.Id == plugin.Id).Version, pluginVersion.Version);
+                _dateOfPublication = pluginVersion.DateOfPublication;
             }
 
             public bool Update
