@@ -58,7 +58,7 @@ namespace BuildingDesign
             if (_headers == null)
                 BackupHeaders();
             else
-                SetHeaders();
+                RestoreHeaders();
             WebClient.DownloadFileAsync(uri, localPath, string.Format(BuildingDesign.Properties.Resources.DownloadingFiles, _count - _remoteUris.Count, _count));
         }
 
@@ -72,18 +72,16 @@ namespace BuildingDesign
             _headers = new WebHeaderCollection();
             foreach (string key in WebClient.Headers.AllKeys)
             {
-                string v = WebClient.Headers[key];
-                _headers.Add(key, v);
+                _headers.Add(key, WebClient.Headers[key]);
             }
         }
 
-        private void SetHeaders()
+        private void RestoreHeaders()
         {
             WebClient.Headers.Clear();
             foreach (string key in _headers.AllKeys)
             {
-                string v = _headers[key];
-                WebClient.Headers.Add(key, v);
+                WebClient.Headers.Add(key, _headers[key]);
             }
         }
     }
