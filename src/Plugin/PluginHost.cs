@@ -170,12 +170,12 @@ namespace BuildingDesign.Plugin
     public IList<PluginVersion> PluginVersionIncrementations(string pluginId, Version targetVersion, int buildingDesignVersion)
     {
       var versions = new List<PluginVersion>();
-      PluginVersion[] vs = null;
+      PluginVersion[] availableVersions = null;
       if (targetVersion != null)
-        vs = DeploymentManager.Instance.GetAllVersions(pluginId).Where(p => p.BuildingDesignVersion <= buildingDesignVersion && p.Version <= targetVersion).OrderByDescending(v => v.Version).ToArray();
+        availableVersions = DeploymentManager.Instance.GetAllVersions(pluginId).Where(p => p.BuildingDesignVersion <= buildingDesignVersion && p.Version <= targetVersion).OrderByDescending(v => v.Version).ToArray();
       else
-        vs = DeploymentManager.Instance.GetAllVersions(pluginId).Where(p => p.BuildingDesignVersion <= buildingDesignVersion).OrderByDescending(v => v.Version).ToArray();
-      var highestVersion = vs.FirstOrDefault();
+        availableVersions = DeploymentManager.Instance.GetAllVersions(pluginId).Where(p => p.BuildingDesignVersion <= buildingDesignVersion).OrderByDescending(v => v.Version).ToArray();
+      var highestVersion = availableVersions.FirstOrDefault();
       if ((highestVersion == null) || (highestVersion.BuildingDesignVersion != buildingDesignVersion))
         return null;
       versions.Add(highestVersion);
@@ -184,9 +184,9 @@ namespace BuildingDesign.Plugin
         var installedPlugin = LoadedPlugins.FirstOrDefault(p => p.Id == pluginId);
         if (installedPlugin != null)
         {
-          for (var i = 1; i < vs.Length; i++)
+          for (var i = 1; i < availableVersions.Length; i++)
           {
-            var item = vs[i];
+            var item = availableVersions[i];
             if (installedPlugin.Version >= item.Version)
               break;
             if (!item.IsDifferential)
@@ -198,9 +198,9 @@ namespace BuildingDesign.Plugin
         }
         else
         {
-          for (var i = 1; i < vs.Length; i++)
+          for (var i = 1; i < availableVersions.Length; i++)
           {
-            var item = vs[i];
+            var item = availableVersions[i];
             if (!item.IsDifferential)
             {
               versions.Insert(0, item);
@@ -231,28 +231,28 @@ namespace BuildingDesign.Plugin
           MessageBox.Show(Properties.Resources.DownloadingFilesFailed);
         return;
       }
-      var window = new InstalationPopup();
+      var popup = new InstalationPopup();
       if (_installedPlugins.Count == 1)
-        window.Header = string.Format(Properties.Resources.PluginInstalation, _installedPlugins.First().Item2);
+        popup.Header = string.Format(Properties.Resources.PluginInstalation, _installedPlugins.First().Item2);
       else
-        window.Header = string.Format(Properties.Resources.PluginInstalation, string.Empty);
-      window.InstalationCompleted += OnPluginInstalationCompleted;
-      window.InstallFiles();
+        popup.Header = string.Format(Properties.Resources.PluginInstalation, string.Empty);
+      popup.InstalationCompleted += OnPluginInstalationCompleted;
+      popup.InstallFiles();
     }
 
     private void OnPluginInstalationCompleted(object sender, EventArgs e)
     {
       (sender as InstalationPopup).InstalationCompleted -= OnPluginInstalationCompleted;
-      OnPluginInstallationCompleted();
+      LoadInstalledPlugins();
       _installedPlugins.Clear();
     }
 
-    private void OnPluginInstallationCompleted()
+    private void LoadInstalledPlugins()
     {
       var removedPlugin = false;
-      foreach (var avilablePlugin in _installedPlugins)
+      foreach (var installedPlugin in _installedPlugins)
       {
-        var id = avilablePlugin.Item1;
+        var id = installedPlugin.Item1;
         //An updated plugin replaces its loaded instance
         var loadedPlugin = _loadedPlugins.FirstOrDefault(p => p.Id == id);
         if (loadedPlugin != null && _loadedPlugins.Remove(loadedPlugin))
@@ -291,9 +291,9 @@ namespace BuildingDesign.Plugin
           if (assembly != null)
           {
             //Get plugin id from file name
-            var index1 = dll.LastIndexOf(".");
-            var index2 = dll.LastIndexOf(".", index1 - 1) + 1;
-            var id = dll.Substring(index2, index1 - index2);
+            var extensionDot = dll.LastIndexOf(".");
+            var idStart = dll.LastIndexOf(".", extensionDot - 1) + 1;
+            var id = dll.Substring(idStart, extensionDot - idStart);
             var pluginType = assembly.GetType(String.Format("BuildingDesign.{0}.{0}", id));
             if (pluginType != null && pluginInterfaceType.IsAssignableFrom(pluginType))
             {
