@@ -308,8 +308,7 @@ namespace BuildingDesign
             {
                 return null;
             }
-            var update = availableVersions.OrderByDescending(v => v.Version).First();
-            return update;
+            return availableVersions.OrderByDescending(v => v.Version).First();
         }
 
         public PluginVersion GetHighestInstallableVersion(string pluginId)
@@ -319,8 +318,7 @@ namespace BuildingDesign
             {
                 return null;
             }
-            var update = availableVersions.OrderByDescending(v => v.Version).First();
-            return update;
+            return availableVersions.OrderByDescending(v => v.Version).First();
         }
 
         public IEnumerable<PluginVersion> GetAllVersions(string pluginId)
@@ -774,22 +772,22 @@ namespace BuildingDesign
             }
             else if (ServerDataState == ServerDataState.Valid && PluginHost.Instance.HasPluginsAvailableForDownload)
             {
-                string[] availablePlugins = null;
+                string[] knownPluginIds = null;
                 IEnumerable<IUserSettings> userSettings;
                 if (AppInitialization<MainPage, BuildingDesignInitialization>.Instance.UserSettings.TryGetValue("KnownPlugins", out userSettings))
                 {
                     var knownSettings = AstraSW.UI.WPF.UserSettings.Helper.GetSettings<ValueUserSettings<string[]>>(userSettings, "KnownPlugins");
                     if (knownSettings != null)
                     {
-                        availablePlugins = knownSettings.Value;
+                        knownPluginIds = knownSettings.Value;
                     }
                 }
-                if (availablePlugins == null)
+                if (knownPluginIds == null)
                 {
-                    availablePlugins = new string[0];
+                    knownPluginIds = new string[0];
                 }
 
-                var newPlugins = PluginHost.Instance.PluginsAvailableForDownload.Where(p => !availablePlugins.Contains(p.Id)).ToArray();
+                var newPlugins = PluginHost.Instance.PluginsAvailableForDownload.Where(p => !knownPluginIds.Contains(p.Id)).ToArray();
 
                 if (newPlugins.Length > 0 && MessageBox.Show(Properties.Resources.InstallNewPlugins, ApplicationInfo.Instance.Name, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                 {
