@@ -102,9 +102,9 @@ namespace BuildingDesign.Plugin
             }
             public void FillProperties(IDeserializationData data, object item)
             {
-                AvailablePlugin me = item as AvailablePlugin;
+                AvailablePlugin plugin = item as AvailablePlugin;
 
-                me._prerequisities = (List<String>)data.GetPropertyValue("Prerequisities");
+                plugin._prerequisities = (List<String>)data.GetPropertyValue("Prerequisities");
             }
         }
 

@@ -16,10 +16,10 @@ namespace BuildingDesign.Plugin
         /// <summary>
         /// A buildingDesignVersion of -1 is the value used when no product version is given.
         /// </summary>
-        public PluginVersion(string pluginId, Version version, IEnumerable<IMultiCulture<string>> changes, DateTime dateOfPublication, bool isDifferencial = false, int buildingDesignVersion = -1) : base(version, changes, dateOfPublication)
+        public PluginVersion(string pluginId, Version version, IEnumerable<IMultiCulture<string>> changes, DateTime dateOfPublication, bool isDifferential = false, int buildingDesignVersion = -1) : base(version, changes, dateOfPublication)
         {
             _pluginId = pluginId;
-            _isDifferential = isDifferencial;
+            _isDifferential = isDifferential;
             _buildingDesignVersion = buildingDesignVersion;
         }
 
