@@ -381,11 +381,11 @@ namespace BuildingDesign
 							{
 								try
 								{
-									using (var stringReader = new StreamReader(ex.Response.GetResponseStream()))
+									using (var responseReader = new StreamReader(ex.Response.GetResponseStream()))
 									{
 										XmlDocument doc = new XmlDocument();
 										doc.XmlResolver = null;
-										doc.Load(stringReader);
+										doc.Load(responseReader);
 
 										var validationMessages = doc.SelectSingleNode("/result/form_errors");
 										if (validationMessages != null && validationMessages.ChildNodes.Count > 0)
@@ -467,10 +467,10 @@ namespace BuildingDesign
 
             try
             {
-                string modifiedColumnName = ColumnName + "-" + culture.TwoLetterISOLanguageName;
+                string cultureColumnName = ColumnName + "-" + culture.TwoLetterISOLanguageName;
 
-                if (row.Table.Columns.Contains(modifiedColumnName))
-                    val = row[ColumnName + "-" + culture.TwoLetterISOLanguageName] as string;
+                if (row.Table.Columns.Contains(cultureColumnName))
+                    val = row[cultureColumnName] as string;
                 else
                     val = row[ColumnName] as string;
             }
