@@ -699,9 +699,9 @@ namespace BuildingDesign
       AstraSW.Common.Metadata.IsEnabled[AstraSW.Modelling.Geometry.D3.Line.TypeProperty.Metadata] = false;
       AstraSW.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsGeneratedProperty.Metadata] = false;
 
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneNode<Vector3>.TransformationProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneItem.NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneItem.DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneNode<Vector3>.TransformationProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
 
       DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cuboid>();
       DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cylinder>();
@@ -867,7 +867,7 @@ namespace BuildingDesign
       var angleDegree = new Quality<Double>[] { ArcDegree };
       // Lengths can be entered in metres or millimetres, while display uses millimetres (see
       // below). Angles use degrees only.
-      var meterMilli = Meter.Multiply((IEnumerable<IValueContext<Double>>)new MultiCultureValueContext<Double>[] { Milli });
+      var meterMilli = Meter.Multiply(new MultiCultureValueContext<Double>[] { Milli });
       var gramKilo = Gram.Multiply(kilo);
       var ampereKiloMilli = Ampere.Multiply(kiloMilli);
       var voltKilo = Volt.Multiply(kilo);
