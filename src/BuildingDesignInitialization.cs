@@ -771,24 +771,24 @@ namespace BuildingDesign
       Binding assigningBind = ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;
 
-      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
-      colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-      colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+      DataTemplate pointEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      pointEditorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
      
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = pointEditorTemplate;
 
       vector3Template = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
       assigningBind=ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;      
-      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      pointEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
       
-      colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-      colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
 
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Metadata] = pointEditorTemplate;
 
 
       AstraSW.Common.Metadata.NumberFormat[Vector3ViewModel.X1IProperty.Metadata] = Helper.NumberStringFormat;
