@@ -154,11 +154,11 @@ namespace BuildingDesign
         {
             // The editor is reached through the application's main page, so this needs the
             // application to be initialized.
-            var docEditor = AstraSW.UI.WPF.AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor;
+            var projectsEditor = AstraSW.UI.WPF.AppInitialization<AstraSW.DesignCenter.MainPage, BuildingDesignInitialization>.Instance.Page.ProjectsEditor;
             // Kill all manipulators
-            if (docEditor.GetCurrentProjectEditor() as ProjectEditor != null)
+            if (projectsEditor.GetCurrentProjectEditor() as ProjectEditor != null)
             {
-                (docEditor.GetCurrentProjectEditor() as ProjectEditor).StopManipulators();
+                (projectsEditor.GetCurrentProjectEditor() as ProjectEditor).StopManipulators();
             }
         }
 	}
