@@ -17,11 +17,11 @@ namespace BuildingDesign
             base.OnApplyTemplate();
             // The header panel is taken out of the template's Grid after the template is applied.
             // This assumes its parent is a Grid.
-            TabPanel docsTabsHeaders = AstraSW.UI.WPF.Helper.FindChild(this, "HeaderPanel") as TabPanel;
+            TabPanel headerPanel = AstraSW.UI.WPF.Helper.FindChild(this, "HeaderPanel") as TabPanel;
             // A hack for the (not so) strict WPF. (Need to be referenced)
-            if (docsTabsHeaders != null)
+            if (headerPanel != null)
             {
-                (docsTabsHeaders.Parent as Grid).Children.Remove(docsTabsHeaders);
+                (headerPanel.Parent as Grid).Children.Remove(headerPanel);
             }
         }
 
