@@ -132,18 +132,18 @@ namespace BuildingDesign.Plugin
 				string[] missing = PluginHost.Instance.MissingPrerequisities(plugin);
 				if (missing.Length > 0)
 				{
-					string errors = string.Empty;
+					string missingNames = string.Empty;
 					// Joins the missing names with ", " and no trailing separator, e.g. A, B, C.
 					for (int i = 0; i < missing.Length; ++i)
 					{
-						errors += missing[i];
+						missingNames += missing[i];
 						if (i+1 < missing.Length)
 						{
-							errors += ", ";
+							missingNames += ", ";
 						}
 					}
 
-					string message = string.Format(Properties.Resources.PrerequisitiesNeededFormat, errors);
+					string message = string.Format(Properties.Resources.PrerequisitiesNeededFormat, missingNames);
 
 					MessageBox.Show(message, ApplicationInfo.Instance.Name,
 						MessageBoxButton.OK, MessageBoxImage.Asterisk);
