@@ -227,13 +227,13 @@ namespace BuildingDesign.Plugin
             InitPropertiesComparer();
             RegisterEventHandlers();
 
-            ((AstraSW.Common.Documents.DocumentFactory)DocumentFactory.Instance).ImportTypes.Add(ImportDocumentTypes.Keys);
+            DocumentFactory.Instance.ImportTypes.Add(ImportDocumentTypes.Keys);
             host.ImportDocumentTypes.Add(ImportDocumentTypes);
         }
 
         public void OnUnLoaded(PluginHost host)
         {
-            ((AstraSW.Common.Documents.DocumentFactory)DocumentFactory.Instance).ImportTypes.Remove(ImportDocumentTypes.Keys);
+            DocumentFactory.Instance.ImportTypes.Remove(ImportDocumentTypes.Keys);
             host.ImportDocumentTypes.Remove(ImportDocumentTypes);
 
             DoOnUnLoaded();
