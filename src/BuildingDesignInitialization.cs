@@ -187,7 +187,7 @@ namespace BuildingDesign
       AstraSW.UI.WPF.Helper.AddXMLActivators(UserSettingsReader);
       AstraSW.UI.WPF.Helper.AddXMLSerializators(UserSettingsWriter);
       InitTemplates();
-      InitReportFactory();
+      InitDocumentFactory();
       InitProjectsEditor();
       InitFactories();
       InitMenuGroups();
@@ -264,7 +264,7 @@ namespace BuildingDesign
       Page.ProjectsEditor.ProjectTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<Project.ProjectEditor>(Project.ProjectEditor.ProjectProperty, "Data");
       }
 
-    private void InitReportFactory()
+    private void InitDocumentFactory()
       {
       Page.ProjectsEditor.UIDocuments.Documents.Factories.Add(DocumentFactory.Instance);
       }
@@ -450,24 +450,24 @@ namespace BuildingDesign
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.CheckBox>(ToggleButton.IsCheckedProperty, ValueControl.AssigningEditorBinding);
       AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[Helper.IsDeployedByStandardProperty.Metadata] = dataTemplate;
 
-      DataTemplate pointsTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
-      Binding pointsBinding = new Binding("AvailableProperties") { Mode = BindingMode.OneWay };
-      pointsTemplate.VisualTree.SetBinding(PropertiesControl.ValuePropertiesProperty, pointsBinding);
-      pointsTemplate.VisualTree.SetValue(PropertiesControl.ShowGroupsProperty, false);
+      DataTemplate viewTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<PropertiesControl>(ValueControl.ValueProperty, ValueControl.ViewerBinding);
+      Binding propertiesBinding = new Binding("AvailableProperties") { Mode = BindingMode.OneWay };
+      viewTemplate.VisualTree.SetBinding(PropertiesControl.ValuePropertiesProperty, propertiesBinding);
+      viewTemplate.VisualTree.SetValue(PropertiesControl.ShowGroupsProperty, false);
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(pointsTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector2>(viewTemplate, () => { return new Vector2ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector2));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(viewTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Vector3));
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.DetailAssigningEditorContext, typeof(Vector3));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
 
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(pointsTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(viewTemplate, () => { return new Vector3ViewModel(); }, ValueControl.AssigningEditorBinding);
       // The viewer context reuses the Vector3 editor but with the editor disabled, so values are
       // shown read-only.
       dataTemplate.VisualTree.SetValue(UIElement.IsEnabledProperty, false);
@@ -479,7 +479,7 @@ namespace BuildingDesign
       dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Size3>(propertiesControlEditorTemplate, () => { return new Size3ViewModel(); }, ValueControl.AssigningEditorBinding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(Size3));
 
-      pointsTemplate = Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationD3View")) as DataTemplate;
+      viewTemplate = Page.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "TransformationD3View")) as DataTemplate;
       Binding transformationD3Binding = ValueControl.CreateAssigningEditorBinding(null, null);
 
       // The display direction reorders the offset as (X1, -X3, X2) and swaps AngleX2 with AngleX3.
@@ -512,12 +512,12 @@ namespace BuildingDesign
 
       // This binding, including its axis-swapping converter, is shared with RotationEditorTemplate
       // below. The two editors therefore present rotations in the same axis order.
-      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
+      dataTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(viewTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false }; }, transformationD3Binding);
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, typeof(ITransformation<Vector3, Double>));
 
-      pointsTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationTransformationD3View")) as DataTemplate;
+      viewTemplate = Application.Current.FindResource(new ComponentResourceKey(typeof(BuildingDesignInitialization), "RotationTransformationD3View")) as DataTemplate;
 
-      RotationEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(pointsTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
+      RotationEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<TransformationD3>(viewTemplate, () => { return new TransformationD3ViewModel() { ShowScaleEditor = false, ShowOffsetEditor = false }; }, transformationD3Binding) ;
 
       dataTemplate = AstraSW.UI.WPF.Helper.CreateTemplate<System.Windows.Controls.ComboBox>(Selector.SelectedItemProperty, ValueControl.AssigningEditorBinding);
 
@@ -699,9 +699,9 @@ namespace BuildingDesign
       AstraSW.Common.Metadata.IsEnabled[AstraSW.Modelling.Geometry.D3.Line.TypeProperty.Metadata] = false;
       AstraSW.Common.Metadata.IsEnabled[SceneNode<Vector3>.IsGeneratedProperty.Metadata] = false;
 
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneItem.DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
-      ((IMetadataKey<String, Object>)AstraSW.Common.Metadata.Group)[SceneNode<Vector3>.TransformationProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneItem.NameProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneItem.DescriptionProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
+      AstraSW.Common.Metadata.Group[SceneNode<Vector3>.TransformationProperty.Metadata] = AstraSW.Common.Properties.Resources.Group_General;
 
       DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cuboid>();
       DisableGeometryTransformationProperty<AstraSW.Math.LinearAlgebra.Geometry.D3.Cylinder>();
@@ -771,24 +771,24 @@ namespace BuildingDesign
       Binding assigningBind = ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;
 
-      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
-      colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-      colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+      DataTemplate pointEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      pointEditorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
      
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point1Property.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point2Property.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Triangle.Point3Property.Metadata] = pointEditorTemplate;
 
       vector3Template = Application.Current.FindResource(new ComponentResourceKey(typeof(Project.ProjectEditor), "Vector3Template")) as DataTemplate;
       assigningBind=ValueControl.CreateAssigningEditorBinding(null, null);
       assigningBind.Converter = CadPositionConverter;      
-      colorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
+      pointEditorTemplate = AstraSW.UI.WPF.MVVM.Helper.CreateViewHostTemplate<Vector3>(vector3Template, () => { return new Vector3ViewModel(); }, assigningBind);
       
-      colorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
-      colorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(FrameworkElement.HorizontalAlignmentProperty, HorizontalAlignment.Stretch);
+      pointEditorTemplate.VisualTree.SetValue(System.Windows.Controls.Control.HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch);
 
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Metadata] = colorTemplate;
-      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Metadata] = colorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.StartProperty.Metadata] = pointEditorTemplate;
+      AstraSW.Common.WPF.Metadata.AssigningEditorTemplate[AstraSW.Modelling.Geometry.D3.Line.EndProperty.Metadata] = pointEditorTemplate;
 
 
       AstraSW.Common.Metadata.NumberFormat[Vector3ViewModel.X1IProperty.Metadata] = Helper.NumberStringFormat;
@@ -867,7 +867,7 @@ namespace BuildingDesign
       var angleDegree = new Quality<Double>[] { ArcDegree };
       // Lengths can be entered in metres or millimetres, while display uses millimetres (see
       // below). Angles use degrees only.
-      var meterMilli = Meter.Multiply((IEnumerable<IValueContext<Double>>)new MultiCultureValueContext<Double>[] { Milli });
+      var meterMilli = Meter.Multiply(new MultiCultureValueContext<Double>[] { Milli });
       var gramKilo = Gram.Multiply(kilo);
       var ampereKiloMilli = Ampere.Multiply(kiloMilli);
       var voltKilo = Volt.Multiply(kilo);
@@ -924,7 +924,7 @@ namespace BuildingDesign
 
       //properties
 
-      IDictionary<String, Int32> propertyMap = ((PropertiesNameComparer)PropertiesGroupNameComparer.Instance).PropertyMap;
+      IDictionary<String, Int32> propertyMap = PropertiesGroupNameComparer.Instance.PropertyMap;
 
       propertyMap[Project.Helper.ActiveMethodsProperty.Name] = Int32.MaxValue;
       propertyMap[ItemWithNameDescription<Product>.NameProperty.Name] = Int32.MinValue;
@@ -986,28 +986,28 @@ namespace BuildingDesign
       // when present, so a missing entry keeps the current user data.
       if (UserSettings.TryGetValue("DefaultSupplier", out settings))
         {
-        var v = settings.GetSettings<ValueUserSettings<IMultiCulture<String>>>("Name", null);
+        var nameSettings = settings.GetSettings<ValueUserSettings<IMultiCulture<String>>>("Name", null);
 
         // The name is replaced only when its invariant text is non-empty. An empty stored name
         // never wipes out the existing name.
-        if (v != null  && v.Value != null && !String.IsNullOrEmpty(v.Value.Invariant))
-          DeploymentManager.Instance.User.Name = v.Value;
+        if (nameSettings != null  && nameSettings.Value != null && !String.IsNullOrEmpty(nameSettings.Value.Invariant))
+          DeploymentManager.Instance.User.Name = nameSettings.Value;
         
-        var ts = settings.GetSettings< ValueUserSettings<IList<IContact>>>("Contacts",null);
-        if(ts!=null)
+        var contactsSettings = settings.GetSettings< ValueUserSettings<IList<IContact>>>("Contacts",null);
+        if(contactsSettings!=null)
           {
-          ((Subject)DeploymentManager.Instance.User).Contacts.Clear();
-          foreach (var c in ts.Value)
-            ((Subject)DeploymentManager.Instance.User).Contacts.Add(c);
+          DeploymentManager.Instance.User.Contacts.Clear();
+          foreach (var c in contactsSettings.Value)
+            DeploymentManager.Instance.User.Contacts.Add(c);
           }
         
-        var t = settings.GetSettings<ValueUserSettings<Address>>("DeliveryAddress",null);
-        if (t != null)
-          DeploymentManager.Instance.User.DeliveryAddress = t.Value;
+        var deliveryAddressSettings = settings.GetSettings<ValueUserSettings<Address>>("DeliveryAddress",null);
+        if (deliveryAddressSettings != null)
+          DeploymentManager.Instance.User.DeliveryAddress = deliveryAddressSettings.Value;
 
-        var w = settings.GetSettings<ValueUserSettings<bool>>("UseDeliveryAddress", null);
-        if (w != null)
-          DeploymentManager.Instance.User.UseDeliveryAddress = w.Value;
+        var useDeliveryAddressSettings = settings.GetSettings<ValueUserSettings<bool>>("UseDeliveryAddress", null);
+        if (useDeliveryAddressSettings != null)
+          DeploymentManager.Instance.User.UseDeliveryAddress = useDeliveryAddressSettings.Value;
 
         }
 
@@ -1105,12 +1105,11 @@ namespace BuildingDesign
 
     private void InitReportPrint()
       {
-      var page = Page;
       ReportPrint reportPrint = new ReportPrint();
       reportPrint.ShowPrintPreviewMethod = ShowPrintPreview;
-      reportPrint.RegisterCommandBindings(true, page.ProjectsEditor.CommandBindings);
+      reportPrint.RegisterCommandBindings(true, Page.ProjectsEditor.CommandBindings);
 
-      page.ProjectsEditor.ReportPrint = reportPrint;
+      Page.ProjectsEditor.ReportPrint = reportPrint;
       }
 
     private void InitReportTemplates()
@@ -1209,7 +1208,7 @@ namespace BuildingDesign
       {
       Type[] types = new Type[] { typeof(Double) };
 
-      FrameworkElementFactory textBox = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
+      FrameworkElementFactory editorFactory = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
 
       // Values are displayed through NumberStringFormat2. An empty string is stored as 0. Text
       // that does not parse returns Binding.DoNothing, which leaves the bound value unchanged.
@@ -1225,10 +1224,10 @@ namespace BuildingDesign
           return d;
           }));
 
-      textBox.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
-      textBox.SetValue(UpDownDoubleEditor.StepProperty, 1d);
+      editorFactory.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
+      editorFactory.SetValue(UpDownDoubleEditor.StepProperty, 1d);
 
-      DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
+      DataTemplate dataTemplate = new DataTemplate() { VisualTree = editorFactory };
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
@@ -1239,7 +1238,7 @@ namespace BuildingDesign
 
       // Integers reuse the double up-down editor with a step of 1. Empty text becomes 0, and text
       // that is not a valid Int32, for example "1.5", leaves the value unchanged.
-      FrameworkElementFactory textBox = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
+      FrameworkElementFactory editorFactory = new FrameworkElementFactory(typeof(UpDownDoubleEditor));
 
       Binding dataTemplateBinding = ValueControl.CreateAssigningEditorBinding(null,
         new DelegateConverter(v => { return String.Format(Helper.NumberStringFormat2, v); }, v =>
@@ -1253,10 +1252,10 @@ namespace BuildingDesign
           return d;
           }));
 
-      textBox.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
-      textBox.SetValue(UpDownDoubleEditor.StepProperty, 1d);
+      editorFactory.SetBinding(UpDownDoubleEditor.ValueProperty, dataTemplateBinding);
+      editorFactory.SetValue(UpDownDoubleEditor.StepProperty, 1d);
 
-      DataTemplate dataTemplate = new DataTemplate() { VisualTree = textBox };
+      DataTemplate dataTemplate = new DataTemplate() { VisualTree = editorFactory };
 
       AstraSW.UI.WPF.Helper.Add(resources, dataTemplate, ValueControl.AssigningEditorContext, types);
       }
@@ -1283,7 +1282,7 @@ namespace BuildingDesign
       IUserSettings[] defaultSupplierSettings = new IUserSettings[]
         {
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IMultiCulture<String>>(DeploymentManager.Instance.User.Name, "Name", null, null),
-        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(((Subject)DeploymentManager.Instance.User).Contacts, "Contacts",null, null),
+        AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings<IList<IContact>>(DeploymentManager.Instance.User.Contacts, "Contacts",null, null),
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.UseDeliveryAddress, "UseDeliveryAddress",null, null),
         AstraSW.UI.WPF.UserSettings.Helper.ToValueUserSettings(DeploymentManager.Instance.User.DeliveryAddress, "DeliveryAddress",null, null),
         };
@@ -1371,35 +1370,35 @@ namespace BuildingDesign
 
       // The viewer copies the unit and display-quality settings of the current project editor, so
       // reports use the same units as the editor.
-      AstraSW.DesignCenter.Project.ProjectEditor pe = Page.ProjectsEditor.GetCurrentProjectEditor();
-      var cd = QualifiedValueEditor.GetContextToDisplayQuality(pe);
-      var cq = QualifiedValueEditor.GetContextToQualities(pe);
+      AstraSW.DesignCenter.Project.ProjectEditor projectEditor = Page.ProjectsEditor.GetCurrentProjectEditor();
+      var contextToDisplayQuality = QualifiedValueEditor.GetContextToDisplayQuality(projectEditor);
+      var contextToQualities = QualifiedValueEditor.GetContextToQualities(projectEditor);
 
-      QualifiedValueEditor.SetContextToDisplayQuality(viewer, cd);
-      QualifiedValueEditor.SetContextToQualities(viewer, cq);
+      QualifiedValueEditor.SetContextToDisplayQuality(viewer, contextToDisplayQuality);
+      QualifiedValueEditor.SetContextToQualities(viewer, contextToQualities);
 
       ReportPage reportPage = new ReportPage();
-      Report.ReportViewerEx re = new Report.ReportViewerEx(viewer)
+      Report.ReportViewerEx reportViewerEx = new Report.ReportViewerEx(viewer)
         {
         UseLayoutRounding = false,
         SnapsToDevicePixels = true,
 
-        ReportSettings = (ReportSettingsData)currentProject.ReportSettings,
+        ReportSettings = currentProject.ReportSettings,
         ReportSettingsTemplate = _reportSettingsTemplate,
 
         JobDescription = ProjectsEditor.GetFileName(Page.ProjectsEditor.UIDocuments.Documents.Current)
         };
-      re.Loaded += (s,e) => { (s as Report.ReportViewerEx).Focus(); };
-      reportPage.Content = re;
+      reportViewerEx.Loaded += (s,e) => { (s as Report.ReportViewerEx).Focus(); };
+      reportPage.Content = reportViewerEx;
       // With KeepAlive set to false, the page is unloaded when the user navigates away, which
       // triggers the cleanup in OnPrintPreviewPageUnloaded.
       reportPage.KeepAlive = false;
       reportPage.Unloaded += OnPrintPreviewPageUnloaded;
 
-      NavigationService ns = NavigationService.GetNavigationService(Page);
+      NavigationService navigationService = NavigationService.GetNavigationService(Page);
       // The method returns false when the page has no navigation service or navigation is refused.
       // Otherwise the preview page is shown.
-      return ns != null && ns.Navigate(reportPage);
+      return navigationService != null && navigationService.Navigate(reportPage);
       }
     private void OnHelp(object sender, ExecutedRoutedEventArgs e)
       {
