@@ -580,14 +580,14 @@ namespace BuildingDesign
     private void InitFactories()
       {
 
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new BricsCAD.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD19.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD19x64.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD18.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD18x64.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD17.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD17x64.CADInterop());
-      CAD.CADProvider.Instance.AvailableInteropts.Add(new AutoCAD16.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new BricsCAD.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD19.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD19x64.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD18.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD18x64.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD17.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD17x64.CADInterop());
+      CAD.CADProvider.Instance.AvailableInterops.Add(new AutoCAD16.CADInterop());
 
       AstraSW.Common.Factories.Helper.Register<ISceneNode<Vector3>>(new CuboidRoomFactory() { Description = AstraSW.Common.Properties.Resources.Group_General });
 

@@ -10,11 +10,11 @@ namespace BuildingDesign.CAD
     {
         public static readonly CADProvider Instance = new CADProvider();
 
-        private readonly List<ICADInterop> _availableInteropts = new List<ICADInterop>();
+        private readonly List<ICADInterop> _availableInterops = new List<ICADInterop>();
 
-        public ICollection<ICADInterop> AvailableInteropts
+        public ICollection<ICADInterop> AvailableInterops
         {
-            get { return _availableInteropts; }
+            get { return _availableInterops; }
         }
 
         public ICADInterop ActiveInterop { get; private set; }
@@ -29,7 +29,7 @@ namespace BuildingDesign.CAD
                 return true;
             }
             Detach();
-            ActiveInterop = _availableInteropts.FirstOrDefault(i => i.Attach());
+            ActiveInterop = _availableInterops.FirstOrDefault(i => i.Attach());
             return ActiveInterop != null;
         }
 
